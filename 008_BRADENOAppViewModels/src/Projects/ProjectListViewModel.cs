@@ -1,0 +1,80 @@
+using System;
+using CommunityToolkit.Mvvm.Input;
+using CommunityToolkit.Mvvm.Messaging;
+using BRADENO.App.ViewModels.Companies;
+using BRADENO.BusinessObjects;
+using BRADENO.BusinessObjects.Messages;
+using BRADENO.ServiceLayer.DataService.Concrete;
+using Ninject;
+
+namespace BRADENO.App.ViewModels.Projects;
+
+/// <summary>
+/// Project list page for the current company, with commands to add projects and sync them.
+/// </summary>
+public class ProjectListViewModel : PageViewModelBase {
+    public ObservableProjectCollection GlobalProjectCollection { get; }
+    private readonly SettingsViewModel _settingsViewModel;
+    private readonly MainViewModel _mainViewModel;
+    private readonly bool _companyIsConfiguredForSync;
+    public ProjectListViewModel(IMessenger messenger, CompanyDataService companyDataService, ObservableProjectCollection projects, SettingsViewModel settingsViewModel, MainViewModel mainViewModel) {
+        _settingsViewModel = settingsViewModel;
+        _mainViewModel = mainViewModel;
+        GlobalProjectCollection = projects;
+
+        // Sync configuration is only read when sync is enabled; a missing company counts as not
+        // configured. This is read only once, at construction.
+        if (_settingsViewModel.SyncEnabled) {
+            _companyIsConfiguredForSync = companyDataService.Get(projects.CompanyGlobalId)?.IsConfiguredForSync() ?? false;
+        }
+    }
+
+    private RelayCommand? _sync;
+    public RelayCommand CommandSync => _sync ?? (_sync = new RelayCommand(ExecuteCommandSync, CanExecuteCommandSync));
+
+    /// <summary>
+    /// Only projects whose own sync command can run are synced.
+    /// </summary>
+    private void ExecuteCommandSync() {
+        foreach (var projectViewModel in GlobalProjectCollection) {
+            if (projectViewModel.CommandSyncData.CanExecute(null)) {
+                projectViewModel.CommandSyncData.Execute(null);
+            }
+        }
+    }
+
+    private bool CanExecuteCommandSync() {
+        if (!_companyIsConfiguredForSync) {
+            return false;
+        }
+
+        if (!_settingsViewModel.SyncEnabled) {
+            return false;
+        }
+
+        return true;
+    }
+
+    private RelayCommand? _addProject;
+    public RelayCommand CommandAddProject => _addProject ?? (_addProject = new RelayCommand(ExecuteCommandAddProject, CanExecuteCommandAddProject));
+
+    /// <summary>
+    /// The new project gets a fresh id in the current company and is only stored when saved from
+    /// the edit page.
+    /// </summary>
+    private void ExecuteCommandAddProject() {
+        var project = new Project(GlobalProjectCollection.CompanyGlobalId, GlobalProjectCollection.CompanyName, Guid.NewGuid());
+        var vm = NinjectKernel.GetStandardKernel().Get<ProjectViewModel>();
+        vm.BusinessObject = project;
+        var epvm = new EditProjectViewModel(vm);
+        _mainViewModel.NavigateTo(epvm);
+    }
+
+    private bool CanExecuteCommandAddProject() {
+        return true;
+    }
+
+    public void NotifyCanExecuteChanged() {
+        CommandAddProject.NotifyCanExecuteChanged();
+    }
+}

@@ -1,0 +1,111 @@
+using CommunityToolkit.Mvvm.Messaging;
+using BRADENO.BusinessObjects.Messages;
+using BRADENO.ServiceLayer.Abstract;
+
+namespace BRADENO.ServiceLayer.Concrete;
+
+public class NotificationService : INotificationService
+{
+    /// <summary>
+    /// Set only by the constructor with a messenger; an instance built with the parameterless
+    /// constructor throws on any send.
+    /// </summary>
+    private readonly IMessenger _messenger = null!;
+
+    public NotificationService()
+    {
+    }
+
+    public NotificationService(IMessenger messenger)
+    {
+        this._messenger = messenger;
+    }
+
+    /// <summary>
+    /// withCancel shows the progress bar with a cancel option.
+    /// </summary>
+    public void ShowProgressInfo(string message, bool withCancel = false)
+    {
+        var progressBarState = ProgressBarStates.Normal;
+        if (withCancel)
+        {
+            progressBarState = ProgressBarStates.NormalWithCancel;
+        }
+
+        _messenger.Send(new ProgressInformationMessage()
+        {
+            ProgressBarState = progressBarState, 
+            ProgressMessage= message
+        });
+    }
+
+    private void SendProgressInfo(string message, ProgressBarStates progressBarState)
+    {
+        _messenger.Send(new ProgressInformationMessage()
+        {
+            ProgressBarState = progressBarState,
+            ProgressMessage = message
+        });
+    }
+
+    /// <summary>
+    /// Each Hide variant sends the message with a closing state; the text defaults to empty.
+    /// </summary>
+    public void HideProgressInfo(string message = "")
+    {
+        SendProgressInfo(message, ProgressBarStates.Hidden);
+    }
+
+    public void HideProgressInfoOk(string message = "")
+    {
+        SendProgressInfo(message, ProgressBarStates.Finished);
+    }
+
+    public void HideProgressInfoFailed(string message = "")
+    {
+        SendProgressInfo(message, ProgressBarStates.Error);
+    }
+
+    public void HideProgressInfoCanceled(string message = "")
+    {
+        SendProgressInfo(message, ProgressBarStates.Cancelled);
+    }
+
+    public void HideProgressInfoTimeout(string message = "")
+    {
+        SendProgressInfo(message, ProgressBarStates.Timeout);
+    }
+
+    public void HideProgressInfoCancelled(string message = "")
+    {
+        SendProgressInfo(message, ProgressBarStates.Cancelled);
+    }
+
+    /// <summary>
+    /// string.Format with no arguments still parses braces, so a message holding a lone { or }
+    /// throws FormatException.
+    /// </summary>
+    public void Error(string message)
+    {
+        _messenger.Send(new UserNotificationMessage
+        {
+            Type = NotificationType.Error, Message = string.Format(message)
+        });
+    }
+
+    public void SendInfoMessage(string message)
+    {
+        _messenger.Send(new UserNotificationMessage
+        {
+            Type = NotificationType.Information, Message = string.Format(message)
+        });
+    }
+
+    public void Warning(string message)
+    {
+        _messenger.Send(new UserNotificationMessage
+        {
+            Type = NotificationType.Warning, Message = string.Format(message)
+        });
+    }
+}

@@ -1,0 +1,424 @@
+using System;
+using System.Collections.Generic;
+using NLog;
+using DALTEDOR.Sync.BusinessObjects;
+using DALTEDOR.Sync;
+using DALTEDOR.Sync.Concrete;
+using System.Threading.Tasks;
+using System.Linq;
+using BRADENO.BusinessObjects;
+using BRADENO.ServiceLayer.DataService.Abstract;
+
+namespace BRADENO.ServiceLayer.Synchronisation.Concrete
+{
+    /// <summary>
+    /// The Sync collection for the measurement series.
+    /// </summary>
+    public class SyncInMeasurementCollection : SyncObjectCollection<InMeasurementDto>
+    {
+        private readonly IMSeriesDataService _mSeriesDataManager;
+        private readonly IMLevelDataService _mLevelDataManager;
+        private readonly Logger _logger = LogManager.GetLogger("SyncInMeasurementCollection");
+        private Guid _companyGlobalId;
+        private Guid _projectGlobalId;
+        private readonly List<InMeasurementDto> _itemsToAdd = new List<InMeasurementDto>();
+        private readonly List<InMeasurementDto> _itemsToUpdate = new List<InMeasurementDto>();
+        private readonly List<InMeasurementDto> _itemsToDelete = new List<InMeasurementDto>();
+        /// <summary>
+        /// Dates are held in local time in the store and in UTC on the wire, so every read converts
+        /// to UTC and every write converts back using this zone.
+        /// </summary>
+        private TimeZoneInfo _localZone = TimeZoneInfo.Local;
+
+        public SyncInMeasurementCollection(IMLevelDataService mLevelDataManager, IMSeriesDataService mSeriesDataManager)
+        {
+            _mLevelDataManager = mLevelDataManager;
+            _mSeriesDataManager = mSeriesDataManager;
+        }
+
+        public void Init(Guid companyGlobalId, Guid projectGlobalId)
+        {
+            _companyGlobalId = companyGlobalId;
+            _projectGlobalId = projectGlobalId;
+
+            // Init rebuilds the exchange set from scratch, so calling it again replaces earlier
+            // contents instead of adding to them.
+            InnerArray.Clear();
+            // This is shared scratch storage for the by-ref reads in the value loop below.
+            double value = 0;
+            foreach (var mLevel in _mLevelDataManager.Get(_companyGlobalId, _projectGlobalId, false))
+            {
+                // Only the series list is fetched here. Each series is then loaded again in full
+                // below so that its sensors and values are available.
+                foreach (var mSeries in _mSeriesDataManager.Get(_companyGlobalId, _projectGlobalId, mLevel.GlobalId, true))
+                {
+                    // load all data from MSereis
+                    var mSereis = _mSeriesDataManager.Get(_companyGlobalId, _projectGlobalId, mLevel.GlobalId, mSeries.GlobalId, null);
+                    // transform MSereis to data transfer object
+                    var mSereisDto = new InMeasurementDto
+                    {
+                        CreateReplica = mSereis.CreateReplica,
+                        CreateTicks = mSereis.CreateTicks,
+                        Deleted = mSereis.Deleted,
+                        DeleteReplica = mSereis.DeleteReplica,
+                        DeletionDate = mSereis.DeletionDate,
+                        GlobalId = mSereis.GlobalId,
+                        UpdateReplica = mSereis.UpdateReplica,
+                        UpdateTicks = mSereis.UpdateTicks,
+                        Date = TimeZoneInfo.ConvertTimeToUtc(mSereis.Date, _localZone),
+                        Depth = mSereis.Depth,
+                        Description = mSereis.Description,
+                        DeviceMeasuringPointGlobalId = mLevel.GlobalId,
+                        EndDate = TimeZoneInfo.ConvertTimeToUtc(mSereis.EndDate, _localZone),
+                        EvaluationMethod = mSereis.EvaluationMethod,
+                        IsZeroMeasurement = mSereis.IsZeroMeasurement,
+                        MagneticDeclinationX = mSereis.MagneticDeclinationX,
+                        MagneticDeclinationY = mSereis.MagneticDeclinationY,
+                        MagneticDeclinationZ = mSereis.MagneticDeclinationZ,
+                        MeasurementState = mSereis.MeasurementState,
+                        MeasuringSequence = mSereis.MeasuringSequence,
+                        MinDepth = mSereis.MinDepth,
+                        Name = mSereis.Name,
+                        NumberMeasurementFilter = mSereis.NumberMeasurementFilter,
+                        Orientation = mSereis.Orientation,
+                        ProjectGlobalId = projectGlobalId,
+                        StateCurrentDepth = mSereis.StateCurrentDepth,
+                        StateCurrentMeasurementRound = mSereis.StateCurrentMeasurementRound,
+                        StateDepth = mSereis.StateDepth,
+                        StateMeasuringSequence = mSereis.StateMeasuringSequence,
+                        StateStepLength = mSereis.StateStepLength,
+                        StepLength = mSereis.StepLength,
+                        StepLengthMode = mSereis.StepLengthMode,
+                        TurnoverType = mSereis.TurnoverType,
+                        UseB0 = mSereis.UseB0,
+                        User = mSereis.User,
+                    };
+                    // transform sensors
+                    mSereisDto.Sensors = new List<SensorDto>();
+                    foreach (var sensor in mSereis.Sensors)
+                    {
+                        mSereisDto.Sensors.Add(new SensorDto
+                        {
+                            CompassMode = sensor.CompassMode,
+                            ControlMeasurement1 = sensor.ControlMeasurement1,
+                            ControlMeasurement2 = sensor.ControlMeasurement2,
+                            EvaluationOffset = sensor.EvaluationOffset,
+                            Factor = sensor.Factor,
+                            Name = sensor.Name(),
+                            Offset = sensor.Offset,
+                            RealValue = sensor.RealValue,
+                            RealValueE1N = sensor.RealValueE1N,
+                            RealValueE2N = sensor.RealValueE2N,
+                            RealValueE1V = sensor.RealValueE1V,
+                            RealValueE2V = sensor.RealValueE2V,
+                            StartingValue = sensor.StartingValue,
+                            TempGradient = sensor.TempGradient,
+                            UnitABH = sensor.UnitABH,
+                            UnitL = sensor.UnitL,
+                            ZeroMeasurementEnd1 = sensor.ZeroMeasurementEnd1,
+                            ZeroMeasurementEnd2 = sensor.ZeroMeasurementEnd2,
+                            ZeroMeasurementStart1 = sensor.ZeroMeasurementStart1,
+                            ZeroMeasurementStart2 = sensor.ZeroMeasurementStart2,
+                            ZeroValue = sensor.ZeroValue,
+                            ZeroValueCal = sensor.ZeroValueCal
+                        });
+                    }
+                    // transform mvalues
+                    mSereisDto.MValues = new MValuesDto();
+                    mSereisDto.MValues.Clear();
+                    foreach (var mValueRow in mSereis.MValues)
+                    {
+                        var row = new MValueRowDto(mValueRow.Depth);
+                        // The number of rounds comes from the series' own measuring sequence, so
+                        // each row gets one value per round per sensor, with rounds counted from
+                        // 1. For example, two rounds and four sensors give eight values per depth
+                        // row.
+                        for (var i = 1; i <= MSeries.DetermineNumberOfMeasuringRounds(mSereis.MeasuringSequence); i++)
+                        {
+                            foreach (var sensor in mSereis.Sensors)
+                            {
+                                // The same value variable is reused across every row, round and
+                                // sensor and is passed by ref. What it holds after a GetValue call
+                                // that finds nothing is up to GetValue.
+                                mValueRow.GetValue(i, sensor.Sensortyp, ref value);
+                                // On the wire, values are keyed by the sensor's XML name string
+                                // rather than its sensor type. The update and add paths in Save
+                                // read them back with the same key.
+                                row.SetValue(sensor.NameXmlStr(), i, value);
+                            }
+                        }
+
+                        mSereisDto.MValues.Add(row);
+                    }
+                    InnerArray.Add(mSereisDto);
+                }
+            }
+        }
+
+        /// <summary>
+        /// Add information that an item to be added.
+        /// </summary>
+        /// <param name="item">The InMeasurementDto object that is added.</param>
+        public override void Add(InMeasurementDto item)
+        {
+            // Each item is recorded in a pending list before the base collection sees it, because
+            // Save applies only what these lists hold and not the whole collection.
+            _itemsToAdd.Add(item);
+            base.Add(item);
+        }
+
+        public override void Update(InMeasurementDto itemToBeUpdated, InMeasurementDto newItem)
+        {
+            // The incoming item is queued rather than the one it replaces, because Save copies
+            // every field from it onto the stored series.
+            _itemsToUpdate.Add(newItem);
+            base.Update(itemToBeUpdated, newItem);
+        }
+
+        public override bool Remove(InMeasurementDto item)
+        {
+            // The item is queued even when the base Remove returns false, so Save still attempts
+            // the final removal.
+            _itemsToDelete.Add(item);
+            return base.Remove(item);
+        }
+
+        /// <summary>
+        /// Saves a collection of InMeasurementDto to the database.
+        /// </summary>
+        public override void Save(Guid ownReplicaId, SyncKnowledge ownKnowledge)
+        {
+            //we do not use the bulk-insert for performance reasons because there should be very less synchronisations of objects over the network
+
+            // remove   
+            _logger.Info($"{_itemsToDelete.Count} to delete");
+            // The order in Save is deletes first, then updates, then adds. Each item is handled on
+            // its own, so one failure is logged and the rest still run.
+            foreach (var item in _itemsToDelete)
+            {
+                // The returned task is not awaited. The "Deleted" log line below is written
+                // whether or not the removal has finished or succeeded.
+                _mSeriesDataManager.RemoveFinallyAsync(_companyGlobalId, _projectGlobalId, item.DeviceMeasuringPointGlobalId, item.GlobalId);
+                _logger.Info($"Deleted {item.Name} {item.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
+            }
+
+            // update
+            _logger.Info($"{_itemsToUpdate.Count} to update");
+            foreach (var itemDto in _itemsToUpdate)
+            {
+                var item = _mSeriesDataManager.Get(_companyGlobalId, _projectGlobalId, itemDto.DeviceMeasuringPointGlobalId, itemDto.GlobalId, null);
+                // A series that is missing locally is logged and skipped, and the remaining
+                // updates go on.
+                if (item == null)
+                {
+                    _logger.Fatal($"MSereis {itemDto.GlobalId} not found in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
+                    continue;
+                }
+
+                item.CompanyGlobalId = _companyGlobalId;
+                item.CreateReplica = itemDto.CreateReplica;
+                item.CreateTicks = itemDto.CreateTicks;
+                item.Deleted = itemDto.Deleted;
+                item.DeleteReplica = itemDto.DeleteReplica;
+                item.DeletionDate = itemDto.DeletionDate;
+                item.UpdateReplica = itemDto.UpdateReplica;
+                item.UpdateTicks = itemDto.UpdateTicks;
+                // Date and EndDate arrive in UTC and are turned back into local time, mirroring
+                // the conversion in Init.
+                item.Date = TimeZoneInfo.ConvertTimeFromUtc(itemDto.Date, _localZone);
+                item.Depth = itemDto.Depth;
+                item.Description = itemDto.Description;
+                item.EndDate = TimeZoneInfo.ConvertTimeFromUtc(itemDto.EndDate, _localZone);
+                item.EvaluationMethod = itemDto.EvaluationMethod;
+                item.IsZeroMeasurement = itemDto.IsZeroMeasurement;
+                item.MagneticDeclinationX = itemDto.MagneticDeclinationX;
+                item.MagneticDeclinationY = itemDto.MagneticDeclinationY;
+                item.MagneticDeclinationZ = itemDto.MagneticDeclinationZ;
+                item.MeasuringSequence = itemDto.MeasuringSequence;
+                item.MinDepth = itemDto.MinDepth;
+                item.Name = itemDto.Name;
+                item.NumberMeasurementFilter = itemDto.NumberMeasurementFilter;
+                item.Orientation = itemDto.Orientation;
+                item.StateCurrentDepth = itemDto.StateCurrentDepth;
+                item.StateCurrentMeasurementRound = itemDto.StateCurrentMeasurementRound;
+                item.StateDepth = itemDto.StateDepth;
+                item.StateMeasuringSequence = itemDto.StateMeasuringSequence;
+                item.StepLength = itemDto.StepLength;
+                item.StepLengthMode = itemDto.StepLengthMode;
+                item.TurnoverType = itemDto.TurnoverType;
+                item.UseB0 = itemDto.UseB0;
+                item.User = itemDto.User;
+
+                // clear sensors and set
+                item.Sensors = new Sensors();
+                foreach (var sensorDto in itemDto.Sensors)
+                {
+                    item.Sensors.Add(new Sensor(sensorDto.Name)
+                    {
+                        CompassMode = sensorDto.CompassMode,
+                        ControlMeasurement1 = sensorDto.ControlMeasurement1,
+                        ControlMeasurement2 = sensorDto.ControlMeasurement2,
+                        EvaluationOffset = sensorDto.EvaluationOffset,
+                        Factor = sensorDto.Factor,
+                        Offset = sensorDto.Offset,
+                        RealValue = sensorDto.RealValue,
+                        RealValueE1N = sensorDto.RealValueE1N,
+                        RealValueE2N = sensorDto.RealValueE2N,
+                        RealValueE1V = sensorDto.RealValueE1V,
+                        RealValueE2V = sensorDto.RealValueE2V,
+                        StartingValue = sensorDto.StartingValue,
+                        TempGradient = sensorDto.TempGradient,
+                        UnitABH = sensorDto.UnitABH,
+                        UnitL = sensorDto.UnitL,
+                        ZeroMeasurementEnd1 = sensorDto.ZeroMeasurementEnd1,
+                        ZeroMeasurementEnd2 = sensorDto.ZeroMeasurementEnd2,
+                        ZeroMeasurementStart1 = sensorDto.ZeroMeasurementStart1,
+                        ZeroMeasurementStart2 = sensorDto.ZeroMeasurementStart2,
+                        ZeroValue = sensorDto.ZeroValue,
+                        ZeroValueCal = sensorDto.ZeroValueCal
+                    });
+                }
+
+                // clear mvalues and set
+                item.MValues = new MValues();
+                // The value table is replaced completely as well. It is rebuilt after the sensors
+                // because the loop below reads item.Sensors.
+                item.MValues.Clear();
+                foreach (var mValueRowDto in itemDto.MValues)
+                {
+                    var mValueRow = new MValueRow(mValueRowDto.Depth);
+                    // Rounds are worked out from the MeasuringSequence that was just copied from
+                    // the DTO, so the row shape follows the incoming series.
+                    for (var i = 1; i <= MSeries.DetermineNumberOfMeasuringRounds(item.MeasuringSequence); i++)
+                    {
+                        foreach (var sensor in item.Sensors)
+                        {
+                            double? value;
+                            mValueRowDto.GetValue(sensor.NameXmlStr(), i, out value);
+                            // A value missing from the DTO for a given sensor and round is stored
+                            // as 0.
+                            mValueRow.SetValue(i, sensor.Sensortyp, value.GetValueOrDefault());
+                        }
+                    }
+
+                    item.MValues.Add(mValueRow);
+                }
+                if (_mSeriesDataManager.Save(item, true, false, null).ResultType == ResultTypes.Success)
+                {
+                    _logger.Info($"Updated {item.Name} {item.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
+                }
+                else
+                {
+                    _logger.Error($"Update failed {item.Name} {item.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
+                }
+            }
+
+            // add
+            _logger.Info($"{_itemsToAdd.Count} to add");
+            foreach (var itemDto in _itemsToAdd)
+            {
+                // A new series keeps the remote GlobalId. It is attached to the level given by
+                // DeviceMeasuringPointGlobalId and to this collection's company and project.
+                var item = new MSeries();
+                item.CompanyGlobalId = _companyGlobalId;
+                item.CreateReplica = itemDto.CreateReplica;
+                item.CreateTicks = itemDto.CreateTicks;
+                item.Deleted = itemDto.Deleted;
+                item.DeleteReplica = itemDto.DeleteReplica;
+                item.DeletionDate = itemDto.DeletionDate;
+                item.GlobalId = itemDto.GlobalId;
+                item.UpdateReplica = itemDto.UpdateReplica;
+                item.UpdateTicks = itemDto.UpdateTicks;
+                item.Date = TimeZoneInfo.ConvertTimeFromUtc(itemDto.Date, _localZone);
+                item.Depth = itemDto.Depth;
+                item.Description = itemDto.Description;
+                // On the wire, the level id travels as DeviceMeasuringPointGlobalId. Init fills it
+                // from the level's GlobalId.
+                item.MLevelGlobalId = itemDto.DeviceMeasuringPointGlobalId;
+                item.EndDate = TimeZoneInfo.ConvertTimeFromUtc(itemDto.EndDate, _localZone);
+                item.EvaluationMethod = itemDto.EvaluationMethod;
+                item.IsZeroMeasurement = itemDto.IsZeroMeasurement;
+                item.MagneticDeclinationX = itemDto.MagneticDeclinationX;
+                item.MagneticDeclinationY = itemDto.MagneticDeclinationY;
+                item.MagneticDeclinationZ = itemDto.MagneticDeclinationZ;
+                item.MeasuringSequence = itemDto.MeasuringSequence;
+                item.MinDepth = itemDto.MinDepth;
+                item.Name = itemDto.Name;
+                item.NumberMeasurementFilter = itemDto.NumberMeasurementFilter;
+                item.Orientation = itemDto.Orientation;
+                item.ProjectGlobalId = _projectGlobalId;
+                item.StateCurrentDepth = itemDto.StateCurrentDepth;
+                item.StateCurrentMeasurementRound = itemDto.StateCurrentMeasurementRound;
+                item.StateDepth = itemDto.StateDepth;
+                item.StateMeasuringSequence = itemDto.StateMeasuringSequence;
+                item.StepLength = itemDto.StepLength;
+                item.StepLengthMode = itemDto.StepLengthMode;
+                item.TurnoverType = itemDto.TurnoverType;
+                item.UseB0 = itemDto.UseB0;
+                item.User = itemDto.User;
+                item.Sensors = new Sensors();
+                foreach (var sensorDto in itemDto.Sensors)
+                {
+                    item.Sensors.Add(new Sensor(sensorDto.Name)
+                    {
+                        CompassMode = sensorDto.CompassMode,
+                        ControlMeasurement1 = sensorDto.ControlMeasurement1,
+                        ControlMeasurement2 = sensorDto.ControlMeasurement2,
+                        EvaluationOffset = sensorDto.EvaluationOffset,
+                        Factor = sensorDto.Factor,
+                        Offset = sensorDto.Offset,
+                        RealValue = sensorDto.RealValue,
+                        RealValueE1N = sensorDto.RealValueE1N,
+                        RealValueE2N = sensorDto.RealValueE2N,
+                        RealValueE1V = sensorDto.RealValueE1V,
+                        RealValueE2V = sensorDto.RealValueE2V,
+                        StartingValue = sensorDto.StartingValue,
+                        TempGradient = sensorDto.TempGradient,
+                        UnitABH = sensorDto.UnitABH,
+                        UnitL = sensorDto.UnitL,
+                        ZeroMeasurementEnd1 = sensorDto.ZeroMeasurementEnd1,
+                        ZeroMeasurementEnd2 = sensorDto.ZeroMeasurementEnd2,
+                        ZeroMeasurementStart1 = sensorDto.ZeroMeasurementStart1,
+                        ZeroMeasurementStart2 = sensorDto.ZeroMeasurementStart2,
+                        ZeroValue = sensorDto.ZeroValue,
+                        ZeroValueCal = sensorDto.ZeroValueCal
+                    });
+                }
+
+                item.MValues = new MValues();
+                item.MValues.Clear();
+                foreach (var mValueRowDto in itemDto.MValues)
+                {
+                    var mValueRow = new MValueRow(mValueRowDto.Depth);
+                    for (var i = 1; i <= MSeries.DetermineNumberOfMeasuringRounds(item.MeasuringSequence); i++)
+                    {
+                        foreach (var sensor in item.Sensors)
+                        {
+                            double? value;
+                            mValueRowDto.GetValue(sensor.NameXmlStr(), i, out value);
+                            mValueRow.SetValue(i, sensor.Sensortyp, value.GetValueOrDefault());
+                        }
+                    }
+
+                    item.MValues.Add(mValueRow);
+                }
+                if (_mSeriesDataManager.Save(item, true, false, null).ResultType == ResultTypes.Success)
+                {
+                    _logger.Info($"Created {item.Name} {item.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
+                }
+                else
+                {
+                    _logger.Error($"Create failed {item.Name} {item.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
+                }
+            }
+
+        }
+
+        public override async Task SaveAsync(Guid ownReplicaId, SyncKnowledge ownKnowledge)
+        {
+            // The work runs synchronously on the caller's thread, and the returned task is already
+            // complete when it arrives.
+            Save(ownReplicaId, ownKnowledge);
+        }
+    }
+}

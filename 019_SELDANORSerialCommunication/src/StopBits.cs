@@ -1,0 +1,12 @@
+namespace SELDANOR.SerialCommunication
+{
+    /// <summary>
+    /// Number of stop bits ending each character frame.
+    /// </summary>
+    public enum StopBits
+    {
+        One,
+        OnePointFive,
+        Two
+    }
+}
