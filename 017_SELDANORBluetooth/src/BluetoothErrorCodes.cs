@@ -18,5 +18,11 @@ public enum BluetoothErrorCodes
     ConnectGattSerialServiceReadingFailed = 6,
     ConnectGattSerialServiceReadingNotifyMissing = 7,
     ConnectGattSerialServiceWritingFailed = 8,
-    ConnectGattSerialServiceWritingWritePropertyMissing = 9
+    ConnectGattSerialServiceWritingWritePropertyMissing = 9,
+    RadioModeIssue,
+    NoBluetoothPermission,
+    NoDoodlePerden,
+    DeviceNotAvailable,
+    ServiceNotFoundOnDevice,
+    GattServiceNotAvailable
 }

@@ -41,7 +41,7 @@ public class CustomSerialBlutoothLEStream : Stream
     /// End of the data received so far; ValueReceived moves it forward and Flush resets it to 0.
     /// </summary>
     private long _writePosition;
-    private BluetoothDevice? _device;
+    private InTheHand.Bluetooth.BluetoothDevice? _device;
     private GattService? _serialService;
     private GattCharacteristic? _notifyService;
     private GattCharacteristic? _writeService;
@@ -103,7 +103,7 @@ public class CustomSerialBlutoothLEStream : Stream
     {
         // Returns DeviceNotFound when the lookup yields null; no other state is set before this
         // check.
-        _device = await BluetoothDevice.FromIdAsync(BluetoothAddress);
+        _device = await InTheHand.Bluetooth.BluetoothDevice.FromIdAsync(BluetoothAddress);
 
         if (_device == null)
         {

@@ -163,7 +163,7 @@ namespace SELDANOR.SerialCommunication
                     break;
             }
 
-            _serialPort = new SerialPort(ComPortName, (int)Baudrate, parity, dataBits, stopBits);
+            _serialPort = new SerialPort(ComPortName, (int)Baudrate, Enum.Parse<System.IO.Ports.Parity>(parity.ToString()), dataBits, Enum.Parse<System.IO.Ports.StopBits>(stopBits.ToString()));
             // The reader only calls Read when BytesToRead is positive, so this short timeout is
             // rarely reached.
             _serialPort.ReadTimeout = 1;

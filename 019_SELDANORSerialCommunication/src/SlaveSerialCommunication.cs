@@ -875,7 +875,7 @@ namespace SELDANOR.SerialCommunication
         /// <summary>
         /// Filter aus dem String alle Zeichen in FilterChars heraus.
         /// </summary>
-        public static string Filter(string s, char[] FilterChars)
+        public static string Filter(string s, params char[] FilterChars)
         {
             int j;
             bool Found;
