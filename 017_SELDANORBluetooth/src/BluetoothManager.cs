@@ -587,7 +587,7 @@ public class BluetoothManager: IBluetoothManager, IDisposable
 
         if (_bluetoothRadio == null)
         {
-            _bluetoothRadio = BluetoothRadio.Default;
+            _bluetoothRadio = DefaultRadio;
         }
 
         // NoBluetoothRadio is returned at once by the loop in OpenCommunication, without a retry.
@@ -720,6 +720,25 @@ public class BluetoothManager: IBluetoothManager, IDisposable
     }
 
     /// <summary>
+    /// The default radio, or null when there is none: on Linux without BlueZ the library throws
+    /// instead of returning null.
+    /// </summary>
+    private static BluetoothRadio DefaultRadio
+    {
+        get
+        {
+            try
+            {
+                return BluetoothRadio.Default;
+            }
+            catch (Exception)
+            {
+                return null;
+            }
+        }
+    }
+
+    /// <summary>
     /// Looks up and caches the default radio on first use. Returns false only when no radio exists.
     /// </summary>
     public bool IsBluetoothAvailable
@@ -728,7 +747,7 @@ public class BluetoothManager: IBluetoothManager, IDisposable
         {
             if (_bluetoothRadio == null)
             {
-                _bluetoothRadio = BluetoothRadio.Default;
+                _bluetoothRadio = DefaultRadio;
             }
 
             if (_bluetoothRadio == null)
