@@ -195,7 +195,7 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
     {
         // derzeit gilt: horizontal CH+CT => "HT"; vertikal CV+CW+CT+CI+CD => "VABHTDI"; ansonsten das aussagekräftigste Verfahren nehmen
         this.UseB0 = !this.Sensors.ContainsAll(new Sensortyp[] { Sensortyp.BII });
-        if (this.Orientation == Orientierung.vertikal)
+        if (this.Orientation == Orientierung.Vertikal)
         {
             // Fallback when no listed sensor set matches.
             this.EvaluationMethod = EvaluationMethod.vertAB;
@@ -278,22 +278,22 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
     {
         switch (sequence)
         {
-            case MPMessfolge.UMS1:
-            case MPMessfolge.InclTest:
+            case MPMessfolge.mf01:
+            case MPMessfolge.mf10:
                 return 1;
-            case MPMessfolge.UMS2:
-            case MPMessfolge.Drtu:
-            case MPMessfolge.Test:
-            case MPMessfolge.MarkerUMS2:
+            case MPMessfolge.mf01u01:
+            case MPMessfolge.mf01u10:
+            case MPMessfolge.mf10u10:
+            case MPMessfolge.mf10u01:
                 return 2;
-            case MPMessfolge.SenkrRechts:
-            case MPMessfolge.SenkrLinksUms:
-            case MPMessfolge.SenkrLinks:
-            case MPMessfolge.RechtsUms:
-            case MPMessfolge.Recht:
-            case MPMessfolge.Links:
-            case MPMessfolge.MarkerRecht:
-            case MPMessfolge.MarkerLinks:
+            case MPMessfolge.mf0101u0101:
+            case MPMessfolge.mf0110u0110:
+            case MPMessfolge.mf1010u1010:
+            case MPMessfolge.mf1001u1001:
+            case MPMessfolge.mf01u01_01u01:
+            case MPMessfolge.mf01u01_10u10:
+            case MPMessfolge.mf10u10_10u10:
+            case MPMessfolge.mf10u10_01u01:
                 return 4;
             default:
                 throw new ArgumentOutOfRangeException(nameof(sequence));
@@ -309,13 +309,13 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
         switch (measurementNumber)
         {
             case 1:
-                return (sequence == MPMessfolge.UMS1 || sequence == MPMessfolge.UMS2 || sequence == MPMessfolge.Drtu || sequence == MPMessfolge.SenkrRechts || sequence == MPMessfolge.SenkrLinksUms || sequence == MPMessfolge.Recht || sequence == MPMessfolge.Links);
+                return (sequence == MPMessfolge.mf01 || sequence == MPMessfolge.mf01u01 || sequence == MPMessfolge.mf01u10 || sequence == MPMessfolge.mf0101u0101 || sequence == MPMessfolge.mf0110u0110 || sequence == MPMessfolge.mf01u01_01u01 || sequence == MPMessfolge.mf01u01_10u10);
             case 2:
-                return (sequence == MPMessfolge.UMS2 || sequence == MPMessfolge.MarkerUMS2 || sequence == MPMessfolge.SenkrRechts || sequence == MPMessfolge.Recht || sequence == MPMessfolge.Links || sequence == MPMessfolge.RechtsUms);
+                return (sequence == MPMessfolge.mf01u01 || sequence == MPMessfolge.mf10u01 || sequence == MPMessfolge.mf0101u0101 || sequence == MPMessfolge.mf01u01_01u01 || sequence == MPMessfolge.mf01u01_10u10 || sequence == MPMessfolge.mf1001u1001);
             case 3:
-                return (sequence == MPMessfolge.SenkrRechts || sequence == MPMessfolge.SenkrLinksUms || sequence == MPMessfolge.Recht || sequence == MPMessfolge.MarkerLinks);
+                return (sequence == MPMessfolge.mf0101u0101 || sequence == MPMessfolge.mf0110u0110 || sequence == MPMessfolge.mf01u01_01u01 || sequence == MPMessfolge.mf10u10_01u01);
             case 4:
-                return (sequence == MPMessfolge.SenkrRechts || sequence == MPMessfolge.Recht || sequence == MPMessfolge.RechtsUms || sequence == MPMessfolge.MarkerLinks);
+                return (sequence == MPMessfolge.mf0101u0101 || sequence == MPMessfolge.mf01u01_01u01 || sequence == MPMessfolge.mf1001u1001 || sequence == MPMessfolge.mf10u10_01u01);
             default:
                 return true;
         }
@@ -401,57 +401,57 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
         var c = 1D;
         switch (this.TurnoverType)
         {
-            case MPUmschlagtyp._180:
+            case MPUmschlagtyp.us180Grad:
                 switch (this.Orientation)
                 {
-                    case Orientierung.vertikal:
+                    case Orientierung.Vertikal:
                         c = sensor.Sensorclass.VertUmschlag180GradVorzeichen;
                         break;
-                    case Orientierung.horizontal:
+                    case Orientierung.Horizontal:
                         c = sensor.Sensorclass.HorizUmschlag180GradVorzeichen;
                         break;
                 }
                 break;
-            case MPUmschlagtyp.MarkerweitergabeAufSchlitten:
+            case MPUmschlagtyp.us180GradSchrittw:
                 switch (this.Orientation)
                 {
-                    case Orientierung.vertikal:
+                    case Orientierung.Vertikal:
                         c = sensor.Sensorclass.VertUmschlag180GradSchrittwVorzeichen;
                         break;
-                    case Orientierung.horizontal:
+                    case Orientierung.Horizontal:
                         c = 0;
                         break;
                 }
                 break;
-            case MPUmschlagtyp.Wendemuffel:
+            case MPUmschlagtyp.us90Gradlinks:
                 switch (this.Orientation)
                 {
-                    case Orientierung.vertikal:
+                    case Orientierung.Vertikal:
                         c = 0D;
                         break;
-                    case Orientierung.horizontal:
+                    case Orientierung.Horizontal:
                         c = sensor.Sensorclass.HorizUmschlag90GradlinksVorzeichen;
                         break;
                 }
                 break;
-            case MPUmschlagtyp.Anschluss:
+            case MPUmschlagtyp.usAnschlussvert:
                 switch (this.Orientation)
                 {
-                    case Orientierung.vertikal:
+                    case Orientierung.Vertikal:
                         c = 0D;
                         break;
-                    case Orientierung.horizontal:
+                    case Orientierung.Horizontal:
                         c = sensor.Sensorclass.HorizUmschlagAnschlussvertVorzeichen;
                         break;
                 }
                 break;
-            case MPUmschlagtyp.BlindUmschlag:
+            case MPUmschlagtyp.usKeiner:
                 switch (this.Orientation)
                 {
-                    case Orientierung.vertikal:
+                    case Orientierung.Vertikal:
                         c = 1; // Blindumschlag vertical kann angezeigt werden; für alle Messungen bis dato habe ich aber nicht angezeigt
                         break;
-                    case Orientierung.horizontal:
+                    case Orientierung.Horizontal:
                         c = 1; // Blindumschlag horizontal wird im Handbuch beschrieben, aber die Berechnung von Wert und Statuswert als Warnung wird nirgends beschrieben
                         // in der Datei "SB42GK.pas" der Delphi - Messsoftware wird er nicht beachtet.
                         break;

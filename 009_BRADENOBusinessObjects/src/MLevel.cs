@@ -9,7 +9,6 @@
 using BRADENO.BusinessObjects.Abstract;
 using SELDANOR.Drivers;
 using DALTEDOR.Sync.Abstract;
-using DALTEDOR.Sync.Service.Dto;
 using System;
 
 namespace BRADENO.BusinessObjects
@@ -36,7 +35,7 @@ namespace BRADENO.BusinessObjects
         /// <summary>
         /// Defaults to Bidirectional when no orientation is set.
         /// </summary>
-        public Orientierung Orientation { get; set; } = Orientierung.Bidirectional;
+        public Orientierung Orientation { get; set; } = Orientierung.VertikalOderHorizontal;
 
         public double NominalBoreDiameter { get; set; }
 

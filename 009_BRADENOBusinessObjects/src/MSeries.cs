@@ -7,7 +7,6 @@ using Omu.ValueInjecter;
 using Omu.ValueInjecter.Injections;
 using SELDANOR.Drivers;
 using DALTEDOR.Sync.Abstract;
-using DALTEDOR.Sync.Serialization;
 
 namespace BRADENO.BusinessObjects
 {
@@ -360,7 +359,7 @@ namespace BRADENO.BusinessObjects
             // UseB0 is true unless every BII sensor is present.
             UseB0 = !Sensors.ContainsAll(Sensortyp.BII);
 
-            if (Orientation == Orientierung.Vert)
+            if (Orientation == Orientierung.Vertikal)
             {
                 // Standard Voreinstellung für vertikale Orientierung.
                 EvaluationMethod = EvaluationMethod.vertAB;
@@ -563,26 +562,26 @@ namespace BRADENO.BusinessObjects
         {
             switch (sequence)
             {
-                case MPMessfolge.folge01:
-                case MPMessfolge.folge10:
+                case MPMessfolge.mf01:
+                case MPMessfolge.mf10:
 
                     return 1;
 
-                case MPMessfolge.folge0101:
-                case MPMessfolge.folge0110:
-                case MPMessfolge.folge1010:
-                case MPMessfolge.folge1001:
+                case MPMessfolge.mf01u01:
+                case MPMessfolge.mf01u10:
+                case MPMessfolge.mf10u10:
+                case MPMessfolge.mf10u01:
 
                     return 2;
 
-                case MPMessfolge.folge01100101:
-                case MPMessfolge.folge01100110:
-                case MPMessfolge.folge10010101:
-                case MPMessfolge.folge10011001:
-                case MPMessfolge.folge01101001:
-                case MPMessfolge.folge01011010:
-                case MPMessfolge.folge10100110:
-                case MPMessfolge.folge10100101:
+                case MPMessfolge.mf0101u0101:
+                case MPMessfolge.mf0110u0110:
+                case MPMessfolge.mf1010u1010:
+                case MPMessfolge.mf1001u1001:
+                case MPMessfolge.mf01u01_01u01:
+                case MPMessfolge.mf01u01_10u10:
+                case MPMessfolge.mf10u10_10u10:
+                case MPMessfolge.mf10u10_01u01:
 
                     return 4;
 
@@ -603,27 +602,27 @@ namespace BRADENO.BusinessObjects
                 case 1:
 
                     return
-                        sequence == MPMessfolge.folge01 ||
-                        sequence == MPMessfolge.folge0101 ||
-                        sequence == MPMessfolge.folge0110 ||
+                        sequence == MPMessfolge.mf01 ||
+                        sequence == MPMessfolge.mf01u01 ||
+                        sequence == MPMessfolge.mf01u10 ||
 
-                        sequence == MPMessfolge.folge01100101 ||
-                        sequence == MPMessfolge.folge01101001 ||
+                        sequence == MPMessfolge.mf0101u0101 ||
+                        sequence == MPMessfolge.mf01u01_01u01 ||
 
-                        sequence == MPMessfolge.folge01011010 ||
-                        sequence == MPMessfolge.folge01100110;
+                        sequence == MPMessfolge.mf01u01_10u10 ||
+                        sequence == MPMessfolge.mf0110u0110;
 
                 case 2:
 
                     switch (sequence)
                     {
-                        case MPMessfolge.folge0101:
-                        case MPMessfolge.folge01100101:
-                        case MPMessfolge.folge01011010:
-                        case MPMessfolge.folge01101001:
+                        case MPMessfolge.mf01u01:
+                        case MPMessfolge.mf0101u0101:
+                        case MPMessfolge.mf01u01_10u10:
+                        case MPMessfolge.mf01u01_01u01:
 
-                        case MPMessfolge.folge1001:
-                        case MPMessfolge.folge10011001:
+                        case MPMessfolge.mf10u01:
+                        case MPMessfolge.mf1001u1001:
 
                             return true;
                     }
@@ -633,21 +632,21 @@ namespace BRADENO.BusinessObjects
 
                     return
 
-                        sequence == MPMessfolge.folge01101001 ||
-                        sequence == MPMessfolge.folge01100110 ||
-                        sequence == MPMessfolge.folge01100101 ||
+                        sequence == MPMessfolge.mf01u01_01u01 ||
+                        sequence == MPMessfolge.mf0110u0110 ||
+                        sequence == MPMessfolge.mf0101u0101 ||
 
-                        sequence == MPMessfolge.folge10100101;
+                        sequence == MPMessfolge.mf10u10_01u01;
 
                 case 4:
 
                     switch (sequence)
                     {
-                        case MPMessfolge.folge01101001:
-                        case MPMessfolge.folge01100101:
+                        case MPMessfolge.mf01u01_01u01:
+                        case MPMessfolge.mf0101u0101:
 
-                        case MPMessfolge.folge10011001:
-                        case MPMessfolge.folge10100101:
+                        case MPMessfolge.mf1001u1001:
+                        case MPMessfolge.mf10u10_01u01:
 
                             return true;
                     }
@@ -766,16 +765,16 @@ namespace BRADENO.BusinessObjects
 
             switch (TurnoverType)
             {
-                case MPUmschlagtyp.Oben180GradDrehUmBasislaengsachse:
+                case MPUmschlagtyp.us180Grad:
 
                     switch (Orientation)
                     {
-                        case Orientierung.Vert:
+                        case Orientierung.Vertikal:
 
                             vorzeichen = sensor.Sensorclass.VertUmschlag180GradVorzeichen;
                             break;
 
-                        case Orientierung.Horiz:
+                        case Orientierung.Horizontal:
 
                             vorzeichen = sensor.Sensorclass.HorizUmschlag180GradVorzeichen;
                             break;
@@ -783,16 +782,16 @@ namespace BRADENO.BusinessObjects
 
                     break;
 
-                case MPUmschlagtyp.Oben180GradDrehUmOk:
+                case MPUmschlagtyp.us180GradSchrittw:
 
                     switch (Orientation)
                     {
-                        case Orientierung.Vert:
+                        case Orientierung.Vertikal:
 
                             vorzeichen = sensor.Sensorclass.VertUmschlag180GradSchrittwVorzeichen;
                             break;
 
-                        case Orientierung.Horiz:
+                        case Orientierung.Horizontal:
 
                             vorzeichen = 0.0;
                             break;
@@ -800,16 +799,16 @@ namespace BRADENO.BusinessObjects
 
                     break;
 
-                case MPUmschlagtyp.Umschlagendes90GradDrehUmBasislaengsachse:
+                case MPUmschlagtyp.us90Gradlinks:
 
                     switch (Orientation)
                     {
-                        case Orientierung.Vert:
+                        case Orientierung.Vertikal:
 
                             vorzeichen = 0.0;
                             break;
 
-                        case Orientierung.Horiz:
+                        case Orientierung.Horizontal:
 
                             vorzeichen = sensor.Sensorclass.HorizUmschlag90GradlinksVorzeichen;
                             break;
@@ -817,16 +816,16 @@ namespace BRADENO.BusinessObjects
 
                     break;
 
-                case MPUmschlagtyp.UmschlagendesAnschlussverlaengerung:
+                case MPUmschlagtyp.usAnschlussvert:
 
                     switch (Orientation)
                     {
-                        case Orientierung.Vert:
+                        case Orientierung.Vertikal:
 
                             vorzeichen = 0.0;
                             break;
 
-                        case Orientierung.Horiz:
+                        case Orientierung.Horizontal:
 
                             vorzeichen = sensor.Sensorclass.HorizUmschlagAnschlussvertVorzeichen;
                             break;
@@ -834,16 +833,16 @@ namespace BRADENO.BusinessObjects
 
                     break;
 
-                case MPUmschlagtyp.Ohne:
+                case MPUmschlagtyp.usKeiner:
 
                     switch (Orientation)
                     {
-                        case Orientierung.Vert:
+                        case Orientierung.Vertikal:
 
                             vorzeichen = 1.0;
                             break;
 
-                        case Orientierung.Horiz:
+                        case Orientierung.Horizontal:
 
                             vorzeichen = 1.0;
                             break;

@@ -2,7 +2,6 @@ using DALTEDOR.Sync;
 using System;
 using BRADENO.BusinessObjects.Abstract;
 using DALTEDOR.Sync.Abstract;
-using DALTEDOR.Sync.Serialization;
 
 namespace BRADENO.BusinessObjects
 {

@@ -124,7 +124,7 @@ namespace BRADENO.BusinessObjects
       this.Sort(this);
       }
 
-    public bool ContainsAll(Sensortyp[] sensortypes) {
+    public bool ContainsAll(params Sensortyp[] sensortypes) {
       foreach (var sensortyp in sensortypes)
         if (GetSensor(sensortyp) == null)
           return false;

@@ -1,10 +1,14 @@
 using Ninject;
-using Ninject.Parameters;
 using Omu.ValueInjecter;
 
 namespace BRADENO.BusinessObjects.Abstract
 {
     public interface ILannelioObject
     {
+        Guid GlobalId { get; set; }
+
+        string Name { get; set; }
+
+        string Description { get; set; }
     }
 }
