@@ -16,7 +16,7 @@ namespace BRADENO.ServiceLayer.DataService.Abstract
         /// <summary>
         /// Load the configuration.json
         /// </summary>
-        Configuration Get(bool reload);
+        Configuration Get(bool reload = false);
 
         /// <summary>
         /// Save the config file and send a <see cref="BRADENO.BusinessObjects.Messages.ConfigurationMesssage" />

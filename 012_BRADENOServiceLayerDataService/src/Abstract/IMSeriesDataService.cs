@@ -21,7 +21,7 @@ namespace BRADENO.ServiceLayer.DataService.Abstract
         MSeries XmlLoad(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, Guid mSeriesGlobalId, XmlElement xmlElem1, ref bool saveXml);
         MSeries Get(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, Guid mSeriesGlobalId, string dataPath = null);
         Task<MSeries> GetAsync(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, Guid mSeriesGlobalId, string dataPath = null);
-        IEnumerable<MSeries> Get(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, bool fullyLoadItems);
+        IEnumerable<MSeries> Get(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, bool fullyLoadItems = false);
         Task<IEnumerable<MSeries>> GetAsync(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, bool fullyLoadItems);
         /// <summary>
         /// Unlike the level service, series output is a single call rather than a start/end pair.

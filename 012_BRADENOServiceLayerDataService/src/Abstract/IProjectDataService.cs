@@ -13,7 +13,7 @@ namespace BRADENO.ServiceLayer.DataService.Abstract
         /// </summary>
         Project Get(Guid companyGlobalId, Guid projectGlobalId, string dataPath = "");
 
-        IEnumerable<Project> Get(Guid companyGlobalId, bool fullyLoadItems);
+        IEnumerable<Project> Get(Guid companyGlobalId, bool fullyLoadItems = true);
 
         Task<IEnumerable<Project>> GetAsync(Guid companyGlobalId, bool fullyLoadItems);
 

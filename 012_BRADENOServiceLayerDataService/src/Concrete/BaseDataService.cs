@@ -1,7 +1,6 @@
 using System;
 using CommunityToolkit.Mvvm.Messaging;
 using BRADENO.ServiceLayer.DataService.Abstract;
-using SELDANOR.Drivers.RiXml;
 using DALTEDOR.Sync.Abstract;
 using System.Xml;
 

@@ -4,7 +4,6 @@ using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Messages;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using Microsoft.Extensions.Caching.Memory;
-using SELDANOR.Drivers.RiXml;
 using DALTEDOR.Sync;
 using System;
 using System.Collections.Generic;
@@ -108,7 +107,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                     companyDir.MoveTo(tempDir);
                     // Sent only after the move succeeded; a failed move skips the message but the
                     // delete below is still attempted on the temp path.
-                    _messenger.Send(new CompanyMessage { Message = DataManagerMessages.CompanyRemoved, CompanyGlobalId = globalId });
+                    _messenger.Send(new CompanyMessage { Message = DataManagerMessages.Deleted, CompanyGlobalId = globalId });
                 }
                 catch (Exception ex)
                 {
@@ -347,7 +346,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 // rather than an older cached copy.
                 _cache.Invalidate(company.GlobalId);
 
-                var dms = DataManagerMessages.BaseFileSaved;
+                var dms = DataManagerMessages.Changed;
                 // Check Directory
                 var dirName = DirName(company.GlobalId);
                 var fileName = GetXmlFilename(company.GlobalId, dataPath);
@@ -356,7 +355,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 // elsewhere.
                 if (!Directory.Exists(dirName))
                 {
-                    dms = DataManagerMessages.BaseDirectoryCreated;
+                    dms = DataManagerMessages.New;
                     Directory.CreateDirectory(dirName);
                     // A company whose folder does not exist yet gets a new sync replica and empty
                     // knowledge, replacing whatever the caller set.
@@ -392,7 +391,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 // callers cannot tell that the save failed.
                 _messenger.Send(new UserNotificationMessage
                 {
-                    Type = NotificationType.ERROR,
+                    Type = NotificationType.Error,
                     Message = ex.Message,
                 });
             }

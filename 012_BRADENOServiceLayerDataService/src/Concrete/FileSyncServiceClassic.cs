@@ -264,9 +264,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                     foreach (var dir in dirs)
                     {
                         DirectoryInfo t;
-                        // Builds the path with a backslash, so paths only match on Windows. The
-                        // warning check below uses the platform separator.
-                        string pathNewDir = targetDir.FullName + "\\" + dir.Name;
+                        string pathNewDir = Path.Combine(targetDir.FullName, dir.Name);
                         if (Directory.Exists(pathNewDir))
                         {
                             t = new DirectoryInfo(pathNewDir);
@@ -302,7 +300,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
             {
                 // The target path keeps the source file name, so a tree with nested folders maps
                 // one to one.
-                string pathTargetFile = targetDir.FullName + "\\" + sourceFile.Name;
+                string pathTargetFile = Path.Combine(targetDir.FullName, sourceFile.Name);
                 if (File.Exists(pathTargetFile))
                 {
                     var targetFile = new FileInfo(pathTargetFile);

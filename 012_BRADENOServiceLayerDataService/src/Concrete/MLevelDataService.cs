@@ -163,7 +163,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
 
                 _messenger.Send(new MLevelMessage
                 {
-                    Message = DataManagerMessages.ItemsRemoved,
+                    Message = DataManagerMessages.Deleted,
                     CompanyGlobalId = companyGlobalId,
                     ProjectGlobalId = projectGlobalId,
                     MLevelGlobalId = mLevelGlobalId
@@ -359,7 +359,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
 
             try
             {
-                DataManagerMessages message = DataManagerMessages.ItemsUpdated;
+                DataManagerMessages message = DataManagerMessages.Changed;
                 CheckGuidAndThrowException("CompanyGlobalId", mLevel.CompanyGlobalId);
                 CheckGuidAndThrowException("ProjectGlobalId", mLevel.ProjectGlobalId);
                 CheckGuidAndThrowException("GlobalId", mLevel.GlobalId);
@@ -372,7 +372,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 if (!Directory.Exists(DirName(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, dataPath)))
                 {
                     // mLevel is new, add item and sync id
-                    message = DataManagerMessages.ItemsAdded;
+                    message = DataManagerMessages.New;
                     Directory.CreateDirectory(DirName(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, dataPath));
 
                     // Init sync data
@@ -420,7 +420,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                     });
                 }
 
-                res.ResultType = ResultTypes.Saved;
+                res.ResultType = ResultTypes.Success;
             }
             catch (Exception e)
             {

@@ -474,11 +474,11 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                 });
             }
 
-            result.ResultType = ResultTypes.success;
+            result.ResultType = ResultTypes.Success;
         }
         catch (Exception ex)
         {
-            result.ResultType = ResultTypes.error;
+            result.ResultType = ResultTypes.Error;
             result.Exception = ex;
             result.ErrorMessage = UserNotifications.SaveFailed;
             _logger.Error(result.Exception, result.ErrorMessage);
@@ -726,24 +726,24 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
     private void XmlSaveSensor(RiXmlTextWriter xtw, Sensor sensor)
     {
         // Der Drehsensor wird nicht gespeichert
-        if (sensor.Sensortyp != Sensortyp.Drehsensor)
+        if (sensor.Sensortyp != Sensortyp.V)
         {
             xtw.WriteStartElement("Sensor");
             xtw.WriteAttributeSchemaString("Name", sensor.Sensorclass.NameXml);
             switch (sensor.Sensortyp)
             {
                 // alle Sensortypen mit normalem Offset
-                case Sensortyp.THeigh:
-                case Sensortyp.TLow:
-                case Sensortyp.T1Neigung:
-                case Sensortyp.T2Neigung:
-                case Sensortyp.TX2Neigung:
-                case Sensortyp.TY2Neigung:
-                case Sensortyp.AX:
-                case Sensortyp.AY:
-                case Sensortyp.AZ:
-                case Sensortyp.TAX:
-                case Sensortyp.TAY:
+                case Sensortyp.T:
+                case Sensortyp.I:
+                case Sensortyp.K1:
+                case Sensortyp.K2:
+                case Sensortyp.K3:
+                case Sensortyp.K4:
+                case Sensortyp.K5:
+                case Sensortyp.K6:
+                case Sensortyp.K7:
+                case Sensortyp.K8:
+                case Sensortyp.KI:
 
                     xtw.WriteStartElement("Offset");
                     xtw.WriteSchemaDouble(sensor.Offset);
@@ -751,13 +751,13 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                     break;
 
                 // alle Sensortypen mit Offset und Factor
-                case Sensortyp.B1X:
-                case Sensortyp.B1Y:
-                case Sensortyp.B2X:
-                case Sensortyp.B2Y:
-                case Sensortyp.MX:
-                case Sensortyp.MY:
-                case Sensortyp.MZ:
+                case Sensortyp.X:
+                case Sensortyp.Y:
+                case Sensortyp.T1:
+                case Sensortyp.T2:
+                case Sensortyp.T3:
+                case Sensortyp.T4:
+                case Sensortyp.KII:
 
                     xtw.WriteStartElement("Offset");
                     xtw.WriteSchemaDouble(sensor.Offset);
@@ -768,12 +768,12 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                     break;
 
                 // Sensoren B3 - B5, B3S - B5S, X1-X5, Y1-Y5
-                case Sensortyp.B3X:
-                case Sensortyp.B3Y:
-                case Sensortyp.B4X:
-                case Sensortyp.B4Y:
-                case Sensortyp.B5X:
-                case Sensortyp.B5Y:
+                case Sensortyp.A:
+                case Sensortyp.B:
+                case Sensortyp.BII:
+                case Sensortyp.EI:
+                case Sensortyp.H:
+                case Sensortyp.HII:
 
                     xtw.WriteStartElement("Offset");
                     xtw.WriteSchemaDouble(sensor.Offset);
@@ -786,15 +786,15 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                     xtw.WriteEndElement();
 
                     // aber speziell die Neigungssensoren ...
-                    if (sensor.Sensortyp == Sensortyp.B3X || sensor.Sensortyp == Sensortyp.B3Y ||
-                        sensor.Sensortyp == Sensortyp.B5X)
+                    if (sensor.Sensortyp == Sensortyp.A || sensor.Sensortyp == Sensortyp.B ||
+                        sensor.Sensortyp == Sensortyp.H)
                     {
                         xtw.WriteStartElement("Unit");
                         xtw.WriteSchemaEnum(UnitABHXmlStr, (int)sensor.UnitABH);
                         xtw.WriteEndElement();
 
                         // aber speziell die MBI-Neigungssensoren ...
-                        if (sensor.Sensortyp == Sensortyp.B3X || sensor.Sensortyp == Sensortyp.B3Y)
+                        if (sensor.Sensortyp == Sensortyp.A || sensor.Sensortyp == Sensortyp.B)
                         {
                             xtw.WriteStartElement("ZeroMeasurementStart1");
                             xtw.WriteSchemaDouble(sensor.ZeroMeasurementStart1);
@@ -813,7 +813,7 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
 
                     break;
 
-                case Sensortyp.Tsensor:
+                case Sensortyp.S:
 
                     xtw.WriteStartElement("Offset");
                     xtw.WriteSchemaDouble(sensor.Offset);
@@ -829,7 +829,7 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                     xtw.WriteEndElement();
                     break;
 
-                case Sensortyp.Drahtsensor:
+                case Sensortyp.L:
 
                     xtw.WriteStartElement("RealValueE1V");
                     xtw.WriteSchemaDouble(sensor.RealValueE1V);
@@ -851,9 +851,9 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                     xtw.WriteEndElement();
                     break;
 
-                case Sensortyp.Kompass:
-                case Sensortyp.Drehsensor:
-                    if (sensor.Sensortyp == Sensortyp.Kompass)
+                case Sensortyp.D:
+                case Sensortyp.V:
+                    if (sensor.Sensortyp == Sensortyp.D)
                     {
                         xtw.WriteStartElement("CompassMode");
                         xtw.WriteSchemaEnum(CompassModeXmlStr, (int)sensor.CompassMode);
@@ -868,7 +868,7 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                     xtw.WriteEndElement();
                     break;
 
-                case Sensortyp.OWTemp:
+                case Sensortyp.E:
                     xtw.WriteStartElement("ZeroValueCal");
                     xtw.WriteSchemaDouble(sensor.ZeroValueCal);
                     xtw.WriteEndElement();
@@ -986,7 +986,7 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                 // The sensor type is looked up by name. The value number from No is passed through
                 // unchanged, starting at 1 as it was written.
                 var sensortyp = Sensor.Sensorclasses.GetSensorclass(sensorname).Sensortyp;
-                if (sensortyp != Sensortyp.Drehsensor)
+                if (sensortyp != Sensortyp.V)
                 {
                     // alle Messwerte lesen
                     foreach (XmlElement xn in childNode.ChildNodes)
@@ -1114,13 +1114,13 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
                         {
                             // Unit is interpreted from the sensor type. For any other type the
                             // element is ignored.
-                            if (sensor.Sensortyp == Sensortyp.B3X || sensor.Sensortyp == Sensortyp.B3Y ||
-                                sensor.Sensortyp == Sensortyp.B5X)
+                            if (sensor.Sensortyp == Sensortyp.A || sensor.Sensortyp == Sensortyp.B ||
+                                sensor.Sensortyp == Sensortyp.H)
                             {
                                 sensor.UnitABH =
                                     (SensorUnitABH)RiXmlReader.XmlReadSchemaEnum(xn.InnerText, UnitABHXmlStr);
                             }
-                            else if (sensor.Sensortyp == Sensortyp.Drahtsensor)
+                            else if (sensor.Sensortyp == Sensortyp.L)
                             {
                                 sensor.UnitL = (SensorUnitL)RiXmlReader.XmlReadSchemaEnum(xn.InnerText, UnitLXmlStr);
                             }

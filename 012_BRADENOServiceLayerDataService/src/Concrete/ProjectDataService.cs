@@ -11,9 +11,7 @@ using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Messages;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using Ninject;
-using BRADENO.BusinessObjects.Settings;
 using System.Collections;
-using BRADENO.Resources.Lang;
 
 namespace BRADENO.ServiceLayer.DataService.Concrete
 {
@@ -105,7 +103,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
         {
             var project = this.Get(companyGlobalId, projectGlobalId);
             // A project that is already marked deleted is left alone, so a repeated call sends no
-            // second ItemRemoved message.
+            // second Deleted message.
             if (!project.Deleted)
             {
                 var company = _companyDataService.Get(companyGlobalId);
@@ -125,7 +123,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
 
                 // save
                 this.Save(project, true);
-                _messenger.Send(new ProjectMessage { Message = DataManagerMessages.ItemRemoved, CompanyGlobalId = companyGlobalId, ProjectGlobalId = projectGlobalId });
+                _messenger.Send(new ProjectMessage { Message = DataManagerMessages.Deleted, CompanyGlobalId = companyGlobalId, ProjectGlobalId = projectGlobalId });
             }
         }
 
@@ -358,7 +356,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 CheckGuidAndThrowException("CompanyGlobalId", project.CompanyGlobalId);
                 CheckGuidAndThrowException("GlobalId", project.GlobalId);
 
-                var saveMessage = DataManagerMessages.ItemSaved;
+                var saveMessage = DataManagerMessages.Changed;
                 var filename = GetXmlFilename(project.CompanyGlobalId, project.GlobalId, dataPath);
 
                 var company = _companyDataService.Get(project.CompanyGlobalId);
@@ -367,7 +365,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 if (!Directory.Exists(DirName(project.CompanyGlobalId, project.GlobalId)))
                 {
                     // new 
-                    saveMessage = DataManagerMessages.ItemNew;
+                    saveMessage = DataManagerMessages.New;
                     Directory.CreateDirectory(DirName(project.CompanyGlobalId, project.GlobalId));
 
                     if (!project.SyncDataInitialized())
@@ -412,7 +410,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 if (!skipNotificationOnSave)
                     _messenger.Send(new ProjectMessage() { CompanyGlobalId = project.CompanyGlobalId, ProjectGlobalId = project.GlobalId, Message = saveMessage });
 
-                result.ResultType = ResultTypes.Ok;
+                result.ResultType = ResultTypes.Success;
             }
             catch (Exception ex)
             {

@@ -80,7 +80,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                                     vertTunnels.Add(vt);
                             }
                             else
-                                y.Warn($"Load VertTunnel failed for {id}");
+                                _logger.Warn($"Load VertTunnel failed for {id}");
                         }
                         else
                         {
@@ -89,7 +89,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                     }
                     else
                     {
-                        y.Warn("Parse Guid failed for " + subdir.Name);
+                        _logger.Warn("Parse Guid failed for " + subdir.Name);
                     }
                 }
             }
@@ -119,10 +119,10 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
             DirectoryInfo di = new DirectoryInfo(DirName(globalId));
             if (di.Exists)
             {
-                // Deletes the whole item folder recursively; the Remove message is sent only if
+                // Deletes the whole item folder recursively; the Deleted message is sent only if
                 // the folder existed.
                 di.Delete(true);
-                _messenger.Send(new VertTunnelMessage(){Message = DataManagerMessages.Remove, VertTunnelGlobalId = globalId});
+                _messenger.Send(new VertTunnelMessage(){Message = DataManagerMessages.Deleted, VertTunnelGlobalId = globalId});
             }
 
         }
@@ -163,7 +163,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 var filePath = GetXmlFilename(globalId, dataPath);
                 if (File.Exists(filePath) == false)
                 {
-                    y.Warn($"{filePath} not found.");
+                    _logger.Warn($"{filePath} not found.");
                     return null;
                 }
 
@@ -227,7 +227,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 // rewritten so the element exists next time.
                 if (lannolixEl is null)
                 {
-                    y.Warn($"Error loading {vertTunnel}': Element <Lannolix> not found!");
+                    _logger.Warn($"Error loading {vertTunnel}': Element <Lannolix> not found!");
                     vertTunnel.OpcUaEndpoint = String.Empty;
                     restoreGlobalId = true;
                 }
@@ -250,7 +250,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
             }
             catch (Exception e)
             {
-                y.Error(e, "Load VertTunnel failed");
+                _logger.Error(e, "Load VertTunnel failed");
             }
 
             return null;
@@ -309,14 +309,14 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 // fails halfway.
                 _cache.Invalidate(vertTunnel.GlobalId);
 
-                DataManagerMessages dataManagerMessages = DataManagerMessages.Update;
+                DataManagerMessages dataManagerMessages = DataManagerMessages.Changed;
 
                 var filename = GetXmlFilename(vertTunnel.GlobalId, dataPath);
-                // A new folder means a new item, which is reported as UpdateList instead of Update
+                // A new folder means a new item, which is reported as New instead of Changed
                 // so list views refresh.
                 if (!Directory.Exists(DirName(vertTunnel.GlobalId)))
                 {
-                    dataManagerMessages = DataManagerMessages.UpdateList;
+                    dataManagerMessages = DataManagerMessages.New;
                     Directory.CreateDirectory(DirName(vertTunnel.GlobalId));
                 }
 
@@ -343,7 +343,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
             }
             catch (Exception e)
             {
-                y.Error(e, "Save VertTunnel failed.");
+                _logger.Error(e, "Save VertTunnel failed.");
                 // Errors are shown to the user through the messenger and not thrown, so callers
                 // cannot tell that saving failed.
                 _messenger.Send(new UserNotificationMessage() { Type = NotificationType.Error, Message = e.Message });
