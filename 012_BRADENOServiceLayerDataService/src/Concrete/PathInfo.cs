@@ -33,7 +33,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
         /// </summary>
         public static string ConfigDirectory()
         {
-            var config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Belrenex", "BRADENO");
+            var config = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData, Environment.SpecialFolderOption.DoNotVerify), "Belrenex", "BRADENO");
             if (!Directory.Exists(config))
             {
                 Logger.Debug("Creating config directory: " + config);
@@ -79,7 +79,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
         /// </summary>
         public static string DefaultDirectory()
         {
-            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments), "Belrenex", "BRADENO");
+            return Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.MyDocuments, Environment.SpecialFolderOption.DoNotVerify), "Belrenex", "BRADENO");
         }
 
         public static string DefaultDataDirectory()
