@@ -20,7 +20,7 @@ namespace BRADENO.BusinessObjects
             MValues[mNo - 1, (int)sensortyp] = mValue;
         }
 
-        public void GetValue(int mNo, Sensortyp sensortyp, ref double mValue)
+        public void GetValue(int mNo, Sensortyp sensortyp, out double mValue)
         {
             mValue = MValues[mNo - 1, (int)sensortyp];
         }

@@ -679,9 +679,7 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
             {
                 xtw.WriteStartElement("Value");
                 xtw.WriteAttributeSchemaInteger("No", j + 1);
-                // value is reused across calls. If GetValue does not assign it, the previous value
-                // is written.
-                mValueRow.GetValue(j + 1, sensor.Sensortyp, ref value);
+                mValueRow.GetValue(j + 1, sensor.Sensortyp, out value);
                 xtw.WriteSchemaDouble(value);
                 xtw.WriteEndElement();
             }
