@@ -299,7 +299,7 @@ namespace NMA09
         {
             // Fixed interface and DLL version values reported to the host program. They are not
             // read from the assembly.
-            SchnittstelleId = DLL_SchnittstelleID.NMA09IP;
+            SchnittstelleId = DLL_SchnittstelleID.Messanlage;
             SchnittstelleHauptversion = 16;
             SchnittstelleUnterversion = 0;
             DLLHauptversion = 4;
@@ -360,7 +360,7 @@ namespace NMA09
             version = "";
             try
             {
-                GlBusError GlBusErrorNr = _NMA09Communication.GetVersion(NetworkNo, out family, out version);
+                GlBusError GlBusErrorNr = (GlBusError)_NMA09Communication.GetVersion(NetworkNo, out family, out version);
                 switch (GlBusErrorNr)
                 {
                     case GlBusError.BcbUError:
@@ -566,7 +566,7 @@ namespace NMA09
                 else
                     _comPort = _sharedComPort;
                 
-                _protocol = new GlBusProtocole(_comPort, CommMode.Protocol, NetworkNo);
+                _protocol = new GlBusProtocole(_comPort, CommMode.MasterToSlave, NetworkNo);
                 _NMA09Communication = new NMA09Communication(_protocol);
             }
             catch
@@ -760,7 +760,7 @@ namespace NMA09
             };
             parameterstruktur.Elemente[n].Name = "Interface";
             parameterstruktur.Elemente[n].Anzeigename = Resources.MessanlageNMA09_LeseInitparameterstruktur_Anschluss;
-            parameterstruktur.Elemente[n].Typ = Strukturelementtyp.Liste;
+            parameterstruktur.Elemente[n].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[n].Default = "asSerial";
             parameterstruktur.Elemente[n].Elementnamen = "asUSB;asSerial";
             parameterstruktur.Elemente[n].Elementanzeigenamen = Resources.MessanlageNMA09_LeseInitparameterstruktur_AnschlussItems;
@@ -768,7 +768,7 @@ namespace NMA09
             n++;
             parameterstruktur.Elemente[n].Name = "InterfaceNo";
             parameterstruktur.Elemente[n].Anzeigename = Resources.MessanlageNMA09_LeseInitparameterstruktur_Schnittstelle;
-            parameterstruktur.Elemente[n].Typ = Strukturelementtyp.Ganzzahl;
+            parameterstruktur.Elemente[n].Typ = Strukturelementtyp.Integer;
             parameterstruktur.Elemente[n].Default = "1";
             parameterstruktur.Elemente[n].Minimum = "1";
             parameterstruktur.Elemente[n].Maximum = "32";
@@ -779,7 +779,7 @@ namespace NMA09
             n++;
             parameterstruktur.Elemente[n].Name = "Baudrate";
             parameterstruktur.Elemente[n].Anzeigename = Resources.MessanlageNMA09_LeseInitparameterstruktur_Baudrate;
-            parameterstruktur.Elemente[n].Typ = Strukturelementtyp.Liste;
+            parameterstruktur.Elemente[n].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[n].Default = "38400";
             parameterstruktur.Elemente[n].Elementnamen = "9600;38400";
             parameterstruktur.Elemente[n].Elementanzeigenamen = "9600;38400";
@@ -913,7 +913,7 @@ namespace NMA09
 				Wartenfenster(5, Resources.MessanlageNMA09_LeseMessprojekte_Lese_Messprojekte___, 0);
 				try
 				{
-					var glError = _NMA09Communication.StatusLesen(NetworkNo, out stateData.MeasurementCountComplete, out stateData.MeasurementCountIncomplete, out stateData.FreeMemory);
+					var glError = (GlBusError)_NMA09Communication.StatusLesen(NetworkNo, out stateData.MeasurementCountComplete, out stateData.MeasurementCountIncomplete, out stateData.FreeMemory);
 					switch (glError)
 					{
 						case GlBusError.BcbUError:
@@ -938,7 +938,7 @@ namespace NMA09
 							for (var i = 0; i < stateData.MeasurementCountComplete; i++)
 							{
 								// Header numbers on the device start at 1, while i starts at 0.
-								glError = _NMA09Communication.LeseDateiheader(NetworkNo, i + 1, out Dateiheader header);
+								glError = (GlBusError)_NMA09Communication.LeseDateiheader(NetworkNo, i + 1, out Dateiheader header);
 								switch (glError)
 								{
 									case GlBusError.BcbUError:
@@ -988,9 +988,9 @@ namespace NMA09
 								{
 									if (header.Name != "")
 									{
-										messprojekte[index].Datentyp = MPDatentyp.Werte;
+										messprojekte[index].Datentyp = MPDatentyp.Datalogger;
 										messprojekte[index].AnzahlUebertragen = -1;
-										messprojekte[index].MessprojektStatus = MPMessprojektStatus.Undefiniert;
+										messprojekte[index].MessprojektStatus = MPMessprojektStatus.msUnbekannt;
 										messprojekte[index].Zeit = header.Messzeit;
 										messprojekte[index].Name = header.Name;
 										// Two values are counted per channel, so a header with 3
@@ -1014,24 +1014,24 @@ namespace NMA09
 									{
 										case Sondentyp.HPGmm:
 										case Sondentyp.HPGcm:
-											messprojekte[index].Datentyp = MPDatentyp.Neigungswerte;
+											messprojekte[index].Datentyp = MPDatentyp.LinienmessprogrammHPG;
 											messprojekte[index].Umschlagmessung = false;
-											messprojekte[index].Umschlagtyp = MPUmschlagtyp.Undefiniert;
+											messprojekte[index].Umschlagtyp = MPUmschlagtyp.usKeiner;
 											break;
 										case Sondentyp.NMGDigital:
 										case Sondentyp.NMGAnalog:
 										case Sondentyp.NMGHDigital:
 										case Sondentyp.NMGHAnalog:
-											messprojekte[index].Datentyp = MPDatentyp.Abweichungswerte;
+											messprojekte[index].Datentyp = MPDatentyp.Linienmessprogramm;
 											switch (header.Sondentyp)
 											{
 												case Sondentyp.NMGDigital:
 												case Sondentyp.NMGAnalog:
-													messprojekte[index].MesspegelOrientierung = Orientierung.Lotrecht;
+													messprojekte[index].MesspegelOrientierung = Orientierung.Vertikal;
 													break;
 												case Sondentyp.NMGHDigital:
 												case Sondentyp.NMGHAnalog:
-													messprojekte[index].MesspegelOrientierung = Orientierung.Waagerecht;
+													messprojekte[index].MesspegelOrientierung = Orientierung.Horizontal;
 													break;
 												default:
 													break;
@@ -1044,11 +1044,11 @@ namespace NMA09
 													messprojekte[index].Umschlagmessung = true;
 													switch (messprojekte[index].MesspegelOrientierung)
 													{
-														case Orientierung.Lotrecht:
-															messprojekte[index].Umschlagtyp = messprojekte[index].Umschlagmessung ? MPUmschlagtyp.Horizontal : MPUmschlagtyp.Undefiniert;
+														case Orientierung.Vertikal:
+															messprojekte[index].Umschlagtyp = messprojekte[index].Umschlagmessung ? MPUmschlagtyp.us180Grad : MPUmschlagtyp.usKeiner;
 															break;
-														case Orientierung.Waagerecht:
-															messprojekte[index].Umschlagtyp = messprojekte[index].Umschlagmessung ? MPUmschlagtyp.Vertikal : MPUmschlagtyp.Undefiniert;
+														case Orientierung.Horizontal:
+															messprojekte[index].Umschlagtyp = messprojekte[index].Umschlagmessung ? MPUmschlagtyp.usAnschlussvert : MPUmschlagtyp.usKeiner;
 															break;
 														default:
 															break;
@@ -1056,7 +1056,7 @@ namespace NMA09
 													break;
 												default:
 													messprojekte[index].Umschlagmessung = false;
-													messprojekte[index].Umschlagtyp = MPUmschlagtyp.Undefiniert;
+													messprojekte[index].Umschlagtyp = MPUmschlagtyp.usKeiner;
 													break;
 											}
 											break;
@@ -1090,9 +1090,9 @@ namespace NMA09
 											break;
 									}
 									messprojekte[index].Messlaenge = header.Tiefe;
-									messprojekte[index].Nullmessung = MPNullmessung.Nullpunkt;
+									messprojekte[index].Nullmessung = MPNullmessung.nmBeginn;
 									messprojekte[index].Schrittlaenge = header.Sondenlaenge;
-									messprojekte[index].MessprojektStatus = MPMessprojektStatus.Undefiniert;
+									messprojekte[index].MessprojektStatus = MPMessprojektStatus.msUnbekannt;
 									messprojekte[index].Name = header.Name;
 									messprojekte[index].Zeit = header.Messzeit;
 								}
@@ -1265,7 +1265,8 @@ namespace NMA09
 		/// </summary>
 		private bool LeseMesswerteVonDateiheader(Dateiheader dateiheader)
 		{
-			GlBusError glError = _NMA09Communication.LeseMesswerte(NetworkNo, dateiheader, CallbackNMA09Messwerte);
+			GlBusError glError = (GlBusError)_NMA09Communication.LeseMesswerte(
+NetworkNo, dateiheader, CallbackNMA09Messwerte);
 			switch (glError)
 			{
 				case GlBusError.BcbUError:
@@ -1313,8 +1314,8 @@ namespace NMA09
 			menue = new Menue[1];
 			menue[0].AktionID = CMA_akStatuslesen;
 			menue[0].Name = Resources.MessanlageNMA09_LeseMenue_Status_lesen;
-			menue[0].Sichtbar = MenueSichtbar.MenueUndToolbar;
-			menue[0].Modus = MenueModus.ImmerSichtbar;
+			menue[0].Sichtbar = MenueSichtbar.Immer;
+			menue[0].Modus = MenueModus.OhneVerbindung;
 			return true;
 		}
 

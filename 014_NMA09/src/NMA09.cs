@@ -70,14 +70,14 @@ public class NMA09Communication
 	{
 		Family = 0;
 		Version = "";
-		out_frame.GlBusFrameTyp = GlBusFrameTyp.Request;
+		out_frame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
 		out_frame.AFeld = (ushort)NetworkNo;
 		out_frame.CFeld = 255;
 		if (!Protocole.send_and_reply(out_frame, out in_frame, 1000))
 		{
 			return 1;
 		}
-		if (in_frame.CFeld != 255 || in_frame.GlBusFrameTyp != GlBusFrameTyp.Response || in_frame.Len != 3)
+		if (in_frame.CFeld != 255 || in_frame.GlBusFrameTyp != GlBusFrameTyp.LangtelegrammSlaveToMaster || in_frame.Len != 3)
 		{
 			return 2;
 		}
@@ -91,14 +91,14 @@ public class NMA09Communication
 		MeasurementCountComplete = 0;
 		MeasurementCountIncomplete = 0;
 		FreeMemory = 0.0;
-		out_frame.GlBusFrameTyp = GlBusFrameTyp.Request;
+		out_frame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
 		out_frame.AFeld = (ushort)NetworkNo;
 		out_frame.CFeld = 16;
 		if (!Protocole.send_and_reply(out_frame, out in_frame, 1000))
 		{
 			return 1;
 		}
-		if (in_frame.CFeld != 16 || in_frame.GlBusFrameTyp != GlBusFrameTyp.Response || in_frame.Len != 6)
+		if (in_frame.CFeld != 16 || in_frame.GlBusFrameTyp != GlBusFrameTyp.LangtelegrammSlaveToMaster || in_frame.Len != 6)
 		{
 			return 2;
 		}
@@ -147,7 +147,7 @@ public class NMA09Communication
         Dateiheader.Index = Index;
 
         // Native NMA-09 header
-        out_frame.GlBusFrameTyp = GlBusFrameTyp.RequestData;
+        out_frame.GlBusFrameTyp = GlBusFrameTyp.LangtelegrammMasterToSlave;
         out_frame.AFeld = (ushort)NetworkNo;
         out_frame.CFeld = 18;
         out_frame.Len = 1;
@@ -159,7 +159,7 @@ public class NMA09Communication
         }
 
         if (in_frame.CFeld != 18 ||
-            in_frame.GlBusFrameTyp != GlBusFrameTyp.Response ||
+            in_frame.GlBusFrameTyp != GlBusFrameTyp.LangtelegrammSlaveToMaster ||
             in_frame.Len != 29)
         {
             return 2;
@@ -274,7 +274,7 @@ public class NMA09Communication
         // ======================================================================
         // NATIVE NMA-09 MEASUREMENT READOUT
         // ======================================================================
-        out_frame.GlBusFrameTyp = GlBusFrameTyp.RequestData;
+        out_frame.GlBusFrameTyp = GlBusFrameTyp.LangtelegrammMasterToSlave;
         out_frame.AFeld = (ushort)NetworkNo;
         out_frame.CFeld = 19;
         out_frame.Len = 1;
@@ -287,7 +287,7 @@ public class NMA09Communication
             return 1;
         }
 
-        if (in_frame.CFeld != 19 || in_frame.GlBusFrameTyp != GlBusFrameTyp.Response)
+        if (in_frame.CFeld != 19 || in_frame.GlBusFrameTyp != GlBusFrameTyp.LangtelegrammSlaveToMaster)
         {
             return 2;
         }

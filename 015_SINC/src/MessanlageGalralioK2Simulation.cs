@@ -153,7 +153,7 @@ namespace SINC
     /// <returns>True, wenn die Funktion störungsfrei abgearbeitet wurde</returns>
     public bool DLL_Version_Belrenex(out DLL_SchnittstelleID schnittstelleId, out int schnittstelleHauptversion, out int schnittstelleUnterversion, out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum)
     {
-      schnittstelleId = DLL_SchnittstelleID.Schnittstelle_MessdatenverarbeitungV2;
+      schnittstelleId = DLL_SchnittstelleID.Messanlage;
       schnittstelleHauptversion = 16;
       schnittstelleUnterversion = 0;
       dllHauptversion = 2;
@@ -242,7 +242,7 @@ namespace SINC
       i++;
       parameterstruktur.Elemente[i].Name = "MovingAverage";
       parameterstruktur.Elemente[i].Anzeigename = SINCResources.Resources.MessanlageSINC_LeseInitparameterstruktur_MovingAverage;
-      parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Ganzzahl;
+      parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Integer;
       // The default of 1, which is also the minimum, means no smoothing in LeseMesswerte. The
       // upper limit is 1000 samples.
       parameterstruktur.Elemente[i].Default = "1";
@@ -909,23 +909,23 @@ namespace SINC
     {
       sondeninfo = new Sondeninfo
       {
-        Orientierung = Orientierung.Unbekannt,
+        Orientierung = Orientierung.VertikalOderHorizontal,
         VertUmschlag180Grad = true,
         HorizUmschlag180Grad = false,
         HorizUmschlagAnschlussvert = true,
         HorizUmschlag90Gradlinks = false
       };
 
-      // Orientierung is set to Unbekannt just above, so the default here is always
-      // Orientierungangezeigtnachprivatpositiv.
-      sondeninfo.DefaultOrientierung = sondeninfo.Orientierung == Orientierung.Unbekannt ? Orientierung.Orientierungangezeigtnachprivatpositiv : sondeninfo.Orientierung;
+      // Orientierung is set to VertikalOderHorizontal just above, so the default here is always
+      // Vertikal.
+      sondeninfo.DefaultOrientierung = sondeninfo.Orientierung == Orientierung.VertikalOderHorizontal ? Orientierung.Vertikal : sondeninfo.Orientierung;
       sondeninfo.DefaultSchrittlaenge = 0.5;
-      sondeninfo.DefaultHorizMessfolge = MPMessfolge.MassfolgeVORwi;
-      sondeninfo.DefaultVertMessfolge = MPMessfolge.MassfolgeRUCKgv;
-      // With HorizUmschlagAnschlussvert set to true this yields Anschlussvertikalbeimhorizontalen,
-      // and with VertUmschlag180Grad set to true the next line yields Messzonenumschlag180.
-      sondeninfo.DefaultHorizUmschlagtyp = sondeninfo.HorizUmschlagAnschlussvert ? MPUmschlagtyp.Anschlussvertikalbeimhorizontalen : MPUmschlagtyp.Messzonenumschlag;
-      sondeninfo.DefaultVertUmschlagtyp = sondeninfo.VertUmschlag180Grad ? MPUmschlagtyp.Messzonenumschlag180 : MPUmschlagtyp.Messzonenumschlag;
+      sondeninfo.DefaultHorizMessfolge = MPMessfolge.mf01u01;
+      sondeninfo.DefaultVertMessfolge = MPMessfolge.mf10u10;
+      // With HorizUmschlagAnschlussvert set to true this yields usAnschlussvert, and with
+      // VertUmschlag180Grad set to true the next line yields us180Grad.
+      sondeninfo.DefaultHorizUmschlagtyp = sondeninfo.HorizUmschlagAnschlussvert ? MPUmschlagtyp.usAnschlussvert : MPUmschlagtyp.usKeiner;
+      sondeninfo.DefaultVertUmschlagtyp = sondeninfo.VertUmschlag180Grad ? MPUmschlagtyp.us180Grad : MPUmschlagtyp.usKeiner;
       int i = 0;
       // The array length is NumberOfSincChannels, so adding a channel below needs that constant
       // raised. Otherwise the next assignment throws.
@@ -1054,6 +1054,8 @@ namespace SINC
       for (int i = 0; i < messkanaele.Length; i++)
       {
         int messkanal = messkanaele[i];
+        // -1 ends the list of requested channels.
+        if (messkanal == -1) break;
 
         // MesswertRec
         _messwertRec.Messzeit = DateTime.Now;
@@ -1167,7 +1169,8 @@ namespace SINC
             _messwertRec.Einheit = "V";
             break;
           // A channel number outside the enum still gets a record, with value 0 and an empty unit,
-          // so the callback count always equals messkanaele.Length.
+          // so every requested channel before the -1 terminator gets one.
+
           default:
             _messwertRec.Messwert = 0;
             _messwertRec.Einheit = "";
@@ -1177,7 +1180,7 @@ namespace SINC
         _messwertRec.Fehlerklasse = 0;
         // The raw-value fields are fixed for every channel, because the values here are simulated
         // rather than read from a device.
-        _messwertRec.Urwertformat = MRecUrwertformat.Absolut16BitsFasttow;
+        _messwertRec.Urwertformat = MRecUrwertformat.Smallint;
         _messwertRec.Urwert = 0;
         _messwertRec.UrwertEingangstyp = 40;
 
@@ -1185,10 +1188,10 @@ namespace SINC
         // LeseInfos takes at least about 40 ms. Because Messzeit is set before the pause,
         // consecutive channels carry timestamps a few milliseconds apart.
         Thread.Sleep(5);
-        // Every requested channel is sent as its own record with finish set to true. The shared
+        // Every requested channel is sent as its own record with MitMesswert set to true. The shared
         // _messwertRec is overwritten on the next pass, so whatever the callback needs from it has
         // to be taken during this call.
-        callbackMv.Invoke(_messwertRec, finish: true);
+        callbackMv.Invoke(_messwertRec, MitMesswert: true);
       }
 
       return true;
@@ -1296,7 +1299,8 @@ namespace SINC
       parameterarrays[i].Anzeigename = "Messstellen";
       parameterarrays[i].Indexname = "MeasuringPointsNo";
       parameterarrays[i].Indexanzeigename = "Messstellennr.";
-      parameterarrays[i].Indextyp = ParameterIndextyp.Ganzzahl;
+      parameterarrays[i].Indextyp = ParameterIndextyp.IntegerStatisch;
+
       parameterarrays[i].Minimum = 1;
       parameterarrays[i].Maximum = 64;
       parameterarrays[i].Minimumdefault = 1;

@@ -81,7 +81,7 @@ namespace SINC
         /// </summary>
         public bool DLL_Version_Belrenex(out DLL_SchnittstelleID schnittstelleId, out int schnittstelleHauptversion, out int schnittstelleUnterversion, out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum)
         {
-            schnittstelleId = DLL_SchnittstelleID.Driver;
+            schnittstelleId = DLL_SchnittstelleID.Messanlage;
             schnittstelleHauptversion = 16;
             schnittstelleUnterversion = 0;
             dllHauptversion = 2;
@@ -217,7 +217,7 @@ namespace SINC
             i++;
             parameterstruktur.Elemente[i].Name = @"Interface";
             parameterstruktur.Elemente[i].Anzeigename = Resources.MessanlageSINC_LeseInitparameterstruktur_Anschluss;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Liste;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[i].Default = "asSerial";
             parameterstruktur.Elemente[i].Elementnamen = @"asSerial";
             parameterstruktur.Elemente[i].Elementanzeigenamen = Resources.MessanlageSINC_LeseInitparameterstruktur_AnschlussItems;
@@ -237,7 +237,7 @@ namespace SINC
             i++;
             parameterstruktur.Elemente[i].Name = @"Verbindungstyp";
             parameterstruktur.Elemente[i].Anzeigename = Resources.ConnectionType;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Liste;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[i].Section = Resources.Kommunikation;
             parameterstruktur.Elemente[i].Default = "Bluetooth";
             parameterstruktur.Elemente[i].Elementnamen = "Comport;Bluetooth";
@@ -260,7 +260,7 @@ namespace SINC
             i++;
             parameterstruktur.Elemente[i].Name = @"Baudrate";
             parameterstruktur.Elemente[i].Anzeigename = Resources.MessanlageSINC_LeseInitparameterstruktur_Baudrate;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Liste;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[i].Default = "38400";
             parameterstruktur.Elemente[i].Elementnamen = @"1200;9600;38400";
             parameterstruktur.Elemente[i].Elementanzeigenamen = @"1200;9600;38400";
@@ -292,7 +292,7 @@ namespace SINC
             i++;
             parameterstruktur.Elemente[i].Name = "MagneticDeclinationX";
             parameterstruktur.Elemente[i].Anzeigename = Resources.MessanlageSINC_LeseInitparameterstruktur_MagneticDeclinationX;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Double;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Float;
             // Defaults are written with a comma as the decimal separator, for example "20,6541".
             parameterstruktur.Elemente[i].Default = "20,6541";
             parameterstruktur.Elemente[i].Minimum = "-1000";
@@ -304,7 +304,7 @@ namespace SINC
             i++;
             parameterstruktur.Elemente[i].Name = "MagneticDeclinationY";
             parameterstruktur.Elemente[i].Anzeigename = Resources.MessanlageSINC_LeseInitparameterstruktur_MagneticDeclinationY;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Double;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Float;
             parameterstruktur.Elemente[i].Default = "1,1555";
             parameterstruktur.Elemente[i].Minimum = "-1000";
             parameterstruktur.Elemente[i].Maximum = "1000";
@@ -315,7 +315,7 @@ namespace SINC
             i++;
             parameterstruktur.Elemente[i].Name = "MagneticDeclinationZ";
             parameterstruktur.Elemente[i].Anzeigename = Resources.MessanlageSINC_LeseInitparameterstruktur_MagneticDeclinationZ;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Double;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Float;
             parameterstruktur.Elemente[i].Default = "-44,0811";
             parameterstruktur.Elemente[i].Minimum = "-1000";
             parameterstruktur.Elemente[i].Maximum = "1000";
@@ -478,7 +478,7 @@ namespace SINC
                             initparameter.GetInt32IfExists("Schnittstelle", out var schnittstelle);
                             SerialComPort c = new SerialComPort(waitBox);
                             c.Baudrate = Convert.ToUInt32(_baudrate);
-                            c.RTSControl = RTSControl.RTSdisabled;
+                            c.RTSControl = RTSControl.Disable;
                             c.CTSHandshake = false;
 
                             {
@@ -500,7 +500,7 @@ namespace SINC
                                 return false;
                             }
                             Wartenfenster(8, "", 40.0);
-                            _protocol = new GlBusProtocole(_baseCommunication, PribeVia.CommMode.SendReceive, _networkNo);
+                            _protocol = new GlBusProtocole(_baseCommunication, PribeVia.CommMode.MasterToSlave, _networkNo);
                             break;
                     }
                     // The protocol is bound to _networkNo, so a change of NetworkNo needs a new
@@ -706,7 +706,7 @@ namespace SINC
             kanalInfo.AnzeigeNachkommastellen = -1;
             kanalInfo.AnzeigeOffset = 0.0;
             kanalInfo.AnzeigeFaktor = 1;
-            kanalInfo.Orientierung = Orientierung.Unbekannt;
+            kanalInfo.Orientierung = Orientierung.VertikalOderHorizontal;
             kanalInfo.Kennung = kennung;
             kanalInfo.AnzeigeName = kennung;
             switch (kennung)
@@ -912,22 +912,22 @@ namespace SINC
         {
             sondeninfo = new Sondeninfo
             {
-                Orientierung = Orientierung.Unbekannt,
+                Orientierung = Orientierung.VertikalOderHorizontal,
                 VertUmschlag180Grad = true,
                 HorizUmschlag180Grad = false,
                 HorizUmschlagAnschlussvert = true,
                 HorizUmschlag90Gradlinks = false,
             };
-            // Orientierung is always Unbekannt here, so the default orientation is always
-            // linksbuendig.
-            sondeninfo.DefaultOrientierung = (sondeninfo.Orientierung == Orientierung.Unbekannt) ? Orientierung.linksbuendig : sondeninfo.Orientierung;
+            // Orientierung is always VertikalOderHorizontal here, so the default orientation is
+            // always Vertikal.
+            sondeninfo.DefaultOrientierung = (sondeninfo.Orientierung == Orientierung.VertikalOderHorizontal) ? Orientierung.Vertikal : sondeninfo.Orientierung;
             sondeninfo.DefaultSchrittlaenge = 0.5;
-            sondeninfo.DefaultHorizMessfolge = MPMessfolge.sin_cos;
-            sondeninfo.DefaultVertMessfolge = MPMessfolge.xyz;
-            // With the flags set above, the horizontal default is vertikal and the vertical
-            // default is horizontal180.
-            sondeninfo.DefaultHorizUmschlagtyp = sondeninfo.HorizUmschlagAnschlussvert ? MPUmschlagtyp.vertikal : MPUmschlagtyp.horizontal360;
-            sondeninfo.DefaultVertUmschlagtyp = sondeninfo.VertUmschlag180Grad ? MPUmschlagtyp.horizontal180 : MPUmschlagtyp.horizontal360;
+            sondeninfo.DefaultHorizMessfolge = MPMessfolge.mf01u01;
+            sondeninfo.DefaultVertMessfolge = MPMessfolge.mf10u10;
+            // With the flags set above, the horizontal default is usAnschlussvert and the vertical
+            // default is us180Grad.
+            sondeninfo.DefaultHorizUmschlagtyp = sondeninfo.HorizUmschlagAnschlussvert ? MPUmschlagtyp.usAnschlussvert : MPUmschlagtyp.usKeiner;
+            sondeninfo.DefaultVertUmschlagtyp = sondeninfo.VertUmschlag180Grad ? MPUmschlagtyp.us180Grad : MPUmschlagtyp.usKeiner;
 
             // The array size must equal the number of channels filled below. Each Messkanal has to
             // equal the matching SincMesskanaele value, because LeseMesswerte selects values by
@@ -1067,6 +1067,9 @@ namespace SINC
             for (var i = 0; i < messkanaele.Length; i++)
             {
                 var messKanalNummer = messkanaele[i];
+                // -1 ends the list of requested channels.
+                if (messKanalNummer == -1) break;
+
                 // _messwertRec is a single reused field. Every member it carries is reassigned for
                 // each channel before the callback, so nothing from the previous channel leaks
                 // through. The time stamp is taken per channel, not once per read.
@@ -1192,7 +1195,7 @@ namespace SINC
                         break;
                 }
                 _messwertRec.Fehlerklasse = 0;
-                _messwertRec.Urwertformat = MRecUrwertformat.Urwert;
+                _messwertRec.Urwertformat = MRecUrwertformat.Single;
                 _messwertRec.Urwert = 0;
                 _messwertRec.UrwertEingangstyp = 40;
                 // This pause runs once per requested channel, so a read of all 17 channels adds 85
@@ -1256,7 +1259,8 @@ namespace SINC
             parameterarrays[index].Anzeigename = @"Messstellen";
             parameterarrays[index].Indexname = "MeasuringPointsNo";
             parameterarrays[index].Indexanzeigename = @"Messstellennr.";
-            parameterarrays[index].Indextyp = ParameterIndextyp.Direktmessung;
+            parameterarrays[index].Indextyp = ParameterIndextyp.IntegerStatisch;
+
             parameterarrays[index].Minimum = 1;
             parameterarrays[index].Maximum = 64;
             parameterarrays[index].Minimumdefault = 1;

@@ -38,7 +38,7 @@ namespace SINC
 
             try
             {
-                _outFrame.GlBusFrameTyp = GlBusFrameTyp.Command;
+                _outFrame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
                 _outFrame.AFeld = (ushort)networkNo;
                 // 0xFF is the version request; the reply must echo it and carry exactly 3 data
                 // bytes.
@@ -59,7 +59,7 @@ namespace SINC
 
 
                 // chec answer
-                if ((_inFrame.CFeld != 0xFF) || (_inFrame.GlBusFrameTyp != GlBusFrameTyp.Answer) || (_inFrame.Len != 3))
+                if ((_inFrame.CFeld != 0xFF) || (_inFrame.GlBusFrameTyp != GlBusFrameTyp.LangtelegrammSlaveToMaster) || (_inFrame.Len != 3))
                 {
                     return 3;
                 }
@@ -88,7 +88,7 @@ namespace SINC
             try
             {
                 // command build (all channels can be read)
-                _outFrame.GlBusFrameTyp = GlBusFrameTyp.Set; 
+                _outFrame.GlBusFrameTyp = GlBusFrameTyp.LangtelegrammMasterToSlave; 
                 _outFrame.AFeld = (ushort)networkNo;        
                 _outFrame.CFeld = 18; // command lese Messwerte
                 _outFrame.Len = 1;
@@ -141,7 +141,7 @@ namespace SINC
                 }
 
                 // check if the command is correct
-                if ((_inFrame.CFeld != 18) || (_inFrame.GlBusFrameTyp != GlBusFrameTyp.Answer))
+                if ((_inFrame.CFeld != 18) || (_inFrame.GlBusFrameTyp != GlBusFrameTyp.LangtelegrammSlaveToMaster))
                 {
                     return 3;
                 }
@@ -207,7 +207,7 @@ namespace SINC
 
             try
             {
-                _outFrame.GlBusFrameTyp = GlBusFrameTyp.Command;
+                _outFrame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
                 _outFrame.AFeld = (ushort)networkNo;
                 _outFrame.CFeld = 22; // Command status
 
@@ -227,7 +227,7 @@ namespace SINC
                 }
 
                 // check if the command is correct
-                if ((_inFrame.CFeld != 22) || (_inFrame.GlBusFrameTyp != GlBusFrameTyp.Answer))
+                if ((_inFrame.CFeld != 22) || (_inFrame.GlBusFrameTyp != GlBusFrameTyp.LangtelegrammSlaveToMaster))
                 {
                     return 3;
                 }

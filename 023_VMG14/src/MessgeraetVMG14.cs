@@ -146,7 +146,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
     // Hersteller und DLL-Versionsnummer
     // ---------------------------------
     public bool DLL_Version_Belrenex(out DLL_SchnittstelleID SchnittstelleID, out int SchnittstelleHauptversion, out int SchnittstelleUnterversion, out int DLLHauptversion, out int DLLUnterversion, out DateTime DLLVersionsdatum) {
-        SchnittstelleID = DLL_SchnittstelleID.RSAware;
+        SchnittstelleID = DLL_SchnittstelleID.Messanlage;
         SchnittstelleHauptversion = 16;
         SchnittstelleUnterversion = 0;
         DLLHauptversion = CTreiberhauptversion;
@@ -547,7 +547,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
         parameterstruktur.Elemente = new Strukturelement[3];
 	    parameterstruktur.Elemente[count].Name = "Interface";
 	    parameterstruktur.Elemente[count].Anzeigename = VMG14Resources.Resources.LeseInitparameterstruktur_Anschluss;
-	    parameterstruktur.Elemente[count].Typ = Strukturelementtyp.Enumeration;
+	    parameterstruktur.Elemente[count].Typ = Strukturelementtyp.Enum;
 	    parameterstruktur.Elemente[count].Default = "asSerial";
 	    parameterstruktur.Elemente[count].Elementnamen = "asUSB;asSerial";
 	    parameterstruktur.Elemente[count].Elementanzeigenamen = VMG14Resources.Resources.LeseInitparameterstruktur_AnschlussItems;
@@ -555,7 +555,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 	    count += 1;
 	    parameterstruktur.Elemente[count].Name = "InterfaceNo";
 	    parameterstruktur.Elemente[count].Anzeigename = VMG14Resources.Resources.LeseInitparameterstruktur_Schnittstelle;
-	    parameterstruktur.Elemente[count].Typ = Strukturelementtyp.Zahl;
+	    parameterstruktur.Elemente[count].Typ = Strukturelementtyp.Integer;
 	    parameterstruktur.Elemente[count].Default = "1";
 	    parameterstruktur.Elemente[count].Minimum = "1";
 	    parameterstruktur.Elemente[count].Maximum = "32";
@@ -566,7 +566,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 	    count += 1;
 	    parameterstruktur.Elemente[count].Name = "Baudrate";
 	    parameterstruktur.Elemente[count].Anzeigename = VMG14Resources.Resources.LeseInitparameterstruktur_Baudrate;
-	    parameterstruktur.Elemente[count].Typ = Strukturelementtyp.Enumeration;
+	    parameterstruktur.Elemente[count].Typ = Strukturelementtyp.Enum;
 	    parameterstruktur.Elemente[count].Default = "38400";
 	    parameterstruktur.Elemente[count].Elementnamen = "9600;38400";
 	    parameterstruktur.Elemente[count].Elementanzeigenamen = "9600;38400";
@@ -582,10 +582,10 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
     {
 	    switch (eigenschaft)
 	    {
-	    case (int) MEigenschaft.meTiefenabhaengig:
+	    case Konstanten.egLeseZeit:
 		    vorhanden = false;;
 		    break;
-	    case (int) MEigenschaft.meZeitabhaengig:
+	    case Konstanten.egSetzeZeit:
 		    vorhanden = false;
 		    break;
         case 150:
@@ -618,10 +618,10 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 	    case 159:
 		    vorhanden  = false;
 		    break;
-	    case (int) MEigenschaft.meMesspegelloeschen:
+	    case Konstanten.egLoescheMesswerte:
 		    vorhanden  = true;
 		    break;
-	    case (int) MEigenschaft.meEinzelnachmessung:
+	    case Konstanten.egSchreibeMeldungen:
 		    vorhanden  = false;
 		    break;
 	    default:
@@ -708,110 +708,111 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
     }
 
     private void KonvertVMGMessfolgeUmschlag(byte MF, byte PLUSM, out MPMessfolge Messfolge, out MPNullmessung Nullmessung, out bool IstSchlitzwandmessung, out MPUmschlagtyp Umschlag) {
-	    // PLUSM values outside 0..3 fall back to MitAbsenken.
+	    // PLUSM values outside 0..3 fall back to us180Grad (with lowering); 3 (without lowering) is
+	    // usKeiner. SELDANOR.Drivers has one member for all lowering variants.
 	    switch (PLUSM)
 	    {
 	    case 0:
-		    Umschlag = MPUmschlagtyp.MitAbsenken;
+		    Umschlag = MPUmschlagtyp.us180Grad;
 		    break;
 	    case 1:
-		    Umschlag = MPUmschlagtyp.AbsenkenHerHin;
+		    Umschlag = MPUmschlagtyp.us180Grad;
 		    break;
 	    case 2:
-		    Umschlag = MPUmschlagtyp.AbsenkenHin;
+		    Umschlag = MPUmschlagtyp.us180Grad;
 		    break;
 	    case 3:
-		    Umschlag = MPUmschlagtyp.OhneAbsenken;
+		    Umschlag = MPUmschlagtyp.usKeiner;
 		    break;
         default:
-            Umschlag = MPUmschlagtyp.MitAbsenken;
+            Umschlag = MPUmschlagtyp.us180Grad;
             break;
         }
 	    
-	    Messfolge = MPMessfolge.AbwaertsNachmessung;
-	    Nullmessung =  MPNullmessung.OhneNullmessung;
+	    Messfolge = MPMessfolge.mf01u01;
+	    Nullmessung =  default;
 	    IstSchlitzwandmessung = false;
 	    // Messfolge, Nullmessung and the slot-wall flag are preset before this switch, so MF
 	    // values outside 0..17 keep those defaults.
 	    switch (MF)
 	    {
 	    case 0:
-		    Messfolge = MPMessfolge.AbwaertsNachmessung;
+		    Messfolge = MPMessfolge.mf01u01;
 		    break;
 	    case 1:
-		    Messfolge = MPMessfolge.AbwaertsAufwaerts;
+		    Messfolge = MPMessfolge.mf01u10;
 		    break;
 	    case 2:	/* ABW_NACH_MIT_NM */
-		    Messfolge = MPMessfolge.AbwaertsNachmessung;
-		    Nullmessung =  MPNullmessung.NullmessungAnfang;
+		    Messfolge = MPMessfolge.mf01u01;
+		    Nullmessung =  MPNullmessung.nmBeginn;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 3:	/* ABW_AUF_MIT_NM */
-		    Messfolge = MPMessfolge.AbwaertsAufwaerts;
-		    Nullmessung = MPNullmessung.OhneNullmessung;
+		    Messfolge = MPMessfolge.mf01u10;
+		    Nullmessung = default;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 4:
-		    Messfolge = MPMessfolge.AufwaertsNachmessung;
+		    Messfolge = MPMessfolge.mf10u10;
 		    break;
 	    case 5:
-		    Messfolge = MPMessfolge.Nullpunktreihe;
+		    Messfolge = MPMessfolge.mf01;
 		    break;
 	    case 6:	/* NULL_NACH_MIT_NM */
-		    Messfolge = MPMessfolge.Nullpunktreihe;
-		    Nullmessung =  MPNullmessung.NullmessungAnfang;
+		    Messfolge = MPMessfolge.mf01;
+		    Nullmessung =  MPNullmessung.nmBeginn;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 7:	/* ABW_OHNE_US_MIT_NM */
-		    Messfolge = MPMessfolge.AbwaertsNachmessung;
-		    Nullmessung =  MPNullmessung.NullmessungEnde;
+		    Messfolge = MPMessfolge.mf01u01;
+		    Nullmessung =  MPNullmessung.nmEnde;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 8:	/* ABW_VOR */
-		    Messfolge = MPMessfolge.AbwaertsVorsiebmessung;
+		    Messfolge = MPMessfolge.mf01;
 		    break;
 	    case 9:	/* AUF_VOR */
-		    Messfolge = MPMessfolge.AufwaertsVorsiebmessung;
+		    Messfolge = MPMessfolge.mf10;
 		    break;
 	    case 10:	/* AUF_NACH_MIT_NM */
-		    Messfolge = MPMessfolge.AufwaertsNachmessung;
-		    Nullmessung = MPNullmessung.OhneNullmessung;
+		    Messfolge = MPMessfolge.mf10u10;
+		    Nullmessung = default;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 11:	/* ABW_OHNE_US_MIT_NM_OHNE_NMZ */
-		    Messfolge = MPMessfolge.AbwaertsNachmessung;
-		    Nullmessung =  MPNullmessung.OhneNullmessung;
+		    Messfolge = MPMessfolge.mf01u01;
+		    Nullmessung =  default;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 12:	/* ABW_AUF_MIT_NM_NM */
-		    Messfolge = MPMessfolge.AbwaertsAufwaerts;
-		    Nullmessung =  MPNullmessung.NullmessungAnfang;
+		    Messfolge = MPMessfolge.mf01u10;
+		    Nullmessung =  MPNullmessung.nmBeginn;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 13:
-		    Messfolge = MPMessfolge.Nullpunktreihe;
-		    Nullmessung =  MPNullmessung.NullmessungEnde;
+		    Messfolge = MPMessfolge.mf01;
+		    Nullmessung =  MPNullmessung.nmEnde;
 		    IstSchlitzwandmessung = true;
 		    break;
 	    case 14:	/* HERBST_MIT_AUFSTIEG */
-		    Messfolge = MPMessfolge.HerbstUndAufstieg;
+		    Messfolge = MPMessfolge.mf01u10;
 		    break;
 	    case 15:	/* DREHSPUELUNG */
-		    // For cases 15 to 17 a plain MitAbsenken wrap-around becomes the contour variant; any
-		    // other PLUSM mapping is kept as it is.
-		    Messfolge = MPMessfolge.AbwaertsPeriodisch;
-		    if (Umschlag == MPUmschlagtyp.MitAbsenken)
-			    Umschlag = MPUmschlagtyp.KonturmessungMitAbsenken;
+		    // For cases 15 to 17 a wrap-around with lowering becomes the contour variant, which
+		    // SELDANOR.Drivers also names us180Grad; usKeiner is kept as it is.
+		    Messfolge = MPMessfolge.mf0101u0101;
+		    if (Umschlag == MPUmschlagtyp.us180Grad)
+			    Umschlag = MPUmschlagtyp.us180Grad;
 		    break;
 	    case 16:	/* DREHSPUELUNG_AUF */
-		    Messfolge = MPMessfolge.AufwaertsNachmessung;
-		    if (Umschlag == MPUmschlagtyp.MitAbsenken)
-			    Umschlag = MPUmschlagtyp.KonturmessungMitAbsenken;
+		    Messfolge = MPMessfolge.mf10u10;
+		    if (Umschlag == MPUmschlagtyp.us180Grad)
+			    Umschlag = MPUmschlagtyp.us180Grad;
 		    break;
 	    case 17:
-		    Messfolge = MPMessfolge.AufwaertsVorsiebmessung;
-		    if (Umschlag == MPUmschlagtyp.MitAbsenken)
-			    Umschlag = MPUmschlagtyp.KonturmessungMitAbsenken;
+		    Messfolge = MPMessfolge.mf10;
+		    if (Umschlag == MPUmschlagtyp.us180Grad)
+			    Umschlag = MPUmschlagtyp.us180Grad;
 		    break;
 	    }
     }
@@ -903,10 +904,10 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                 {
                     case 0:
                     case 2: // Bypass-System
-                        Messprojekte[i].Datentyp = MPDatentyp.Messwertprojekt;
+                        Messprojekte[i].Datentyp = MPDatentyp.Datalogger;
                         break;
                     case 1:
-                        Messprojekte[i].Datentyp = MPDatentyp.Messprogrammprojekt;
+                        Messprojekte[i].Datentyp = MPDatentyp.Linienmessprogramm;
                         break;
                 }
                 Messprojekte[i].Anzahl  = (int) Projektlistensatz.PLMWAnzahl;
@@ -914,30 +915,31 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 			
                 // Bit 0 of PLStatus is the active flag.
                 if ((Projektlistensatz.PLStatus & 1) != 0)
-                    Messprojekte[i].MessprojektStatus = MPMessprojektStatus.Aktiv;
+                    Messprojekte[i].MessprojektStatus = MPMessprojektStatus.msVeraendert;
                 else        
-                    Messprojekte[i].MessprojektStatus = MPMessprojektStatus.Nichtaktiv;
-                if (Messprojekte[i].Datentyp == MPDatentyp.Messprogrammprojekt)
+                    Messprojekte[i].MessprojektStatus = MPMessprojektStatus.msUnveraendert;
+                if (Messprojekte[i].Datentyp == MPDatentyp.Linienmessprogramm)
                 {
                     KonvertVMGMessfolgeUmschlag(Projektlistensatz.PLMF, Projektlistensatz.PLUSM, out Messprojekte[i].Messfolge, out Messprojekte[i].Nullmessung, out bool IstSchlitzwandmessung, out Messprojekte[i].Umschlagtyp); 
                     if (IstSchlitzwandmessung) 
-                        Messprojekte[i].Datentyp = MPDatentyp.Schlitzwandmessung;
+                        Messprojekte[i].Datentyp = MPDatentyp.LinienmessprogrammSchlitzwand;
                     // The device stores step and measuring length in tenths; dividing by 10.0
                     // turns e.g. 25 into 2.5.
                     Messprojekte[i].Schrittlaenge  = Projektlistensatz.PLSL / 10.0; // '[dm]
                     Messprojekte[i].Messlaenge  = Projektlistensatz.PLTF / 10.0; // '[dm]
 
-                    // Every wrap-around type except OhneAbsenken counts as a wrap-around
+                    // Every wrap-around type except usKeiner counts as a wrap-around
+
                     // measurement.
-                    Messprojekte[i].Umschlagmessung = Messprojekte[i].Umschlagtyp != MPUmschlagtyp.OhneAbsenken;
+                    Messprojekte[i].Umschlagmessung = Messprojekte[i].Umschlagtyp != MPUmschlagtyp.usKeiner;
                 } 
                 else
                 {
-                    Messprojekte[i].Messfolge = MPMessfolge.AbwaertsNachmessung; 
-                    Messprojekte[i].Nullmessung = MPNullmessung.OhneNullmessung;
+                    Messprojekte[i].Messfolge = MPMessfolge.mf01u01; 
+                    Messprojekte[i].Nullmessung = default;
                     Messprojekte[i].Schrittlaenge  = 0; 
                     Messprojekte[i].Messlaenge  = 0.0;  
-                    Messprojekte[i].Umschlagtyp  = MPUmschlagtyp.OhneAbsenken;
+                    Messprojekte[i].Umschlagtyp  = MPUmschlagtyp.usKeiner;
 			        Messprojekte[i].Umschlagmessung = false;
                 }
             }								
@@ -1083,7 +1085,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                             if ((MyMesswert[i].MStatus & 64) == 0)
                                 AktMesswert.Urwertformat = MRecUrwertformat.Longint;
                             else
-                                AktMesswert.Urwertformat = MRecUrwertformat.Real;
+                                AktMesswert.Urwertformat = MRecUrwertformat.Single;
 
                             if (AktMesswert.Urwertformat == MRecUrwertformat.Longint)
                                 AktMesswert.Urwert = MyMesswert[i].MUrwertl;

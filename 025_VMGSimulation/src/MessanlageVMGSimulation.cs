@@ -77,7 +77,7 @@ namespace VMGSimulation
 
         public bool DLL_Version_Belrenex(out DLL_SchnittstelleID SchnittstelleID, out int SchnittstelleHauptversion, out int SchnittstelleUnterversion, out int DLLHauptversion, out int DLLUnterversion, out DateTime DLLVersionsdatum)
         {
-            SchnittstelleID = DLL_SchnittstelleID.RemoteSpec;
+            SchnittstelleID = DLL_SchnittstelleID.Messanlage;
             SchnittstelleHauptversion = 0x10;
             SchnittstelleUnterversion = 0x0;
             DLLHauptversion = 0x3;
@@ -172,7 +172,7 @@ namespace VMGSimulation
             parameterstruktur.Elemente[idx].Nachkommastellen = "0";
             parameterstruktur.Elemente[idx].Nachschlagearray = "";
             parameterstruktur.Elemente[idx].Nachschlageanzeigefeld = "";
-            parameterstruktur.Elemente[idx].zeitaufloesung = Zeitaufloesung.None;
+            parameterstruktur.Elemente[idx].zeitaufloesung = default;
             parameterstruktur.Elemente[idx].Elementnamen = "vfSeriell;vfHayesModem";
             parameterstruktur.Elemente[idx].Elementanzeigenamen = "Serielle Schnittstelle;Hayes-Modem";
             idx++;
@@ -190,7 +190,7 @@ namespace VMGSimulation
             parameterstruktur.Elemente[idx].Nachkommastellen = "0";
             parameterstruktur.Elemente[idx].Nachschlagearray = "";
             parameterstruktur.Elemente[idx].Nachschlageanzeigefeld = "";
-            parameterstruktur.Elemente[idx].zeitaufloesung = Zeitaufloesung.None;
+            parameterstruktur.Elemente[idx].zeitaufloesung = default;
             parameterstruktur.Elemente[idx].Elementnamen = "";
             parameterstruktur.Elemente[idx].Elementanzeigenamen = "";
             idx++;
@@ -208,7 +208,7 @@ namespace VMGSimulation
             parameterstruktur.Elemente[idx].Nachkommastellen = "0";
             parameterstruktur.Elemente[idx].Nachschlagearray = "";
             parameterstruktur.Elemente[idx].Nachschlageanzeigefeld = "";
-            parameterstruktur.Elemente[idx].zeitaufloesung = Zeitaufloesung.None;
+            parameterstruktur.Elemente[idx].zeitaufloesung = default;
             parameterstruktur.Elemente[idx].Elementnamen = "300;1200;2400;4800;9600";
             parameterstruktur.Elemente[idx].Elementanzeigenamen = "300;1200;2400;4800;9600";
             return true;
@@ -297,9 +297,9 @@ namespace VMGSimulation
 
             Messprojekte[idx].Name = "Messung Datenlogger 1";
             Messprojekte[idx].Zeit = new DateTime(Tag.Year, Tag.Month, Tag.Day, 12, 0, 0);
-            Messprojekte[idx].Datentyp = MPDatentyp.Consecutive;
-            Messprojekte[idx].Messfolge = MPMessfolge.Automatic;
-            Messprojekte[idx].Nullmessung = MPNullmessung.None;
+            Messprojekte[idx].Datentyp = MPDatentyp.Datalogger;
+            Messprojekte[idx].Messfolge = MPMessfolge.mf01;
+            Messprojekte[idx].Nullmessung = default;
             Messprojekte[idx].Schrittlaenge = 1.0;
             Messprojekte[idx].Messlaenge = 20.0;
             // The counts are read by selecting the project and then asking for its counts. The two
@@ -309,73 +309,73 @@ namespace VMGSimulation
             // The counts are at most 600, so the narrowing to int cannot lose anything.
             Messprojekte[idx].AnzahlUebertragen = (int)AnzahlUebertragen;
             Messprojekte[idx].Anzahl = (int)Anzahl;
-            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.Incomplete;
+            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.msVeraendert;
             idx++;
 
             Tag = Jetzt.AddDays(-idx * 2);
             Messprojekte[idx].Name = "Messung Datenlogger 2";
             Messprojekte[idx].Zeit = new DateTime(Tag.Year, Tag.Month, Tag.Day, 12, 0, 0);
-            Messprojekte[idx].Datentyp = MPDatentyp.Consecutive;
-            Messprojekte[idx].Messfolge = MPMessfolge.Automatic;
-            Messprojekte[idx].Nullmessung = MPNullmessung.None;
+            Messprojekte[idx].Datentyp = MPDatentyp.Datalogger;
+            Messprojekte[idx].Messfolge = MPMessfolge.mf01;
+            Messprojekte[idx].Nullmessung = default;
             Messprojekte[idx].Schrittlaenge = 1.0;
             Messprojekte[idx].Messlaenge = 20.0;
             this.SetzeMessprojekt("", "", Messprojekte[idx].Name);
             LeseAnzahlMesswerte(out AnzahlUebertragen, out Anzahl);
             Messprojekte[idx].AnzahlUebertragen = (int)AnzahlUebertragen;
             Messprojekte[idx].Anzahl = (int)Anzahl;
-            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.Complete;
+            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.msUnveraendert;
             idx++;
 
             Tag = Jetzt.AddDays(-idx * 2);
             Messprojekte[idx].Name = "Linienmessung 1";
             Messprojekte[idx].Zeit = new DateTime(Tag.Year, Tag.Month, Tag.Day, 12, 0, 0);
-            Messprojekte[idx].Datentyp = MPDatentyp.Line;
-            Messprojekte[idx].Messfolge = MPMessfolge.Automatic;
+            Messprojekte[idx].Datentyp = MPDatentyp.Linienmessprogramm;
+            Messprojekte[idx].Messfolge = MPMessfolge.mf01;
             Messprojekte[idx].Umschlagmessung = false;
-            Messprojekte[idx].Umschlagtyp = MPUmschlagtyp.None;
-            Messprojekte[idx].Nullmessung = MPNullmessung.None;
+            Messprojekte[idx].Umschlagtyp = MPUmschlagtyp.usKeiner;
+            Messprojekte[idx].Nullmessung = default;
             Messprojekte[idx].Schrittlaenge = 1.0;
             Messprojekte[idx].Messlaenge = 20.0;
             this.SetzeMessprojekt("", "", Messprojekte[idx].Name);
             LeseAnzahlMesswerte(out AnzahlUebertragen, out Anzahl);
             Messprojekte[idx].AnzahlUebertragen = (int)AnzahlUebertragen;
             Messprojekte[idx].Anzahl = (int)Anzahl;
-            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.Incomplete;
+            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.msVeraendert;
             idx++;
 
             Tag = Jetzt.AddDays(-idx * 2);
             Messprojekte[idx].Name = "Linienmessung 2";
             Messprojekte[idx].Zeit = new DateTime(Tag.Year, Tag.Month, Tag.Day, 12, 0, 0);
-            Messprojekte[idx].Datentyp = MPDatentyp.Line;
-            Messprojekte[idx].Messfolge = MPMessfolge.Half_Ground;
+            Messprojekte[idx].Datentyp = MPDatentyp.Linienmessprogramm;
+            Messprojekte[idx].Messfolge = MPMessfolge.mf10u10;
             Messprojekte[idx].Umschlagmessung = true;
-            Messprojekte[idx].Umschlagtyp = MPUmschlagtyp.Ground;
-            Messprojekte[idx].Nullmessung = MPNullmessung.None;
+            Messprojekte[idx].Umschlagtyp = MPUmschlagtyp.us180Grad;
+            Messprojekte[idx].Nullmessung = default;
             Messprojekte[idx].Schrittlaenge = 0.5;
             Messprojekte[idx].Messlaenge = 10.0;
             this.SetzeMessprojekt("", "", Messprojekte[idx].Name);
             LeseAnzahlMesswerte(out AnzahlUebertragen, out Anzahl);
             Messprojekte[idx].AnzahlUebertragen = (int)AnzahlUebertragen;
             Messprojekte[idx].Anzahl = (int)Anzahl;
-            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.Active;
+            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.msVeraendert;
             idx++;
 
             Tag = Jetzt.AddDays(-idx * 2);
             Messprojekte[idx].Name = "Linienmessung 3";
             Messprojekte[idx].Zeit = new DateTime(Tag.Year, Tag.Month, Tag.Day, 12, 0, 0);
-            Messprojekte[idx].Datentyp = MPDatentyp.Line;
-            Messprojekte[idx].Messfolge = MPMessfolge.Automatic_Half_Ground;
+            Messprojekte[idx].Datentyp = MPDatentyp.Linienmessprogramm;
+            Messprojekte[idx].Messfolge = MPMessfolge.mf0110u0110;
             Messprojekte[idx].Umschlagmessung = false;
-            Messprojekte[idx].Umschlagtyp = MPUmschlagtyp.None;
-            Messprojekte[idx].Nullmessung = MPNullmessung.None;
+            Messprojekte[idx].Umschlagtyp = MPUmschlagtyp.usKeiner;
+            Messprojekte[idx].Nullmessung = default;
             Messprojekte[idx].Schrittlaenge = 0.5;
             Messprojekte[idx].Messlaenge = 10.0;
             this.SetzeMessprojekt("", "", Messprojekte[idx].Name);
             LeseAnzahlMesswerte(out AnzahlUebertragen, out Anzahl);
             Messprojekte[idx].AnzahlUebertragen = (int)AnzahlUebertragen;
             Messprojekte[idx].Anzahl = (int)Anzahl;
-            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.Complete;
+            Messprojekte[idx].MessprojektStatus = MPMessprojektStatus.msUnveraendert;
             idx++;
 
             return true;
@@ -670,7 +670,7 @@ namespace VMGSimulation
             finally
             {
                 // The wait window is closed even when the callback throws.
-                this.SimpleWartenfensterCallback((int)SELDANOR.Drivers.WartenAktion.waf_Ende, "", 0);
+                this.SimpleWartenfensterCallback(SELDANOR.Drivers.Konstanten.wfVerbergen, "", 0);
             }
 
             return true;
@@ -701,8 +701,8 @@ namespace VMGSimulation
             menue = new Menue[1];
             menue[0].AktionID = CMA_akStatuslesen;
             menue[0].Name = "Status lesen";
-            menue[0].Sichtbar = MenueSichtbar.immer;
-            menue[0].Modus = MenueModus.immer;
+            menue[0].Sichtbar = MenueSichtbar.Immer;
+            menue[0].Modus = MenueModus.OhneVerbindung;
             return true;
         }
 
@@ -803,7 +803,7 @@ namespace VMGSimulation
             parameterarrays[idx].Anzeigename = "Messprojekte";
             parameterarrays[idx].Indexname = "Messprojektname";
             parameterarrays[idx].Indexanzeigename = "Messprojektname";
-            parameterarrays[idx].Indextyp = ParameterIndextyp.Projekte;
+            parameterarrays[idx].Indextyp = ParameterIndextyp.StringDynamisch;
             // "Active" must name an element of the MeasuringProjects structure in
             // LeseParameterstruktur.
             parameterarrays[idx].Listelement = "Active";
@@ -828,13 +828,13 @@ namespace VMGSimulation
                     parameterstruktur.Elemente = new Strukturelement[2];
                     parameterstruktur.Elemente[idx].Name = "Active";
                     parameterstruktur.Elemente[idx].Anzeigename = "Aktiv";
-                    parameterstruktur.Elemente[idx].Typ = Strukturelementtyp.Bool;
+                    parameterstruktur.Elemente[idx].Typ = Strukturelementtyp.Boolean;
                     parameterstruktur.Elemente[idx].Default = "FALSE";
                     parameterstruktur.Elemente[idx].Section = "Datenquelle";
                     idx++;
                     parameterstruktur.Elemente[idx].Name = "Name";
                     parameterstruktur.Elemente[idx].Anzeigename = "Name";
-                    parameterstruktur.Elemente[idx].Typ = Strukturelementtyp.Name;
+                    parameterstruktur.Elemente[idx].Typ = Strukturelementtyp.String;
                     parameterstruktur.Elemente[idx].Default = "";
                     parameterstruktur.Elemente[idx].Section = "Datenquelle";
                     return true;
