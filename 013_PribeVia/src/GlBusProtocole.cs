@@ -480,7 +480,7 @@ namespace PribeVia
         public bool send_frame(GlBusFrame psframe)
         {
             // With a modem in use, nothing is sent while no carrier is detected.
-            if ((Modem() || ReceiverModem) & !DataCarrierDetected())
+            if ((Modem() || ReceiverModem) && !DataCarrierDetected())
             {
                 return false;
             }
