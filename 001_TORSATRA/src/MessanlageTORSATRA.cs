@@ -137,7 +137,7 @@ namespace TORSATRA
         public bool DLL_Version_Belrenex(out DLL_SchnittstelleID SchnittstelleID, out int SchnittstelleHauptversion, out int SchnittstelleUnterversion,
                                 out int DLLHauptversion, out int DLLUnterversion, out DateTime DLLVersionsdatum)
         {
-            SchnittstelleID = DLL_SchnittstelleID.ID2_DLL_Schnittstelle_V2_Belrenex;
+            SchnittstelleID = DLL_SchnittstelleID.Messanlage;
 
             SchnittstelleHauptversion = 16;
             SchnittstelleUnterversion = 0;
@@ -206,7 +206,7 @@ namespace TORSATRA
                 // opened.
                 if (!Authentification)
                 {
-                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, (int)ClientError.e_HOME_MSYS_INIT, TORSATRAResources.UnbekannterFehler, TORSATRAResources.UnbekannterFehler20Z, (int)MsgBoxIcons.MB_ICONWARNING, (int)MsgBoxButtons.MB_OK, 0);
+                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, TORSATRAResources.UnbekannterFehler, TORSATRAResources.UnbekannterFehler20Z, Konstanten.tyWarnung, Konstanten.btsOk, 0);
                     return false;
                 }
                 
@@ -216,7 +216,7 @@ namespace TORSATRA
 
                 // A new port object is created on each initialisation. Finalisierung and the probe
                 // methods depend on this having run.
-                ComPort = new ComPortTORSATRA();
+                ComPort = NeuerComPort();
 
                 // Keep a copy of the init parameters so Finalisierung can hand them back to the
                 // host.
@@ -240,7 +240,7 @@ namespace TORSATRA
 
                 if (!r)
                 {
-                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, (int)ClientError.e_HOME_MSYS_INIT, errortext, (int)MsgBoxIcons.MB_ICONSTOP, (int)MsgBoxButtons.MB_OK, 0);
+                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, errortext, Konstanten.tyFehler, Konstanten.btsOk, 0);
                     return false;
                 }
 
@@ -251,7 +251,7 @@ namespace TORSATRA
 
                 if (!r)
                 {
-                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, (int)ClientError.e_HOME_MSYS_INIT, TORSATRAResources.KeineSondegefunden, (int)MsgBoxIcons.MB_ICONSTOP, (int)MsgBoxButtons.MB_OK, 0);
+                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, TORSATRAResources.KeineSondegefunden, Konstanten.tyFehler, Konstanten.btsOk, 0);
                     // Close the port when no probe answers, so a failed start does not leave it
                     // open.
                     ComPort.CloseCommunication();
@@ -283,6 +283,15 @@ namespace TORSATRA
             }
 
             return true;
+        }
+
+        /// <summary>
+        /// The port object for one initialisation. A line without modem control (such as a
+        /// pseudo-terminal) needs a subclass that switches the DTR supply its own way.
+        /// </summary>
+        protected virtual ComPortTORSATRA NeuerComPort()
+        {
+            return new ComPortTORSATRA();
         }
 
         public bool AktuelleMessanlagename(out string Messanlagename)
@@ -337,7 +346,7 @@ namespace TORSATRA
             parameterstruktur.Elemente = new Strukturelement[4];
             parameterstruktur.Elemente[nAnz].Name = "Schnittstelle";
             parameterstruktur.Elemente[nAnz].Anzeigename = TORSATRAResources.Schnittstelle;
-            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.SET_INT32;
+            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.Integer;
             parameterstruktur.Elemente[nAnz].HelpContext = 0;
             parameterstruktur.Elemente[nAnz].Visible = "";
             parameterstruktur.Elemente[nAnz].Section = TORSATRAResources.Kommunikation;
@@ -350,14 +359,14 @@ namespace TORSATRA
             parameterstruktur.Elemente[nAnz].Nachkommastellen = "0";
             parameterstruktur.Elemente[nAnz].Nachschlagearray = "";
             parameterstruktur.Elemente[nAnz].Nachschlageanzeigefeld = "";
-            parameterstruktur.Elemente[nAnz].zeitaufloesung = Zeitaufloesung.keine;
+            parameterstruktur.Elemente[nAnz].zeitaufloesung = Zeitaufloesung.Sekunden;
             parameterstruktur.Elemente[nAnz].Elementnamen = "";
             parameterstruktur.Elemente[nAnz].Elementanzeigenamen = "";
             nAnz++;
 
             parameterstruktur.Elemente[nAnz].Name = "Verbindungstyp";
             parameterstruktur.Elemente[nAnz].Anzeigename = TORSATRAResources.ConnectionType;
-            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.SET_ENUMERATED;
+            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[nAnz].Section = TORSATRAResources.Kommunikation;
             parameterstruktur.Elemente[nAnz].Default = "Bluetooth";
             // The names are separated by semicolons. The display names must stay in the same
@@ -368,13 +377,13 @@ namespace TORSATRA
 
             parameterstruktur.Elemente[nAnz].Name = "BluetoothAddresse";
             parameterstruktur.Elemente[nAnz].Anzeigename = TORSATRAResources.BluetoothAddress;
-            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.SET_AUTOVALUE;
+            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.String;
             parameterstruktur.Elemente[nAnz].Visible = "";
             parameterstruktur.Elemente[nAnz].Section = TORSATRAResources.Kommunikation;
             nAnz++;
             parameterstruktur.Elemente[nAnz].Name = "BluetoothTrommel";
             parameterstruktur.Elemente[nAnz].Anzeigename = TORSATRAResources.BluetoothTrommel;
-            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.SET_AUTOVALUE;
+            parameterstruktur.Elemente[nAnz].Typ = Strukturelementtyp.String;
             parameterstruktur.Elemente[nAnz].Visible = "";
             parameterstruktur.Elemente[nAnz].Section = TORSATRAResources.Kommunikation;
 
@@ -440,8 +449,8 @@ namespace TORSATRA
             // value.
             menue[0].AktionID = CMA_akSondentest;
             menue[0].Name = TORSATRAResources.Sondentest;
-            menue[0].Sichtbar = MenueSichtbar.mesImmer;
-            menue[0].Modus = MenueModus.mmEinzeln;
+            menue[0].Sichtbar = MenueSichtbar.Immer;
+            menue[0].Modus = MenueModus.MitVerbindung;
 
             return true;
         }
@@ -558,7 +567,7 @@ namespace TORSATRA
             int i, j;
             int nkanaele = 0;
 
-            // First pass only counts the channels to size the result. Temperature-category
+            // First pass only counts the channels to size the result. Display-only (Anzeige)
             // channels are left out, and the fill pass below must use the same filter. Otherwise
             // it would write past the array or leave default entries at the end.
             for (i = 0; i < ComPort.ControllerInfos.Count; i++)
@@ -567,7 +576,7 @@ namespace TORSATRA
 
                 for (j = 0; j < info.Kanalinfos.Length; j++)
                 {
-                    if (info.Kanalinfos[j].Kategorie != (int)KanalKategorieDefinierung.KatTemp)
+                    if (info.Kanalinfos[j].Kategorie != Kanalkategorie.Anzeige)
                         nkanaele++;
                 }
             }
@@ -584,7 +593,7 @@ namespace TORSATRA
 
                 for (j = 0; j < info.Kanalinfos.Length; j++)
                 {
-                    if (info.Kanalinfos[j].Kategorie != (int)KanalKategorieDefinierung.KatTemp)
+                    if (info.Kanalinfos[j].Kategorie != Kanalkategorie.Anzeige)
                     {
                         Kanalinfos[nkanaele] = info.Kanalinfos[j];
                         nkanaele++;
@@ -608,7 +617,7 @@ namespace TORSATRA
             // settings set just above.
             if (ComPort.ControllerInfos.Enthalten(ControllerTyp.XYVorlaeufer))
             {
-                Sondeninfo.Orientierung = Orientierung.XY;
+                Sondeninfo.Orientierung = Orientierung.Horizontal;
                 Sondeninfo.HorizUmschlag180Grad = true;
                 Sondeninfo.HorizUmschlagAnschlussvert = false;
                 Sondeninfo.HorizUmschlag90Gradlinks = true;
@@ -637,25 +646,25 @@ namespace TORSATRA
             }
 
             Sondeninfo.DefaultSchrittlaenge = 1.0;
-            Sondeninfo.DefaultHorizMessfolge = MPMessfolge.mpWetterseitig;
-            Sondeninfo.DefaultVertMessfolge = MPMessfolge.mpHangendSchwebend;
-            Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.mpStumpf;
+            Sondeninfo.DefaultHorizMessfolge = MPMessfolge.mf01;
+            Sondeninfo.DefaultVertMessfolge = MPMessfolge.mf01;
+            Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usKeiner;
             // Turning 90 degrees left takes precedence over connecting vertically. With neither
             // flag set, the horizontal reversal type stays mpStumpf.
             if (Sondeninfo.HorizUmschlag90Gradlinks)
             {
-                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.mpEbene1linksdrehend;
+                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.us90Gradlinks;
             }
             else if (Sondeninfo.HorizUmschlagAnschlussvert)
             {
-                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.mpVert;
+                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usAnschlussvert;
             }
-            Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.mpStumpf;
+            Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.usKeiner;
             // Only probes allowing a 180 degree vertical reversal default to the continuing swing
             // type. All others keep mpStumpf.
             if (Sondeninfo.VertUmschlag180Grad)
             {
-                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.mpWeiterschwenkend;
+                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.us180Grad;
             }
 
             return true;
@@ -716,7 +725,7 @@ namespace TORSATRA
                         s.Elementnamen = "0;1;2;3;4;5;6;7;8;9";
                         s.Orientierung = Orientierung.Horizontal;
                         s.SteuerelementID = 1;
-                        s.Steuerelementtyp = Steuerelementtyp.Drehknopf;
+                        s.Steuerelementtyp = Steuerelementtyp.ComboBox;
 
                         Steuerelemente[anz] = s;
                         anz++;
@@ -734,7 +743,7 @@ namespace TORSATRA
                         s.Elementnamen = "0;1;2";
                         s.Orientierung = Orientierung.Horizontal;
                         s.SteuerelementID = 2;
-                        s.Steuerelementtyp = Steuerelementtyp.Tasten3;
+                        s.Steuerelementtyp = Steuerelementtyp.Buttonlist;
 
                         Steuerelemente[anz] = s;
                         anz++;
@@ -923,7 +932,7 @@ namespace TORSATRA
             parameterarrays[nAnz].Indexanzeigename = "Messstellennr.";
             // Anwender index type: the host may change the index range within the limits given
             // here.
-            parameterarrays[nAnz].Indextyp = ParameterIndextyp.Anwender; // Indexwertebereich vom Treiber modifizierbar;
+            parameterarrays[nAnz].Indextyp = ParameterIndextyp.IntegerStatisch; // Indexwertebereich vom Treiber modifizierbar;
             parameterarrays[nAnz].Minimum = 1;
             // Measuring point numbers range from 1 to 64.
             parameterarrays[nAnz].Maximum = 64;

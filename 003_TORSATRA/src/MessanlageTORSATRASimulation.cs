@@ -101,7 +101,7 @@ namespace TORSATRA
 		/// <summary>
 		/// Das TORSATRA Objekt.
 		/// </summary>
-		private ComPortTORSATRA ComPort;
+		private ComPortTORSATRASimulation ComPort;
 
 		#endregion TORSATRA
 
@@ -218,7 +218,7 @@ namespace TORSATRA
 		public bool DLL_Version_Belrenex(out DLL_SchnittstelleID SchnittstelleID, out int SchnittstelleHauptversion, out int SchnittstelleUnterversion,
 			out int DLLHauptversion, out int DLLUnterversion, out DateTime DLLVersionsdatum)
 		{
-			SchnittstelleID = DLL_SchnittstelleID.Simulation;
+			SchnittstelleID = DLL_SchnittstelleID.Messanlage;
 			// These values are fixed. The host gets the same version for every call, and the
 			// result is always true.
 			SchnittstelleHauptversion = 16;
@@ -289,14 +289,14 @@ namespace TORSATRA
 			// The waiting window is opened before the try block, so the finally block closes it on
 			// every exit, including the early returns for failed authentication and when no probe
 			// is found.
-			SimpleWartenfensterCallback((int)WartenfensterAktion.BalkenAendern, TORSATRAResources.AutomatischeSondenerkennung + "...", 0);
+			SimpleWartenfensterCallback(Konstanten.wfAnzeigenTextProzent, TORSATRAResources.AutomatischeSondenerkennung + "...", 0);
 			try
 			{
 				if (!Authentification)
 				{
 					// Function ID 40 is recorded together with the 20-character short text, so the
 					// host can query it through LetzterFehler.
-					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, TORSATRAResources.UnbekannterFehler, TORSATRAResources.UnbekannterFehler20Z, (int)MessageDialogTyp.Error, 0, 0);
+					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, TORSATRAResources.UnbekannterFehler, TORSATRAResources.UnbekannterFehler20Z, Konstanten.tyFehler, 0, 0);
 					return false;
 				}
 
@@ -305,7 +305,7 @@ namespace TORSATRA
 				Parameterstruktur initparameterstruktur;
 				LeseInitparameterstruktur(out initparameterstruktur);
 
-				ComPort = new ComPortTORSATRA();
+				ComPort = new ComPortTORSATRASimulation();
 
 				// A copy of the parameters passed here is kept. Finalisierung later deep-copies it
 				// back into the caller's container.
@@ -321,7 +321,7 @@ namespace TORSATRA
 				// during detection carries the display name.
 				if (!ComPort.RequestInfos(new SimpleWartenfensterCallback(SimpleWartenfensterCallback)))
 				{
-					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, TORSATRAResources.KeineSondegefunden, (int)MessageDialogTyp.Warning, 0, 0);
+					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, TORSATRAResources.KeineSondegefunden, Konstanten.tyWarnung, 0, 0);
 					return false;
 				}
 
@@ -343,7 +343,7 @@ namespace TORSATRA
 			finally
 			{
 				// Runs on every path and closes the waiting window opened above.
-				SimpleWartenfensterCallback((int)WartenfensterAktion.Ende, "", 0);
+				SimpleWartenfensterCallback(Konstanten.wfVerbergen, "", 0);
 			}
 
 			return true;
@@ -394,7 +394,7 @@ namespace TORSATRA
 			// Initialisierung.
 			parameterstruktur.Elemente[i].Name = "Sondenvariante";
 			parameterstruktur.Elemente[i].Anzeigename = TORSATRAResources.Sondenvariante;
-			parameterstruktur.Elemente[i].Typ = Strukturelementtyp.StringList;
+			parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enum;
 			parameterstruktur.Elemente[i].Section = TORSATRAResources.Kommunikation;
 			parameterstruktur.Elemente[i].Default = "Basis";
 			// These are semicolon-separated internal names. Each one pairs by position with the
@@ -535,8 +535,8 @@ namespace TORSATRA
 			menue = new Menue[1];
 			menue[0].AktionID = CMA_akSondentest;
 			menue[0].Name = TORSATRAResources.Sondentest;
-			menue[0].Sichtbar = MenueSichtbar.Meas;
-			menue[0].Modus = MenueModus.TextEditorProBohrloch;
+			menue[0].Sichtbar = MenueSichtbar.Immer;
+			menue[0].Modus = MenueModus.MitVerbindung;
 			return true;
 		}
 
@@ -647,7 +647,7 @@ namespace TORSATRA
 		/// </summary>
 		public bool LeseInfos(out Sondeninfo Sondeninfo, out Kanalinfo[] Kanalinfos)
 		{
-			// The first pass only counts the channels, so the array can be sized exactly. ELV
+			// The first pass only counts the channels, so the array can be sized exactly. Display-only
 			// channels are skipped here, and the filling loop below must use the same filter,
 			// otherwise the array is too short or has empty slots.
 			int MaxAnzahlKanaele = 0;
@@ -659,7 +659,7 @@ namespace TORSATRA
 				ControllerInfo Info = (ControllerInfo)ComPort.ControllerInfos[i];
 				for (int j = 0; j < Info.Kanalinfos.Length; j++)
 				{
-					if (Info.Kanalinfos[j].Kategorie != (int)Messkanalkategorie.ELV)
+					if (Info.Kanalinfos[j].Kategorie != Kanalkategorie.Anzeige)
 					{
 						MaxAnzahlKanaele++;
 					}
@@ -675,7 +675,7 @@ namespace TORSATRA
 				ControllerInfo Info = (ControllerInfo)ComPort.ControllerInfos[i];
 				for (int j = 0; j < Info.Kanalinfos.Length; j++)
 				{
-					if (Info.Kanalinfos[j].Kategorie != (int)Messkanalkategorie.ELV)
+					if (Info.Kanalinfos[j].Kategorie != Kanalkategorie.Anzeige)
 					{
 						Kanalinfos[AnzahlKanaele] = Info.Kanalinfos[j];
 
@@ -685,7 +685,7 @@ namespace TORSATRA
 			}
 
 			Sondeninfo = new Sondeninfo();
-			Sondeninfo.Orientierung = Orientierung.unbekannt;
+			Sondeninfo.Orientierung = Orientierung.VertikalOderHorizontal;
 			Sondeninfo.VertUmschlag180Grad = true;
 			Sondeninfo.HorizUmschlag180Grad = false;
 			Sondeninfo.HorizUmschlagAnschlussvert = true;
@@ -697,14 +697,14 @@ namespace TORSATRA
 			// changes the defaults.
 			if (ComPort.ControllerInfos.Enthalten(ControllerTyp.XYVorlaeufer))
 			{
-				Sondeninfo.Orientierung = Orientierung.horizontal;
+				Sondeninfo.Orientierung = Orientierung.Horizontal;
 				Sondeninfo.HorizUmschlag180Grad = true;
 				Sondeninfo.HorizUmschlagAnschlussvert = false;
 				Sondeninfo.HorizUmschlag90Gradlinks = true;
 			}
 			else if (ComPort.ControllerInfos.Enthalten(ControllerTyp.Gleitdeformeter))
 			{
-				Sondeninfo.Orientierung = Orientierung.vertikal_Anschlussoben;
+				Sondeninfo.Orientierung = Orientierung.Vertikal;
 				Sondeninfo.HorizUmschlagAnschlussvert = false;
 				Sondeninfo.VertUmschlag180GradSchrittweise = true;
 			}
@@ -715,9 +715,9 @@ namespace TORSATRA
 
 			// Without a recognised controller the orientation stays unknown, and the default falls
 			// back to vertical with the connector at the top.
-			if (Sondeninfo.Orientierung == Orientierung.unbekannt)
+			if (Sondeninfo.Orientierung == Orientierung.VertikalOderHorizontal)
 			{
-				Sondeninfo.DefaultOrientierung = Orientierung.vertikal_Anschlussoben;
+				Sondeninfo.DefaultOrientierung = Orientierung.Vertikal;
 			}
 			else
 			{
@@ -725,29 +725,29 @@ namespace TORSATRA
 			}
 			
 			Sondeninfo.DefaultSchrittlaenge = 1.0;
-			Sondeninfo.DefaultHorizMessfolge = MPMessfolge.links_nach_rechts;
-			Sondeninfo.DefaultVertMessfolge = MPMessfolge.von_oben_nach_unten;
-			Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.Messstelle;
+			Sondeninfo.DefaultHorizMessfolge = MPMessfolge.mf01;
+			Sondeninfo.DefaultVertMessfolge = MPMessfolge.mf01;
+			Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usKeiner;
 
 			// The 90-degree left reversal takes precedence. Otherwise a vertical connector
 			// reversal gives Reversierung. For example, a probe with no special controller keeps
 			// HorizUmschlagAnschlussvert true and so gets Reversierung.
 			if (Sondeninfo.HorizUmschlag90Gradlinks)
 			{
-				Sondeninfo.DefaultHorizUmschlagtyp =  MPUmschlagtyp.Schleppkurve;
+				Sondeninfo.DefaultHorizUmschlagtyp =  MPUmschlagtyp.us90Gradlinks;
 			}
 			else if (Sondeninfo.HorizUmschlagAnschlussvert == true)
 			{
-				Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.Reversierung;
+				Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usAnschlussvert;
 			}
 				
-			Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.Messstelle;
+			Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.usKeiner;
 
 			// VertUmschlag180Grad is set to true above and no branch resets it, so the vertical
 			// default here is always Umschlag.
 			if (Sondeninfo.VertUmschlag180Grad)
 			{
-				Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.Umschlag;
+				Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.us180Grad;
 			}
 
 			return true;
@@ -799,7 +799,7 @@ namespace TORSATRA
 					row.Orientierung = Orientierung.Horizontal;
 					// This ID is routed by SteuerelementAusfuehren to the brightness command.
 					row.SteuerelementID = 1;
-					row.Steuerelementtyp = Steuerelementtyp.Liste;
+					row.Steuerelementtyp = Steuerelementtyp.ComboBox;
 
 					Steuerelemente[j] = row;
 
@@ -811,14 +811,14 @@ namespace TORSATRA
 						row.AnzeigeName = TORSATRAResources.Seitblickadapter;
 						row.Default = "";
 						// The buttons send 0, 1 or 2. Befehl casts these values to
-						// ComPortTORSATRA.Kommando.
+						// ComPortTORSATRASimulation.Kommando.
 						row.Elementanzeigenamen = "<;o;>";
 						row.Elementnamen = "0;1;2";
 						row.Orientierung = Orientierung.Horizontal;
 						// This ID is routed by SteuerelementAusfuehren to the side-view adapter
 						// command.
 						row.SteuerelementID = 2;
-						row.Steuerelementtyp = Steuerelementtyp.Buttons;
+						row.Steuerelementtyp = Steuerelementtyp.Buttonlist;
 
 						Steuerelemente[j] = row;
 
@@ -890,7 +890,7 @@ namespace TORSATRA
 			{
 				// The integer is cast straight to the enum. Values outside the buttons' 0 to 2 are
 				// passed on unchecked.
-				ComPort.SetVideoSeitblickadpater((ComPortTORSATRA.Kommando)ParamInt1);
+				ComPort.SetVideoSeitblickadpater((ComPortTORSATRASimulation.Kommando)ParamInt1);
 				return true;
 			}
 
@@ -991,7 +991,7 @@ namespace TORSATRA
 			parameterarrays[i].Anzeigename = cMeasuringPoints;
 			parameterarrays[i].Indexname = "MeasuringPointsNo";
 			parameterarrays[i].Indexanzeigename = "Messstellennr.";
-			parameterarrays[i].Indextyp = ParameterIndextyp.Zahl;
+			parameterarrays[i].Indextyp = ParameterIndextyp.IntegerStatisch;
 			parameterarrays[i].Minimum = 1;
 			// Measuring point numbers range from 1 to 64, and the defaults span the whole range.
 			parameterarrays[i].Maximum = 64;

@@ -142,7 +142,7 @@ namespace GALRALIX.Logic
             Info.AnzeigeNachkommastellen = -1;
             Info.AnzeigeOffset = 0;
             Info.AnzeigeFaktor = 1;
-            Info.Orientierung = Orientierung.X;
+            Info.Orientierung = Orientierung.VertikalOderHorizontal;
             Info.Kennung = Kennung.ToString();
             Info.AnzeigeName = Kennung.ToString();
             // '.' marks an unused slot with category KAT_AUS, so Request never selects it.

@@ -129,7 +129,7 @@ namespace GALRALIX.Logic
                           RecMW.Messzeit = DateTime.Now;
                           RecMW.Kategorie = Kanalinfo.Kategorie;
                           RecMW.Messkanal = Kanalinfo.Messkanal;
-                          RecMW.Urwertformat = MRecUrwertformat.MR_UW_INT;
+                          RecMW.Urwertformat = MRecUrwertformat.Longint;
                           RecMW.UrwertEingangstyp = MRecConst.EINGTYP_ANAEING;
                           RecMW.Einheit = Kanalinfo.Einheit;
                           // Bus address in hex plus channel number, e.g. Busadresse 10 and Kanalnr
@@ -195,7 +195,7 @@ namespace GALRALIX.Logic
                         RecMW.Messzeit = DateTime.Now;
                         RecMW.Kategorie = Kanalinfo.Kategorie;
                         RecMW.Messkanal = Kanalinfo.Messkanal;
-                        RecMW.Urwertformat = MRecUrwertformat.MR_UW_DOUBLE;
+                        RecMW.Urwertformat = MRecUrwertformat.Double;
                         RecMW.UrwertEingangstyp = MRecConst.EINGTYP_ANAEING;
                         RecMW.Einheit = Kanalinfo.Einheit;
                         RecMW.Status = $"{Kanalinfo.Busadresse:X}/{Kanalinfo.Kanalnr}";
@@ -398,7 +398,7 @@ namespace GALRALIX.Logic
                     RecMW.Messzeit = DateTime.Now;
                     RecMW.Kategorie = 0;
                     RecMW.Messkanal = Messkanaele[i];
-                    RecMW.Urwertformat = MRecUrwertformat.MR_UW_INT;
+                    RecMW.Urwertformat = MRecUrwertformat.Longint;
                     RecMW.Urwert = 0;
                     RecMW.UrwertEingangstyp = MRecConst.EINGTYP_ANAEING;
                     RecMW.Einheit = "";

@@ -96,7 +96,7 @@ namespace GALRALIX.Logic {
             out int schnittstelleHauptversion, out int schnittstelleUnterversion,
             out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum) {
 
-            schnittstelleId = DLL_SchnittstelleID.GLZNGF372017;
+            schnittstelleId = DLL_SchnittstelleID.Messanlage;
             schnittstelleHauptversion = 16;
             schnittstelleUnterversion = 0;
 
@@ -193,7 +193,7 @@ namespace GALRALIX.Logic {
                 }
                 //protocole:
                 if (_verbindungsTyp == 0 && serialComPort != null) {
-                    PribeVia.GlBusProtocole protocole = new(serialComPort, PribeVia.CommMode.Master, NetworkNumber, Repeats);
+                    PribeVia.GlBusProtocole protocole = new(serialComPort, PribeVia.CommMode.MasterToSlave, NetworkNumber, Repeats);
                     _dsCommunication.SetBelrenexProtocol(protocole, TimeOut);
                 }
                 if (_verbindungsTyp == 1) {
@@ -201,7 +201,7 @@ namespace GALRALIX.Logic {
                     // at this point; if it is still null no protocol is set, but Init is still
                     // called.
                     if (btStream?.IoStream != null) {
-                        PribeVia.GlBusProtocole protocole = new(btStream.IoStream, 1200, PribeVia.CommMode.Master, NetworkNumber, Repeats);
+                        PribeVia.GlBusProtocole protocole = new(btStream.IoStream, 1200, PribeVia.CommMode.MasterToSlave, NetworkNumber, Repeats);
                         _dsCommunication.SetBelrenexProtocol(protocole, TimeOut);
                     }
                 }
@@ -257,7 +257,7 @@ namespace GALRALIX.Logic {
             parameterstruktur.Elemente = new Strukturelement[5];
             parameterstruktur.Elemente[i].Name = "Sondenvariante";
             parameterstruktur.Elemente[i].Anzeigename = DSResources.Sondenvariante;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enumeration;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[i].Section = DSResources.Kommunikation;
             parameterstruktur.Elemente[i].Default = "AB";
             parameterstruktur.Elemente[i].Elementnamen = "AB;ABV;H;HT;HH;STmm;STcm";
@@ -284,13 +284,13 @@ namespace GALRALIX.Logic {
             parameterstruktur.Elemente[i].Nachkommastellen = "0";
             parameterstruktur.Elemente[i].Nachschlagearray = "";
             parameterstruktur.Elemente[i].Nachschlageanzeigefeld = "";
-            parameterstruktur.Elemente[i].zeitaufloesung = Zeitaufloesung.nix;
+            parameterstruktur.Elemente[i].zeitaufloesung = Zeitaufloesung.Sekunden;
             parameterstruktur.Elemente[i].Elementnamen = "";
             parameterstruktur.Elemente[i].Elementanzeigenamen = "";
             i++;
             parameterstruktur.Elemente[i].Name = "Verbindungstyp";
             parameterstruktur.Elemente[i].Anzeigename = DSResources.ConnectionType;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enumeration;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[i].Section = DSResources.Kommunikation;
             parameterstruktur.Elemente[i].Default = "Bluetooth";
             parameterstruktur.Elemente[i].Elementnamen = "Comport;Bluetooth";
@@ -299,13 +299,13 @@ namespace GALRALIX.Logic {
             i++;
             parameterstruktur.Elemente[i].Name = "BluetoothAddresse";
             parameterstruktur.Elemente[i].Anzeigename = "Bluetooth address";
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Text;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.String;
             parameterstruktur.Elemente[i].Visible = "";
             parameterstruktur.Elemente[i].Section = DSResources.Kommunikation;
             i++;
             parameterstruktur.Elemente[i].Name = "BluetoothTrommel";
             parameterstruktur.Elemente[i].Anzeigename = DSResources.BluetoothTrommel;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Text;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.String;
             parameterstruktur.Elemente[i].Visible = "";
             parameterstruktur.Elemente[i].Section = DSResources.Kommunikation;
             i++;
@@ -470,7 +470,7 @@ namespace GALRALIX.Logic {
 
             Sondeninfo = new Sondeninfo();
 
-            Sondeninfo.Orientierung = Orientierung.Ungueltig;
+            Sondeninfo.Orientierung = Orientierung.VertikalOderHorizontal;
             Sondeninfo.VertUmschlag180Grad = false;
             Sondeninfo.HorizUmschlag180Grad = false;
             Sondeninfo.HorizUmschlagAnschlussvert = false;
@@ -516,7 +516,7 @@ namespace GALRALIX.Logic {
 
             // Controller types not handled in the switch leave Orientierung as Ungueltig and fall
             // back to a vertical default.
-            if (Sondeninfo.Orientierung == Orientierung.Ungueltig) {
+            if (Sondeninfo.Orientierung == Orientierung.VertikalOderHorizontal) {
                 Sondeninfo.DefaultOrientierung = Orientierung.Vertikal;
             } else {
                 Sondeninfo.DefaultOrientierung = Sondeninfo.Orientierung;
@@ -526,25 +526,25 @@ namespace GALRALIX.Logic {
             Sondeninfo.DefaultSchrittlaenge = 0.5;
 
             // hin und her messen.
-            Sondeninfo.DefaultHorizMessfolge = MPMessfolge.HinUndZurueck;
+            Sondeninfo.DefaultHorizMessfolge = MPMessfolge.mf01u10;
 
-            Sondeninfo.DefaultVertMessfolge = MPMessfolge.Ergebnis;
+            Sondeninfo.DefaultVertMessfolge = MPMessfolge.mf10u10;
 
             // From the switch above: H, HT, HH, HTF and HBTF get Anschlussvertikal; STmm, STcm and
             // the vertical types get ohne.
             if (Sondeninfo.HorizUmschlagAnschlussvert) {
-                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.Anschlussvertikal;
+                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usAnschlussvert;
             } else {
                 //Oder auslassen 
-                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.ohne;
+                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usKeiner;
             }
 
             // AB and ABTF get halb; all horizontal types get ohne.
             if (Sondeninfo.VertUmschlag180Grad) {
-                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.halb;
+                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.us180Grad;
             } else {
                 //Oder auslassen 
-                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.ohne;
+                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.usKeiner;
             }
 
             return true;
@@ -636,7 +636,7 @@ namespace GALRALIX.Logic {
             parameterarrays[i].Anzeigename = cMeasuringPoints;
             parameterarrays[i].Indexname = "MeasuringPointsNo";
             parameterarrays[i].Indexanzeigename = "Messstellennr.";
-            parameterarrays[i].Indextyp = ParameterIndextyp.Serie;
+            parameterarrays[i].Indextyp = ParameterIndextyp.IntegerStatisch;
             parameterarrays[i].Minimum = 1;
             parameterarrays[i].Maximum = 64;
             parameterarrays[i].Minimumdefault = 1;

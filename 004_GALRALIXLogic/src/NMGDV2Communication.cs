@@ -32,7 +32,7 @@ namespace GALRALIX.Logic
 
             try
             {
-                _outFrame.GlBusFrameTyp = GlBusFrameTyp.Command;
+                _outFrame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
                 _outFrame.AFeld = (UInt16) networkNo;
                 _outFrame.CFeld = 0xff;
 
@@ -44,7 +44,7 @@ namespace GALRALIX.Logic
                 if (_inFrame.AFeld != networkNo)
                     return 2;
                 // The reply must carry exactly three data bytes.
-                if (!(_inFrame.CFeld == 0xff && _inFrame.GlBusFrameTyp == GlBusFrameTyp.Ack && _inFrame.Len == 3))
+                if (!(_inFrame.CFeld == 0xff && _inFrame.GlBusFrameTyp == GlBusFrameTyp.LangtelegrammSlaveToMaster && _inFrame.Len == 3))
                     return 3;
 
                 family   = _inFrame.Daten[0];
@@ -67,7 +67,7 @@ namespace GALRALIX.Logic
 
             try
             {
-                _outFrame.GlBusFrameTyp = GlBusFrameTyp.Read;
+                _outFrame.GlBusFrameTyp = GlBusFrameTyp.LangtelegrammMasterToSlave;
                 _outFrame.AFeld = (UInt16)networkNo;
                 _outFrame.CFeld = 18;
                 _outFrame.Len = 1;
@@ -82,7 +82,7 @@ namespace GALRALIX.Logic
                 if (_inFrame.AFeld != networkNo)
                     return 2;
 
-                if (!((_inFrame.CFeld == 18) && (_inFrame.GlBusFrameTyp == GlBusFrameTyp.Ack)))
+                if (!((_inFrame.CFeld == 18) && (_inFrame.GlBusFrameTyp == GlBusFrameTyp.LangtelegrammSlaveToMaster)))
                     return 3;
 
                 if (_inFrame.Len < 1)
@@ -125,7 +125,7 @@ namespace GALRALIX.Logic
 
             try
             {
-                _outFrame.GlBusFrameTyp = GlBusFrameTyp.Command;
+                _outFrame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
                 _outFrame.AFeld = (UInt16)networkNo;
                 _outFrame.CFeld = 29;
 
@@ -138,7 +138,7 @@ namespace GALRALIX.Logic
                 if (_inFrame.AFeld != networkNo)
                     return 2;
 
-                if (!((_inFrame.CFeld == 29) && (_inFrame.GlBusFrameTyp == GlBusFrameTyp.Ack)))
+                if (!((_inFrame.CFeld == 29) && (_inFrame.GlBusFrameTyp == GlBusFrameTyp.LangtelegrammSlaveToMaster)))
                     return 3;
 
                 if (_inFrame.Len != 1)

@@ -8,7 +8,7 @@ namespace GALRALIX.Logic
 {
     /// <summary>
     /// This class is a simulated probe driver. It answers the host interfaces with fixed lists and
-    /// passes measurement requests to DSCommunication.
+    /// passes measurement requests to DSCommunicationSimulation.
     /// </summary>
     public class MessanlageDSSimulation : IVersion, IMessanlagen, IVerbindung, IEigenschaften, IMenue, IInitialisierung, IFehler, ISonde, IMesswerte, IParameters, ISprachen, IDisposable
     {
@@ -57,7 +57,7 @@ namespace GALRALIX.Logic
         private bool Authentification = false;
         private long CryptNo;
         private int _verbindungsTyp;
-        private DSCommunication _dsCommunication;
+        private DSCommunicationSimulation _dsCommunication;
         private DriverContainer SaveInitParameter = new DriverContainer();
 
         #endregion
@@ -116,7 +116,7 @@ namespace GALRALIX.Logic
 
         public bool DLL_Version_Belrenex(out DLL_SchnittstelleID schnittstelleId, out int schnittstelleHauptversion, out int schnittstelleUnterversion, out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum)
         {
-            schnittstelleId = DLL_SchnittstelleID.DSLS_DLLInOut;
+            schnittstelleId = DLL_SchnittstelleID.Messanlage;
             schnittstelleHauptversion = 16;
             schnittstelleUnterversion = 0;
             dllHauptversion = 3;
@@ -173,7 +173,7 @@ namespace GALRALIX.Logic
                 LeseInitparameterstruktur(out Parameterstruktur);
                 initparameter.GetEnumIdxIfExists("Verbindungstyp", Parameterstruktur, out _verbindungsTyp);
                 SaveInitParameter = new DriverContainer((System.Collections.IDictionary)initparameter);
-                _dsCommunication = new DSCommunication(null);
+                _dsCommunication = new DSCommunicationSimulation(null);
                 // The selected index is cast directly to Sondenvariante. The order of Elementnamen
                 // in LeseInitparameterstruktur must therefore match that enum.
                 Sondenvariante sondenvariante = (Sondenvariante)initparameter.GetEnumIdx("Sondenvariante", Parameterstruktur);
@@ -231,7 +231,7 @@ namespace GALRALIX.Logic
             //Sondenvariante 0 Element
             parameterstruktur.Elemente[i].Name = "Sondenvariante";
             parameterstruktur.Elemente[i].Anzeigename = DSResources.Sondenvariante;
-            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.SEE_Enum;
+            parameterstruktur.Elemente[i].Typ = Strukturelementtyp.Enum;
             parameterstruktur.Elemente[i].Section = DSResources.Kommunikation;
             parameterstruktur.Elemente[i].Default = "AB";
             // Position matters here. Each name pairs with the display name at the same position on
@@ -415,7 +415,7 @@ namespace GALRALIX.Logic
             Sondeninfo = new Sondeninfo();
             // Controller types not handled in the switch keep O_Unbekannt and all flip flags
             // false. They then fall back to a vertical downward default below.
-            Sondeninfo.Orientierung = Orientierung.O_Unbekannt;
+            Sondeninfo.Orientierung = Orientierung.VertikalOderHorizontal;
 
             Sondeninfo.VertUmschlag180Grad = false;
             Sondeninfo.HorizUmschlag180Grad = false;
@@ -427,55 +427,55 @@ namespace GALRALIX.Logic
             switch (controllerTyp)
             {
                 case ControllerTyp.AB:
-                    Sondeninfo.Orientierung = Orientierung.O_vertikal_abwärts;
+                    Sondeninfo.Orientierung = Orientierung.Vertikal;
                     Sondeninfo.VertUmschlag180Grad = true;//Uraltbug: Beim aufwärtsmessen unter DU1/DW1/Slaves dreht normale AB-Sonden um und misst, obwohl das noch gar nicht unterstützt wird. Unter TASC 2.0 gibts für dieses Problem die Option "Nicht hochfahren wenn oberer Anschlag des Schiebers erreicht".
                     break;
                 case ControllerTyp.H:
                 case ControllerTyp.HT:
-                    Sondeninfo.Orientierung = Orientierung.O_horizontal_vorwärts;
+                    Sondeninfo.Orientierung = Orientierung.Horizontal;
                     Sondeninfo.HorizUmschlagAnschlussvert = true;
                     break;
                 case ControllerTyp.HH:
-                    Sondeninfo.Orientierung = Orientierung.O_horizontal_vorwärts;
+                    Sondeninfo.Orientierung = Orientierung.Horizontal;
                     Sondeninfo.HorizUmschlagAnschlussvert = true;
                     break;
                 case ControllerTyp.STmm:
                 case ControllerTyp.STcm:
-                    Sondeninfo.Orientierung = Orientierung.O_horizontal_vorwärts;
+                    Sondeninfo.Orientierung = Orientierung.Horizontal;
                     break;
                 case ControllerTyp.ABTF:
-                    Sondeninfo.Orientierung = Orientierung.O_vertikal_abwärts;
+                    Sondeninfo.Orientierung = Orientierung.Vertikal;
                     Sondeninfo.VertUmschlag180Grad = true;
                     break;
                 case ControllerTyp.HTF:
                 case ControllerTyp.HBTF:
-                    Sondeninfo.Orientierung = Orientierung.O_horizontal_vorwärts;
+                    Sondeninfo.Orientierung = Orientierung.Horizontal;
                     Sondeninfo.HorizUmschlagAnschlussvert = true;
                     break;
             }
 
             //Standardeinstellung
-            if (Sondeninfo.Orientierung == Orientierung.O_Unbekannt)
-                Sondeninfo.DefaultOrientierung = Orientierung.O_vertikal_abwärts;
+            if (Sondeninfo.Orientierung == Orientierung.VertikalOderHorizontal)
+                Sondeninfo.DefaultOrientierung = Orientierung.Vertikal;
             else
                 Sondeninfo.DefaultOrientierung = Sondeninfo.Orientierung;
 
             Sondeninfo.DefaultSchrittlaenge = 0.5;
 
-            Sondeninfo.DefaultHorizMessfolge = MPMessfolge.MF_HVRL;
-            Sondeninfo.DefaultVertMessfolge = MPMessfolge.MF_V;
+            Sondeninfo.DefaultHorizMessfolge = MPMessfolge.mf01u10;
+            Sondeninfo.DefaultVertMessfolge = MPMessfolge.mf10u10;
 
             // The default flip types follow from the flags set in the switch. AB and ABTF get
             // vertical Umschlag_min. H, HT, HH, HTF and HBTF get horizontal Umschlag_alle. STmm
             // and STcm never flip.
             if (Sondeninfo.HorizUmschlagAnschlussvert)
-                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.Umschlag_alle;
+                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usAnschlussvert;
             else
-                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.Umschlag_nie;
+                Sondeninfo.DefaultHorizUmschlagtyp = MPUmschlagtyp.usKeiner;
             if (Sondeninfo.VertUmschlag180Grad)
-                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.Umschlag_min;
+                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.us180Grad;
             else
-                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.Umschlag_nie;
+                Sondeninfo.DefaultVertUmschlagtyp = MPUmschlagtyp.usKeiner;
             return true;
         }
         #endregion
@@ -572,7 +572,7 @@ namespace GALRALIX.Logic
             parameterarrays[i].Anzeigename = cMeasuringPoints;
             parameterarrays[i].Indexname = "MeasuringPointsNo";
             parameterarrays[i].Indexanzeigename = "Messstellennr.";
-            parameterarrays[i].Indextyp = ParameterIndextyp.PIT_Long;
+            parameterarrays[i].Indextyp = ParameterIndextyp.IntegerStatisch;
             parameterarrays[i].Minimum = 1;
             parameterarrays[i].Maximum = 64;
             parameterarrays[i].Minimumdefault = 1;

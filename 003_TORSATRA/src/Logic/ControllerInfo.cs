@@ -83,7 +83,7 @@ public class ControllerInfo
         K.AnzeigeNachkommastellen = -1;
         K.AnzeigeOffset = 0;
         K.AnzeigeFaktor = 1;
-        K.Orientierung = Orientierung.Keine;
+        K.Orientierung = Orientierung.VertikalOderHorizontal;
 
         K.Kennung = Kennung.ToString();
         K.AnzeigeName = Kennung.ToString();

@@ -3,7 +3,7 @@ using SELDANOR.Drivers;
 namespace TORSATRA.Logic
 {
     /// <summary>
-    /// Each variant's controller set is defined in ComPortTORSATRA.ControllerInSondenvariante. A value
+    /// Each variant's controller set is defined in ComPortTORSATRASimulation.ControllerInSondenvariante. A value
     /// without a case there falls to default, and then no controller is reported at all.
     /// </summary>
     public enum Sondenvariante

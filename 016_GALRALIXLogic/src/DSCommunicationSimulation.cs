@@ -10,7 +10,7 @@ namespace GALRALIX.Logic
 {
 
 
-  public class DSCommunication
+  public class DSCommunicationSimulation
   {
     public const short errMPNotAvailiable = 3301;
     public const short errNoAnswer = 3302;
@@ -24,10 +24,10 @@ namespace GALRALIX.Logic
     private BaseCommunication _baseCommunication;
     private ProbeProtocol _probeProtocol;
 
-    public DSCommunication(BaseCommunication baseCommunication)
+    public DSCommunicationSimulation(BaseCommunication baseCommunication)
     {
       _baseCommunication = baseCommunication;
-      _probeProtocol = ProbeProtocol.Unknown;
+      _probeProtocol = ProbeProtocol.GALRALIO_HPG_ASCII;
     }
 
     public string Filter(string s, char ch)
@@ -92,7 +92,7 @@ namespace GALRALIX.Logic
             messwertRec.Messzeit = DateTime.Now;
             messwertRec.Kategorie = kanalinfo.Kategorie;
             messwertRec.Messkanal = kanalinfo.Messkanal;
-            messwertRec.Urwertformat = MRecUrwertformat.daInt;
+            messwertRec.Urwertformat = MRecUrwertformat.Longint;
             messwertRec.UrwertEingangstyp = 24;
             messwertRec.Einheit = kanalinfo.Einheit;
             // Bus address in hex, then channel number. Example: address 26, channel 2 gives
@@ -124,7 +124,7 @@ namespace GALRALIX.Logic
             }
 
             // The same record instance is filled and passed for every channel.
-            Callback((object)messwertRec, true);
+            Callback(messwertRec, true);
             ++index1;
           }
         }
@@ -152,7 +152,7 @@ namespace GALRALIX.Logic
             messwertRec.Messzeit = DateTime.Now;
             messwertRec.Kategorie = kanalinfo.Kategorie;
             messwertRec.Messkanal = kanalinfo.Messkanal;
-            messwertRec.Urwertformat = MRecUrwertformat.daDouble;
+            messwertRec.Urwertformat = MRecUrwertformat.Double;
             messwertRec.UrwertEingangstyp = 24;
             messwertRec.Einheit = kanalinfo.Einheit;
             messwertRec.Status = string.Format("{0:X}/{1}", kanalinfo.Busadresse, kanalinfo.Kanalnr);
@@ -182,7 +182,7 @@ namespace GALRALIX.Logic
               messwertRec.Fehlerklasse = 3302;
             }
 
-            Callback((object)messwertRec, true);
+            Callback(messwertRec, true);
             ++index1;
           }
         }
@@ -276,12 +276,12 @@ namespace GALRALIX.Logic
           messwertRec.Messzeit = DateTime.Now;
           messwertRec.Kategorie = 0;
           messwertRec.Messkanal = Messkanaele[index];
-          messwertRec.Urwertformat = MRecUrwertformat.daInt;
+          messwertRec.Urwertformat = MRecUrwertformat.Longint;
           messwertRec.Urwert = 0.0;
           messwertRec.UrwertEingangstyp = 24;
           messwertRec.Einheit = "";
           messwertRec.Fehlerklasse = 3301;
-          Callback((object)messwertRec, true);
+          Callback(messwertRec, true);
         }
       }
 

@@ -9,7 +9,7 @@ namespace TORSATRA.Logic
     /// Simulates the probe bus. Identification replies and readings are generated locally from the
     /// configured Sondenvariante rather than exchanged with a device.
     /// </summary>
-    public class ComPortTORSATRA
+    public class ComPortTORSATRASimulation
     {
         public const short errMPNotAvailiable = 3301;
         public const short errNoAnswer = 3302;
@@ -23,7 +23,7 @@ namespace TORSATRA.Logic
         public Sondenvariante Sondenvariante;
         public ControllerInfos ControllerInfos = new ControllerInfos();
 
-        public ComPortTORSATRA()
+        public ComPortTORSATRASimulation()
         {
         }
 
@@ -364,7 +364,7 @@ namespace TORSATRA.Logic
                     m.Messzeit = DateTime.Now;
                     m.Kategorie = k.Kategorie;
                     m.Messkanal = k.Messkanal;
-                    m.Urwertformat = MRecUrwertformat.mrufZahl;
+                    m.Urwertformat = MRecUrwertformat.Longint;
                     m.UrwertEingangstyp = 24;
                     m.Einheit = k.Einheit;
                     // The bus address is written in hex and the channel number in decimal, for
@@ -443,7 +443,7 @@ namespace TORSATRA.Logic
                     m.Messzeit = DateTime.Now;
                     m.Kategorie = 0;
                     m.Messkanal = Messkanaele[i];
-                    m.Urwertformat = MRecUrwertformat.mrufZahl;
+                    m.Urwertformat = MRecUrwertformat.Longint;
                     m.Urwert = 0;
                     m.UrwertEingangstyp = 24;
                     m.Einheit = "";
