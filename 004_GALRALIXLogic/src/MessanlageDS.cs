@@ -162,7 +162,7 @@ namespace GALRALIX.Logic {
                 BluetoothStream btStream = null;
 
                 if (_verbindungsTyp == 0) {
-                    serialComPort = new SerialComPort();
+                    serialComPort = NeuerComPort();
                     int schnittstelle = initparameter.GetInt32("Schnittstelle", initparameterstruktur);
                     // The COM name is built only on Windows, e.g. Schnittstelle 3 gives "COM3";
                     // elsewhere the port name is left as SerialComPort sets it.
@@ -227,6 +227,14 @@ namespace GALRALIX.Logic {
                 SimpleWartenfensterCallback(2, "", 0);
             }
             return true;
+        }
+
+        /// <summary>
+        /// The serial port object for one initialisation. A line without modem lines (such as a
+        /// pseudo-terminal) needs a subclass that answers the carrier query its own way.
+        /// </summary>
+        protected virtual SerialComPort NeuerComPort() {
+            return new SerialComPort();
         }
 
         public bool AktuelleMessanlagename(out String messanlagename) {
