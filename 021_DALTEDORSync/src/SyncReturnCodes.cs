@@ -5,10 +5,14 @@ namespace DALTEDOR.Sync
     /// </summary>
     public enum SyncReturnCodes
     {
-        Ok = 0,
+        Success = 0,
         ProjectNotFound = 1,
         InDeviceNotFound = 2,
         AccessDenied = 3,
-        Error = 4
+        UnknownError = 4,
+        OutOfPartnerKnowledge = 5,
+        ReplicaIdNotUnique = 6,
+        InvalidPartnerSyncPackage = 7,
+        ModifiedOnOurSide = 8
     }
 }

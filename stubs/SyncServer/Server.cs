@@ -126,7 +126,7 @@ internal class Store<T>(Guid replicaId) where T : class, ISyncData<T>, new()
                 ReplicaName = "SyncServer",
                 Knowledge = own.Knowledge,
                 DestSrcSync = partner.DestSrcSync,
-                ReturnCode = SyncReturnCodes.Ok,
+                ReturnCode = SyncReturnCodes.Success,
                 // A client that sends no knowledge has seen nothing.
                 Data = own.Data.ExtractNewerItems(partner.Knowledge ?? new SyncKnowledge())
             };

@@ -10,6 +10,9 @@ namespace BRADENO.ServiceLayer.Abstract
     public interface IPdfExportService
     {
         Task ExportControlToPdfAsync(Control control, string filePath);
+        /// <summary>
+        /// Accepts any Visual, not only a Control.
+        /// </summary>
         Task ExportContainerToPdfAsync(Avalonia.Visual control, string fileName);
     }
 }

@@ -10,6 +10,7 @@ public enum StatusFlag
     MotorWind, // Motor wickelt Kabel auf
     MotorStopBrakeAppliedSoon,
     MotorStopBrakeApplied,
+    NoMovement,
     ErrorStopEmergencyButton,
     ErrorStopHighCurrent,
     ErrorStopHighTemperatureMotor,

@@ -127,7 +127,7 @@ namespace BRADENO.ServiceLayer.Concrete
                      var newDeviceProxy = new DeviceProxy
                      {
                          DeviceAddress = device.Id,
-                         Variant = BluetoothVariants.BluetoothLE,
+                         Variant = BluetoothVariants.LE,
                          DeviceName = device.Name
                      };
 

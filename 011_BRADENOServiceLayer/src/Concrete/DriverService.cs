@@ -33,12 +33,12 @@ public class DriverService : IDriverService
     private static DriverProxy? _driverProxy;
     private readonly MStationAccess _mStationAccess = new MStationAccess();
     private readonly object _syncDriverProxy = new();
-    private SELDANOR.Drivers.Sondeninfo? _sondeninfo;
+    private SELDANOR.Drivers.Sondeninfo _sondeninfo;
     private SELDANOR.Drivers.Kanalinfo[] _kanalinfos;
     private static CallbackSensors? _callbackSensors;
     private bool _wartenfensterCallbackActive = true;
     private static int[] _messkanaele;
-    private static SELDANOR.Drivers.Messprojekt? _currentMessprojekt;
+    private static SELDANOR.Drivers.Messprojekt _currentMessprojekt;
     private static double _summeH;
     private static int _anzahlH;
     private static double _nullpunktS;
@@ -180,7 +180,7 @@ public class DriverService : IDriverService
         // dialog.
         if ((aktion & 0x02) != 0)
         {
-            messageService.CloseProgressDialogAsync(string.Empty, MessageBoxResult.OK);
+            messageService.CloseProgressDialogAsync(string.Empty, 1);
         }
 
         if ((aktion & 0x01) != 0)
@@ -243,7 +243,7 @@ public class DriverService : IDriverService
         var messageService = NinjectKernel.GetStandardKernel().Get<IMessageBox>();
 
         var messageText = text;
-        var notificationType = NotificationType.Info;
+        var notificationType = NotificationType.Information;
 
         // Unknown message types keep the Info notification.
         switch (typ)
@@ -255,10 +255,10 @@ public class DriverService : IDriverService
                 notificationType = NotificationType.Error;
                 break;
             case 2:
-                notificationType = NotificationType.Info;
+                notificationType = NotificationType.Information;
                 break;
             case 3:
-                notificationType = NotificationType.Hint;
+                notificationType = NotificationType.Information;
                 break;
             case 4:
                 notificationType = NotificationType.Question;
@@ -267,7 +267,7 @@ public class DriverService : IDriverService
                 break;
         }
 
-        var dialogType = DialogType.Information;
+        var dialogType = DialogType.Notification;
 
         // Button codes come in pairs that map to the same dialog; unknown codes fall back to
         // Information.
@@ -275,11 +275,11 @@ public class DriverService : IDriverService
         {
             case 0:
             case 2:
-                dialogType = DialogType.Information;
+                dialogType = DialogType.Notification;
                 break;
             case 1:
             case 3:
-                dialogType = DialogType.OKCancel;
+                dialogType = DialogType.OkCancel;
                 break;
             case 4:
             case 6:
@@ -300,32 +300,32 @@ public class DriverService : IDriverService
         var r = 0;
         switch (dialogType)
         {
-            case DialogType.Information:
-                if (result == MessageDialogResult.OK)
+            case DialogType.Notification:
+                if (result == MessageDialogResult.Affirmative)
                 {
                     r = 0;
                 }
 
                 break;
-            case DialogType.OKCancel:
-                if (result == MessageDialogResult.OK)
+            case DialogType.OkCancel:
+                if (result == MessageDialogResult.Affirmative)
                 {
                     r = 0;
                 }
 
-                if (result == MessageDialogResult.Cancel)
+                if (result == MessageDialogResult.Negative)
                 {
                     r = 1;
                 }
 
                 break;
             case DialogType.YesNo:
-                if (result == MessageDialogResult.OK)
+                if (result == MessageDialogResult.Affirmative)
                 {
                     r = 2;
                 }
 
-                if (result == MessageDialogResult.Cancel)
+                if (result == MessageDialogResult.Negative)
                 {
                     r = 3;
                 }
@@ -514,7 +514,7 @@ public class DriverService : IDriverService
         {
             if (state == T4SensorsStates.Neutral)
             {
-                _messenger.Send(new ProgressInformationMessage() { ProgressBarState = ProgressBarStates.Error, ProgressMessage = UserNotifications.WaitingT4 });
+                _messenger.Send(new ProgressInformationMessage() { ProgressBarState = ProgressBarStates.Show, ProgressMessage = UserNotifications.WaitingT4 });
                 // Switching to Neutral shows the T4 waiting message for 7 seconds before the state
                 // changes. Because the method is async void, the caller does not wait for this.
                 await Task.Delay(new TimeSpan(0, 0, 7));
@@ -923,9 +923,9 @@ public class DriverService : IDriverService
             // A channel is requested if its orientation is unknown or matches the probe
             // orientation. This condition is repeated in the fill loop below and the two must stay
             // identical, or the array will be under- or over-filled.
-            if (Kanalinfos[i].Orientierung == Orientierung.Unbekannt ||
-                Kanalinfos[i].Orientierung == Orientierung.Normal && orientation == Orientierung.Normal ||
-                Kanalinfos[i].Orientierung == Orientierung.Reverse && orientation == Orientierung.Reverse)
+            if (Kanalinfos[i].Orientierung == Orientierung.VertikalOderHorizontal ||
+                Kanalinfos[i].Orientierung == Orientierung.Vertikal && orientation == Orientierung.Vertikal ||
+                Kanalinfos[i].Orientierung == Orientierung.Horizontal && orientation == Orientierung.Horizontal)
             {
                 requestCount++;
             }
@@ -938,9 +938,9 @@ public class DriverService : IDriverService
         int j = 0;
         for (int i = 0; i < Kanalinfos.Length; i++)
         {
-            if (Kanalinfos[i].Orientierung == Orientierung.Unbekannt ||
-                Kanalinfos[i].Orientierung == Orientierung.Normal && orientation == Orientierung.Normal ||
-                Kanalinfos[i].Orientierung == Orientierung.Reverse && orientation == Orientierung.Reverse)
+            if (Kanalinfos[i].Orientierung == Orientierung.VertikalOderHorizontal ||
+                Kanalinfos[i].Orientierung == Orientierung.Vertikal && orientation == Orientierung.Vertikal ||
+                Kanalinfos[i].Orientierung == Orientierung.Horizontal && orientation == Orientierung.Horizontal)
             {
                 KanalinfosRequest[j] = Kanalinfos[i];
                 j++;
@@ -1054,37 +1054,37 @@ public class DriverService : IDriverService
         switch (messwertRec.Kategorie)
         {
             case 1001:
-                SetSensor(Sensortyp.Messachse15R);
+                SetSensor(Sensortyp.A);
                 break;
             case 1002:
-                SetSensor(Sensortyp.Messachse15L);
+                SetSensor(Sensortyp.B);
                 break;
             case 1003:
-                SetSensor(Sensortyp.Messachse45R);
+                SetSensor(Sensortyp.BII);
                 break;
             case 1004:
-                SetSensor(Sensortyp.Messachse45L);
+                SetSensor(Sensortyp.H);
                 break;
             case 1005:
-                SetSensor(Sensortyp.Messachse15);
+                SetSensor(Sensortyp.HII);
                 break;
             case 1006:
-                SetSensor(Sensortyp.Messachse45);
+                SetSensor(Sensortyp.T);
                 break;
             case 1007:
-                SetSensor(Sensortyp.Temperature401);
+                SetSensor(Sensortyp.X);
                 break;
             case 1008:
-                SetSensor(Sensortyp.Temperature402);
+                SetSensor(Sensortyp.Y);
                 break;
             case 1009:
-                SetSensor(Sensortyp.Temperature403);
+                SetSensor(Sensortyp.D);
                 break;
             case 1010:
-                SetSensor(Sensortyp.Temperature404);
+                SetSensor(Sensortyp.I);
                 break;
             case 1013:
-                SetSensor(Sensortyp.Depth);
+                SetSensor(Sensortyp.E);
                 if (messwertRec.Einheit == "µm")
                 {
                     multiplier = 0;
@@ -1106,7 +1106,7 @@ public class DriverService : IDriverService
                 }
                 break;
             case 1015:
-                SetSensor(Sensortyp.YAchse);
+                SetSensor(Sensortyp.L);
                 if (messwertRec.Einheit == "µm")
                 {
                     multiplier = 0;
@@ -1128,34 +1128,34 @@ public class DriverService : IDriverService
                 }
                 break;
             case 1016:
-                SetSensor(Sensortyp.T);
+                SetSensor(Sensortyp.S);
                 break;
             case 1017:
-                SetSensor(Sensortyp.Temperatur);
+                SetSensor(Sensortyp.V);
                 break;
             case 1040:
-                SetSensor(Sensortyp.Kal11);
+                SetSensor(Sensortyp.K1);
                 break;
             case 1041:
-                SetSensor(Sensortyp.Kal12);
+                SetSensor(Sensortyp.K2);
                 break;
             case 1042:
-                SetSensor(Sensortyp.Kal13);
+                SetSensor(Sensortyp.K3);
                 break;
             case 1043:
-                SetSensor(Sensortyp.Kal14);
+                SetSensor(Sensortyp.K4);
                 break;
             case 1044:
-                SetSensor(Sensortyp.Kal21);
+                SetSensor(Sensortyp.K5);
                 break;
             case 1045:
-                SetSensor(Sensortyp.Kal22);
+                SetSensor(Sensortyp.K6);
                 break;
             case 1046:
-                SetSensor(Sensortyp.Kal23);
+                SetSensor(Sensortyp.K7);
                 break;
             case 1047:
-                SetSensor(Sensortyp.Kal24);
+                SetSensor(Sensortyp.K8);
                 break;
             default:
                 // Unknown categories clear the current sensor, so their values are dropped rather
@@ -1224,7 +1224,7 @@ public class DriverService : IDriverService
                 // ones silently skip them.
                 case 41:
                     {
-                        if (_currentMessprojekt!.Datentyp == SELDANOR.Drivers.MPDatentyp.Inkrementell)
+                        if (_currentMessprojekt!.Datentyp == SELDANOR.Drivers.MPDatentyp.Linienmessprogramm)
                         {
                             break;
                         }
@@ -1234,7 +1234,7 @@ public class DriverService : IDriverService
                     }
                 case 42:
                     {
-                        if (_currentMessprojekt!.Datentyp == SELDANOR.Drivers.MPDatentyp.Inkrementell)
+                        if (_currentMessprojekt!.Datentyp == SELDANOR.Drivers.MPDatentyp.Linienmessprogramm)
                         {
                             break;
                         }
@@ -1452,7 +1452,7 @@ public class DriverService : IDriverService
             }
 
             // Set measurement device to data import modus (performance)
-            _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Schicht.ImportPerformance);
+            _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Konstanten.zsEinlesenStart);
             try
             {
                 DateTime computerzeit = new DateTime();
@@ -1513,7 +1513,7 @@ public class DriverService : IDriverService
                         }
                         _logger.Info($"Import of measurement '{messprojekt.Name}' started.");
 
-                        if (messprojekt.Datentyp == SELDANOR.Drivers.MPDatentyp.Unbekannt)
+                        if (messprojekt.Datentyp == SELDANOR.Drivers.MPDatentyp.Datalogger)
                         {
                             _logger.Warn($"Import of measurement '{messprojekt.Name}' skipped. Data type {messprojekt.Datentyp} not supported.");
                             continue;
@@ -1565,7 +1565,7 @@ public class DriverService : IDriverService
 
                             // Device metadata only fills fields that are still empty or unknown
                             // locally.
-                            if (mLevel.Orientation == Orientierung.Unbekannt)
+                            if (mLevel.Orientation == Orientierung.VertikalOderHorizontal)
                             {
                                 mLevel.Orientation = messprojekt.MesspegelOrientierung;
                             }
@@ -1623,9 +1623,9 @@ public class DriverService : IDriverService
 
                         // Incremental projects never carry a turnover type, regardless of the
                         // device setting.
-                        if (messprojekt.Datentyp == SELDANOR.Drivers.MPDatentyp.Inkrementell)
+                        if (messprojekt.Datentyp == SELDANOR.Drivers.MPDatentyp.Linienmessprogramm)
                         {
-                            mSeries.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.KeinUmschlag;
+                            mSeries.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.usKeiner;
                         }
                         else
                         {
@@ -1635,7 +1635,7 @@ public class DriverService : IDriverService
                             }
                             else
                             {
-                                mSeries.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.KeinUmschlag;
+                                mSeries.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.usKeiner;
                             }
                         }
 
@@ -1679,7 +1679,7 @@ public class DriverService : IDriverService
                         // it defaults to Normal orientation.
                         if (_anzahlH == 0)
                         {
-                            _currentMSeries.Orientation = Orientierung.Normal;
+                            _currentMSeries.Orientation = Orientierung.Vertikal;
                         }
                         else
                         {
@@ -1689,11 +1689,11 @@ public class DriverService : IDriverService
                             // gives 0.60, which is Reverse.
                             if (_summeH / _anzahlH >= Math.Sqrt(2) / 2)
                             {
-                                _currentMSeries.Orientation = Orientierung.Normal;
+                                _currentMSeries.Orientation = Orientierung.Vertikal;
                             }
                             else
                             {
-                                _currentMSeries.Orientation = Orientierung.Reverse;
+                                _currentMSeries.Orientation = Orientierung.Horizontal;
                             }
                         }
                         mSeries.DetectBestEvaluationMethod();
@@ -1706,7 +1706,7 @@ public class DriverService : IDriverService
                             case ResultTypes.Success:
                                 _logger.Info($"Import of measurement '{messprojekt.Name}' successful. ({stopWatch.ElapsedMilliseconds}ms)");
                                 break;
-                            case ResultTypes.DbUpdateException:
+                            case ResultTypes.Error:
                                 _logger.Error(result.Exception, $"Import of measurement '{messprojekt.Name}' failed. Save failed. ({stopWatch.ElapsedMilliseconds}ms)");
                                 break;
                             default:
@@ -1732,9 +1732,9 @@ public class DriverService : IDriverService
                 // The device is always returned to offline mode and the progress dialog closed,
                 // even if the loop throws.
                 _wartenfensterCallbackActive = true;
-                NinjectKernel.GetStandardKernel().Get<IMessageBox>().CloseProgressDialogAsync(string.Empty, MessageBoxResult.None);
+                NinjectKernel.GetStandardKernel().Get<IMessageBox>().CloseProgressDialogAsync(string.Empty, 0);
                 // Set measurement device to offline mode
-                _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Schicht.Offline);
+                _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Konstanten.zsEinlesenEnde);
             }
         }
         catch (Exception ex)
@@ -1765,7 +1765,7 @@ public class DriverService : IDriverService
             }
 
             // Set measurement device to data import modus (performance)
-            _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Schicht.ImportPerformance);
+            _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Konstanten.zsEinlesenStart);
             try
             {
                 DateTime computerzeit = new DateTime();
@@ -1847,7 +1847,7 @@ public class DriverService : IDriverService
             finally
             {
                 // Set measurement device to offline mode
-                _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Schicht.Offline);
+                _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Konstanten.zsEinlesenEnde);
             }
         }
         catch (Exception ex)

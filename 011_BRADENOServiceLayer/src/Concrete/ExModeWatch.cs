@@ -53,7 +53,7 @@ namespace BRADENO.ServiceLayer.Concrete
             var message = Resources.UserNotifications.ProbeCommunicationFailed + " ";
             message += Resources.UserNotifications.SondeAbgeschaltet;
             message += Resources.UserNotifications.RetryProbeCommunication;
-            if (await _messageBox.ShowDialogAsync(Resources.UserNotifications.ProbeCommunicationFailedHeader, message, NotificationType.Error, DialogType.YesNo) != MessageDialogResult.Yes)
+            if (await _messageBox.ShowDialogAsync(Resources.UserNotifications.ProbeCommunicationFailedHeader, message, NotificationType.Error, DialogType.YesNo) != MessageDialogResult.Affirmative)
             {
                 return;
             }
@@ -65,7 +65,7 @@ namespace BRADENO.ServiceLayer.Concrete
             {
                 case ExModeWatchState.StartMeasurement:
                     message = Resources.UserNotifications.SondeEinschalten;
-                    if (await _messageBox.ShowDialogAsync(Resources.UserNotifications.StartMeasurement, message, NotificationType.AskForConfirmation, DialogType.YesNo) != MessageDialogResult.Yes)
+                    if (await _messageBox.ShowDialogAsync(Resources.UserNotifications.StartMeasurement, message, NotificationType.Confirmation, DialogType.YesNo) != MessageDialogResult.Affirmative)
                     {
                         return;
                     }
@@ -133,7 +133,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         break;
                     case ExModeWatchState.Measurement:
                         message += "\r\n\r\n" + Resources.UserNotifications.AbweichungIgnorieren;
-                        if (await _messageBox.ShowDialogAsync(message, NotificationType.Warning, DialogType.YesNo) == MessageDialogResult.Yes)
+                        if (await _messageBox.ShowDialogAsync(message, NotificationType.Warning, DialogType.YesNo) == MessageDialogResult.Affirmative)
                         {
                             // Answering "Yes" turns the K comparison off until Initialize runs
                             // again. Answering "No" keeps it on, so the same deviation will trip
@@ -210,7 +210,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         message += "\r\n\r\n" + Resources.UserNotifications.AbweichungIgnorieren;
                         // Same ignore and keep rule as for K, but the flag is separate, so
                         // ignoring E deviations does not affect the K check.
-                        if (await _messageBox.ShowDialogAsync(message, NotificationType.Warning, DialogType.YesNo) == MessageDialogResult.Yes)
+                        if (await _messageBox.ShowDialogAsync(message, NotificationType.Warning, DialogType.YesNo) == MessageDialogResult.Affirmative)
                         {
                             mCheckDeltaE = false;
                         }
@@ -273,14 +273,14 @@ namespace BRADENO.ServiceLayer.Concrete
                 case ExModeWatchState.StartMeasurement:
                     message += "\r\n\r\n" + Resources.UserNotifications.ExBetriebAbschalten;
                     if (await _messageBox.ShowDialogAsync(message, NotificationType.Warning, DialogType.YesNo) ==
-                        MessageDialogResult.Yes)
+                        MessageDialogResult.Affirmative)
                     {
                         // Leaving explosion protection needs a second confirmation, because it
                         // switches off ExMode in the driver.
                         message = Resources.UserNotifications.ExBetriebWirklichAbschalten1 + "\r\n" +
                                   Resources.UserNotifications.ExBetriebWirklichAbschalten2;
                         if (await _messageBox.ShowDialogAsync(message, NotificationType.Warning, DialogType.YesNo) ==
-                            MessageDialogResult.Yes)
+                            MessageDialogResult.Affirmative)
                         {
                             _driverService.ExMode = false;
                             // Moving straight to Measurement skips the four-channel start check
@@ -306,7 +306,7 @@ namespace BRADENO.ServiceLayer.Concrete
 
                     message += Resources.UserNotifications.SondeEinschalten;
                     if (await _messageBox.ShowDialogAsync(message, NotificationType.Warning, DialogType.YesNo) ==
-                        MessageDialogResult.Yes)
+                        MessageDialogResult.Affirmative)
                     {
                         SwitchOn();
                     }

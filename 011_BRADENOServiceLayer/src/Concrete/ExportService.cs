@@ -140,7 +140,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     {
                         if (!String.IsNullOrEmpty(s))
                             s += "\t";
-                        mvr.GetValue(j, sensor.Sensortyp, ref mValue);
+                        mvr.GetValue(j, sensor.Sensortyp, out mValue);
                         mValue = MeasuredValueConverter.SavedValueToDisplayValue(mValue, sensor.Offset);
                         s += sensor.Sensorclass.FormatAndScaleMValue(mValue);
                     }

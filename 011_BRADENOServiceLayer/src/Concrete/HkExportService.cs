@@ -265,7 +265,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         }
                     }
 
-                    _messenger.Send(new UserNotificationMessage { Type = NotificationType.Info, Message = string.Format(HKResources.ExportOPCUAFinished) });
+                    _messenger.Send(new UserNotificationMessage { Type = NotificationType.Information, Message = string.Format(HKResources.ExportOPCUAFinished) });
 
                 }
             }

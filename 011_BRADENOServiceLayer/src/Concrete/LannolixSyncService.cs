@@ -109,7 +109,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 RestRequest request = new RestRequest("projects", Method.Post);
                 request.AddQueryParameter("userId", _userId);
 
-                var ourSyncKnowledge = _syncProjectDataManager.GetOurSyncKnowledge(_companyGlobalId);
+                var ourSyncKnowledge = _syncProjectDataManager.GetOurSyncKnowledge(_companyGlobalId, true);
                 var jsonString = JsonConvert.SerializeObject(ourSyncKnowledge);
                 request.AddJsonBody(jsonString);
 
@@ -205,7 +205,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 request.AddQueryParameter("userId", _userId);
                 request.AddQueryParameter("projectGlobalId", projectGlobalId.ToString("N"));
 
-                var ourSyncKnowledge = _syncInclinometerDataManager.GetOurSyncKnowledge(_companyGlobalId, projectGlobalId);
+                var ourSyncKnowledge = _syncInclinometerDataManager.GetOurSyncKnowledge(_companyGlobalId, projectGlobalId, true);
                 var jsonString = JsonConvert.SerializeObject(ourSyncKnowledge);
                 request.AddJsonBody(jsonString);
 

@@ -9,7 +9,6 @@ using BRADENO.BusinessObjects.Messages;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using BRADENO.Resources;
-using BRADENO.BusinessObjects.TableDimension;
 using NLog;
 using Ninject;
 using SELDANOR.Drivers;
@@ -51,6 +50,11 @@ namespace BRADENO.ServiceLayer.Concrete
         }
 
         public bool Measuring { get; private set; }
+
+        /// <summary>
+        /// The live view only shows readings and saves none.
+        /// </summary>
+        private Task<bool> SaveMeasuredValuesDelegate(double currentDepth, int measurementRound) => Task.FromResult(false);
 
         private bool GetMeasuredValueDelegate(Sensortyp sensortyp, out double value)
         {
@@ -130,7 +134,7 @@ namespace BRADENO.ServiceLayer.Concrete
             _logger.Info("Starting Measurement...");
             if (Measuring)
             {
-                result.ResultType = ResultTypes.Exception;
+                result.ResultType = ResultTypes.Error;
                 result.ErrorMessage = UserNotifications.MeasurementAlreadyStarted;
                 _logger.Warn(result.ErrorMessage);
                 return result;
@@ -158,9 +162,9 @@ namespace BRADENO.ServiceLayer.Concrete
                 var dialogMessage = AppResources.ProbeCouldNotInitialize;
                 await _messageBox.ShowDialogAsync(
                     dialogMessage,
-                    BusinessObjects.Messages.NotificationType.Error);
+                    BusinessObjects.Messages.NotificationType.Error, BusinessObjects.Enums.DialogType.Notification);
                 result.ErrorMessage = ex.Message;
-                result.ResultType = ResultTypes.Exception;
+                result.ResultType = ResultTypes.Error;
                 result.Exception = ex;
                 ok = false;
             }
@@ -181,7 +185,7 @@ namespace BRADENO.ServiceLayer.Concrete
             catch (Exception e)
             {
                 result.ErrorMessage = e.Message;
-                result.ResultType = ResultTypes.Exception;
+                result.ResultType = ResultTypes.Error;
                 result.Exception = e;
                 ok = false;
             }
@@ -216,7 +220,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 {
                     _messenger.Send(new ProgressInformationMessage()
                     {
-                        ProgressBarState = ProgressBarStates.Visible,
+                        ProgressBarState = ProgressBarStates.Show,
                         ProgressMessage = UserNotifications.WaitingT4
                     });
                     // A T4 probe is moved back to its reset position before the device closes. The
@@ -225,7 +229,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     _driverService.ExecuteAllCommands();
                     _messenger.Send(new ProgressInformationMessage()
                     {
-                        ProgressBarState = ProgressBarStates.Invisible
+                        ProgressBarState = ProgressBarStates.Hide
                     });
                 }
 
@@ -281,7 +285,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         _messenger.Send(new UserNotificationMessage()
                         {
                             Message = errorMessagge,
-                            Type = NotificationType.Exception
+                            Type = NotificationType.Error
                         });
                     }
 
@@ -314,16 +318,16 @@ namespace BRADENO.ServiceLayer.Concrete
                 switch (messwertRec.Kategorie)
                 {
                     // T4Offset must hold at least four entries, indexed 0 to 3.
-                    case (int)SensorTyp.T4MW00:
+                    case Konstanten.KTT4Pkt_0:
                         messwertRec.Messwert += config.T4Offset[0];
                         break;
-                    case (int)SensorTyp.T4MW01:
+                    case Konstanten.KTT4Pkt_90:
                         messwertRec.Messwert += config.T4Offset[1];
                         break;
-                    case (int)SensorTyp.T4MW02:
+                    case Konstanten.KTT4Pkt_180:
                         messwertRec.Messwert += config.T4Offset[2];
                         break;
-                    case (int)SensorTyp.T4MW03:
+                    case Konstanten.KTT4Pkt_270:
                         messwertRec.Messwert += config.T4Offset[3];
                         break;
                 }
@@ -339,36 +343,36 @@ namespace BRADENO.ServiceLayer.Concrete
 
                 switch (messwertRec.Kategorie)
                 {
-                    case (int)SensorTyp.Winkel:
+                    case Konstanten.KTA:
                         mTempA = messwertRec.Messwert;
-                        if (ut == MPUmschlagtyp.Z1)
+                        if (ut == MPUmschlagtyp.us90Gradlinks)
                             messwertRec.Messwert = -mTempB;
                         break;
-                    case (int)SensorTyp.Rollwinkel:
+                    case Konstanten.KTB:
                         // UseB0 decides whether Rollwinkel or B0 feeds mTempB. The other category
                         // passes through unchanged.
                         if (_currentMSeries.UseB0)
                         {
                             mTempB = messwertRec.Messwert;
-                            if (ut == MPUmschlagtyp.Z1)
+                            if (ut == MPUmschlagtyp.us90Gradlinks)
                                 messwertRec.Messwert = mTempA;
                         }
                         break;
-                    case (int)SensorTyp.Neigungswinkel:
+                    case Konstanten.KTX:
                         mTempX = messwertRec.Messwert;
-                        if (ut == MPUmschlagtyp.Z1)
+                        if (ut == MPUmschlagtyp.us90Gradlinks)
                             messwertRec.Messwert = -mTempY;
                         break;
-                    case (int)SensorTyp.Azimut:
+                    case Konstanten.KTY:
                         mTempY = messwertRec.Messwert;
-                        if (ut == MPUmschlagtyp.Z1)
+                        if (ut == MPUmschlagtyp.us90Gradlinks)
                             messwertRec.Messwert = mTempX;
                         break;
-                    case (int)SensorTyp.B0:
+                    case Konstanten.KTBII:
                         if (!_currentMSeries.UseB0)
                         {
                             mTempB = messwertRec.Messwert;
-                            if (ut == MPUmschlagtyp.Z1)
+                            if (ut == MPUmschlagtyp.us90Gradlinks)
                                 messwertRec.Messwert = mTempA;
                         }
                         break;

@@ -148,18 +148,18 @@ public class MSequence
             var referenceRadius = _kal4CalibrationDiameter / 2 / 1000; // in m
             
             _logger.Debug("CAL-Probe: Calibrating...");
-            Sensor k1Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K1);
-            Sensor k2Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K2);
-            Sensor k3Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K3);
-            Sensor k4Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K4);
-            Sensor k5Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K5);
-            Sensor k6Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K6);
-            Sensor k7Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K7);
-            Sensor k8Sensor = _mSeries.Sensors.GetSensor(Sensortyp.SKAM_K8);
+            Sensor k1Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K1);
+            Sensor k2Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K2);
+            Sensor k3Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K3);
+            Sensor k4Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K4);
+            Sensor k5Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K5);
+            Sensor k6Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K6);
+            Sensor k7Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K7);
+            Sensor k8Sensor = _mSeries.Sensors.GetSensor(Sensortyp.K8);
             MessageDialogResult result = await _messageBox.ShowDialogAsync(UserNotifications.CalibrateProbe, 
                 string.Format(UserNotifications.StartDialogKAL, _kal4CalibrationDiameter),
-                NotificationType.Information, DialogType.OKCancelCustom);
-            if (result == MessageDialogResult.OK)
+                NotificationType.Information, DialogType.OkCancel);
+            if (result == MessageDialogResult.Affirmative)
             {
                 // Offsets are cleared before reading so the measured value is the raw radius;
                 // otherwise an old offset would be folded into the new one.
@@ -177,7 +177,7 @@ public class MSequence
 
                 // Offset = reference radius minus raw reading: reference 0.06 m and reading 0.0585
                 // m give an offset of 0.0015 m.
-                if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K1, out double measuredValue))
+                if (GetMeasuredValue.Invoke(Sensortyp.K1, out double measuredValue))
                 {
                     var offsetDifference = referenceRadius - measuredValue;
                     k1Sensor.Offset = offsetDifference;
@@ -189,7 +189,7 @@ public class MSequence
                    _logger.Error("GetMeasuredValue failed for {0}, Messkanal {1}", k1Sensor.Name(), k1Sensor.Messkanal);
                    return false;
                 }
-                if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K2, out measuredValue))
+                if (GetMeasuredValue.Invoke(Sensortyp.K2, out measuredValue))
                 {
                     var offsetDifference = referenceRadius - measuredValue;
                     k2Sensor.Offset = offsetDifference;
@@ -199,7 +199,7 @@ public class MSequence
                     _logger.Error("GetMeasuredValue failed for {0}, Messkanal {1}", k2Sensor.Name(), k2Sensor.Messkanal);
                     return false;
                 }
-                if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K3, out measuredValue))
+                if (GetMeasuredValue.Invoke(Sensortyp.K3, out measuredValue))
                 {
                     var offsetDifference = referenceRadius - measuredValue;
                     k3Sensor.Offset = offsetDifference;
@@ -209,7 +209,7 @@ public class MSequence
                     _logger.Error("GetMeasuredValue failed for {0}, Messkanal {1}", k3Sensor.Name(), k3Sensor.Messkanal);
                     return false;
                 }
-                if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K4, out measuredValue))
+                if (GetMeasuredValue.Invoke(Sensortyp.K4, out measuredValue))
                 {
                     var offsetDifference = referenceRadius - measuredValue;
                     k4Sensor.Offset = offsetDifference;
@@ -222,7 +222,7 @@ public class MSequence
 
                 if (DriverService.IsKAL8Probe)
                 {
-                    if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K5, out measuredValue))
+                    if (GetMeasuredValue.Invoke(Sensortyp.K5, out measuredValue))
                     {
                         var offsetDifference = referenceRadius - measuredValue;
                         k5Sensor.Offset = offsetDifference;
@@ -235,7 +235,7 @@ public class MSequence
                             k5Sensor.Messkanal);
                     }
 
-                    if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K6, out measuredValue))
+                    if (GetMeasuredValue.Invoke(Sensortyp.K6, out measuredValue))
                     {
                         var offsetDifference = referenceRadius - measuredValue;
                         k6Sensor.Offset = offsetDifference;
@@ -246,7 +246,7 @@ public class MSequence
                             k6Sensor.Messkanal);
                     }
 
-                    if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K7, out measuredValue))
+                    if (GetMeasuredValue.Invoke(Sensortyp.K7, out measuredValue))
                     {
                         var offsetDifference = referenceRadius - measuredValue;
                         k7Sensor.Offset = offsetDifference;
@@ -257,7 +257,7 @@ public class MSequence
                             k7Sensor.Messkanal);
                     }
 
-                    if (GetMeasuredValue.Invoke(Sensortyp.SKAM_K8, out measuredValue))
+                    if (GetMeasuredValue.Invoke(Sensortyp.K8, out measuredValue))
                     {
                         var offsetDifference = referenceRadius - measuredValue;
                         k8Sensor.Offset = offsetDifference;
@@ -276,7 +276,7 @@ public class MSequence
 
             // On cancel the offsets are left as they were, so the logged values below are the
             // earlier ones.
-            if (result == MessageDialogResult.Cancel)
+            if (result == MessageDialogResult.Negative)
             {
                 _logger.Debug("CAL-Probe: Calibration cancelled by user");
                 _messenger.Send(new UserNotificationMessage
@@ -294,13 +294,13 @@ public class MSequence
         
         // HPG Laser
         // Prompt M development to position head on reference layer, then zero laser
-        var hpgSensor = _mSeries.Sensors.GetSensor(Sensortyp.HPG);
+        var hpgSensor = _mSeries.Sensors.GetSensor(Sensortyp.S);
         if (hpgSensor != null)
         {
             var result = await _messageBox.ShowDialogAsync(UserNotifications.StartMeasurement,
-                UserNotifications.StartDialogHPG, NotificationType.Information, DialogType.OKCancel);
-            if (result == MessageDialogResult.Cancel) return false;
-            if (GetMeasuredValue.Invoke(Sensortyp.HPG, out double measuredValue))
+                UserNotifications.StartDialogHPG, NotificationType.Information, DialogType.OkCancel);
+            if (result == MessageDialogResult.Negative) return false;
+            if (GetMeasuredValue.Invoke(Sensortyp.S, out double measuredValue))
             {
                 // The current laser reading becomes its zero point, so later readings are relative
                 // to the reference layer the operator was asked to position on.
@@ -321,16 +321,16 @@ public class MSequence
         {
             switch (_turnoverType)
             {
-                case MPUmschlagtyp.Keiner:
+                case MPUmschlagtyp.usKeiner:
                     message = string.Format(UserNotifications.StartDialog2Keiner, _currentDepth);
                     break;
-                case MPUmschlagtyp.Drehung180:
+                case MPUmschlagtyp.us180Grad:
                     message = string.Format(UserNotifications.StartDialog2Drehung180, _currentDepth);
                     break;
-                case MPUmschlagtyp.Anschlussvert:
+                case MPUmschlagtyp.usAnschlussvert:
                     message = string.Format(UserNotifications.StartDialog2Anschlussvert, _currentDepth);
                     break;
-                case MPUmschlagtyp.Drehung90:
+                case MPUmschlagtyp.us90Gradlinks:
                     message = string.Format(UserNotifications.StartDialog2Drehung90, _currentDepth);
                     break;
             }
@@ -344,16 +344,16 @@ public class MSequence
 
         // Defaults to OK so that with an EtherCAT motor, where the dialog is skipped, the method
         // still returns true.
-        var current_result = MessageDialogResult.OK;
+        var current_result = MessageDialogResult.Affirmative;
         // Skip overall start maesurement dialog if probe is in EWD mode, since we'll do a full wizard in MProbePageViewModel for EWD mode
         // and don't want the notification messages to appear out of sequence
         if (NinjectKernel.GetStandardKernel().Get<IConfigurationDataService>().Get().MotorType != MotorType.EtheCAT)
         {
             current_result = await _messageBox.ShowDialogAsync(UserNotifications.StartMeasurement, message,
-                NotificationType.Information, DialogType.OKAbbCustom);
+                NotificationType.Information, DialogType.OkCancel);
         }
         
-        return current_result == MessageDialogResult.OK;
+        return current_result == MessageDialogResult.Affirmative;
     }
 
     /// <summary>
@@ -364,15 +364,15 @@ public class MSequence
     {
         MessageDialogResult result = await _messageBox.ShowDialogAsync(UserNotifications.MeasurementComplete,
             UserNotifications.MessungVollstaendigEnde,
-            NotificationType.Warning, DialogType.OKAbb);
-        if (result == MessageDialogResult.OK)
+            NotificationType.Warning, DialogType.OkCancel);
+        if (result == MessageDialogResult.Affirmative)
         {
             var measurementService = NinjectKernel.GetStandardKernel().Get<IMeasurementService>();
             measurementService.CloseMeasurement();
             measurementService.CallbackNavigateBack();
         }
 
-        return result == MessageDialogResult.OK;
+        return result == MessageDialogResult.Affirmative;
     }
 
     /// <summary>
@@ -394,8 +394,8 @@ public class MSequence
         }
         switch (_turnoverType)
         {
-            case MPUmschlagtyp.Keiner:
-                if (_measuringSequence == MPMessfolge.Auto10 || _measuringSequence == MPMessfolge.DWEB_MinTiefe)
+            case MPUmschlagtyp.usKeiner:
+                if (_measuringSequence == MPMessfolge.mf01u01 || _measuringSequence == MPMessfolge.mf10u10)
                 {
                     message += string.Format(UserNotifications.ErsteMessungDialogKeiner1, startPosition);
                 }
@@ -405,20 +405,20 @@ public class MSequence
                 }
 
                 break;
-            case MPUmschlagtyp.Drehung180:
+            case MPUmschlagtyp.us180Grad:
                 message += string.Format(UserNotifications.ErsteMessungDialogDrehung180, startPosition);
                 break;
-            case MPUmschlagtyp.Anschlussvert:
+            case MPUmschlagtyp.usAnschlussvert:
                 message += string.Format(UserNotifications.ErsteMessungDialogAnschlussvert, startPosition);
                 break;
-            case MPUmschlagtyp.Drehung90:
+            case MPUmschlagtyp.us90Gradlinks:
                 message += string.Format(UserNotifications.ErsteMessungDialogDrehung90, startPosition);
                 break;
         }
 
         var result = await _messageBox.ShowDialogAsync(UserNotifications.StartMeasurement,
-            message, NotificationType.Wait, DialogType.OKAbbCustom);
-        var returnResult = result == MessageDialogResult.OK;
+            message, NotificationType.Information, DialogType.OkCancel);
+        var returnResult = result == MessageDialogResult.Affirmative;
         if (!returnResult)
         {
             if (!await ShowReallyQuitMeasurementDialogAsync())
@@ -453,8 +453,8 @@ public class MSequence
 
         switch (_turnoverType)
         {
-            case MPUmschlagtyp.Keiner:
-                if (_measuringSequence == MPMessfolge.Auto10 || _measuringSequence == MPMessfolge.DWEB_MinTiefe)
+            case MPUmschlagtyp.usKeiner:
+                if (_measuringSequence == MPMessfolge.mf01u01 || _measuringSequence == MPMessfolge.mf10u10)
                 {
                     message += string.Format(UserNotifications.ZweiteMessungDialogKeiner1, startPosition);
                 }
@@ -464,20 +464,20 @@ public class MSequence
                 }
 
                 break;
-            case MPUmschlagtyp.Drehung180:
+            case MPUmschlagtyp.us180Grad:
                 message += string.Format(UserNotifications.ZweiteMessungDialogDrehung180, startPosition);
                 break;
-            case MPUmschlagtyp.Anschlussvert:
+            case MPUmschlagtyp.usAnschlussvert:
                 message += string.Format(UserNotifications.ZweiteMessungDialogAnschlussvert, startPosition);
                 break;
-            case MPUmschlagtyp.Drehung90:
+            case MPUmschlagtyp.us90Gradlinks:
                 message += string.Format(UserNotifications.ZweiteMessungDialogDrehung90, startPosition);
                 break;
         }
 
         var result = await _messageBox.ShowDialogAsync(UserNotifications.PositionProbe,
-            message, NotificationType.Information, DialogType.OKAbbCustom);
-        var returnResult = result == MessageDialogResult.OK;
+            message, NotificationType.Information, DialogType.OkCancel);
+        var returnResult = result == MessageDialogResult.Affirmative;
         if (!returnResult)
         {
             if (!await ShowReallyQuitMeasurementDialogAsync())
@@ -502,13 +502,13 @@ public class MSequence
         if (measurementService.ProbeMeasuring)
         {
             var result = await _messageBox.ShowDialogAsync(UserNotifications.MessungWirklichBeenden,
-                NotificationType.Warning, DialogType.OKAbb);
-            if (result == MessageDialogResult.OK)
+                NotificationType.Warning, DialogType.OkCancel);
+            if (result == MessageDialogResult.Affirmative)
             {
                 measurementService.CloseMeasurement();
             }
 
-            return result == MessageDialogResult.OK;
+            return result == MessageDialogResult.Affirmative;
         }
 
         return true;
@@ -535,7 +535,7 @@ public class MSequence
 
         switch (_mSeries.StepLengthMode)
         {
-            case StepLengthMode.Protocol:
+            case StepLengthMode.Fixed:
                 returnVal = !await GotoNextStepAsync(false);
                 break;
             case StepLengthMode.Variable:
@@ -558,7 +558,7 @@ public class MSequence
         bool saveFlag = false;
         bool canGoForward = true; // signalize, if a step has to be abort
 
-        if (_mSeries.StepLengthMode == StepLengthMode.Protocol)
+        if (_mSeries.StepLengthMode == StepLengthMode.Fixed)
         {
             // A manual step from the last saved position does not move; the position is kept and
             // the view refreshed.
@@ -574,7 +574,7 @@ public class MSequence
 
                 switch (_measuringSequence)
                 {
-                    case MPMessfolge.Auto01: // Auto 0->1
+                    case MPMessfolge.mf01: // Auto 0->1
                         _currentDepth += _stepLength;
                         // Past the deepest position the step is undone, so a declined end dialog
                         // leaves the probe on the last valid position.
@@ -588,7 +588,7 @@ public class MSequence
                         }
 
                         break;
-                    case MPMessfolge.Auto10: // Auto 1->0
+                    case MPMessfolge.mf01u01: // Auto 1->0
                         _currentDepth += _stepLength;
                         if (_currentDepth > MaxTiefeMessung)
                         {
@@ -610,7 +610,7 @@ public class MSequence
                         }
 
                         break;
-                    case MPMessfolge.DWDB: // Dauerwechsel-Doppelbetrieb
+                    case MPMessfolge.mf01u10: // Dauerwechsel-Doppelbetrieb
                         if (_measurementRound == 1)
                         {
                             _currentDepth += _stepLength;
@@ -642,7 +642,7 @@ public class MSequence
                         }
 
                         break;
-                    case MPMessfolge.DWEB_MaxTiefe: // Dauerwechsel-Einzelbetrieb Max -> Min
+                    case MPMessfolge.mf10: // Dauerwechsel-Einzelbetrieb Max -> Min
                         _currentDepth -= _stepLength;
                         if (_currentDepth < MinTiefeMessung)
                         {
@@ -654,7 +654,7 @@ public class MSequence
                         }
 
                         break;
-                    case MPMessfolge.DWEB_MinTiefe: // Dauerwechsel-Einzelbetrieb Min -> Max
+                    case MPMessfolge.mf10u10: // Dauerwechsel-Einzelbetrieb Min -> Max
                         _currentDepth -= _stepLength;
                         if (_currentDepth < MinTiefeMessung)
                         {
@@ -675,7 +675,7 @@ public class MSequence
                         }
 
                         break;
-                    case MPMessfolge.Auto10_AutoDekompaktion:
+                    case MPMessfolge.mf10u01:
                         // Auto 1->0_Auto Dekompaktion
                         if (_measurementRound == 1)
                         {
@@ -748,7 +748,7 @@ public class MSequence
         var canGoForward = true;
         switch (_measuringSequence)
         {
-            case MPMessfolge.Auto01: // Auto 0->1
+            case MPMessfolge.mf01: // Auto 0->1
                 _currentDepth -= _stepLength;
                 if (_currentDepth < MinTiefeMessung)
                 {
@@ -757,7 +757,7 @@ public class MSequence
                 }
 
                 break;
-            case MPMessfolge.Auto10: // Auto 1->0
+            case MPMessfolge.mf01u01: // Auto 1->0
                 _currentDepth -= _stepLength;
                 if (_currentDepth < MinTiefeMessung)
                 {
@@ -775,7 +775,7 @@ public class MSequence
                 }
 
                 break;
-            case MPMessfolge.DWDB: // Dauerwechsel-Doppelbetrieb
+            case MPMessfolge.mf01u10: // Dauerwechsel-Doppelbetrieb
                 if (_measurementRound == 1)
                 {
                     _currentDepth -= _stepLength;
@@ -804,7 +804,7 @@ public class MSequence
                 }
 
                 break;
-            case MPMessfolge.DWEB_MaxTiefe: // Dauerwechsel-Einzelbetrieb Max -> Min
+            case MPMessfolge.mf10: // Dauerwechsel-Einzelbetrieb Max -> Min
                 _currentDepth += _stepLength;
                 if (_currentDepth > MaxTiefeMessung)
                 {
@@ -813,7 +813,7 @@ public class MSequence
                 }
 
                 break;
-            case MPMessfolge.DWEB_MinTiefe:
+            case MPMessfolge.mf10u10:
                 // Dauerwechsel-Einzelbetrieb Min -> Max
                 _currentDepth += _stepLength;
                 if (_currentDepth > MaxTiefeMessung)
@@ -832,7 +832,7 @@ public class MSequence
                 }
 
                 break;
-            case MPMessfolge.Auto10_AutoDekompaktion: // Auto 1->0 + Dekompaktion
+            case MPMessfolge.mf10u01: // Auto 1->0 + Dekompaktion
                 if (_measurementRound == 1)
                 {
                     _currentDepth += _stepLength;

@@ -97,7 +97,7 @@ namespace BRADENO.ServiceLayer.Concrete
             _prioU = 1;
             switch (probeOrientation)
             {
-                case Orientierung.Neigung90Grad:
+                case Orientierung.Horizontal:
                     // With the left-fold flag set, B remains at priority 1 and only the internal
                     // temperature is slowed. Otherwise channel A drops to every fifth cycle.
                     if(probeInfo.HorizUmschlag90Gradlinks == true)
@@ -111,11 +111,11 @@ namespace BRADENO.ServiceLayer.Concrete
                         _prioT = 10;
                     }
                     break;
-                case Orientierung.Neigung0Grad:
+                case Orientierung.Vertikal:
                     _prioH = 5;
                     _prioT = 10;
                     break;
-                case Orientierung.Neigung180Grad:
+                case Orientierung.VertikalOderHorizontal:
                     break;
                 default:
                     break;
@@ -160,115 +160,79 @@ namespace BRADENO.ServiceLayer.Concrete
             {
                 switch (s.Sensortyp)
                 {
-                    case Sensortyp.Sincax:
-                        if (_cycleCounter % _prioSincaX == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.Sincay:
-                        if (_cycleCounter % _prioSincaY == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.Sincaz:
-                        if (_cycleCounter % _prioSincaZ == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.Sincmx:
-                        if (_cycleCounter % _prioSincmX == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.Sincmy:
-                        if (_cycleCounter % _prioSincmY == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.Sincmz:
-                        if (_cycleCounter % _prioSincmZ == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.SincAz:
-                        if (_cycleCounter % _prioSincAz == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.SincEl:
-                        if (_cycleCounter % _prioSincEl == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.SincRo:
-                        if (_cycleCounter % _prioSincRo == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.Inklination_KA1:
+                    case Sensortyp.A:
                         if (_cycleCounter % _prioA == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Inklination_KA2:
+                    case Sensortyp.B:
                         if (_cycleCounter % _prioB == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Inklination_KAV2:
+                    case Sensortyp.BII:
                         if (_cycleCounter % _prioBII == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Neigung_links:
+                    case Sensortyp.H:
                         if (_cycleCounter % _prioH == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Neigung_links_ohne_Knickarm:
+                    case Sensortyp.HII:
                         if (_cycleCounter % _prioHII == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Spannung:
+                    case Sensortyp.S:
                         if (_cycleCounter % _prioS == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.MagnetfeldZ:
+                    case Sensortyp.L:
                         if (_cycleCounter % _prioL == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Temperatur:
+                    case Sensortyp.E:
                         if (_cycleCounter % _prioE == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Temperatur_intern:
+                    case Sensortyp.T:
                         if (_cycleCounter % _prioT == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Beschleunigung_X:
+                    case Sensortyp.X:
                         if (_cycleCounter % _prioX == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Beschleunigung_Y:
+                    case Sensortyp.Y:
                         if (_cycleCounter % _prioY == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Beschleunigung_Z:
+                    case Sensortyp.D:
                         if (_cycleCounter % _prioD == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Integrierung:
+                    case Sensortyp.I:
                         if (_cycleCounter % _prioI == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Geschwindigkeit:
+                    case Sensortyp.V:
                         if (_cycleCounter % _prioV == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.Kalibrierung4PktX:
-                    case Sensortyp.Kalibrierung4PktY:
-                    case Sensortyp.Kalibrierung4PktAx:
-                    case Sensortyp.Kalibrierung4PktAy:
+                    case Sensortyp.K1:
+                    case Sensortyp.K2:
+                    case Sensortyp.K3:
+                    case Sensortyp.K4:
                         if (_cycleCounter % _prioKal4Pkt == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.RY1y4:
-                    case Sensortyp.RY1z4:
-                    case Sensortyp.RY2y4:
-                    case Sensortyp.RY2z4:
+                    case Sensortyp.K5:
+                    case Sensortyp.K6:
+                    case Sensortyp.K7:
+                    case Sensortyp.K8:
                         // The RY types share the 4-point calibration priority with the
                         // Kalibrierung4Pkt types.
                         if (_cycleCounter % _prioKal4Pkt == 0)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.IrosIntern:
+                    case Sensortyp.KI:
                         // Unlike the other channels, these four compare against a mode remainder
                         // rather than 0. With priority 10 and mode 0 the intern channel runs only
                         // on cycle 10; with mode 1 the extern channel runs only on cycle 1, so the
@@ -276,36 +240,24 @@ namespace BRADENO.ServiceLayer.Concrete
                         if (_cycleCounter % _prioKI == _modeKI)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.IrosExtern:
+                    case Sensortyp.KII:
                         if (_cycleCounter % _prioKII == _modeKII)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.EintrittsraddetektorIntern: 
+                    case Sensortyp.EI: 
                         if (_cycleCounter % _prioEI == _modeEI)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.EintrittsraddetektorExtern:
+                    case Sensortyp.EII:
                         if (_cycleCounter % _prioEII == _modeEII)
                             channelList.Add(s.Messkanal);
                         break;
-                    case Sensortyp.T4PKTEIN:
-                    case Sensortyp.T4PKTKAL:
-                    case Sensortyp.T4PKTZW1:
-                    case Sensortyp.T4PKTZW2:
+                    case Sensortyp.T1:
+                    case Sensortyp.T2:
+                    case Sensortyp.T3:
+                    case Sensortyp.T4:
                         if (_cycleCounter % _prioT4Pkt == 0)
                             channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.PZW599:
-                        if (_cycleCounter % _prioQ == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.VmpINS:
-                        if (_cycleCounter % _prioU == 0)
-                            channelList.Add(s.Messkanal);
-                        break;
-                    case Sensortyp.GNSS:
-                        // GNSS has no priority and is added on every cycle.
-                        channelList.Add(s.Messkanal);
                         break;
                     default:
                         break;

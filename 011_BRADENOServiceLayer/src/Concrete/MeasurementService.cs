@@ -10,7 +10,6 @@ using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Messaging;
 using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Enums;
-using BRADENO.BusinessObjects.Extensions;
 using BRADENO.BusinessObjects.Messages;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.DataService.Abstract;
@@ -230,41 +229,41 @@ namespace BRADENO.ServiceLayer.Concrete
             {
                 case ContinuousMotorMeasurementError.Ok:
                     _currentMSeries.ContinuousMeasurementState =
-                        ContinuousMeasurementState.SavingData;
+                        ContinuousMeasurementState.Complete;
                     break;
                 case ContinuousMotorMeasurementError.DownMoveMotorError:
-                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.NotStarted;
+                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.Empty;
 
                     await _messageBox.ShowDialogAsync(AppResources.MotorStartMovingToDepthError,
-                       NotificationType.Error, DialogType.Ok);
+                       NotificationType.Error, DialogType.Notification);
                     break;
                 case ContinuousMotorMeasurementError.DownCancellation:
-                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.NotStarted;
+                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.Empty;
 
                     await _messageBox.ShowDialogAsync(AppResources.MotorMovingToDepthCanceled,
-                       NotificationType.Success, DialogType.Ok);
+                       NotificationType.Success, DialogType.Notification);
                     break;
                 case ContinuousMotorMeasurementError.UpMoveMotorError:
-                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.NotStarted;
+                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.Empty;
 
                     await _messageBox.ShowDialogAsync(AppResources.MotorStartMovingBackError,
-                       NotificationType.Error, DialogType.Ok);
+                       NotificationType.Error, DialogType.Notification);
                     break;
                 case ContinuousMotorMeasurementError.UpCancellation:
-                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.NotStarted;
+                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.Empty;
 
                     await _messageBox.ShowDialogAsync(AppResources.MotorMovingBackCanceled,
-                       NotificationType.Success, DialogType.Ok);
+                       NotificationType.Success, DialogType.Notification);
                     break;
                 default:
-                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.NotStarted;
+                    _currentMSeries.ContinuousMeasurementState = ContinuousMeasurementState.Empty;
                     await _messageBox.ShowDialogAsync(AppResources.MotorMeasurementError,
-                       NotificationType.Error, DialogType.Ok);
+                       NotificationType.Error, DialogType.Notification);
                     break;
             }
 
             _currentMSeries.EndDate = DateTime.Now;
-            await _mSeriesDataService.SaveAsync(_currentMSeries, exportToExternalLocations: false);
+            await _mSeriesDataService.SaveAsync(_currentMSeries);
         }
 
         /// <summary>
@@ -449,7 +448,7 @@ namespace BRADENO.ServiceLayer.Concrete
 
             bool motorOK = false;
             bool laserCaliberOK = false;
-            if (ms.StepLengthMode == StepLengthMode.ContinuousyScanningBoreholeProbeSerial)
+            if (ms.StepLengthMode == StepLengthMode.Continuous)
             {
                 motorOK = false;
                 laserCaliberOK = false;
@@ -457,7 +456,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 if (configuration.MotorType == MotorType.None)
                 {
                     await _messageBox.ShowDialogAsync(UserNotifications.MotorCableDrumMandatory, 
-                        NotificationType.Error, DialogType.Ok);
+                        NotificationType.Error, DialogType.Notification);
                     // The motor error dialog has already been shown, so the result is returned
                     // without a ResultType or message being set here.
                     return result;
@@ -475,7 +474,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     if (!motorOK)
                     {
                         var msg = UserNotifications.MotorNotConnected;
-                        await _messageBox.ShowDialogAsync(msg, NotificationType.Error, DialogType.Ok);
+                        await _messageBox.ShowDialogAsync(msg, NotificationType.Error, DialogType.Notification);
                         return result;
                     }
                     
@@ -507,7 +506,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     if (!laserCaliberOK)
                     {
                         await _messageBox.ShowDialogAsync(UserNotifications.LaserCaliberNotInitiated, 
-                            NotificationType.Error, DialogType.Ok);
+                            NotificationType.Error, DialogType.Notification);
                         return result;
                     }
                 }
@@ -517,7 +516,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     // LaserCaliberNewTurn is registered here as the per-turn callback.
                     if (!_laserCaliberService.Start(LaserCaliberNewTurn))
                     {
-                        await _messageBox.ShowDialogAsync(UserNotifications.LaserCaliberReadingError, NotificationType.Error, DialogType.Ok);
+                        await _messageBox.ShowDialogAsync(UserNotifications.LaserCaliberReadingError, NotificationType.Error, DialogType.Notification);
                         result.ResultType = ResultTypes.DeviceError;
                         result.ErrorMessage = UserNotifications.LaserCaliberReadingError;
                         return result;
@@ -527,38 +526,38 @@ namespace BRADENO.ServiceLayer.Concrete
 
             // Überprüfung Messreihe...
             bool ok = true;
-            MessageDialogResult messageDialogResult = MessageDialogResult.Ok;
+            MessageDialogResult messageDialogResult = MessageDialogResult.Affirmative;
 
             // TemporallySaved, Created and Incompatible continue as they are, and Completed is
             // refused. States not listed keep ok = true.
             switch (ms.MeasurementState)
             {
-                case MeasurementStates.TemporallySaved:
-                case MeasurementStates.Created:
-                case MeasurementStates.Incompatible:
+                case MeasurementStates.VariableStepLengthValuesAvailable:
+                case MeasurementStates.Empty:
+                case MeasurementStates.VariableStepLengthEmpty:
                     ok = true;
                     break;
-                case MeasurementStates.NotCompatible:
+                case MeasurementStates.Incompatible:
                     {
                         var msg = UserNotifications.MessreiheNichtKompatibel1 + "\r\n" +
                                   UserNotifications.MessreiheNichtKompatibel2 + "\r\n\r\n" +
                                   UserNotifications.MessreiheNichtKompatibel3;
                         messageDialogResult =
                             await _messageBox.ShowDialogAsync(msg, NotificationType.Warning, DialogType.OkCancel);
-                        ok = messageDialogResult == MessageDialogResult.Ok;
+                        ok = messageDialogResult == MessageDialogResult.Affirmative;
                         if (ok)
                         {
                             ms.DeleteMValues();
                         }
                         break;
                     }
-                case MeasurementStates.Saved:
+                case MeasurementStates.Incomplete:
                     {
                         var msg = UserNotifications.MessreiheNichtVollstaendig1 + "\r\n" +
                                   UserNotifications.MessreiheNichtVollstaendig2;
                         messageDialogResult =
                             await _messageBox.ShowDialogAsync(msg, NotificationType.Warning, DialogType.OkCancel);
-                        ok = messageDialogResult == MessageDialogResult.Ok;
+                        ok = messageDialogResult == MessageDialogResult.Affirmative;
                         // For a partly measured series, OK continues with the existing values.
                         // Cancel leads to a second question, where OK deletes the values and
                         // starts over and Cancel aborts.
@@ -568,7 +567,7 @@ namespace BRADENO.ServiceLayer.Concrete
                                   UserNotifications.MessreiheNichtVollstaendigtLoeschen2;
                             messageDialogResult =
                                 await _messageBox.ShowDialogAsync(msg, NotificationType.Warning, DialogType.OkCancel);
-                            ok = messageDialogResult == MessageDialogResult.Ok;
+                            ok = messageDialogResult == MessageDialogResult.Affirmative;
                             if (ok)
                             {
                                 ms.DeleteMValues();
@@ -576,7 +575,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         }
                         break;
                     }
-                case MeasurementStates.Completed:
+                case MeasurementStates.Complete:
                     ok = false;
                     break;
             }
@@ -638,8 +637,8 @@ namespace BRADENO.ServiceLayer.Concrete
 
                     // Sensors are only compared for series that already hold values, and a
                     // mismatch needs the user's confirmation.
-                    if (ms.MeasurementState == MeasurementStates.Saved ||
-                        ms.MeasurementState == MeasurementStates.NotCompatible)
+                    if (ms.MeasurementState == MeasurementStates.Incomplete ||
+                        ms.MeasurementState == MeasurementStates.Incompatible)
                     {
                         // check sensor configuration
                         var sensorsText = ms.Sensors.SensorsText();
@@ -652,15 +651,15 @@ namespace BRADENO.ServiceLayer.Concrete
                                                     UserNotifications.SensorenNichtPassend4, sensorsText, kanalinfosText);
                             messageDialogResult =
                                 await _messageBox.ShowDialogAsync(msg, NotificationType.Warning, DialogType.OkCancel);
-                            ok = messageDialogResult == MessageDialogResult.Ok;
+                            ok = messageDialogResult == MessageDialogResult.Affirmative;
                         }
                     }
 
                     // The taping method is only allowed with KAL4, KAL8 and T4 probes.
                     if (!_driverService.IsKAL4Probe && !_driverService.IsKAL8Probe && !_driverService.IsT4Probe &&
-                        ms.StepLengthMode == StepLengthMode.TapingMethod)
+                        ms.StepLengthMode == StepLengthMode.Variable)
                     {
-                        await _messageBox.ShowDialogAsync(AppResources.VariableStepLengthNotAllowed, NotificationType.Error, DialogType.Ok);
+                        await _messageBox.ShowDialogAsync(AppResources.VariableStepLengthNotAllowed, NotificationType.Error, DialogType.Notification);
                         ok = false;
                     }
 
@@ -699,7 +698,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         // Only a save to both the database and the external locations keeps the
                         // probe open. A save exception is rethrown so the catch below reports it.
                         var saveResult = await _mSeriesDataService.SaveAsync(ms);
-                        if (saveResult.ResultType == ResultTypes.SuccessDatabaseAndExternalLocations)
+                        if (saveResult.ResultType == ResultTypes.Success)
                         {
                             startMeasurement = true;
                         }
@@ -741,12 +740,12 @@ namespace BRADENO.ServiceLayer.Concrete
                 }
 
                 await OpenMeasurementAsync(ms, kal4CalibrationDiameter).ConfigureAwait(false);
-                result.ResultType = ResultTypes.SuccessDatabaseAndExternalLocations;
+                result.ResultType = ResultTypes.Success;
             }
 
             // CancelContinuousMotorMeasurement and ContinuousMotorMeasurement use this token, so
             // it must exist before a scan starts.
-            if (ms.StepLengthMode == StepLengthMode.ContinuousyScanningBoreholeProbeSerial && ok && motorOK)
+            if (ms.StepLengthMode == StepLengthMode.Continuous && ok && motorOK)
             {
                 _continuousMeasurementCacnellationTokenSource = new CancellationTokenSource();
                 _continuousMeasurementCancellationToken = _continuousMeasurementCacnellationTokenSource.Token;
@@ -808,7 +807,7 @@ namespace BRADENO.ServiceLayer.Concrete
             {
                 _valueWatch.StartSurveillance();
             }
-            else if(_currentMSeries.StepLengthMode != StepLengthMode.ContinuousyScanningBoreholeProbeSerial)
+            else if(_currentMSeries.StepLengthMode != StepLengthMode.Continuous)
             {
                 await SaveDirectlyAsync(configuration);
             }
@@ -1109,7 +1108,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 {
                     case 1001: // mx0
                         mTempA = messwertRec.Messwert;
-                        if (turnoverType == MPUmschlagtyp.MX90)
+                        if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                         {
                             messwertRec.Messwert = -mTempB;
                         }
@@ -1123,21 +1122,21 @@ namespace BRADENO.ServiceLayer.Concrete
                             break;
                         }
                         mTempB = messwertRec.Messwert;
-                        if (turnoverType == MPUmschlagtyp.MX90)
+                        if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                         {
                             messwertRec.Messwert = mTempA;
                         }
                         break;
                     case 1007: // my0
                         mTempX = messwertRec.Messwert;
-                        if (turnoverType == MPUmschlagtyp.MX90)
+                        if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                         {
                             messwertRec.Messwert = -mTempY;
                         }
                         break;
                     case 1008: // my90
                         mTempY = messwertRec.Messwert;
-                        if (turnoverType == MPUmschlagtyp.MX90)
+                        if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                         {
                             messwertRec.Messwert = mTempX;
                         }
@@ -1146,7 +1145,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         if (!_currentMSeries.UseB0)
                         {
                             mTempB = messwertRec.Messwert;
-                            if (turnoverType == MPUmschlagtyp.MX90)
+                            if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                             {
                                 messwertRec.Messwert = mTempA;
                             }
@@ -1234,7 +1233,7 @@ namespace BRADENO.ServiceLayer.Concrete
 
             // Weitere Parameter in der Messreihe speichern
             
-            if (_currentMSeries.StepLengthMode == StepLengthMode.TapingMethod)
+            if (_currentMSeries.StepLengthMode == StepLengthMode.Variable)
             {
                 var depth = 1.0;
                 var value = await _messageBox.ShowInputDialogAsync(AppResources.T4EnterDepth1,
@@ -1304,7 +1303,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     // moves on.
                     goto case ResultTypes.InformationWithMessageOnly;
                 case ResultTypes.InformationWithMessageOnly:
-                case ResultTypes.SuccessDatabaseAndExternalLocations:
+                case ResultTypes.Success:
                     CallbackTableGotoCurrentDepth(_currentMSeries.StateCurrentDepth);
                     success = true;
                     break;
@@ -1357,7 +1356,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     {
                         _messenger.Send(new ProgressInformationMessage()
                         {
-                            ProgressBarState = ProgressBarStates.Indeterminate,
+                            ProgressBarState = ProgressBarStates.Show,
                             ProgressMessage = UserNotifications.WaitingT4
                         });
                         // Resetting the T4 position blocks until all commands have run, so an
@@ -1366,7 +1365,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         _driverService.ExecuteAllCommands();
                         _messenger.Send(new ProgressInformationMessage()
                         {
-                            ProgressBarState = ProgressBarStates.None
+                            ProgressBarState = ProgressBarStates.Hide
                         });
                     }
 
@@ -1376,7 +1375,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         {
                             var msg = "Die Sonde wurde abgeschaltet. Bitte stellen Sie sicher, dass die Sensorarme eingefahren sind bevor die Sonde aus dem Bohrloch gezogen wird.";
                             // This dialog is not awaited, so closing continues while it is shown.
-                            _messageBox.ShowDialogAsync(msg, NotificationType.Warning, DialogType.Ok);
+                            _messageBox.ShowDialogAsync(msg, NotificationType.Warning, DialogType.Notification);
                         }
                     }
                 }
@@ -1508,14 +1507,14 @@ namespace BRADENO.ServiceLayer.Concrete
                 newMSeries.Depth = newMSeries.StepLength * 10;
                 switch (newMSeries.Orientation)
                 {
-                    case Orientierung.None:
+                    case Orientierung.VertikalOderHorizontal:
                         break;
-                    case Orientierung.Vert:
+                    case Orientierung.Vertikal:
                         // Beim Erstellen einer neuen Messreihe immer die Defaultwerte verwenden...
                         newMSeries.MeasuringSequence = sondeninfo.DefaultVertMessfolge;
                         newMSeries.TurnoverType = sondeninfo.DefaultVertUmschlagtyp;
                         break;
-                    case Orientierung.Horiz:
+                    case Orientierung.Horizontal:
                         newMSeries.MeasuringSequence = sondeninfo.DefaultHorizMessfolge;
                         newMSeries.TurnoverType = sondeninfo.DefaultHorizUmschlagtyp;
                         break;
@@ -1535,13 +1534,13 @@ namespace BRADENO.ServiceLayer.Concrete
             newMSeries.MValues = new MValues();
             switch (newMSeries.StepLengthMode)
             {
-                case StepLengthMode.FixedStepLengthIncrementalSampling:
+                case StepLengthMode.Fixed:
                     // MValues for messreihen with fixed steps only...
                     newMSeries.CreateEmptyMValueRows();
                     break;
-                case StepLengthMode.ContinuousyScanningBoreholeProbeSerial:
+                case StepLengthMode.Continuous:
                      // A continuous scan always uses Messfolge2.
-                     newMSeries.MeasuringSequence = MPMessfolge.Messfolge2;
+                     newMSeries.MeasuringSequence = MPMessfolge.mf10;
                     break;
             }
 
@@ -1637,12 +1636,12 @@ namespace BRADENO.ServiceLayer.Concrete
         {
             var msg = AppResources.T4ConfirmCalibration;
             var messageDialogResult = await _messageBox.ShowDialogAsync(AppResources.Calibration, msg, NotificationType.Question, DialogType.OkCancel);
-            if (messageDialogResult == MessageDialogResult.Ok)
+            if (messageDialogResult == MessageDialogResult.Affirmative)
             {
-                GetMeasuredValueDelegate(Sensortyp.SensorA, out var vA);
-                GetMeasuredValueDelegate(Sensortyp.SensorB, out var vB);
-                GetMeasuredValueDelegate(Sensortyp.SensorC, out var vC);
-                GetMeasuredValueDelegate(Sensortyp.SensorD, out var vD);
+                GetMeasuredValueDelegate(Sensortyp.T1, out var vA);
+                GetMeasuredValueDelegate(Sensortyp.T2, out var vB);
+                GetMeasuredValueDelegate(Sensortyp.T3, out var vC);
+                GetMeasuredValueDelegate(Sensortyp.T4, out var vD);
                 var _configurationDataService = NinjectKernel.GetStandardKernel().Get<IConfigurationDataService>();
                 var configuration = _configurationDataService.Get(false);
                 vA = vA - configuration.T4Offset[0];
@@ -1668,12 +1667,12 @@ namespace BRADENO.ServiceLayer.Concrete
         {
             var msg = UserNotifications.MotorSetZeroQuestion;
             var result = await _messageBox.ShowDialogAsync(msg, NotificationType.Question, DialogType.OkCancel);
-            if (result == MessageDialogResult.Ok)
+            if (result == MessageDialogResult.Affirmative)
             {
                 if (!_motorService.SetZeroPosition())
                 {
                     msg = UserNotifications.MotorSetZeroError;
-                    await _messageBox.ShowDialogAsync(msg, NotificationType.Error, DialogType.Ok);
+                    await _messageBox.ShowDialogAsync(msg, NotificationType.Error, DialogType.Notification);
                     return false;
                 }
             }

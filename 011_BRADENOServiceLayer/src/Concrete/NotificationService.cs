@@ -26,10 +26,10 @@ public class NotificationService : INotificationService
     /// </summary>
     public void ShowProgressInfo(string message, bool withCancel = false)
     {
-        var progressBarState = ProgressBarStates.Normal;
+        var progressBarState = ProgressBarStates.Show;
         if (withCancel)
         {
-            progressBarState = ProgressBarStates.NormalWithCancel;
+            progressBarState = ProgressBarStates.Progress;
         }
 
         _messenger.Send(new ProgressInformationMessage()
@@ -53,22 +53,22 @@ public class NotificationService : INotificationService
     /// </summary>
     public void HideProgressInfo(string message = "")
     {
-        SendProgressInfo(message, ProgressBarStates.Hidden);
+        SendProgressInfo(message, ProgressBarStates.Hide);
     }
 
     public void HideProgressInfoOk(string message = "")
     {
-        SendProgressInfo(message, ProgressBarStates.Finished);
+        SendProgressInfo(message, ProgressBarStates.Ok);
     }
 
     public void HideProgressInfoFailed(string message = "")
     {
-        SendProgressInfo(message, ProgressBarStates.Error);
+        SendProgressInfo(message, ProgressBarStates.Failed);
     }
 
     public void HideProgressInfoCanceled(string message = "")
     {
-        SendProgressInfo(message, ProgressBarStates.Cancelled);
+        SendProgressInfo(message, ProgressBarStates.Canceled);
     }
 
     public void HideProgressInfoTimeout(string message = "")
@@ -78,7 +78,7 @@ public class NotificationService : INotificationService
 
     public void HideProgressInfoCancelled(string message = "")
     {
-        SendProgressInfo(message, ProgressBarStates.Cancelled);
+        SendProgressInfo(message, ProgressBarStates.Canceled);
     }
 
     /// <summary>

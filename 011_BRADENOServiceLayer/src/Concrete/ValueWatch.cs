@@ -28,9 +28,8 @@ public class ValueWatch
     private readonly Dictionary<Sensortyp, SensorValueStates> _sensorStates = new();
     private readonly List<Sensortyp> _supportedSensors =
     [
-        Sensortyp.Inklination,
-        Sensortyp.Feld,
-        Sensortyp.Winkel
+        Sensortyp.A, Sensortyp.B, Sensortyp.BII, Sensortyp.H, Sensortyp.HII,
+        Sensortyp.V
     ];
     private bool _searchSignalPlaying;
     private readonly Sensors _currentSensors;
@@ -78,7 +77,7 @@ public class ValueWatch
                 NoLastValues = config.ValueWatchNumberLastValues
             };
 
-            // Only inclination, field and angle sensors are watched; every other sensor class is
+            // Only inclination and angle sensors are watched; every other sensor class is
             // still registered so that dictionary lookups never miss.
             if (!_supportedSensors.Contains(s.Sensortyp))
             {
@@ -260,7 +259,7 @@ public class ValueWatch
             // The save is started without awaiting it; the Completed message is sent before it
             // finishes.
             _measurementService.SaveDirectlyAsync(configuration);
-            _messenger.Send(new ProgressInformationMessage { ProgressBarState = ProgressBarStates.Completed });
+            _messenger.Send(new ProgressInformationMessage { ProgressBarState = ProgressBarStates.Ok });
         }
         else if (_timeOut < DateTime.Now)
         {
@@ -269,7 +268,7 @@ public class ValueWatch
             _searchSignalPlaying = false;
             if (_configurationDataService.Get(false).AudioSaveSignalEnabled)
                 _soundHandler.PlayErrorSignalAsync();
-            _messenger.Send(new ProgressInformationMessage { ProgressBarState = ProgressBarStates.Error });
+            _messenger.Send(new ProgressInformationMessage { ProgressBarState = ProgressBarStates.Failed });
         }
         else
         {
@@ -305,7 +304,7 @@ public class ValueWatch
         _watchingValues = true;
         _messenger.Send(new ProgressInformationMessage
         {
-            ProgressBarState = ProgressBarStates.Progressing,
+            ProgressBarState = ProgressBarStates.Show,
             ProgressMessage = AppResources.ValueSurveillanceCheckingValues
         });
         // The timeout is taken in seconds from configuration and counted from now.

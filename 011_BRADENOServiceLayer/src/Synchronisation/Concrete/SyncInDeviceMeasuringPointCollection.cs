@@ -78,7 +78,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
           InstallationDate = ourMLevel.InstallationDate,
           Name = ourMLevel.Name,
           NominalBoreDiameter = ourMLevel.NominalBoreDiameter,
-          Orientation = ourMLevel.Orientation,
+          Orientation = (OrientationDto)ourMLevel.Orientation,
           Praefix = ourMLevel.Praefix,
           ProjectGlobalId = projectGlobalId,
           Rfid = ourMLevel.Rfid,
@@ -161,7 +161,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
         ourMLevel.InstallationDate = inDeviceMeasuringPoint.InstallationDate;
         ourMLevel.Name = inDeviceMeasuringPoint.Name;
         ourMLevel.NominalBoreDiameter = inDeviceMeasuringPoint.NominalBoreDiameter;
-        ourMLevel.Orientation = inDeviceMeasuringPoint.Orientation;
+        ourMLevel.Orientation = (SELDANOR.Drivers.Orientierung)inDeviceMeasuringPoint.Orientation;
         ourMLevel.Praefix = inDeviceMeasuringPoint.Praefix;
         ourMLevel.Rfid = inDeviceMeasuringPoint.Rfid;
         ourMLevel.UserDefined1 = inDeviceMeasuringPoint.UserDefined1;
@@ -171,7 +171,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
         // A save that does not return Saved is only logged as an error; Save carries on and does
         // not throw.
         var result = _mLevelDataManager.Save(ourMLevel, true, false, null);
-        if (result.ResultType == ResultType.Saved)
+        if (result.ResultType == ResultType.Success)
         {
           _logger.Info($"Updated {ourMLevel.Name} {ourMLevel.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
         }
@@ -201,7 +201,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
             Description = inDeviceMeasuringPoint.Description,
             InstallationDate = inDeviceMeasuringPoint.InstallationDate,
             Name = inDeviceMeasuringPoint.Name,
-            Orientation = inDeviceMeasuringPoint.Orientation,
+            Orientation = (SELDANOR.Drivers.Orientierung)inDeviceMeasuringPoint.Orientation,
 
             CompanyGlobalId = _companyGlobalId,
             ProjectGlobalId = _projectGlobalId,
@@ -216,7 +216,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
           };
 
         var result = _mLevelDataManager.Save(ourMLevel, true, false, null);
-        if (result.ResultType == ResultType.Saved)
+        if (result.ResultType == ResultType.Success)
         {
           _logger.Info($"Created {ourMLevel.Name} {ourMLevel.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
         }

@@ -7,6 +7,8 @@ using DALTEDOR.Sync.Concrete;
 using System.Threading.Tasks;
 using System.Linq;
 using BRADENO.BusinessObjects;
+using BRADENO.BusinessObjects.Enums;
+using SELDANOR.Drivers;
 using BRADENO.ServiceLayer.DataService.Abstract;
 
 namespace BRADENO.ServiceLayer.Synchronisation.Concrete
@@ -70,26 +72,26 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                         Description = mSereis.Description,
                         DeviceMeasuringPointGlobalId = mLevel.GlobalId,
                         EndDate = TimeZoneInfo.ConvertTimeToUtc(mSereis.EndDate, _localZone),
-                        EvaluationMethod = mSereis.EvaluationMethod,
+                        EvaluationMethod = (EvaluationMethodDto)mSereis.EvaluationMethod,
                         IsZeroMeasurement = mSereis.IsZeroMeasurement,
                         MagneticDeclinationX = mSereis.MagneticDeclinationX,
                         MagneticDeclinationY = mSereis.MagneticDeclinationY,
                         MagneticDeclinationZ = mSereis.MagneticDeclinationZ,
-                        MeasurementState = mSereis.MeasurementState,
-                        MeasuringSequence = mSereis.MeasuringSequence,
+                        MeasurementState = (InMeasurementStateDto)mSereis.MeasurementState,
+                        MeasuringSequence = (MeasuringSequenceDto)mSereis.MeasuringSequence,
                         MinDepth = mSereis.MinDepth,
                         Name = mSereis.Name,
                         NumberMeasurementFilter = mSereis.NumberMeasurementFilter,
-                        Orientation = mSereis.Orientation,
+                        Orientation = (OrientationDto)mSereis.Orientation,
                         ProjectGlobalId = projectGlobalId,
                         StateCurrentDepth = mSereis.StateCurrentDepth,
                         StateCurrentMeasurementRound = mSereis.StateCurrentMeasurementRound,
                         StateDepth = mSereis.StateDepth,
-                        StateMeasuringSequence = mSereis.StateMeasuringSequence,
+                        StateMeasuringSequence = (MeasuringSequenceDto)mSereis.StateMeasuringSequence,
                         StateStepLength = mSereis.StateStepLength,
                         StepLength = mSereis.StepLength,
-                        StepLengthMode = mSereis.StepLengthMode,
-                        TurnoverType = mSereis.TurnoverType,
+                        StepLengthMode = mSereis.StepLengthMode == StepLengthMode.Variable ? StepLengthModeDto.Variable : StepLengthModeDto.Fixed,
+                        TurnoverType = (TurnoverTypeDto)mSereis.TurnoverType,
                         UseB0 = mSereis.UseB0,
                         User = mSereis.User,
                     };
@@ -99,7 +101,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                     {
                         mSereisDto.Sensors.Add(new SensorDto
                         {
-                            CompassMode = sensor.CompassMode,
+                            CompassMode = (SensorDto.SensorCompassModeDto)sensor.CompassMode,
                             ControlMeasurement1 = sensor.ControlMeasurement1,
                             ControlMeasurement2 = sensor.ControlMeasurement2,
                             EvaluationOffset = sensor.EvaluationOffset,
@@ -113,8 +115,8 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                             RealValueE2V = sensor.RealValueE2V,
                             StartingValue = sensor.StartingValue,
                             TempGradient = sensor.TempGradient,
-                            UnitABH = sensor.UnitABH,
-                            UnitL = sensor.UnitL,
+                            UnitABH = (SensorDto.SensorUnitABH)sensor.UnitABH,
+                            UnitL = (SensorDto.SensorUnitL)sensor.UnitL,
                             ZeroMeasurementEnd1 = sensor.ZeroMeasurementEnd1,
                             ZeroMeasurementEnd2 = sensor.ZeroMeasurementEnd2,
                             ZeroMeasurementStart1 = sensor.ZeroMeasurementStart1,
@@ -140,7 +142,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                                 // The same value variable is reused across every row, round and
                                 // sensor and is passed by ref. What it holds after a GetValue call
                                 // that finds nothing is up to GetValue.
-                                mValueRow.GetValue(i, sensor.Sensortyp, ref value);
+                                mValueRow.GetValue(i, sensor.Sensortyp, out value);
                                 // On the wire, values are keyed by the sensor's XML name string
                                 // rather than its sensor type. The update and add paths in Save
                                 // read them back with the same key.
@@ -229,23 +231,23 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                 item.Depth = itemDto.Depth;
                 item.Description = itemDto.Description;
                 item.EndDate = TimeZoneInfo.ConvertTimeFromUtc(itemDto.EndDate, _localZone);
-                item.EvaluationMethod = itemDto.EvaluationMethod;
+                item.EvaluationMethod = (EvaluationMethod)itemDto.EvaluationMethod;
                 item.IsZeroMeasurement = itemDto.IsZeroMeasurement;
                 item.MagneticDeclinationX = itemDto.MagneticDeclinationX;
                 item.MagneticDeclinationY = itemDto.MagneticDeclinationY;
                 item.MagneticDeclinationZ = itemDto.MagneticDeclinationZ;
-                item.MeasuringSequence = itemDto.MeasuringSequence;
+                item.MeasuringSequence = (MPMessfolge)itemDto.MeasuringSequence;
                 item.MinDepth = itemDto.MinDepth;
                 item.Name = itemDto.Name;
                 item.NumberMeasurementFilter = itemDto.NumberMeasurementFilter;
-                item.Orientation = itemDto.Orientation;
+                item.Orientation = (Orientierung)itemDto.Orientation;
                 item.StateCurrentDepth = itemDto.StateCurrentDepth;
                 item.StateCurrentMeasurementRound = itemDto.StateCurrentMeasurementRound;
                 item.StateDepth = itemDto.StateDepth;
-                item.StateMeasuringSequence = itemDto.StateMeasuringSequence;
+                item.StateMeasuringSequence = (MPMessfolge)itemDto.StateMeasuringSequence;
                 item.StepLength = itemDto.StepLength;
-                item.StepLengthMode = itemDto.StepLengthMode;
-                item.TurnoverType = itemDto.TurnoverType;
+                item.StepLengthMode = itemDto.StepLengthMode == StepLengthModeDto.Variable ? StepLengthMode.Variable : StepLengthMode.Fixed;
+                item.TurnoverType = (MPUmschlagtyp)itemDto.TurnoverType;
                 item.UseB0 = itemDto.UseB0;
                 item.User = itemDto.User;
 
@@ -255,7 +257,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                 {
                     item.Sensors.Add(new Sensor(sensorDto.Name)
                     {
-                        CompassMode = sensorDto.CompassMode,
+                        CompassMode = (Sensor.SensorCompassMode)sensorDto.CompassMode,
                         ControlMeasurement1 = sensorDto.ControlMeasurement1,
                         ControlMeasurement2 = sensorDto.ControlMeasurement2,
                         EvaluationOffset = sensorDto.EvaluationOffset,
@@ -268,8 +270,8 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                         RealValueE2V = sensorDto.RealValueE2V,
                         StartingValue = sensorDto.StartingValue,
                         TempGradient = sensorDto.TempGradient,
-                        UnitABH = sensorDto.UnitABH,
-                        UnitL = sensorDto.UnitL,
+                        UnitABH = (Sensor.SensorUnitABH)sensorDto.UnitABH,
+                        UnitL = (Sensor.SensorUnitL)sensorDto.UnitL,
                         ZeroMeasurementEnd1 = sensorDto.ZeroMeasurementEnd1,
                         ZeroMeasurementEnd2 = sensorDto.ZeroMeasurementEnd2,
                         ZeroMeasurementStart1 = sensorDto.ZeroMeasurementStart1,
@@ -336,24 +338,24 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                 // from the level's GlobalId.
                 item.MLevelGlobalId = itemDto.DeviceMeasuringPointGlobalId;
                 item.EndDate = TimeZoneInfo.ConvertTimeFromUtc(itemDto.EndDate, _localZone);
-                item.EvaluationMethod = itemDto.EvaluationMethod;
+                item.EvaluationMethod = (EvaluationMethod)itemDto.EvaluationMethod;
                 item.IsZeroMeasurement = itemDto.IsZeroMeasurement;
                 item.MagneticDeclinationX = itemDto.MagneticDeclinationX;
                 item.MagneticDeclinationY = itemDto.MagneticDeclinationY;
                 item.MagneticDeclinationZ = itemDto.MagneticDeclinationZ;
-                item.MeasuringSequence = itemDto.MeasuringSequence;
+                item.MeasuringSequence = (MPMessfolge)itemDto.MeasuringSequence;
                 item.MinDepth = itemDto.MinDepth;
                 item.Name = itemDto.Name;
                 item.NumberMeasurementFilter = itemDto.NumberMeasurementFilter;
-                item.Orientation = itemDto.Orientation;
+                item.Orientation = (Orientierung)itemDto.Orientation;
                 item.ProjectGlobalId = _projectGlobalId;
                 item.StateCurrentDepth = itemDto.StateCurrentDepth;
                 item.StateCurrentMeasurementRound = itemDto.StateCurrentMeasurementRound;
                 item.StateDepth = itemDto.StateDepth;
-                item.StateMeasuringSequence = itemDto.StateMeasuringSequence;
+                item.StateMeasuringSequence = (MPMessfolge)itemDto.StateMeasuringSequence;
                 item.StepLength = itemDto.StepLength;
-                item.StepLengthMode = itemDto.StepLengthMode;
-                item.TurnoverType = itemDto.TurnoverType;
+                item.StepLengthMode = itemDto.StepLengthMode == StepLengthModeDto.Variable ? StepLengthMode.Variable : StepLengthMode.Fixed;
+                item.TurnoverType = (MPUmschlagtyp)itemDto.TurnoverType;
                 item.UseB0 = itemDto.UseB0;
                 item.User = itemDto.User;
                 item.Sensors = new Sensors();
@@ -361,7 +363,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                 {
                     item.Sensors.Add(new Sensor(sensorDto.Name)
                     {
-                        CompassMode = sensorDto.CompassMode,
+                        CompassMode = (Sensor.SensorCompassMode)sensorDto.CompassMode,
                         ControlMeasurement1 = sensorDto.ControlMeasurement1,
                         ControlMeasurement2 = sensorDto.ControlMeasurement2,
                         EvaluationOffset = sensorDto.EvaluationOffset,
@@ -374,8 +376,8 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                         RealValueE2V = sensorDto.RealValueE2V,
                         StartingValue = sensorDto.StartingValue,
                         TempGradient = sensorDto.TempGradient,
-                        UnitABH = sensorDto.UnitABH,
-                        UnitL = sensorDto.UnitL,
+                        UnitABH = (Sensor.SensorUnitABH)sensorDto.UnitABH,
+                        UnitL = (Sensor.SensorUnitL)sensorDto.UnitL,
                         ZeroMeasurementEnd1 = sensorDto.ZeroMeasurementEnd1,
                         ZeroMeasurementEnd2 = sensorDto.ZeroMeasurementEnd2,
                         ZeroMeasurementStart1 = sensorDto.ZeroMeasurementStart1,

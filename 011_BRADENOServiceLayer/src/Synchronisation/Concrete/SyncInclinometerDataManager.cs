@@ -101,7 +101,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
         };
         var newDataDto = ourDataDto.ExtractNewerItems(partnerKnowledge);
         dto.Data = newDataDto;
-        dto.ReturnCode = SyncReturnCodes.Ok;
+        dto.ReturnCode = SyncReturnCodes.Success;
 
         // Writes the project's knowledge back unchanged, so the project is saved even though
         // nothing in it was altered.
@@ -155,7 +155,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
         // stored.
         _projectDataService.Save(ourProject, true, true, null);
 
-        return SyncReturnCodes.Ok;
+        return SyncReturnCodes.Success;
       }
       catch (Exception ex)
       {
