@@ -634,8 +634,8 @@ namespace TORSATRA
             }
 
 
-            // A horizontal probe still defaults to vertical orientation. XY and vertical probes
-            // default to their own orientation.
+            // A horizontal probe (the XY probe too) still defaults to vertical orientation. Vertical
+            // probes default to their own orientation.
             if (Sondeninfo.Orientierung == Orientierung.Horizontal)
             {
                 Sondeninfo.DefaultOrientierung = Orientierung.Vertikal;

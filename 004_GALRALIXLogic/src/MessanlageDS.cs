@@ -522,7 +522,7 @@ namespace GALRALIX.Logic {
                         break;
             }
 
-            // Controller types not handled in the switch leave Orientierung as Ungueltig and fall
+            // Controller types not handled in the switch leave Orientierung as VertikalOderHorizontal and fall
             // back to a vertical default.
             if (Sondeninfo.Orientierung == Orientierung.VertikalOderHorizontal) {
                 Sondeninfo.DefaultOrientierung = Orientierung.Vertikal;

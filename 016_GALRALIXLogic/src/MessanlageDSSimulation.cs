@@ -413,7 +413,7 @@ namespace GALRALIX.Logic
 
             //Die Sondensicht:
             Sondeninfo = new Sondeninfo();
-            // Controller types not handled in the switch keep O_Unbekannt and all flip flags
+            // Controller types not handled in the switch keep VertikalOderHorizontal and all flip flags
             // false. They then fall back to a vertical downward default below.
             Sondeninfo.Orientierung = Orientierung.VertikalOderHorizontal;
 
