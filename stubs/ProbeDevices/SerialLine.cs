@@ -9,13 +9,14 @@ namespace ProbeDevices;
 public sealed class SerialLine : IDisposable
 {
     private readonly Process _socat;
+    private readonly string[] _links;
     public readonly FileStream ProbeEnd;
 
     public SerialLine(string hostPath)
     {
         var probePath = hostPath + ".probe";
-        File.Delete(hostPath);
-        File.Delete(probePath);
+        _links = [hostPath, probePath];
+        Array.ForEach(_links, File.Delete);
         _socat = Process.Start(new ProcessStartInfo("socat", $"pty,raw,echo=0,link={hostPath} pty,raw,echo=0,link={probePath}")
             { RedirectStandardError = true });
         var until = DateTime.Now.AddSeconds(10);
@@ -29,5 +30,6 @@ public sealed class SerialLine : IDisposable
         _socat.Kill();
         _socat.WaitForExit();
         ProbeEnd.Dispose();
+        Array.ForEach(_links, File.Delete);
     }
 }
