@@ -71,5 +71,3 @@ internal sealed class SerialLine : IDisposable
     }
 }
 
-[CollectionDefinition(nameof(SerialLine), DisableParallelization = true)]
-public class SerialLineCollection;

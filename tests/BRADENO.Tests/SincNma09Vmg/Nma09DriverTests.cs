@@ -30,7 +30,7 @@ public class Nma09DriverTests
         Assert.Equal((40, fehler), (funktionId, text));
     }
 
-    [Collection(nameof(SerialLine))]
+    [Collection(ProbeDrivers.SerialLineCom1.Name)]
     public class OverSerialLine
     {
         [Fact]

@@ -36,7 +36,7 @@ public class SincDriverTests
         Assert.All(records.Where(r => angleChannels.Contains(r.Messkanal)), r => Assert.True(double.IsFinite(r.Messwert)));
     }
 
-    [Collection(nameof(SerialLine))]
+    [Collection(ProbeDrivers.SerialLineCom1.Name)]
     public class OverSerialLine
     {
         [Fact]
