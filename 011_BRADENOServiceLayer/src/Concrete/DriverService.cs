@@ -1676,7 +1676,7 @@ public class DriverService : IDriverService
                         }
 
                         // A series with no category 1004/1005 readings has nothing to average, so
-                        // it defaults to Normal orientation.
+                        // it defaults to vertical orientation.
                         if (_anzahlH == 0)
                         {
                             _currentMSeries.Orientation = Orientierung.Vertikal;
@@ -1685,8 +1685,8 @@ public class DriverService : IDriverService
                         {
                             // The mean absolute value of the category 1004/1005 readings sets the
                             // series orientation against √2/2 ≈ 0.7071. For example, a sum of 14.2
-                            // over 20 readings gives 0.71, which is Normal; a sum of 12.0 over 20
-                            // gives 0.60, which is Reverse.
+                            // over 20 readings gives 0.71, which is vertical; a sum of 12.0 over 20
+                            // gives 0.60, which is horizontal.
                             if (_summeH / _anzahlH >= Math.Sqrt(2) / 2)
                             {
                                 _currentMSeries.Orientation = Orientierung.Vertikal;

@@ -334,7 +334,7 @@ namespace BRADENO.ServiceLayer.Concrete
             }
 
             // On XY probes the axes are only swapped from the second round on. Each case first
-            // keeps its raw reading in a temp field and then, for turnover type Z1, shows the
+            // keeps its raw reading in a temp field and then, for 90° left turnover, shows the
             // partner axis's last stored raw reading. For example, Winkel raw 2.0 with a stored B
             // of 0.5 shows -0.5 and keeps mTempA = 2.0.
             if (_driverService.IsXYProbe && _currentMSeries.StateCurrentMeasurementRound > 1)

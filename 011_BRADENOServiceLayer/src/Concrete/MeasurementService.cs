@@ -528,7 +528,7 @@ namespace BRADENO.ServiceLayer.Concrete
             bool ok = true;
             MessageDialogResult messageDialogResult = MessageDialogResult.Affirmative;
 
-            // TemporallySaved, Created and Incompatible continue as they are, and Completed is
+            // Empty and the variable step length states continue as they are, and Complete is
             // refused. States not listed keep ok = true.
             switch (ms.MeasurementState)
             {
@@ -1096,11 +1096,11 @@ namespace BRADENO.ServiceLayer.Concrete
             #region XY probe
             // From the second round on, XY readings are paired with the reading of their partner
             // channel that arrived earlier, so the order in which channels arrive matters. With
-            // MX90 turnover, mx0 is shown as the negated last mx90 (or b0) value and mx90 as the
+            // 90° left turnover, mx0 is shown as the negated last mx90 (or b0) value and mx90 as the
             // last mx0 value; my0 and my90 are swapped the same way. For example, if mx90 last
             // read 0.2 and mx0 now reads 0.5, mx0 is shown as -0.2, and the next mx90 is shown as
             // 0.5. The temporary values are updated for every turnover type, but values are only
-            // swapped for MX90.
+            // swapped for 90° left turnover.
             if (_driverService.IsXYProbe && _currentMSeries.StateCurrentMeasurementRound > 1)
             {
                 var turnoverType = _currentMSeries.TurnoverType;
@@ -1539,7 +1539,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     newMSeries.CreateEmptyMValueRows();
                     break;
                 case StepLengthMode.Continuous:
-                     // A continuous scan always uses Messfolge2.
+                     // A continuous scan always uses mf10.
                      newMSeries.MeasuringSequence = MPMessfolge.mf10;
                     break;
             }

@@ -256,7 +256,7 @@ public class ValueWatch
             // Surveillance is switched off before saving, so later readings cannot start a second
             // save.
             Configuration configuration = _configurationDataService.Get(true);
-            // The save is started without awaiting it; the Completed message is sent before it
+            // The save is started without awaiting it; the Ok message is sent before it
             // finishes.
             _measurementService.SaveDirectlyAsync(configuration);
             _messenger.Send(new ProgressInformationMessage { ProgressBarState = ProgressBarStates.Ok });
