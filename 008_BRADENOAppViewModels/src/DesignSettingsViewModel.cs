@@ -2,14 +2,6 @@ using System;
 using System.Collections.ObjectModel;
 using CommunityToolkit.Mvvm.ComponentModel;
 using CommunityToolkit.Mvvm.Input;
-using BRADENO.BusinessObjects.Abstractions.Pump;
-using BRADENO.BusinessObjects.Abstractions.Sensory;
-using BRADENO.BusinessObjects.Exceptions;
-using BRADENO.BusinessObjects.Models.Pump;
-using BRADENO.BusinessObjects.Models.Sensory;
-using BRADENO.ServiceLayer;
-using BRADENO.ServiceLayer.Abstractions.Sensory;
-using BRADENO.ServiceLayer.Models.Proben;
 using NLog;
 
 namespace BRADENO.App.ViewModels;

@@ -20,7 +20,6 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using static BRADENO.App.ViewModels.Companies.SynchronizeCompanyViewModel;
 using BusParam = BRADENO.Resources.AppResources;
 
 namespace BRADENO.App.ViewModels
@@ -98,7 +97,7 @@ namespace BRADENO.App.ViewModels
 
         /// <summary>
         /// Copies the probe flags into this view model and into the measurement view model. A T4
-        /// sensor state of Socket means extended and Spring means retracted; any other state leaves
+        /// sensor state of WithElectricalContact means extended and Neutral means retracted; any other state leaves
         /// the retract flag as it was.
         /// </summary>
         private void HandleDeviceInfoMessage(object recipient, DeviceInfoMessage message)
@@ -112,10 +111,10 @@ namespace BRADENO.App.ViewModels
             {
                 switch (message.T4SensorsState)
                 {
-                    case BusinessObjects.Enums.T4SensorsStates.Socket:
+                    case BusinessObjects.Enums.T4SensorsStates.WithElectricalContact:
                         IsT4ProbeRetracted = false;
                         break;
-                    case BusinessObjects.Enums.T4SensorsStates.Spring:
+                    case BusinessObjects.Enums.T4SensorsStates.Neutral:
                         IsT4ProbeRetracted = true;
                         break;
                 }

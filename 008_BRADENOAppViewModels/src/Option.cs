@@ -80,7 +80,7 @@ namespace BRADENO.App.ViewModels
         }
 
         /// <summary>
-        /// An unknown index yields UNDEFINIERT instead of throwing.
+        /// An unknown index yields VertikalOderHorizontal instead of throwing.
         /// </summary>
         public static Orientierung GetValue(int index)
         {
@@ -90,7 +90,7 @@ namespace BRADENO.App.ViewModels
                 return i.Value;
             }
 
-            return Orientierung.UNDEFINIERT;
+            return Orientierung.VertikalOderHorizontal;
         }
 
         public static string GetText(int index)
@@ -118,24 +118,24 @@ namespace BRADENO.App.ViewModels
     {
         public MeasuringSequenceOptions()
         {
-            Add(new MeasuringSequenceOption { Index = 0, Value = MPMessfolge.Messfolge_01, Text = "01" });
-            Add(new MeasuringSequenceOption { Index = 1, Value = MPMessfolge.Messfolge_0101, Text = "01-01" });
-            Add(new MeasuringSequenceOption { Index = 2, Value = MPMessfolge.Messfolge_0110, Text = "01-10" });
-            Add(new MeasuringSequenceOption { Index = 3, Value = MPMessfolge.Messfolge_10, Text = "10" });
-            Add(new MeasuringSequenceOption { Index = 4, Value = MPMessfolge.Messfolge_1010, Text = "10-10" });
-            Add(new MeasuringSequenceOption { Index = 5, Value = MPMessfolge.Messfolge_1001, Text = "10-01" });
-            Add(new MeasuringSequenceOption { Index = 6, Value = MPMessfolge.Messfolge_01010101, Text = "0101-0101" });
-            Add(new MeasuringSequenceOption { Index = 7, Value = MPMessfolge.Messfolge_01100110, Text = "0110-0110" });
-            Add(new MeasuringSequenceOption { Index = 8, Value = MPMessfolge.Messfolge_10101010, Text = "1010-1010" });
-            Add(new MeasuringSequenceOption { Index = 9, Value = MPMessfolge.Messfolge_10011001, Text = "1001-1001" });
-            Add(new MeasuringSequenceOption { Index = 10, Value = MPMessfolge.Messfolge_01_01_01_01, Text = "01-01 01-01" });
-            Add(new MeasuringSequenceOption { Index = 11, Value = MPMessfolge.Messfolge_01_01_10_10, Text = "01-01 10-10" });
-            Add(new MeasuringSequenceOption { Index = 12, Value = MPMessfolge.Messfolge_10_10_10_10, Text = "10-10 10-10" });
-            Add(new MeasuringSequenceOption { Index = 13, Value = MPMessfolge.Messfolge_10_10_01_01, Text = "10-10 01-01" });
+            Add(new MeasuringSequenceOption { Index = 0, Value = MPMessfolge.mf01, Text = "01" });
+            Add(new MeasuringSequenceOption { Index = 1, Value = MPMessfolge.mf01u01, Text = "01-01" });
+            Add(new MeasuringSequenceOption { Index = 2, Value = MPMessfolge.mf01u10, Text = "01-10" });
+            Add(new MeasuringSequenceOption { Index = 3, Value = MPMessfolge.mf10, Text = "10" });
+            Add(new MeasuringSequenceOption { Index = 4, Value = MPMessfolge.mf10u10, Text = "10-10" });
+            Add(new MeasuringSequenceOption { Index = 5, Value = MPMessfolge.mf10u01, Text = "10-01" });
+            Add(new MeasuringSequenceOption { Index = 6, Value = MPMessfolge.mf0101u0101, Text = "0101-0101" });
+            Add(new MeasuringSequenceOption { Index = 7, Value = MPMessfolge.mf0110u0110, Text = "0110-0110" });
+            Add(new MeasuringSequenceOption { Index = 8, Value = MPMessfolge.mf1010u1010, Text = "1010-1010" });
+            Add(new MeasuringSequenceOption { Index = 9, Value = MPMessfolge.mf1001u1001, Text = "1001-1001" });
+            Add(new MeasuringSequenceOption { Index = 10, Value = MPMessfolge.mf01u01_01u01, Text = "01-01 01-01" });
+            Add(new MeasuringSequenceOption { Index = 11, Value = MPMessfolge.mf01u01_10u10, Text = "01-01 10-10" });
+            Add(new MeasuringSequenceOption { Index = 12, Value = MPMessfolge.mf10u10_10u10, Text = "10-10 10-10" });
+            Add(new MeasuringSequenceOption { Index = 13, Value = MPMessfolge.mf10u10_01u01, Text = "10-10 01-01" });
         }
 
         /// <summary>
-        /// A value that is not listed falls back to index 0, which is Messfolge_01.
+        /// A value that is not listed falls back to index 0, which is mf01.
         /// </summary>
         public static int GetIndex(MPMessfolge enumerationValue)
         {
@@ -149,7 +149,7 @@ namespace BRADENO.App.ViewModels
         }
 
         /// <summary>
-        /// Unlike GetIndex, an unknown index falls back to Messfolge_0101, which sits at index 1,
+        /// Unlike GetIndex, an unknown index falls back to mf01u01, which sits at index 1,
         /// not at index 0.
         /// </summary>
         public static MPMessfolge GetValue(int index)
@@ -160,7 +160,7 @@ namespace BRADENO.App.ViewModels
                 return i.Value;
             }
 
-            return MPMessfolge.Messfolge_0101;
+            return MPMessfolge.mf01u01;
         }
 
         public static string GetText(int index)
@@ -193,11 +193,11 @@ namespace BRADENO.App.ViewModels
             {
                 if (_allOptions.Count == 0)
                 {
-                    _allOptions.Add(new TurnoverOption { Index = 0, Value = MPUmschlagtyp.UMSCHLAG_KEINER, Text = TechnicalTermsWorkadound.UmschlagKeiner });
-                    _allOptions.Add(new TurnoverOption { Index = 1, Value = MPUmschlagtyp.UMSCHLAG_DREHUNG_180, Text = TechnicalTermsWorkadound.UmschlagDrehung180 });
-                    _allOptions.Add(new TurnoverOption { Index = 2, Value = MPUmschlagtyp.UMSCHLAG_ANSCHLUSSVERT, Text = TechnicalTermsWorkadound.UmschlagAnschlussvert });
-                    _allOptions.Add(new TurnoverOption { Index = 3, Value = MPUmschlagtyp.UMSCHLAG_DREHUNG_90, Text = TechnicalTermsWorkadound.UmschlagDrehung90 });
-                    _allOptions.Add(new TurnoverOption { Index = 4, Value = MPUmschlagtyp.UMSCHLAG_DREHUNG_180_GRAD_SCHRITTW, Text = TechnicalTermsWorkadound.UmschlagDrehung180GradSchrittw });
+                    _allOptions.Add(new TurnoverOption { Index = 0, Value = MPUmschlagtyp.usKeiner, Text = TechnicalTermsWorkadound.UmschlagKeiner });
+                    _allOptions.Add(new TurnoverOption { Index = 1, Value = MPUmschlagtyp.us180Grad, Text = TechnicalTermsWorkadound.UmschlagDrehung180 });
+                    _allOptions.Add(new TurnoverOption { Index = 2, Value = MPUmschlagtyp.usAnschlussvert, Text = TechnicalTermsWorkadound.UmschlagAnschlussvert });
+                    _allOptions.Add(new TurnoverOption { Index = 3, Value = MPUmschlagtyp.us90Gradlinks, Text = TechnicalTermsWorkadound.UmschlagDrehung90 });
+                    _allOptions.Add(new TurnoverOption { Index = 4, Value = MPUmschlagtyp.us180GradSchrittw, Text = TechnicalTermsWorkadound.UmschlagDrehung180GradSchrittw });
                 }
 
                 return _allOptions;
@@ -240,7 +240,7 @@ namespace BRADENO.App.ViewModels
                 return i.Value;
             }
 
-            return MPUmschlagtyp.UMSCHLAG_KEINER;
+            return MPUmschlagtyp.usKeiner;
         }
 
         /// <summary>

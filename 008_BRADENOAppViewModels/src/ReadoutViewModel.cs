@@ -59,8 +59,8 @@ namespace BRADENO.App.ViewModels
             // Cleared so that calling Init again does not duplicate rows.
             ImportMSeries.Clear();
             // Keeps series with data: positive counts, or -1, which means the count is unknown.
-            // Zero-count series and MPTyp_Ohne get no row, so they can never be imported.
-            foreach (var mSeries in readoutData.Messprojekte.Where(x => x.Datentyp != MPDatentyp.MPTyp_Ohne && (x.Anzahl > 0 || x.Anzahl == -1)))
+            // Zero-count series and data-logger series get no row, so they can never be imported.
+            foreach (var mSeries in readoutData.Messprojekte.Where(x => x.Datentyp != MPDatentyp.Datalogger && (x.Anzahl > 0 || x.Anzahl == -1)))
             {
                 MSeries.ImportMSeriesViewModel importSeries = new MSeries.ImportMSeriesViewModel();
 
@@ -113,11 +113,11 @@ namespace BRADENO.App.ViewModels
                 // Preselected when the device marks the series for reading or not all values have
                 // been transferred yet, e.g. 120 values with 80 transferred. An unknown count is
                 // preselected only if the series is marked.
-                if (mSeries.MessprojektStatus == MPMessprojektStatus.MPStatus_ZumLesenMarkiert || (mSeries.Anzahl >= 0 && mSeries.AnzahlUebertragen < mSeries.Anzahl))
+                if (mSeries.MessprojektStatus == MPMessprojektStatus.msVeraendert || (mSeries.Anzahl >= 0 && mSeries.AnzahlUebertragen < mSeries.Anzahl))
                 {
                     switch (mSeries.Datentyp)
                     {
-                        case MPDatentyp.MPTyp_Ohne:
+                        case MPDatentyp.Datalogger:
                             importSeries.SelectedForImport = false;
                             break;
                         default:
@@ -134,11 +134,11 @@ namespace BRADENO.App.ViewModels
                 }
 
                 importSeries.TypeId = (int)mSeries.Datentyp;
-                importSeries.Type = mSeries.Datentyp == MPDatentyp.MPTyp_Ohne ? Resources.TechnicalTerms.Datenlogger : Resources.TechnicalTerms.Linienmessung;
+                importSeries.Type = mSeries.Datentyp == MPDatentyp.Datalogger ? Resources.TechnicalTerms.Datenlogger : Resources.TechnicalTerms.Linienmessung;
                 importSeries.Name = mSeries.Name;
                 importSeries.Date = mSeries.Zeit;
 
-                if (mSeries.Datentyp != MPDatentyp.MPTyp_Ohne)
+                if (mSeries.Datentyp != MPDatentyp.Datalogger)
                 {
                     importSeries.Depth = mSeries.Messlaenge;
                     importSeries.StepLength = mSeries.Schrittlaenge;
@@ -148,17 +148,17 @@ namespace BRADENO.App.ViewModels
                     // zero-measurement kinds.
                     var nullMessung = "";
 
-                    if (mSeries.Datentyp == MPDatentyp.MPTyp_Nullmessung)
+                    if (mSeries.Datentyp == MPDatentyp.Linienmessprogramm)
                     {
                         switch (mSeries.Nullmessung)
                         {
-                            case MPNullmessung.NM_BEGINN:
+                            case MPNullmessung.nmBeginn:
                                 nullMessung = Resources.TechnicalTerms.nmBeginn;
                                 break;
-                            case MPNullmessung.NM_ENDE:
+                            case MPNullmessung.nmEnde:
                                 nullMessung = Resources.TechnicalTerms.nmEnde;
                                 break;
-                            case MPNullmessung.NM_BEGINNENDE:
+                            case MPNullmessung.nmBeginnEnde:
                                 nullMessung = Resources.TechnicalTerms.nmBeginnEnde;
                                 break;
 

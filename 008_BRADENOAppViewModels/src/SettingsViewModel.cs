@@ -19,8 +19,6 @@ using SELDANOR.Drivers;
 using SELDANOR.Bluetooth;
 using System.Collections;
 using Ninject;
-using DALTEDOR.Sync.DataService;
-using DALTEDOR.Sync.Serialization;
 
 namespace BRADENO.App.ViewModels
 {
@@ -241,7 +239,7 @@ namespace BRADENO.App.ViewModels
                     var oldValue = _currentDeviceIsProbe;
                     _currentDeviceIsProbe = value;
                     OnPropertyChanged();
-                    Broadcast(oldValue, _currentDeviceIsProbe);
+                    Broadcast(oldValue, _currentDeviceIsProbe, nameof(CurrentDeviceIsProbe));
                 }
             }
         }
@@ -899,7 +897,7 @@ namespace BRADENO.App.ViewModels
                     {
                         DeviceProxy bluetoothDevice = new DeviceProxy();
                         bluetoothDevice.DeviceAddress = bluetoothAddress;
-                        bluetoothDevice.Variant = BluetoothVariants.Ble;
+                        bluetoothDevice.Variant = BluetoothVariants.LE;
 
                         if (_config.DeviceAccessParameter.GetStringIfExists("BluetoothTrommel", out string bluetoothDeviceName))
                         {
@@ -1138,7 +1136,7 @@ namespace BRADENO.App.ViewModels
                         _messenger.Send(
                             new UserNotificationMessage()
                             {
-                                Type = NotificationType.Info,
+                                Type = NotificationType.Information,
                                 Message = AppResources.NoDeviceFound
                             });
                         break;
@@ -1149,7 +1147,7 @@ namespace BRADENO.App.ViewModels
                         _messenger.Send(
                             new UserNotificationMessage()
                             {
-                                Type = NotificationType.Info,
+                                Type = NotificationType.Information,
                                 Message = AppResources.OneDeviceFound
                             });
                         break;
@@ -1158,7 +1156,7 @@ namespace BRADENO.App.ViewModels
                         _messenger.Send(
                             new UserNotificationMessage()
                             {
-                                Type = NotificationType.Info,
+                                Type = NotificationType.Information,
                                 Message = string.Format(AppResources.MultipleDevicesFound, count)
                             });
                         break;

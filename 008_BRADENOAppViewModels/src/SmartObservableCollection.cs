@@ -2,7 +2,6 @@ using System.Collections.ObjectModel;
 using System.ComponentModel;
 using BRADENO.BusinessObjects.Abstract;
 using BRADENO.BusinessObjects;
-using BRADENO.ServiceLayer.Services;
 using BRADENO.BusinessObjects.Messages;
 using BRADENO.ServiceLayer.Abstract;
 using Ninject;
@@ -15,7 +14,7 @@ namespace BRADENO.App.ViewModels;
 /// SmartObservableCollection enables displaying data from DataManager in storeable ObservableCollections
 /// </summary>
 public abstract partial class SmartObservableCollection<T, TDataMessage> : ObservableCollection<T>
-    where T : class, INotifyPropertyChanged, ILannelioObject, ISelectable, IDisposable
+    where T : class, INotifyPropertyChanged, ILannelioObject, IComparable, ISelectable, IDisposable
 {
     protected readonly Logger Logger = LogManager.GetLogger("SOC-" + typeof(T).Name);
     private readonly object _sortLock = new();
@@ -44,19 +43,19 @@ public abstract partial class SmartObservableCollection<T, TDataMessage> : Obser
     /// <summary>
     /// Initializes global collection
     /// </summary>
-    public abstract bool Initialize();
+    public virtual bool Initialize() => throw new NotImplementedException();
     /// <summary>
     /// Initializes collection with settings on company level
     /// </summary>
-    public abstract bool Initialize(Guid companyGlobalId, string companyName);
+    public virtual bool Initialize(Guid companyGlobalId, string companyName) => throw new NotImplementedException();
     /// <summary>
     /// Initializes collection with settings on basis of company and project level
     /// </summary>
-    public abstract bool Initialize(Guid companyGlobalId, Guid projectGlobalId, string projectName);
+    public virtual bool Initialize(Guid companyGlobalId, Guid projectGlobalId, string projectName) => throw new NotImplementedException();
     /// <summary>
     /// Initializes collection with settings on basis of company, project and m-level level
     /// </summary>
-    public abstract bool Initialize(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, string mLevelName);
+    public virtual bool Initialize(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, string mLevelName) => throw new NotImplementedException();
 
     public Guid CompanyGlobalId { get; set; }
     public string CompanyName { get; set; }
@@ -64,6 +63,11 @@ public abstract partial class SmartObservableCollection<T, TDataMessage> : Obser
     public string ProjectName { get; set; }
     public Guid MLevelGlobalId { get; set; }
     public string MLevelName { get; set; }
+
+    /// <summary>
+    /// Builds a new item view model from the item the DataManager holds under this id
+    /// </summary>
+    protected abstract T GetItemFromDataManager(Guid globalId);
 
     public T SelectedItem
     {

@@ -9,7 +9,6 @@ using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Abstract;
 using BRADENO.BusinessObjects.Enums;
 using BRADENO.BusinessObjects.Messages;
-using BRADENO.BusinessObjects.Visitors;
 using BRADENO.Resources;
 using BRADENO.ServiceLayer.Abstract;
 using Ninject;
@@ -105,7 +104,7 @@ public class CompanyViewModel : ViewModelBase<Company>, ILannelioObject, ICompar
     {
         _messenger.Send(new ProgressInformationMessage 
         { 
-            ProgressBarState = ProgressBarStates.Start, 
+            ProgressBarState = ProgressBarStates.Show, 
             ProgressMessage = AppResources.SyncingProjects
         });
 
@@ -114,27 +113,27 @@ public class CompanyViewModel : ViewModelBase<Company>, ILannelioObject, ICompar
         _lannolixSyncService.Init(LannolixHostAddress, LannolixPassword, LannolixUserId, GlobalId);
         var syncResult  = await _lannolixSyncService.SyncProjectsAsync(CancellationToken.None);
 
-        // Any result other than Ok or Error is shown as NotNow.
+        // Any result other than Success or ServerSideException is shown as Failed as well.
         switch (syncResult.ResultType)
         {
-            case ResultTypes.Ok:
+            case ResultTypes.Success:
                 _messenger.Send(new ProgressInformationMessage
                 {
                     ProgressBarState = ProgressBarStates.Ok,
                     ProgressMessage = AppResources.SyncingProjects
                 });
                 break;
-            case ResultTypes.Error:
+            case ResultTypes.ServerSideException:
                 _messenger.Send(new ProgressInformationMessage
                 {
-                    ProgressBarState = ProgressBarStates.Error,
+                    ProgressBarState = ProgressBarStates.Failed,
                     ProgressMessage = AppResources.SyncingProjects
                 });
                 break;
             default:
                 _messenger.Send(new ProgressInformationMessage
                 {
-                    ProgressBarState = ProgressBarStates.NotNow,
+                    ProgressBarState = ProgressBarStates.Failed,
                     ProgressMessage = AppResources.SyncingProjects
                 });
                 break;
@@ -166,7 +165,7 @@ public class CompanyViewModel : ViewModelBase<Company>, ILannelioObject, ICompar
     {
         _messenger.Send(new ProgressInformationMessage
         {
-            ProgressBarState = ProgressBarStates.Start,
+            ProgressBarState = ProgressBarStates.Show,
             ProgressMessage = "Syncing data"
         });
 
@@ -256,8 +255,8 @@ public class CompanyViewModel : ViewModelBase<Company>, ILannelioObject, ICompar
     private async void ExecuteCommandRemoveCompany()
     {
         string message = string.Format(UserNotifications.CompanyLoeschen, Name);
-        MessageDialogResult dialogResult = await _messageBox.ShowDialogAsync(message, NotificationType.Question, DialogType.PromptCancel);
-        if (dialogResult == MessageDialogResult.Ok)
+        MessageDialogResult dialogResult = await _messageBox.ShowDialogAsync(message, NotificationType.Question, DialogType.OkCancel);
+        if (dialogResult == MessageDialogResult.Affirmative)
         {
             // After removal the first remaining company is selected. An empty collection leaves
             // the selection unchanged.

@@ -110,12 +110,12 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
                     throw new DataValidationException(UserNotifications.ValGreaterZero);
                 }
 
-                // In the fixed step modes no check against the step length applies; otherwise the
+                // In the variable and continuous modes no check against the step length applies; otherwise the
                 // depth must be at least one step and a whole multiple of it.
                 switch (DoubleMSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthMode.FixedByDistance:
-                    case StepLengthMode.FixedByElements:
+                    case StepLengthMode.Variable:
+                    case StepLengthMode.Continuous:
                         break;
                     default:
                         if (DoubleMSeriesViewModel.BusinessObject.StepLength > value)
@@ -166,14 +166,14 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
             {
                 switch (DoubleMSeriesViewModel.MeasurementState)
                 {
-                    case MeasurementStates.Told:
+                    case MeasurementStates.Complete:
                         return false;
-                    case MeasurementStates.Preparing:
+                    case MeasurementStates.Incomplete:
                         return true;
-                    case MeasurementStates.Running:
+                    case MeasurementStates.Empty:
                         return true;
-                    case MeasurementStates.New:
-                    case MeasurementStates.ManualMeasurement:
+                    case MeasurementStates.VariableStepLengthEmpty:
+                    case MeasurementStates.VariableStepLengthValuesAvailable:
                     default:
                         return false;
                 }
@@ -236,8 +236,8 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
 
             // Dummy and constant settings for both M-Series
             double stepLength = 1;
-            var measuringSequence = MPMessfolge.DreiWinkel;
-            var turnoverType = MPUmschlagtyp.Topsi;
+            var measuringSequence = MPMessfolge.mf10;
+            var turnoverType = MPUmschlagtyp.usKeiner;
 
             // Update M-Series configuration settings for both M-Series
             DoubleMSeriesViewModel.BusinessObject.MSeries1.StepLength = stepLength;

@@ -100,7 +100,7 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
                     companyId,
                     projectId,
                     mLevel1GlobalId,
-                    Orientierung.Rueckwaerts,
+                    Orientierung.Vertikal,
                     lastMSeries1Measurement
                 );
 
@@ -126,7 +126,7 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
                     companyId,
                     projectId,
                     mLevel2GlobalId,
-                    Orientierung.Rueckwaerts,
+                    Orientierung.Vertikal,
                     lastMSeries2Measurement
                 );
 

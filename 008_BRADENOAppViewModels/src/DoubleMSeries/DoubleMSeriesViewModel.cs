@@ -159,9 +159,9 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
         {
             get 
             {
-                // HkVertikal runs always report sequence index 3, whatever MeasuringSequence is
+                // Continuous runs always report sequence index 3, whatever MeasuringSequence is
                 // stored.
-                if (BusinessObject.StepLengthMode == BRADENO.BusinessObjects.Enums.StepLengthMode.HkVertikal)
+                if (BusinessObject.StepLengthMode == BRADENO.BusinessObjects.Enums.StepLengthMode.Continuous)
                     return 3;
                 return MeasuringSequenceOptions.GetIndex(BusinessObject.MeasuringSequence);
             }
@@ -350,11 +350,11 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
                 MValueRow.GetValue(2, Sensortyp, out value2);
                 switch (MSeries.TurnoverType)
                 {
-                    case MPUmschlagtyp.Kein:
+                    case MPUmschlagtyp.usKeiner:
                         sign2 = 1;
                         break;
-                    case MPUmschlagtyp.Doppelgliederband:
-                    case MPUmschlagtyp.PlusMinus:
+                    case MPUmschlagtyp.us180Grad:
+                    case MPUmschlagtyp.us180GradSchrittw:
                         sign2 = -1;
                         break;
                     default:
@@ -506,7 +506,7 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
             var mSeries1 = BusinessObject.MSeries1;
             var mSeries2 = BusinessObject.MSeries2;
 
-            if (await NinjectKernel.GetStandardKernel().Get<IMessageBox>().ShowDialogAsync(string.Format(UserNotifications.MessreihenLoeschen, mSeries1.Name ?? ""), NotificationType.Warning, DialogType.YesNo)  == MessageDialogResult.Ok)
+            if (await NinjectKernel.GetStandardKernel().Get<IMessageBox>().ShowDialogAsync(string.Format(UserNotifications.MessreihenLoeschen, mSeries1.Name ?? ""), NotificationType.Warning, DialogType.YesNo)  == MessageDialogResult.Affirmative)
             {
                 var mSeriesViewModel1 = NinjectKernel.GetStandardKernel().Get<MSeriesViewModel>();
                 mSeriesViewModel1.BusinessObject = mSeries1;
@@ -552,11 +552,11 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
         }
 
         /// <summary>
-        /// Viewing is allowed only when the combined state is Finished.
+        /// Viewing is allowed only when the combined state is Complete.
         /// </summary>
         private bool CanExecuteCommandShowDoubleMSeries()
         {
-            if (MeasurementState != MeasurementStates.Finished)
+            if (MeasurementState != MeasurementStates.Complete)
                 return false;
 
             if (Error)
@@ -683,7 +683,7 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
         {
             get
             {
-                if (BusinessObject.MSeries1.MeasurementState != MeasurementStates.Finished)
+                if (BusinessObject.MSeries1.MeasurementState != MeasurementStates.Complete)
                     return true; 
                 return false;
             }
@@ -697,7 +697,7 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
         {
             get
             {
-                if (BusinessObject.MSeries1.MeasurementState == MeasurementStates.Finished && BusinessObject.MSeries2.MeasurementState != MeasurementStates.Finished)
+                if (BusinessObject.MSeries1.MeasurementState == MeasurementStates.Complete && BusinessObject.MSeries2.MeasurementState != MeasurementStates.Complete)
                     return true;
                 return false;
             }
@@ -711,8 +711,8 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
         {
             get
             {
-                if (BusinessObject.MSeries1.MeasurementState == MeasurementStates.Finished &&
-                    BusinessObject.MSeries2.MeasurementState == MeasurementStates.Finished &&
+                if (BusinessObject.MSeries1.MeasurementState == MeasurementStates.Complete &&
+                    BusinessObject.MSeries2.MeasurementState == MeasurementStates.Complete &&
                     BusinessObject.MSeries1.Date > VertTunnelViewModel.LastExportedMSeriesDate &&
                     BusinessObject.MSeries2.Date > VertTunnelViewModel.LastExportedMSeriesDate)
                     return true;

@@ -120,18 +120,18 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
 
                         if(indexMSeries2 >= 0)
                         {
-                            MSeries mSeries1 = new MSeries();
+                            BusinessObjects.MSeries mSeries1 = new BusinessObjects.MSeries();
                             mSeries1 = mSeriesCollection1[i];
-                            MSeries mSeries2 = new MSeries();
+                            BusinessObjects.MSeries mSeries2 = new BusinessObjects.MSeries();
                             mSeries2 = mSeriesCollection2[indexMSeries2];
 
-                            // A pair is built only when both series are F0-oriented, share step
-                            // length and depth, and each either lists no sensors or lists both Ax
-                            // and Bx. An empty sensor list counts as compatible.
-                            if(mSeries1.Orientation == Orientierung.MesswertOrientierungF0 && mSeries2.Orientation == Orientierung.MesswertOrientierungF0
+                            // A pair is built only when both series are vertical, share step
+                            // length and depth, and each either lists no sensors or lists both A
+                            // and B. An empty sensor list counts as compatible.
+                            if(mSeries1.Orientation == Orientierung.Vertikal && mSeries2.Orientation == Orientierung.Vertikal
                                 && mSeries1.StepLength == mSeries2.StepLength && mSeries1.Depth == mSeries2.Depth
-                                && ( !mSeries1.Sensors.Any() || mSeries1.Sensors.ContainsAll(new[] { Sensortyp.AxSensor, Sensortyp.BxSensor}))
-                                && (!mSeries2.Sensors.Any() || mSeries2.Sensors.ContainsAll(new[] { Sensortyp.AxSensor, Sensortyp.BxSensor})))
+                                && ( !mSeries1.Sensors.Any() || mSeries1.Sensors.ContainsAll(new[] { Sensortyp.A, Sensortyp.B}))
+                                && (!mSeries2.Sensors.Any() || mSeries2.Sensors.ContainsAll(new[] { Sensortyp.A, Sensortyp.B})))
                             {
                                 BRADENO.BusinessObjects.DoubleMSeries doubleMSeries = new BRADENO.BusinessObjects.DoubleMSeries(mSeries1,mSeries2);
 

@@ -202,7 +202,7 @@ namespace BRADENO.App.ViewModels.MLevels
             var result = await messageDialogService.ShowDialogAsync(string.Format(UserNotifications.MesspegelLoeschen, Name),
                 NotificationType.Warning, DialogType.YesNo);
             // Any answer other than Yes, including closing the dialog, keeps the point.
-            if (result != MessageDialogResult.Yes)
+            if (result != MessageDialogResult.Affirmative)
                 return;
             GlobalMLevelCollection.Remove(this);
         }

@@ -111,11 +111,11 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.Default:
-                    case StepLengthModes.CustomStepLength:
+                    case StepLengthModes.Fixed:
+                    case StepLengthModes.Variable:
                         return true;
 
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         return false;
 
                     default: return true;
@@ -129,8 +129,8 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.CustomStepLength:
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Variable:
+                    case StepLengthModes.Continuous:
                         return false;
 
                     default: return true;
@@ -146,14 +146,14 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.CustomStepLength:
+                    case StepLengthModes.Variable:
                         break;
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
 
                         break;
-                    case StepLengthModes.Default:
+                    case StepLengthModes.Fixed:
                     default:
-                        // Only the Default mode requires a positive step, because Default is the
+                        // Only the Fixed mode requires a positive step, because Fixed is the
                         // only mode that builds its value rows from the step length.
                         if (value <= 0) throw new DataValidationException(UserNotifications.ValGreaterZero);
                         break;
@@ -170,21 +170,21 @@ namespace BRADENO.App.ViewModels.MSeries
 
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.Default:
+                    case StepLengthModes.Fixed:
                         if (shouldRecreateMValues)
                         {
                             // Rows are recreated empty, so any measured values in the series are
-                            // dropped when the step length changes in Default mode.
+                            // dropped when the step length changes in Fixed mode.
                             MSeriesViewModel.BusinessObject.CreateEmptyMValueRows();
                             MSeriesViewModel.CreateTable();
                         }
                         break;
 
-                    case StepLengthModes.CustomStepLength:
+                    case StepLengthModes.Variable:
 
                         break;
 
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
 
                         break;
                 }
@@ -197,7 +197,7 @@ namespace BRADENO.App.ViewModels.MSeries
         {
             get
             {
-                if (MeasurementState == MeasurementStates.Configuring)
+                if (MeasurementState == MeasurementStates.Empty)
                     return true;
                 else return false;
             }
@@ -212,7 +212,7 @@ namespace BRADENO.App.ViewModels.MSeries
                     return;
                 var oldStepLengthmode = MSeriesViewModel.BusinessObject.StepLengthMode;
                 // The old mode is kept before it is overwritten so that the switch below can tell
-                // a switch into Default from staying in Default.
+                // a switch into Fixed from staying in Fixed.
                 MSeriesViewModel.BusinessObject.StepLengthMode = StepLengthModeOptions.GetValue(value);
 
                 // Nearly every visibility and editable flag depends on the mode, so all of them
@@ -239,20 +239,20 @@ namespace BRADENO.App.ViewModels.MSeries
 
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.Default:
-                        if (oldStepLengthmode != StepLengthModes.Default &&
-                            MSeriesViewModel.BusinessObject.StepLengthMode == StepLengthModes.Default)
+                    case StepLengthModes.Fixed:
+                        if (oldStepLengthmode != StepLengthModes.Fixed &&
+                            MSeriesViewModel.BusinessObject.StepLengthMode == StepLengthModes.Fixed)
                             MSeriesViewModel.AdaptMValues();
                         break;
 
-                    case StepLengthModes.CustomStepLength:
-                        // Custom step length has no fixed grid, so existing value rows are cleared
+                    case StepLengthModes.Variable:
+                        // Variable step length has no fixed grid, so existing value rows are cleared
                         // and the table is rebuilt empty.
                         MSeriesViewModel.BusinessObject.MValues.Clear();
                         MSeriesViewModel.CreateTable();
                         break;
 
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         break;
                 }
             }
@@ -264,8 +264,8 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MeasurementState)
                 {
-                    case MeasurementStates.Configuring:
-                    case MeasurementStates.Measuring:
+                    case MeasurementStates.Empty:
+                    case MeasurementStates.VariableStepLengthEmpty:
                         return true;
 
                     default: return false;
@@ -277,7 +277,7 @@ namespace BRADENO.App.ViewModels.MSeries
         {
             get
             {
-                if (MSeriesViewModel.BusinessObject.StepLengthMode == StepLengthModes.Default) return true;
+                if (MSeriesViewModel.BusinessObject.StepLengthMode == StepLengthModes.Fixed) return true;
                 else return false;
             }
         }
@@ -288,7 +288,7 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 // Continuous mode always shows index 3 whatever sequence is stored; the setter
                 // below still compares against the stored sequence.
-                if (MSeriesViewModel.BusinessObject.StepLengthMode == StepLengthModes.ContinuousVelocity)
+                if (MSeriesViewModel.BusinessObject.StepLengthMode == StepLengthModes.Continuous)
                     return 3;
 
                 return MeasuringSequenceOptions.GetIndex(MSeriesViewModel.BusinessObject.MeasuringSequence);
@@ -311,12 +311,12 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch(MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         return false;
 
                     default:
 
-                        if (MeasurementState == MeasurementStates.Configuring)
+                        if (MeasurementState == MeasurementStates.Empty)
                             return true;
                         else return false;
 
@@ -331,11 +331,11 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         return false;
 
-                    case StepLengthModes.CustomStepLength:
-                    case StepLengthModes.Default:
+                    case StepLengthModes.Variable:
+                    case StepLengthModes.Fixed:
                     default:
                         return true;
                 }
@@ -357,18 +357,18 @@ namespace BRADENO.App.ViewModels.MSeries
 
                     int index = 0;
                     // Only reversal types that the connected probe reports as supported for the
-                    // series' orientation are offered; "Ohne" is always offered.
+                    // series' orientation are offered; usKeiner is always offered.
                     foreach (var item in TurnoverOptions.AllOptions)
                     {
                         bool add = false;
 
                         switch (item.Value)
                         {
-                            case MPUmschlagtyp.Ohne:
+                            case MPUmschlagtyp.usKeiner:
                                 add = true;
                                 break;
 
-                            case MPUmschlagtyp.Horiz180Grad:
+                            case MPUmschlagtyp.us180Grad:
 
                                 if (driver.HorizUmschlag180Grad && MSeriesViewModel.BusinessObject.Orientation == Orientierung.Horizontal)
                                     add = true;
@@ -378,21 +378,21 @@ namespace BRADENO.App.ViewModels.MSeries
 
                                 break;
 
-                            case MPUmschlagtyp.HorizMitAnschlussvert:
+                            case MPUmschlagtyp.usAnschlussvert:
 
                                 if (driver.HorizUmschlagAnschlussvert && MSeriesViewModel.BusinessObject.Orientation == Orientierung.Horizontal)
                                     add = true;
 
                                 break;
 
-                            case MPUmschlagtyp.Horiz90GradLinks:
+                            case MPUmschlagtyp.us90Gradlinks:
 
                                 if (driver.HorizUmschlag90Gradlinks && MSeriesViewModel.BusinessObject.Orientation == Orientierung.Horizontal)
                                     add = true;
 
                                 break;
 
-                            case MPUmschlagtyp.Vert180GradSchrittweite:
+                            case MPUmschlagtyp.us180GradSchrittw:
 
                                 if (driver.VertUmschlag180GradSchrittweise && MSeriesViewModel.BusinessObject.Orientation == Orientierung.Vertikal)
                                     add = true;
@@ -464,7 +464,7 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         return false;
 
                     default: return true;
@@ -476,7 +476,7 @@ namespace BRADENO.App.ViewModels.MSeries
         {
             get
             {
-                if (MSeriesViewModel.MeasurementState == MeasurementStates.Configuring)
+                if (MSeriesViewModel.MeasurementState == MeasurementStates.Empty)
                     return true;
                 else return false;
             }
@@ -488,7 +488,7 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         return true;
 
                     default: return false;
@@ -514,7 +514,7 @@ namespace BRADENO.App.ViewModels.MSeries
 
         public bool NominalBoreDiameterEditable
         {
-            get => MeasurementState == MeasurementStates.Configuring && _nominalBoreDiameterEditable;
+            get => MeasurementState == MeasurementStates.Empty && _nominalBoreDiameterEditable;
         }
 
         public bool NominalBoreDiameterVisibility
@@ -523,7 +523,7 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         return true;
 
                     default: return false;
@@ -548,19 +548,19 @@ namespace BRADENO.App.ViewModels.MSeries
             set
             {
                 // Depth must be positive in every mode; the step checks below apply only to
-                // Default.
+                // Fixed.
                 if (value <= 0) throw new DataValidationException(UserNotifications.ValGreaterZero);
 
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.CustomStepLength:
+                    case StepLengthModes.Variable:
                         break;
 
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
 
                         break;
 
-                    case StepLengthModes.Default:
+                    case StepLengthModes.Fixed:
                     default:
 
                         // Checked before the modulo, so the step is never larger than the depth
@@ -568,7 +568,7 @@ namespace BRADENO.App.ViewModels.MSeries
                         if (MSeriesViewModel.BusinessObject.StepLength > value)
                             throw new DataValidationException(UserNotifications.ValDepthGreaterThanStepLength);
 
-                        // In Default mode the depth must be a whole multiple of the step length
+                        // In Fixed mode the depth must be a whole multiple of the step length
                         // within 0.01. Example: a step of 0.5 accepts 10.0 (rest 0) and rejects
                         // 10.2 (rest 0.2). A rest just under the step, such as 0.4999 from
                         // rounding, is also rejected.
@@ -587,20 +587,20 @@ namespace BRADENO.App.ViewModels.MSeries
 
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.Default:
+                    case StepLengthModes.Fixed:
                         if (shouldRecreateMValues)
                         {
-                            // In Default mode a changed depth adapts the existing rows instead of
+                            // In Fixed mode a changed depth adapts the existing rows instead of
                             // recreating them, unlike a changed step length.
                             MSeriesViewModel.AdaptMValues();
                         }
                         break;
 
-                    case StepLengthModes.CustomStepLength:
+                    case StepLengthModes.Variable:
 
                         break;
 
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
 
                         break;
                 }
@@ -615,16 +615,16 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.MeasurementState)
                 {
-                    case MeasurementStates.Paused:
+                    case MeasurementStates.Incomplete:
                         // While paused, depth stays editable only during the first round, before
                         // later rounds rely on the row layout.
                         if (MSeriesViewModel.StateCurrentMeasurementRound == 1)
                             return true;
                         else return false;
 
-                    case MeasurementStates.Configuring:
-                    case MeasurementStates.Measuring:
-                    case MeasurementStates.Uploaded:
+                    case MeasurementStates.Empty:
+                    case MeasurementStates.VariableStepLengthEmpty:
+                    case MeasurementStates.VariableStepLengthValuesAvailable:
                         return true;
 
                     default:
@@ -637,7 +637,7 @@ namespace BRADENO.App.ViewModels.MSeries
         {
             get
             {
-                if (MeasurementState == MeasurementStates.Configuring)
+                if (MeasurementState == MeasurementStates.Empty)
                     return true;
                 else return false;
             }
@@ -660,7 +660,7 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         return true;
 
                     default: return false;
@@ -691,13 +691,13 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 switch (MSeriesViewModel.MeasurementState)
                 {
-                    case MeasurementStates.Completed:
+                    case MeasurementStates.Complete:
                         return false;
-                    case MeasurementStates.Paused:
+                    case MeasurementStates.Incomplete:
                         return true;
-                    case MeasurementStates.Configuring:
+                    case MeasurementStates.Empty:
                         return true;
-                    case MeasurementStates.Uploaded:
+                    case MeasurementStates.VariableStepLengthValuesAvailable:
                     default:
                         return false;
                 }
@@ -782,7 +782,7 @@ namespace BRADENO.App.ViewModels.MSeries
             {
                 // Saving returns to the previous page only when the save succeeds; if nothing was
                 // edited the command does nothing and stays on the page.
-                if (MSeriesViewModel.Save().ResultType == ResultTypes.Successfull)
+                if (MSeriesViewModel.Save().ResultType == ResultTypes.Success)
                 {
                     MSeriesViewModel.SyncNeeded = true;
                     MSeriesViewModel.MainViewModel.CommandGoBack.Execute(null);
@@ -838,7 +838,7 @@ namespace BRADENO.App.ViewModels.MSeries
         {
             // The series is saved before measuring so the measurement runs on the stored state; a
             // failed save stops here silently.
-            if (MSeriesViewModel.Save().ResultType == ResultTypes.Successfull)
+            if (MSeriesViewModel.Save().ResultType == ResultTypes.Success)
             {
                 var x = BRADENO.BusinessObjects.NinjectKernel.GetStandardKernel().Get<ObservableMLevelCollection>();
                 // mLevelVM is dereferenced right after without a check, so the series' level must
@@ -849,25 +849,25 @@ namespace BRADENO.App.ViewModels.MSeries
                 var result = await measurementViewModel.SetupMeasurementAsync(MSeriesViewModel, MSeriesViewModel.BusinessObject.Orientation,
                     mLevelVM.NominalBoreDiameter, mLevelVM.CalibrationDiameter).ConfigureAwait(true);
 
-                if (result.ResultType != ResultTypes.Successfull)
+                if (result.ResultType != ResultTypes.Success)
                     return;
 
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
-                    case StepLengthModes.Default:
+                    case StepLengthModes.Fixed:
                     default:
                         MSeriesViewModel.MainViewModel.NavigateTo(measurementViewModel);
                         break;
 
-                    case StepLengthModes.CustomStepLength:
-                        // In custom step mode the measurement page is opened only for the probe
+                    case StepLengthModes.Variable:
+                        // In variable step mode the measurement page is opened only for the probe
                         // types listed; for other probes and for continuous mode the setup runs
                         // but no page is shown.
                         if (_driverService.IsKAL4Probe || _driverService.IsKAL8Probe || _driverService.IsT4Probe)
                             MSeriesViewModel.MainViewModel.NavigateTo(measurementViewModel);
                         break;
 
-                    case StepLengthModes.ContinuousVelocity:
+                    case StepLengthModes.Continuous:
                         break;
                 }
             }
@@ -882,13 +882,13 @@ namespace BRADENO.App.ViewModels.MSeries
             if (!_driverService.IsProbe) return false;
             if (!_nameIsValid) return false;
 
-            // Completed series, and any state not listed here, cannot be measured again.
+            // Complete series, and any state not listed here, cannot be measured again.
             switch (MeasurementState)
             {
-                case MeasurementStates.Configuring:
-                case MeasurementStates.Paused:
-                case MeasurementStates.Measuring:
-                case MeasurementStates.Uploaded:
+                case MeasurementStates.Empty:
+                case MeasurementStates.Incomplete:
+                case MeasurementStates.VariableStepLengthEmpty:
+                case MeasurementStates.VariableStepLengthValuesAvailable:
                     return true;
 
                 default: return false;
@@ -933,12 +933,12 @@ namespace BRADENO.App.ViewModels.MSeries
                     double resultA1;
                     // The out value is added whether or not the lookup succeeded, so a missing
                     // reading counts as whatever GetValue writes to it.
-                    mValue.GetValue(1, Sensortyp.SensorA1, out resultA1);
+                    mValue.GetValue(1, Sensortyp.A, out resultA1);
                     a = a + resultA1;
 
                     chartPoint.SumB1 = b;
                     double resultB1;
-                    mValue.GetValue(1, Sensortyp.SensorB1, out resultB1);
+                    mValue.GetValue(1, Sensortyp.B, out resultB1);
                     b = b + resultB1;
                     ChartData.Add(chartPoint);
                 }

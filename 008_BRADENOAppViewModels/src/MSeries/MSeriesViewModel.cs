@@ -184,9 +184,9 @@ namespace BRADENO.App.ViewModels.MSeries
 		{
 			get
 			{
-				if (BusinessObject.StepLengthMode == BusinessObjects.Enums.StepLengthMode.FivePoint)
+				if (BusinessObject.StepLengthMode == BusinessObjects.Enums.StepLengthMode.Continuous)
 				{
-					// The five-point mode always reports sequence index 3, whatever sequence is
+					// The continuous mode always reports sequence index 3, whatever sequence is
 					// stored.
 					return 3;
 				}
@@ -204,18 +204,18 @@ namespace BRADENO.App.ViewModels.MSeries
 			{
 				switch (BusinessObject.StepLengthMode)
 				{
-					case BusinessObjects.Enums.StepLengthMode.FourPoint:
-					case BusinessObjects.Enums.StepLengthMode.FivePoint:
+					case BusinessObjects.Enums.StepLengthMode.Variable:
+					case BusinessObjects.Enums.StepLengthMode.Continuous:
 						return false;
 				}
 
 				switch (MeasurementState)
 				{
-					case BusinessObjects.Enums.MeasurementStates.Measuring:
-						// The turnover setting is locked in four- and five-point modes. In every
-						// state except NotStarted and round 1 of Measuring it is read-only.
+					case BusinessObjects.Enums.MeasurementStates.Incomplete:
+						// The turnover setting is locked in variable and continuous modes. In every
+						// state except Empty and round 1 of Incomplete it is read-only.
 						return StateCurrentMeasurementRound == 1; // Im Messmodus kann "Umschlag" nachträglich nur im ersten Durchlauf geändert werden.
-					case BusinessObjects.Enums.MeasurementStates.NotStarted:
+					case BusinessObjects.Enums.MeasurementStates.Empty:
 						return true;
 				}
 				return false;
@@ -281,8 +281,8 @@ namespace BRADENO.App.ViewModels.MSeries
 					var mValueRow = BusinessObject.MValues[i];
 					// Only round 1 goes into the chart sums. Later rounds and other sensor types
 					// are ignored here.
-					mValueRow.GetValue(1, Sensortyp.A1, out double valueA1);
-					mValueRow.GetValue(1, Sensortyp.B1, out double valueB1);
+					mValueRow.GetValue(1, Sensortyp.A, out double valueA1);
+					mValueRow.GetValue(1, Sensortyp.B, out double valueB1);
 					point.Depth = mValueRow.Depth;
 					point.SumA1 = sumA1;
 					sumA1 += valueA1;
@@ -362,10 +362,10 @@ namespace BRADENO.App.ViewModels.MSeries
 								Unit = "[" + Sensor.Sensorclasses.GetSensorclass(sensor.Sensortyp).DisplayUnit + "]"
 							});
 
-							if (sensor.Sensortyp == Sensortyp.A1 || sensor.Sensortyp == Sensortyp.B1 || sensor.Sensortyp == Sensortyp.AB)
+							if (sensor.Sensortyp == Sensortyp.A || sensor.Sensortyp == Sensortyp.B || sensor.Sensortyp == Sensortyp.H)
 							{
 								// The extra error column appears only when there are exactly two
-								// rounds, after round 2, and only for A1, B1 and AB. The data loop
+								// rounds, after round 2, and only for A, B and H. The data loop
 								// further down must add a cell under exactly the same condition,
 								// otherwise the columns shift against the header.
 								if (measurementRounds == 2 && round == 2)
@@ -410,7 +410,7 @@ namespace BRADENO.App.ViewModels.MSeries
 							var displayMeasuredValue = MeasuredValueConverter.SavedValueToDisplayValue(savedMeasuredValue, sensor.Offset);
 							mValueTableRow.AddData(Sensor.Sensorclasses.GetSensorclass(sensor.Sensortyp).FormatAndScaleMValue(displayMeasuredValue));
 
-							if (sensor.Sensortyp == Sensortyp.A1 || sensor.Sensortyp == Sensortyp.B1 || sensor.Sensortyp == Sensortyp.AB)
+							if (sensor.Sensortyp == Sensortyp.A || sensor.Sensortyp == Sensortyp.B || sensor.Sensortyp == Sensortyp.H)
 							{
 								if (measurementRounds == 2 && round == 2)
 								{
@@ -449,12 +449,12 @@ namespace BRADENO.App.ViewModels.MSeries
 									// displayed measured values.
 									var diff = savedMeasuredValue - savedComparisonMValue;
 									var scaledDiff = Sensor.Sensorclasses.GetSensorclass(sensor.Sensortyp).ScaleMValue(diff);
-									var classification = ValueClassifications.Normal;
+									var classification = ValueClassifications.None;
 									// The bands use the absolute scaled difference: above 10 is a
-									// warning and above 20 is severe. For example, -15 is a
-									// warning and 25 is severe.
+									// warning and above 20 is an alert. For example, -15 is a
+									// warning and 25 is an alert.
 									if (Math.Abs(scaledDiff) > 10) classification = ValueClassifications.Warning;
-									if (Math.Abs(scaledDiff) > 20) classification = ValueClassifications.Severe;
+									if (Math.Abs(scaledDiff) > 20) classification = ValueClassifications.Alert;
 
 									var cell = new DataCell(Sensor.Sensorclasses.GetSensorclass(sensor.Sensortyp).FormatMValue(scaledDiff), classification);
 									diffTableRow.Add(cell);
@@ -490,7 +490,7 @@ namespace BRADENO.App.ViewModels.MSeries
 			{
 				switch (MeasurementState)
 				{
-					case BusinessObjects.Enums.MeasurementStates.Measuring:
+					case BusinessObjects.Enums.MeasurementStates.Incomplete:
 
 						if (Depth > BusinessObject.StateDepth)
 						{
@@ -513,16 +513,16 @@ namespace BRADENO.App.ViewModels.MSeries
 						CreateTable();
 						break;
 
-					case BusinessObjects.Enums.MeasurementStates.NotStarted:
+					case BusinessObjects.Enums.MeasurementStates.Empty:
 
-						if (BusinessObject.StepLengthMode == BusinessObjects.Enums.StepLengthMode.UserDefined)
+						if (BusinessObject.StepLengthMode == BusinessObjects.Enums.StepLengthMode.Fixed)
 						{
 							BusinessObject.CreateEmptyMValueRows();
 							CreateTable();
 						}
 						else
 						{
-							// Outside user-defined mode the table is only emptied and no rows are
+							// Outside fixed mode the table is only emptied and no rows are
 							// created.
 							_dispatcher.Post(() =>
 							{
@@ -558,7 +558,7 @@ namespace BRADENO.App.ViewModels.MSeries
 			GlobalMSeriesCollection.Load(GlobalId, this, true);
 
 			// Öffne Sonde wenn Messreihe noch nicht abgeschlossen ist
-			if (MeasurementState != BusinessObjects.Enums.MeasurementStates.Finished)
+			if (MeasurementState != BusinessObjects.Enums.MeasurementStates.Complete)
 			{
 				// Opening the probe runs in the background and is not awaited, so navigation below
 				// happens at once. On failure the error stays on the overlay for 5 seconds before
@@ -598,32 +598,32 @@ namespace BRADENO.App.ViewModels.MSeries
 
 		public Result Save()
 		{
-			// Unedited series are not saved and return Failure, so a caller cannot tell "nothing
+			// Unedited series are not saved and return Error, so a caller cannot tell "nothing
 			// to save" apart from a real failure.
 			if (Edited)
 			{
 				switch (BusinessObject.StepLengthMode)
 				{
-					case BusinessObjects.Enums.StepLengthMode.UserDefined:
+					case BusinessObjects.Enums.StepLengthMode.Fixed:
 						if (BusinessObject.StateCurrentDepth > BusinessObject.Depth)
 							BusinessObject.StateCurrentDepth = BusinessObject.Depth;
 						break;
-					case BusinessObjects.Enums.StepLengthMode.FourPoint:
-						// Four-point mode forces Q4 without turnover, and five-point mode forces
+					case BusinessObjects.Enums.StepLengthMode.Variable:
+						// Variable mode forces mf01 without turnover, and continuous mode forces
 						// no turnover. These values are written before the State fields below copy
 						// MeasuringSequence.
-						BusinessObject.MeasuringSequence = SELDANOR.Drivers.MPMessfolge.Q4;
-						BusinessObject.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.ohne_Umschlag;
+						BusinessObject.MeasuringSequence = SELDANOR.Drivers.MPMessfolge.mf01;
+						BusinessObject.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.usKeiner;
 						break;
-					case BusinessObjects.Enums.StepLengthMode.FivePoint:
-						BusinessObject.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.ohne_Umschlag;
+					case BusinessObjects.Enums.StepLengthMode.Continuous:
+						BusinessObject.TurnoverType = SELDANOR.Drivers.MPUmschlagtyp.usKeiner;
 						break;
 				}
 
 				switch (MeasurementState)
 				{
-					case BusinessObjects.Enums.MeasurementStates.NotStarted:
-					case BusinessObjects.Enums.MeasurementStates.Prepared:
+					case BusinessObjects.Enums.MeasurementStates.Empty:
+					case BusinessObjects.Enums.MeasurementStates.VariableStepLengthEmpty:
 						// Before measuring starts, the measurement state is reset to the planned
 						// depth, step length and sequence, and the current position starts from
 						// zero.
@@ -651,9 +651,8 @@ namespace BRADENO.App.ViewModels.MSeries
 				switch (result.ResultType)
 				{
 					case ResultTypes.Success:
-					case ResultTypes.SaveLocally:
 						break;
-					case ResultTypes.Failure:
+					case ResultTypes.Error:
 						// After a failed save the shared collection is reset. A result type that
 						// is not handled here throws.
 						GlobalMSeriesCollection.Reset();
@@ -667,7 +666,7 @@ namespace BRADENO.App.ViewModels.MSeries
 
 			return new Result()
 			{
-				ResultType = ResultTypes.Failure
+				ResultType = ResultTypes.Error
 			};
 		}
 
@@ -676,7 +675,7 @@ namespace BRADENO.App.ViewModels.MSeries
 
 		private async void ExecuteCommandRemoveMSeries()
 		{
-			bool res = await BusinessObjects.NinjectKernel.GetStandardKernel().Get<IMessageBox>().ShowDialogAsync(string.Format(Resources.UserNotifications.MessreiheLoeschen, Name), NotificationType.Request, DialogType.YesNo) == MessageDialogResult.Yes;
+			bool res = await BusinessObjects.NinjectKernel.GetStandardKernel().Get<IMessageBox>().ShowDialogAsync(string.Format(Resources.UserNotifications.MessreiheLoeschen, Name), NotificationType.Question, DialogType.YesNo) == MessageDialogResult.Affirmative;
 			if (res) { GlobalMSeriesCollection.Remove(this); }
 		}
 

@@ -5,6 +5,7 @@ using BRADENO.BusinessObjects.Messages;
 using BRADENO.Resources;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.DataService.Abstract;
+using Ninject;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -81,6 +82,16 @@ namespace BRADENO.App.ViewModels.MSeries
             return true;
         }
 
+        /// <summary>
+        /// Initializes the collection for the measuring point of a series; its name is read from
+        /// the data service.
+        /// </summary>
+        public bool Initialize(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId)
+        {
+            var mLevel = NinjectKernel.GetStandardKernel().Get<IMLevelDataService>().Get(companyGlobalId, projectGlobalId, mLevelGlobalId);
+            return Initialize(companyGlobalId, projectGlobalId, mLevelGlobalId, mLevel?.Name);
+        }
+
         public void Reset()
         {
             ResetCollection();
@@ -98,7 +109,7 @@ namespace BRADENO.App.ViewModels.MSeries
 
             try
             {
-                foreach (MSeries mseries in _dataService.Get(CompanyGlobalId, ProjectGlobalId, MLevelGlobalId))
+                foreach (BusinessObjects.MSeries mseries in _dataService.Get(CompanyGlobalId, ProjectGlobalId, MLevelGlobalId))
                 {
                     var vm = new MSeriesViewModel(Dispatcher, _messenger, _driverService, _exportService);
                     // The previous series is not looked up per item here, because the collection
@@ -148,14 +159,14 @@ namespace BRADENO.App.ViewModels.MSeries
         }
 
         /// <summary>
-        /// Returns the latest closed series dated strictly before the given date, or null when none
+        /// Returns the latest complete series dated strictly before the given date, or null when none
         /// exists; a series with an equal date never counts as previous.
         /// </summary>
         private MSeriesViewModel GetPreviousMSeries(IEnumerable<MSeriesViewModel> mseries, DateTime date)
         {
             if (mseries.Any())
             {
-                return mseries.Where(x => x.Date < date && x.MeasurementState == MeasurementStates.Closed)
+                return mseries.Where(x => x.Date < date && x.MeasurementState == MeasurementStates.Complete)
                     .OrderByDescending(x => x.Date).FirstOrDefault();
             }
 
@@ -217,13 +228,13 @@ namespace BRADENO.App.ViewModels.MSeries
         }
 
         /// <summary>
-        /// Only a result of Saved clears the edit flag; any other result leaves the series marked
+        /// Only a result of Success clears the edit flag; any other result leaves the series marked
         /// as edited.
         /// </summary>
         public async Task<Result> SaveAsync(MSeriesViewModel vm)
         {
             var result = await _dataService.SaveAsync(vm.BusinessObject);
-            if (result.ResultType == ResultTypes.Saved)
+            if (result.ResultType == ResultTypes.Success)
             {
                 vm.Edited = false;
             }

@@ -6,7 +6,6 @@ using System.Timers;
 using CommunityToolkit.Mvvm.Input;
 using BRADENO.App.ViewModels.MLevels;
 using BRADENO.App.ViewModels.MSeries;
-using BRADENO.App.ViewModels.Probes;
 using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Enums;
 using BRADENO.ServiceLayer.Abstract;
@@ -43,7 +42,7 @@ namespace BRADENO.App.ViewModels.Measurement
 
         /// <summary>
         /// Last display value per calliper axis, indexed 0..7 by sensor type
-        /// Kanal10_FBV1..Kanal17_FBV8; only written inside the dispatcher post.
+        /// K1..K8; only written inside the dispatcher post.
         /// </summary>
         private readonly double[] _values = new double[8];
 
@@ -58,11 +57,11 @@ namespace BRADENO.App.ViewModels.Measurement
         // sensor rotation
         private double _angle = 0.0;
         /// <summary>
-        /// Stab_T4 reading from measuring round 1 of the current row; 0 means no start angle is
+        /// V reading from measuring round 1 of the current row; 0 means no start angle is
         /// known yet.
         /// </summary>
         private double _startAngle = 0.0;
-        private SensorValueStates _angleState = SensorValueStates.Inactive;
+        private SensorValueStates _angleState = SensorValueStates.NotMonitored;
 
         // NominalBoreDiameter for calibration, unit mm
         private double _nominalBoreDiameter = 0;
@@ -152,34 +151,34 @@ namespace BRADENO.App.ViewModels.Measurement
                 switch (_currentMSeries.BusinessObject.Orientation)
                 {
                     case Orientierung.Horizontal:
-                        if (vm.BusinessObject.Sensortyp == Sensortyp.Stab_T4)
+                        if (vm.BusinessObject.Sensortyp == Sensortyp.V)
                         {
                             // No start angle yet: show 0 as read-only rather than an offset from
                             // 0.
                             if (Math.Abs(_startAngle) < 0.001)
                             {
                                 Angle = 0.0;
-                                AngleState = SensorValueStates.ReadOnly;
+                                AngleState = SensorValueStates.Uncertain;
                             }
                             else
                             {
                                 // Rotation relative to round 1, e.g. start 10.0 and current 12.5
                                 // give Angle 2.5.
                                 Angle = -(_startAngle - vm.Value);
-                                AngleState = SensorValueStates.Inactive;
+                                AngleState = SensorValueStates.NotMonitored;
                             }
                         }
                         break;
                     case Orientierung.Vertikal:
-                        if (vm.BusinessObject.Sensortyp == Sensortyp.Stabist_Neigung)
+                        if (vm.BusinessObject.Sensortyp == Sensortyp.BII)
                         {
                             // Inclination value taken as a sine and converted to degrees with the
                             // sign flipped, e.g. 0.5 gives -30.0.
                             Angle = -Math.Asin(vm.Value) * 360.0 / 2.0 / Math.PI;
-                            AngleState = SensorValueStates.Inactive;
+                            AngleState = SensorValueStates.NotMonitored;
                         }
                         break;
-                    case Orientierung.Kal10:
+                    case Orientierung.VertikalOderHorizontal:
                         break;
                 }
 
@@ -192,31 +191,31 @@ namespace BRADENO.App.ViewModels.Measurement
                         var formattedLabel = $"{vm.Name} {vm.FormattedValue}{vm.Unit}";
                         switch (vm.BusinessObject.Sensortyp)
                         {
-                            case Sensortyp.Kanal10_FBV1:
+                            case Sensortyp.K1:
                                 _values[0] = vm.Value;
                                 CaliberAxes[0] = formattedLabel;
                                 // Replacing an item already raises a collection change; this extra
                                 // notification also refreshes bindings on the property itself.
                                 OnPropertyChanged(nameof(CaliberAxes));
                                 break;
-                            case Sensortyp.Kanal11_FBV2:
+                            case Sensortyp.K2:
                                 _values[1] = vm.Value;
                                 CaliberAxes[1] = formattedLabel;
                                 OnPropertyChanged(nameof(CaliberAxes));
                                 break;
-                            case Sensortyp.Kanal12_FBV3:
+                            case Sensortyp.K3:
                                 _values[2] = vm.Value;
                                 // Padding on axis 3 and axis 7 is kept deliberately in the label
                                 // text for layout in the view.
                                 CaliberAxes[2] = "   " + formattedLabel;
                                 OnPropertyChanged(nameof(CaliberAxes));
                                 break;
-                            case Sensortyp.Kanal13_FBV4:
+                            case Sensortyp.K4:
                                 _values[3] = vm.Value;
                                 CaliberAxes[3] = formattedLabel;
                                 OnPropertyChanged(nameof(CaliberAxes));
                                 break;
-                            case Sensortyp.Kanal14_FBV5:
+                            case Sensortyp.K5:
                                 _values[4] = vm.Value;
                                 // Axes 5 to 8 are appended on demand if the collection was
                                 // replaced by a shorter one; adding one slot assumes the previous
@@ -228,7 +227,7 @@ namespace BRADENO.App.ViewModels.Measurement
                                 CaliberAxes[4] = formattedLabel;
                                 OnPropertyChanged(nameof(CaliberAxes));
                                 break;
-                            case Sensortyp.Kanal15_FBV6:
+                            case Sensortyp.K6:
                                 if (CaliberAxes.Count < 6)
                                 {
                                     CaliberAxes.Add("");
@@ -237,7 +236,7 @@ namespace BRADENO.App.ViewModels.Measurement
                                 CaliberAxes[5] = formattedLabel;
                                 OnPropertyChanged(nameof(CaliberAxes));
                                 break;
-                            case Sensortyp.Kanal16_FBV7:
+                            case Sensortyp.K7:
                                 if (CaliberAxes.Count < 7)
                                 {
                                     CaliberAxes.Add("");
@@ -246,7 +245,7 @@ namespace BRADENO.App.ViewModels.Measurement
                                 CaliberAxes[6] = formattedLabel + "   ";
                                 OnPropertyChanged(nameof(CaliberAxes));
                                 break;
-                            case Sensortyp.Kanal17_FBV8:
+                            case Sensortyp.K8:
                                 if (CaliberAxes.Count < 8)
                                 {
                                     CaliberAxes.Add("");
@@ -283,7 +282,7 @@ namespace BRADENO.App.ViewModels.Measurement
                 CurrentMeasuringRound = $"{measurementRound}/" +
                                         $"{BRADENO.BusinessObjects.MSeries.DetermineNumberOfMeasuringRounds(_currentMSeries.BusinessObject.MeasuringSequence)}";
 
-                // get current step length row to read sensor type Stab_T
+                // get current step length row to read sensor type V
                 MValueRow row;
                 // Which row holds the round-1 start angle depends on the measuring sequence: the
                 // step-length row in one case, the row at the series depth otherwise.
@@ -300,7 +299,7 @@ namespace BRADENO.App.ViewModels.Measurement
                 if (IsCal8Probe && _currentMSeries.BusinessObject.Orientation == Orientierung.Vertikal && row != null)
                 {
                     // only starting angle from 1st measuring round relevant
-                    row.GetValue(1, Sensortyp.Stab_T4, out _startAngle);
+                    row.GetValue(1, Sensortyp.V, out _startAngle);
                 }
             }
             catch (Exception ex)
@@ -323,7 +322,7 @@ namespace BRADENO.App.ViewModels.Measurement
                 OnPropertyChanged(nameof(MotorPosition));
                 OnPropertyChanged(nameof(MotorStatus));
 
-                _motorFinishedMeasurement = _measurementService.MotorState == MotorState.MeasurementFinished;
+                _motorFinishedMeasurement = _measurementService.MotorState == MotorState.StopMovingToUpperPositionRequested;
                 if (_motorFinishedMeasurement)
                 {
                     OnPropertyChanged(nameof(BtnOperationText));
@@ -399,9 +398,9 @@ namespace BRADENO.App.ViewModels.Measurement
             // load previous MSeries data into MSeriesViewModels
             switch (baseMSeriesViewModel.BusinessObject.StepLengthMode)
             {
-                case StepLengthMode.FixedSteps:
+                case StepLengthMode.Fixed:
                 case StepLengthMode.Continuous:
-                    // Previous series data is only loaded for fixed and continuous steps; delta
+                    // Previous series data is only loaded for fixed and continuous steps; variable
                     // steps get neither previous data nor a table.
                     var previousMSeriesVM = observableMSeriesCollection.GetPreviousMSeries(baseMSeriesViewModel.Date);
                     if (previousMSeriesVM != null && previousMSeriesVM.PreviousMSeries != null)
@@ -413,7 +412,7 @@ namespace BRADENO.App.ViewModels.Measurement
                     baseMSeriesViewModel.CreateTable();
                     break;
 
-                case StepLengthMode.DeltaSteps:
+                case StepLengthMode.Variable:
                     break;
             }
             // done load MSeries data
@@ -504,7 +503,7 @@ namespace BRADENO.App.ViewModels.Measurement
         internal async Task<Result> SetupMeasurementAsync(MSeriesViewModel ms, Orientierung orientation,
             double nominalBoreDiameter, double kal4CalibrationDiameter)
         {
-            return await _measurementService.SetupNewMeasurementAsync(ms?.BusinessObject, orientation, nominalBoreDiameter, kal4CalibrationDiameter);
+            return await _measurementService.SetupMeasurementAsync(ms?.BusinessObject, orientation, kal4CalibrationDiameter);
         }
 
         /// <summary>
@@ -756,21 +755,21 @@ namespace BRADENO.App.ViewModels.Measurement
         {
             switch (motorStatus)
             {
-                case StatusFlag.MotorRunningUnwind:
+                case StatusFlag.MotorUnwind:
                     return AppResources.MotorStatusMotorUnwind;
-                case StatusFlag.MotorRunningWind:
+                case StatusFlag.MotorWind:
                     return AppResources.MotorStatusMotorWind;
-                case StatusFlag.MotorStopped_BrakeAppliedSoon:
+                case StatusFlag.MotorStopBrakeAppliedSoon:
                     return AppResources.MotorStatusMotorStopBrakeAppliedSoon;
-                case StatusFlag.MotorStopped_BrakeApplied:
+                case StatusFlag.MotorStopBrakeApplied:
                     return AppResources.MotorStatusMotorStopBrakeApplied;
-                case StatusFlag.EmergencyStop:
+                case StatusFlag.ErrorStopEmergencyButton:
                     return AppResources.MotorStatusEmergency;
-                case StatusFlag.Current:
+                case StatusFlag.ErrorStopHighCurrent:
                     return AppResources.MotorStatusCurrent;
-                case StatusFlag.TemperatureMotor:
+                case StatusFlag.ErrorStopHighTemperatureMotor:
                     return AppResources.MotorStatusTemperatureMotor;
-                case StatusFlag.TemperatureDriver:
+                case StatusFlag.ErrorStopHighTemperatureDriver:
                     return AppResources.MotorStatusTemperatureDriver;
                 default:
                     return "Error";
@@ -830,24 +829,24 @@ namespace BRADENO.App.ViewModels.Measurement
         {
             switch (_measurementService.MotorState)
             {
-                case MotorState.Ready_SetZeroPossible:
+                case MotorState.UpperPosition:
                     _measurementService.MotorSetZeroAsync();
                     break;
-                case MotorState.SetZeroSuccessful_StartMeasurementPossible:
+                case MotorState.ZeroPositionSet:
                     _measurementService.HandleContinuousMotorMeasurement();
                     break;
                 case MotorState.Measuring:
-                case MotorState.MeasuringCompleted_RunToEnd:
+                case MotorState.StartMovingToDepthRequested:
                     _measurementService.MotorStop();
                     // Backing field is set directly so stopping does not send a second velocity
                     // command.
                     _motorTargetVelocity = 0;
                     OnPropertyChanged(nameof(MotorTargetVelocity));
                     break;
-                case MotorState.StopMotorConfirmMeasurementCancellation:
+                case MotorState.StopMovingToDepthRequested:
                     _measurementService.CancelContinuousMotorMeasurement();
                     break;
-                case MotorState.MeasurementFinished:
+                case MotorState.StopMovingToUpperPositionRequested:
                     {
                         // Take measurement values:
                         if (await _measurementService.CancelMeasurementAsync())
@@ -868,16 +867,16 @@ namespace BRADENO.App.ViewModels.Measurement
             {
                 switch (_measurementService.MotorState)
                 {
-                    case MotorState.Ready_SetZeroPossible:
+                    case MotorState.UpperPosition:
                         return AppResources.SetZero;
-                    case MotorState.SetZeroSuccessful_StartMeasurementPossible:
+                    case MotorState.ZeroPositionSet:
                         return AppResources.StartMeasurement;
                     case MotorState.Measuring:
-                    case MotorState.MeasuringCompleted_RunToEnd:
+                    case MotorState.StartMovingToDepthRequested:
                         return AppResources.Stop;
-                    case MotorState.StopMotorConfirmMeasurementCancellation:
+                    case MotorState.StopMovingToDepthRequested:
                         return AppResources.Cancel;
-                    case MotorState.MeasurementFinished:
+                    case MotorState.StopMovingToUpperPositionRequested:
                         return AppResources.MeasurementFinished;
                     default:
                         return AppResources.SetZero;
@@ -911,16 +910,16 @@ namespace BRADENO.App.ViewModels.Measurement
             {
                 switch (_measurementService.MotorState)
                 {
-                    case MotorState.Ready_SetZeroPossible:
+                    case MotorState.UpperPosition:
                         return true;
-                    case MotorState.SetZeroSuccessful_StartMeasurementPossible:
+                    case MotorState.ZeroPositionSet:
                         return true;
                     case MotorState.Measuring:
-                    case MotorState.MeasuringCompleted_RunToEnd:
+                    case MotorState.StartMovingToDepthRequested:
                         return true;
-                    case MotorState.StopMotorConfirmMeasurementCancellation:
+                    case MotorState.StopMovingToDepthRequested:
                         return false;
-                    case MotorState.MeasurementFinished:
+                    case MotorState.StopMovingToUpperPositionRequested:
                         return false;
                     default:
                         return true;

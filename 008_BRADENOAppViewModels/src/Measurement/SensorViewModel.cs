@@ -17,7 +17,7 @@ namespace BRADENO.App.ViewModels.Measurement
         private double _value;
         private int _errorCount;
 
-        private SensorValueStates _sensorValueState = SensorValueStates.Unknown;
+        private SensorValueStates _sensorValueState = SensorValueStates.NotMonitored;
 
         public const string ValueStatePropertyName = nameof(ValueState);
         public const string FormattedValuePropertyName = nameof(FormattedValue);

@@ -8,14 +8,12 @@ using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Abstract;
 using BRADENO.BusinessObjects.Enums;
 using BRADENO.BusinessObjects.Messages;
-using BRADENO.BusinessObjects.Properties;
 using BRADENO.Resources;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.DataService;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using Ninject;
 using NLog;
-using DALTEDOR.Sync.Enums;
 
 namespace BRADENO.App.ViewModels.Projects
 {
@@ -129,8 +127,8 @@ namespace BRADENO.App.ViewModels.Projects
         {
             // Nothing is removed unless the user answers Yes; any other answer leaves the
             // collection unchanged.
-            if (await NinjectKernel.GetStandardKernel().Get<IMessageBox>().ShowDialogAsync(string.Format(UserNotifications.MessprojektLoeschen, Name), NotificationType.Info, DialogType.YesNo) ==
-                MessageDialogResult.Yes)
+            if (await NinjectKernel.GetStandardKernel().Get<IMessageBox>().ShowDialogAsync(string.Format(UserNotifications.MessprojektLoeschen, Name), NotificationType.Information, DialogType.YesNo) ==
+                MessageDialogResult.Affirmative)
             {
                 GlobalProjectCollection.Remove(this);
                 // After removal the first remaining project becomes selected; an empty collection
@@ -193,7 +191,7 @@ namespace BRADENO.App.ViewModels.Projects
             // a final state.
             _messenger.Send(new ProgressInformationMessage()
             {
-                ProgressBarState = ProgressBarStates.Indeterminate, ProgressMessage = AppResources.SyncingData,
+                ProgressBarState = ProgressBarStates.Show, ProgressMessage = AppResources.SyncingData,
             });
 
             Company company = NinjectKernel.GetStandardKernel().Get<ICompanyDataService>().Get(BusinessObject.CompanyGlobalId);
@@ -206,28 +204,26 @@ namespace BRADENO.App.ViewModels.Projects
             Result result = await service.SyncInclinometerDataAsync(default, BusinessObject.GlobalId);
             switch (result.ResultType)
             {
-                case ResultTypes.Login:
+                case ResultTypes.ServerSideException:
                     _messenger.Send(new ProgressInformationMessage()
                     {
-                        ProgressBarState = ProgressBarStates.Error, ProgressMessage = AppResources.SyncingData,
+                        ProgressBarState = ProgressBarStates.Failed, ProgressMessage = AppResources.SyncingData,
                     }
                             );
                     break;
-                case ResultTypes.Transaction:
+                case ResultTypes.Success:
                     _messenger.Send(new ProgressInformationMessage()
                     {
                         ProgressBarState = ProgressBarStates.Ok, ProgressMessage = AppResources.SyncingData,
                     }
                             );
                     break;
-                // Ok and Cancel share the default branch and are reported as NotValid, not as
-                // success.
-                case ResultTypes.Ok:
-                case ResultTypes.Cancel:
+                // An exception on this side and any other result are reported as failed.
+                case ResultTypes.AppSideGeneralException:
                 default:
                     _messenger.Send(new ProgressInformationMessage()
                     {
-                        ProgressBarState = ProgressBarStates.NotValid, ProgressMessage = AppResources.SyncingData,
+                        ProgressBarState = ProgressBarStates.Failed, ProgressMessage = AppResources.SyncingData,
                     }
                             );
                     break;

@@ -154,7 +154,7 @@ public class EditVertTunnelViewModel : PageViewModelBase
             {
                 var newMLevel = new BusinessObjects.MLevel(GlobalMLevelCollection.CompanyGlobalId, GlobalMLevelCollection.ProjectGlobalId, Guid.NewGuid())
                 {
-                    Orientation = SELDANOR.Drivers.Orientierung.EW
+                    Orientation = SELDANOR.Drivers.Orientierung.Vertikal
                 };
                 
                 var newMLevelVm = BusinessObjects.NinjectKernel.GetStandardKernel().Get<MLevelViewModel>();
@@ -181,7 +181,7 @@ public class EditVertTunnelViewModel : PageViewModelBase
                 
                 _messenger.Send<UserNotificationMessage>(new()
                 {
-                    Type = NotificationType.Positive,
+                    Type = NotificationType.Success,
                     Message = string.Format(UserNotifications.ItemSaved, newMLevelVm.Name)
                 });  
 
@@ -194,7 +194,7 @@ public class EditVertTunnelViewModel : PageViewModelBase
             {
                 var newMLevel = new BusinessObjects.MLevel(GlobalMLevelCollection.CompanyGlobalId, GlobalMLevelCollection.ProjectGlobalId, Guid.NewGuid())
                 {
-                    Orientation = SELDANOR.Drivers.Orientierung.EW
+                    Orientation = SELDANOR.Drivers.Orientierung.Vertikal
                 };
                 
                 var newMLevelVm = BusinessObjects.NinjectKernel.GetStandardKernel().Get<MLevelViewModel>();
@@ -219,7 +219,7 @@ public class EditVertTunnelViewModel : PageViewModelBase
                 
                 _messenger.Send<UserNotificationMessage>(new()
                 {
-                    Type = NotificationType.Positive,
+                    Type = NotificationType.Success,
                     Message = string.Format(UserNotifications.ItemSaved, newMLevelVm.Name)
                 });  
 
@@ -232,7 +232,7 @@ public class EditVertTunnelViewModel : PageViewModelBase
             
             _messenger.Send<UserNotificationMessage>(new()
             {
-                Type = NotificationType.Positive,
+                Type = NotificationType.Success,
                 Message = string.Format(UserNotifications.ItemSaved, Name)
             });  
             

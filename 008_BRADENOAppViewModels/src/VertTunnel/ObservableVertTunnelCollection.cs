@@ -66,7 +66,7 @@ public class ObservableVertTunnelCollection : SmartObservableCollection<VertTunn
 
         var list = new List<VertTunnelViewModel>();
         try {
-            foreach (var businessObject in _dataService.Get(ProjectGlobalId)) {
+            foreach (var businessObject in _dataService.Get(ProjectGlobalId, true)) {
                 var vm = new VertTunnelViewModel(_messenger);
                 Load(businessObject.GlobalId, vm);
                 list.Add(vm);

@@ -112,7 +112,7 @@ public class VertTunnelViewModel : ViewModelBase<BusinessObjects.VertTunnel>, IL
     /// </summary>
     private async void ExecuteCommandRemoveVertTunnel() {
         var result = await NinjectKernel.GetStandardKernel().Get<IMessageBox>().ShowDialogAsync(string.Format(UserNotifications.VertTunnelLoeschen, Name), NotificationType.Error, DialogType.YesNo);
-        if (result != MessageDialogResult.Yes) return;
+        if (result != MessageDialogResult.Affirmative) return;
 
         GlobalVertTunnelCollection.Remove(this);
         // After removal the first remaining item is selected, if there is one.

@@ -5,7 +5,7 @@ namespace BRADENO.BusinessObjects.Table
     /// <summary>
     /// One row of a value table: header cells or data cells, shown side by side.
     /// </summary>
-    public class TableRow : List<object>
+    public class TableRow : List<Cell>
     {
         public void AddHeader(string displayString, string unit)
         {
@@ -18,10 +18,16 @@ namespace BRADENO.BusinessObjects.Table
         }
     }
 
-    public class HeaderCell
+    /// <summary>
+    /// A cell of a TableRow: the text it shows.
+    /// </summary>
+    public abstract class Cell
     {
         public string DisplayString { get; set; }
+    }
 
+    public class HeaderCell : Cell
+    {
         public string Unit { get; set; }
     }
 
@@ -30,10 +36,8 @@ namespace BRADENO.BusinessObjects.Table
     /// </summary>
     public enum ValueClassifications { None, Warning, Alert }
 
-    public class DataCell
+    public class DataCell : Cell
     {
-        public string DisplayString { get; set; }
-
         public ValueClassifications ValueClassification { get; set; }
 
         public DataCell(string displayString) : this(displayString, ValueClassifications.None)
