@@ -106,10 +106,6 @@ public class App : Avalonia.Application
         // Init runs before the view model becomes the DataContext of the window or view.
         mainViewModel.Init();
 
-        // Line below is needed to remove Avalonia data validation.
-        // Without this line you will get duplicate validations from both Avalonia and CT
-        BindingPlugins.DataValidators.RemoveAt(0);
-
         if (ApplicationLifetime is IClassicDesktopStyleApplicationLifetime desktop)
         {
             desktop.MainWindow = new MainWindow

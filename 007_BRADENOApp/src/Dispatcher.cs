@@ -9,7 +9,7 @@ namespace BRADENO.App;
 /// Adapts Avalonia's UI thread dispatcher to the app's IDispatcher so services can marshal work
 /// without referencing Avalonia.
 /// </summary>
-public class Dispatcher : IDispatcher
+public class Dispatcher : BRADENO.ServiceLayer.Abstract.IDispatcher
 {
     public bool CheckAccess() => Avalonia.Threading.Dispatcher.UIThread.CheckAccess();
     public void VerifyAccess() => Avalonia.Threading.Dispatcher.UIThread.VerifyAccess();

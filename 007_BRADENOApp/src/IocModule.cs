@@ -10,7 +10,6 @@ using Microsoft.Extensions.Options;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using BRADENO.ServiceLayer.DataService.Concrete;
 using BRADENO.ServiceLayer.DataService;
-using BRADENO.BusinessObjects.Utilities;
 using BRADENO.App.ViewModels.Companies;
 using BRADENO.App.ViewModels.Projects;
 using BRADENO.App.ViewModels.MLevels;
@@ -67,7 +66,6 @@ namespace BRADENO.App;
             Bind<ObservableProjectCollection>().To<ObservableProjectCollection>().InSingletonScope();
             Bind<ObservableMLevelCollection>().To<ObservableMLevelCollection>().InSingletonScope();
             Bind<ObservableMSeriesCollection>().To<ObservableMSeriesCollection>().InSingletonScope();
-            Bind<MySyncContext>().To<MySyncContext>().InSingletonScope();
 
             Bind<SettingsViewModel>().To<SettingsViewModel>().InSingletonScope();
             Bind<MainViewModel>().To<MainViewModel>().InSingletonScope();

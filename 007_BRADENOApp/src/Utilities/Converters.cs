@@ -5,6 +5,7 @@ using Avalonia.Media;
 using BRADENO.App.ViewModels;
 using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Enums;
+using BRADENO.BusinessObjects.Table;
 using BRADENO.ServiceLayer.Concrete;
 using System;
 using System.Globalization;
@@ -101,13 +102,13 @@ namespace BRADENO.App.Utilities
             {
                 switch ((MeasurementStates)value)
                 {
-                    // A new measurement has no status yet and shows as blank.
-                    case MeasurementStates.New      : return ""; 
+                    // An incompatible measurement has no text of its own and shows as blank.
+                    case MeasurementStates.Incompatible: return ""; 
                     case MeasurementStates.Complete : return MeasurementStateToStringConverterWorkaround.Complete;
                     case MeasurementStates.Incomplete: return MeasurementStateToStringConverterWorkaround.Incomplete;
                     case MeasurementStates.Empty    : return MeasurementStateToStringConverterWorkaround.Empty;
                     case MeasurementStates.VariableStepLengthEmpty: return MeasurementStateToStringConverterWorkaround.VariableStepLengthEmpty;
-                    case MeasurementStates.VariableStepLengthNotEmpty: return MeasurementStateToStringConverterWorkaround.VariableStepLengthNotEmpty;
+                    case MeasurementStates.VariableStepLengthValuesAvailable: return MeasurementStateToStringConverterWorkaround.VariableStepLengthNotEmpty;
                     // Any state without its own text ends in the catch below and shows as blank,
                     // just like a null or wrong-typed value.
                     default: throw new ArgumentOutOfRangeException();
@@ -192,11 +193,11 @@ namespace BRADENO.App.Utilities
                 // wrong-typed value turns red instead.
                 switch ((SensorValueStates)value)
                 {
-                    case SensorValueStates.ok:    return new SolidColorBrush(Color.FromRgb(20, 164, 20));
-                    case SensorValueStates.outOfLimitMeasureToCompute: return new SolidColorBrush(Color.FromRgb(138, 135, 135));
-                    // Out of limit from compute to measure is drawn in the same black as an
-                    // unknown state.
-                    case SensorValueStates.outOfLimitComputeToMeasure: return new SolidColorBrush(Color.FromRgb(0, 0, 0));
+                    case SensorValueStates.Ok:    return new SolidColorBrush(Color.FromRgb(20, 164, 20));
+                    case SensorValueStates.Uncertain: return new SolidColorBrush(Color.FromRgb(138, 135, 135));
+                    // A value that is not monitored is drawn in the same black as an unknown
+                    // state.
+                    case SensorValueStates.NotMonitored: return new SolidColorBrush(Color.FromRgb(0, 0, 0));
                 }
             }
             catch (Exception)
@@ -207,6 +208,28 @@ namespace BRADENO.App.Utilities
             return new SolidColorBrush(Color.FromRgb(0, 0, 0)); //"black"
         }
         
+
+        public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            throw new NotSupportedException();
+        }
+    }
+
+    /// <summary>
+    /// Background of a table cell by its ValueClassification: none transparent, a warning orange
+    /// and an alert red.
+    /// </summary>
+    public class AlertToColorConverter : IValueConverter
+    {
+        public object Convert(object value, Type targetType, object parameter, CultureInfo culture)
+        {
+            switch (value)
+            {
+                case ValueClassifications.Warning: return new SolidColorBrush(Colors.Orange);
+                case ValueClassifications.Alert: return new SolidColorBrush(Color.FromRgb(238, 31, 26));
+                default: return Brushes.Transparent;
+            }
+        }
 
         public object ConvertBack(object value, Type targetType, object parameter, CultureInfo culture)
         {

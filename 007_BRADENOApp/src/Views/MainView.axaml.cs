@@ -75,7 +75,7 @@ public partial class MainView : UserControl
     {
         // Callers may be on any thread. A call made on the UI thread runs at once, so it can take
         // effect before updates posted earlier from other threads.
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayProgressBarValueInternal(value);
             return;
@@ -83,7 +83,7 @@ public partial class MainView : UserControl
 
         // Post queues the update and returns without waiting. Posts are handled in the order they
         // were queued.
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayProgressBarValueInternal(value);
         });
@@ -160,13 +160,13 @@ public partial class MainView : UserControl
     /// </remarks>
     private void SetOverlayTitle(string text)
     {
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayTitleInternal(text);
             return;
         }
 
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayTitleInternal(text);
         });
@@ -195,13 +195,13 @@ public partial class MainView : UserControl
     /// </remarks>
     private void SetOverlayMessage(string text)
     {
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayMessageInternal(text);
             return;
         }
 
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayMessageInternal(text);
         });
@@ -229,13 +229,13 @@ public partial class MainView : UserControl
     /// </remarks>
     private void SetOverlayVisible(bool visible)
     {
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayVisibleInternal(visible);
             return;
         }
 
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayVisibleInternal(visible);
         });

@@ -74,7 +74,7 @@ public partial class MainWindow : Window
     {
         // The service may call from any thread. UI-thread calls run at once and can take effect
         // before updates still queued from other threads.
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayProgressBarValueInternal(value);
             return;
@@ -82,7 +82,7 @@ public partial class MainWindow : Window
 
         // The caller does not wait. Queued updates run on the UI thread in the order they were
         // posted.
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayProgressBarValueInternal(value);
         });
@@ -159,13 +159,13 @@ public partial class MainWindow : Window
     /// </remarks>
     private void SetOverlayTitle(string text)
     {
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayTitleInternal(text);
             return;
         }
 
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayTitleInternal(text);
         });
@@ -194,13 +194,13 @@ public partial class MainWindow : Window
     /// </remarks>
     private void SetOverlayMessage(string text)
     {
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayMessageInternal(text);
             return;
         }
 
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayMessageInternal(text);
         });
@@ -228,13 +228,13 @@ public partial class MainWindow : Window
     /// </remarks>
     private void SetOverlayVisible(bool visible)
     {
-        if (Dispatcher.UIThread.CheckAccess())
+        if (Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
         {
             SetOverlayVisibleInternal(visible);
             return;
         }
 
-        Dispatcher.UIThread.Post(() =>
+        Avalonia.Threading.Dispatcher.UIThread.Post(() =>
         {
             SetOverlayVisibleInternal(visible);
         });
