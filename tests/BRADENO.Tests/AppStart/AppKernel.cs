@@ -1,0 +1,66 @@
+using Avalonia;
+using Avalonia.Headless;
+using BRADENO.App;
+using BRADENO.ServiceLayer.Abstract;
+using BRADENO.Tests.AppStart;
+using BRADENO.Tests.BusinessData;
+using BRADENO.Tests.ServiceLayer;
+using Ninject;
+
+[assembly: AvaloniaTestApplication(typeof(TestAppBuilder))]
+
+namespace BRADENO.Tests.AppStart;
+
+/// <summary>
+/// The headless Avalonia session of the [AvaloniaFact] tests runs the program's own App. The
+/// shared kernel's home is set up first, so the App's start never writes to the real home.
+/// </summary>
+public static class TestAppBuilder
+{
+    public static AppBuilder BuildAvaloniaApp()
+    {
+        _ = KernelSetup.Kernel;
+        return AppBuilder.Configure<BRADENO.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+    }
+}
+
+/// <summary>
+/// The kernel as the program builds it (007 IocModule on NinjectKernel.GetStandardKernel()), with the
+/// dispatcher and message box of ServiceKernel in place of the Avalonia ones.
+/// </summary>
+public static class AppKernel
+{
+    private static readonly object Lock = new();
+    private static bool _loaded;
+
+    public static IKernel Kernel
+    {
+        get
+        {
+            lock (Lock)
+            {
+                var kernel = ServiceKernel.Kernel;
+                if (!_loaded)
+                {
+                    Load(kernel);
+                }
+                return kernel;
+            }
+        }
+    }
+
+    /// <summary>
+    /// Loads IocModule again (new singletons) and puts the test doubles back, e.g. after a test
+    /// ran the App's start, which binds the Avalonia dispatcher and message box.
+    /// </summary>
+    public static void Load(IKernel kernel)
+    {
+        lock (Lock)
+        {
+            kernel.Load(new IocModule());
+            kernel.Bind<IDispatcher>().To<TestDispatcher>();
+            kernel.Bind<IMessageBox>().ToConstant(ServiceKernel.MessageBox);
+            _loaded = true;
+        }
+    }
+}
