@@ -428,7 +428,7 @@ namespace BRADENO.ServiceLayer.Concrete
         /// </summary>
         public async Task<Result> SetupMeasurementAsync(MSeries ms, Orientierung orientation, double kal4CalibrationDiameter)
         {
-            var result = new Result();
+            var result = new Result { ResultType = ResultTypes.Error };
             _logger.Info($"Setting up Measurement...");
 
             // Only one measurement series can be accessed at one time
@@ -458,7 +458,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     await _messageBox.ShowDialogAsync(UserNotifications.MotorCableDrumMandatory, 
                         NotificationType.Error, DialogType.Notification);
                     // The motor error dialog has already been shown, so the result is returned
-                    // without a ResultType or message being set here.
+                    // with its initial Error type and no message.
                     return result;
                 }
 
@@ -468,9 +468,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     var motorBaud = configuration.MotorBaudrate;
                     var motorVelocity = configuration.MotorMaxVelocity;
                     var motorCurrent = configuration.MotorMaxCurrent;
-                    // Only AxisPro32Bit uses the increased 32-bit resolution.
-                    var motorIncreased32BitResolution = configuration.MotorType == MotorType.AxisPro32Bit;
-                    motorOK = _motorService.Init(motorPortName, motorBaud, motorVelocity, motorCurrent, motorIncreased32BitResolution);
+                    motorOK = _motorService.Init(motorPortName, motorBaud, motorVelocity, motorCurrent);
                     if (!motorOK)
                     {
                         var msg = UserNotifications.MotorNotConnected;
@@ -496,13 +494,12 @@ namespace BRADENO.ServiceLayer.Concrete
 
                 if (configuration.LaserCaliberType != LaserCaliberType.None)
                 {
-                    var isDistoXType = configuration.LaserCaliberType == LaserCaliberType.DistoX;
                     var laserCaliberPortName = "COM" + configuration.LaserCaliberComPortNo;
                     var laserCaliberBaud = configuration.LaserCaliberBaudrate;
                     var laserCaliberFactor = configuration.LaserCaliberFactor;
                     var laserCaliberOffset = configuration.LaserCaliberOffset;
                     laserCaliberOK = _laserCaliberService.Init(laserCaliberPortName, laserCaliberBaud,
-                        laserCaliberFactor, laserCaliberOffset, isDistoXType);
+                        laserCaliberFactor, laserCaliberOffset);
                     if (!laserCaliberOK)
                     {
                         await _messageBox.ShowDialogAsync(UserNotifications.LaserCaliberNotInitiated, 

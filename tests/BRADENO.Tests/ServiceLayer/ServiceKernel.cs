@@ -3,11 +3,13 @@ using BRADENO.BusinessObjects.Enums;
 using BRADENO.BusinessObjects.Messages;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.Concrete;
+using BRADENO.ServiceLayer.DataService.Abstract;
 using BRADENO.ServiceLayer.Synchronisation.Abstract;
 using BRADENO.ServiceLayer.Synchronisation.Concrete;
 using BRADENO.Tests.BusinessData;
 using Ninject;
 using SELDANOR.Bluetooth;
+using SELDANOR.Drivers;
 
 namespace BRADENO.Tests.ServiceLayer;
 
@@ -55,6 +57,18 @@ public static class ServiceKernel
                 return kernel;
             }
         }
+    }
+
+    /// <summary>A saved company with a saved project and a saved vertical measuring point.</summary>
+    public static MLevel SavedMLevel(string name = "B1")
+    {
+        var company = new Company(Guid.NewGuid()) { Name = "Company" };
+        Kernel.Get<ICompanyDataService>().Save(company);
+        var project = new Project(company.GlobalId, company.Name, Guid.NewGuid()) { Name = "Project" };
+        Kernel.Get<IProjectDataService>().Save(project);
+        var mLevel = new MLevel(company.GlobalId, project.GlobalId, Guid.NewGuid()) { Name = name, Orientation = Orientierung.Vertikal };
+        Kernel.Get<IMLevelDataService>().Save(mLevel);
+        return mLevel;
     }
 }
 
