@@ -70,6 +70,25 @@ public static class ServiceKernel
         Kernel.Get<IMLevelDataService>().Save(mLevel);
         return mLevel;
     }
+
+    /// <summary>A saved series of two depths (0.5, 1; mf10u10) with values for A and B in both passes.</summary>
+    public static MSeries SavedSeries(MLevel mLevel, string name)
+    {
+        var series = new MSeries(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, Guid.NewGuid())
+        {
+            Name = name, Date = new DateTime(2024, 5, 6, 7, 8, 9), Orientation = Orientierung.Vertikal,
+            MeasuringSequence = MPMessfolge.mf10u10, Depth = 1, StepLengthMode = StepLengthMode.Fixed, StepLength = 0.5
+        };
+        series.Sensors.Add(new Sensor(Sensortyp.A));
+        series.Sensors.Add(new Sensor(Sensortyp.B) { Offset = 0.001 });
+        series.CreateEmptyMValueRows();
+        foreach (var row in series.MValues)
+            foreach (var sensor in series.Sensors)
+                for (var round = 1; round <= 2; round++)
+                    row.SetValue(round, sensor.Sensortyp, row.Depth / 100 + (int)sensor.Sensortyp / 1000.0 + round / 10000.0);
+        Kernel.Get<IMSeriesDataService>().Save(series);
+        return series;
+    }
 }
 
 /// <summary>
