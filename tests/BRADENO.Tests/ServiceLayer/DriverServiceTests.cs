@@ -86,7 +86,8 @@ public class DriverServiceTests
             Assert.Equal(MeasurementStates.Complete, series.MeasurementState);
             Assert.Equal(messprojekt.Messlaenge, series.Depth);
             Assert.Equal(20, series.MValues.Count);
-            Assert.NotEmpty(series.Sensors);
+            Assert.Equal([Sensortyp.A, Sensortyp.B], series.Sensors.Select(s => s.Sensortyp));
+            Assert.All(series.MValues, row => Assert.True(row.MValues[0, (int)Sensortyp.A] != 0 && row.MValues[0, (int)Sensortyp.B] != 0));
         }
     }
 }

@@ -144,6 +144,78 @@ public class MeasurementServiceTests : IDisposable
     }
 
     /// <summary>
+    /// Setup rules: a second series is refused while one runs; an incomplete series asks before it
+    /// goes on with its values; a complete one is refused without a message.
+    /// </summary>
+    [Fact]
+    public async Task Setup_RunningRefused_IncompleteAsksAndKeepsItsValues_CompleteRefused()
+    {
+        var (ms, _) = await StartSeriesAsync(ServiceKernel.SavedMLevel());
+        var service = _kernel.Get<IMeasurementService>();
+        var result = await service.SetupMeasurementAsync(ms, Orientierung.Vertikal, 0);
+        Assert.Equal((ResultTypes.ErrorWithMessageOnly, UserNotifications.MeasurementAlreadyStarted), (result.ResultType, result.ErrorMessage));
+
+        Assert.True(await service.SaveDirectlyAsync(_kernel.Get<IConfigurationDataService>().Get(false)));
+        service.CloseMeasurement();
+        var saved = _kernel.Get<IMSeriesDataService>().Get(ms.CompanyGlobalId, ms.ProjectGlobalId, ms.MLevelGlobalId, ms.GlobalId);
+        Assert.Equal(MeasurementStates.Incomplete, saved.MeasurementState);
+        ServiceKernel.MessageBox.Shown.Clear();
+        result = await service.SetupMeasurementAsync(saved, Orientierung.Vertikal, 0);
+        Assert.Equal(ResultTypes.Success, result.ResultType);
+        Assert.StartsWith(UserNotifications.MessreiheNichtVollstaendig1, ServiceKernel.MessageBox.Shown[0]);
+        Assert.Single(saved.MValues, row => row.MValues[0, (int)Sensortyp.A] != 0);
+        service.CloseMeasurement();
+
+        saved.SetZeigerComplete();
+        Assert.Equal(MeasurementStates.Complete, saved.MeasurementState);
+        result = await service.SetupMeasurementAsync(saved, Orientierung.Vertikal, 0);
+        Assert.Equal((ResultTypes.InformationWithMessageOnly, ""), (result.ResultType, result.ErrorMessage));
+        Assert.False(service.ProbeMeasuring);
+    }
+
+    /// <summary>
+    /// ExModeWatch reaches Measurement only once all four channels passed; then a pressure deviation
+    /// between the two channels, or three timeouts in a row, switch the probe off and ask.
+    /// </summary>
+    [Fact]
+    public void ExModeWatch_StartNeedsAllFourChannels_ThenDeviationOrTimeoutsTrip()
+    {
+        var watch = _kernel.Get<ExModeWatch>();
+        _kernel.Get<IMeasurementService>();
+        var shown = ServiceKernel.MessageBox.Shown;
+        shown.Clear();
+        ServiceKernel.MessageBox.Answer = MessageDialogResult.Negative;
+        try
+        {
+            watch.Initialize();
+            watch.CheckKI(2.0);
+            watch.CheckKII(2.0);
+            watch.CheckEI(1.0);
+            Assert.Equal(ExModeWatchState.StartMeasurement, watch.State);
+            watch.CheckEII(1.05);
+            Assert.Equal(ExModeWatchState.Measurement, watch.State);
+            Assert.Empty(shown);
+
+            watch.CheckKI(2.0);
+            watch.CheckKII(2.5);
+            Assert.StartsWith(string.Format(UserNotifications.KellerdruckAbweichung, 0.2), shown[0]);
+            Assert.Contains(UserNotifications.SondeEinschalten, shown[1]);
+
+            shown.Clear();
+            watch.TimeoutCounter = 1;
+            watch.TimeoutCounter = 2;
+            Assert.Empty(shown);
+            watch.TimeoutCounter = 3;
+            Assert.StartsWith(UserNotifications.ProbeCommunicationFailed, Assert.Single(shown));
+        }
+        finally
+        {
+            ServiceKernel.MessageBox.Answer = MessageDialogResult.Affirmative;
+            shown.Clear();
+        }
+    }
+
+    /// <summary>
     /// A continuous scan needs the cable drum motor; a 32-bit motor that isn't there is reported
     /// and the series isn't started (the motor type is no simulation switch).
     /// </summary>
