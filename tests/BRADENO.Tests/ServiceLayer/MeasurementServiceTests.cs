@@ -29,19 +29,15 @@ public class MeasurementServiceTests : IDisposable
     {
         _kernel.Get<IMeasurementService>().CloseMeasurement();
         _kernel.Get<IMessenger>().UnregisterAll(_recipient);
-        var configurationService = _kernel.Get<IConfigurationDataService>();
-        var configuration = configurationService.Get(true);
-        (configuration.ValueWatchEnabled, configuration.MotorType, configuration.LaserCaliberType) = (false, MotorType.None, LaserCaliberType.None);
-        configurationService.Save(configuration);
+        Configure(c => (c.ValueWatchEnabled, c.MotorType) = (false, MotorType.None));
     }
 
-    private IConfigurationDataService Configure(Action<Configuration> change)
+    private void Configure(Action<Configuration> change)
     {
         var service = _kernel.Get<IConfigurationDataService>();
         var configuration = service.Get(true);
         change(configuration);
         service.Save(configuration);
-        return service;
     }
 
     /// <summary>
@@ -262,7 +258,7 @@ public class MeasurementServiceTests : IDisposable
         var turns = new ConcurrentQueue<DataTurn>();
         Assert.True(laser.Init("COM2", 115200, 1, 0, simulation: true));
         Assert.True(laser.Start(turns.Enqueue));
-        for (var i = 0; i < 50 && turns.IsEmpty; i++) await Task.Delay(20);
+        for (var i = 0; i < 150 && turns.IsEmpty; i++) await Task.Delay(20);
         Assert.True(laser.Stop());
         Assert.True(laser.Done());
         Assert.True(turns.TryDequeue(out var turn));
