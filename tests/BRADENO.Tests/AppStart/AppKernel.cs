@@ -13,14 +13,25 @@ namespace BRADENO.Tests.AppStart;
 
 /// <summary>
 /// The headless Avalonia session of the [AvaloniaFact] tests runs the program's own App. The
-/// shared kernel's home is set up first, so the App's start never writes to the real home.
+/// shared kernel's home is set up first, so the App's start never writes to the real home; after
+/// its start, before the first test, its recipients leave the messenger and the test doubles are
+/// bound again. It draws with Skia.
 /// </summary>
 public static class TestAppBuilder
 {
     public static AppBuilder BuildAvaloniaApp()
     {
         _ = KernelSetup.Kernel;
-        return AppBuilder.Configure<BRADENO.App.App>().UseHeadless(new AvaloniaHeadlessPlatformOptions());
+        return AppBuilder.Configure<BRADENO.App.App>().UseSkia().UseHeadless(new AvaloniaHeadlessPlatformOptions { UseHeadlessDrawing = false })
+            .AfterSetup(_ => Avalonia.Threading.Dispatcher.UIThread.Post(() =>
+            {
+                var kernel = BRADENO.BusinessObjects.NinjectKernel.GetStandardKernel();
+                foreach (var recipient in AppStartTests.StartRecipients(kernel))
+                {
+                    CommunityToolkit.Mvvm.Messaging.WeakReferenceMessenger.Default.UnregisterAll(recipient);
+                }
+                AppKernel.Load(kernel);
+            }));
     }
 }
 

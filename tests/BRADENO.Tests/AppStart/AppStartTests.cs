@@ -74,7 +74,7 @@ public class AppStartTests
         }
     }
 
-    private static List<object?> StartRecipients(IKernel kernel) =>
+    internal static List<object?> StartRecipients(IKernel kernel) =>
     [
         kernel.Get<MainViewModel>(), kernel.Get<ObservableCompanyCollection>(), kernel.Get<ObservableProjectCollection>(),
         kernel.Get<ObservableMLevelCollection>(), kernel.Get<ObservableVertTunnelCollection>()

@@ -3,11 +3,13 @@ using BRADENO.BusinessObjects.Enums;
 using BRADENO.BusinessObjects.Messages;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.Concrete;
+using BRADENO.ServiceLayer.DataService.Abstract;
 using BRADENO.ServiceLayer.Synchronisation.Abstract;
 using BRADENO.ServiceLayer.Synchronisation.Concrete;
 using BRADENO.Tests.BusinessData;
 using Ninject;
 using SELDANOR.Bluetooth;
+using SELDANOR.Drivers;
 
 namespace BRADENO.Tests.ServiceLayer;
 
@@ -55,6 +57,37 @@ public static class ServiceKernel
                 return kernel;
             }
         }
+    }
+
+    /// <summary>A saved company with a saved project and a saved vertical measuring point.</summary>
+    public static MLevel SavedMLevel(string name = "B1")
+    {
+        var company = new Company(Guid.NewGuid()) { Name = "Company" };
+        Kernel.Get<ICompanyDataService>().Save(company);
+        var project = new Project(company.GlobalId, company.Name, Guid.NewGuid()) { Name = "Project" };
+        Kernel.Get<IProjectDataService>().Save(project);
+        var mLevel = new MLevel(company.GlobalId, project.GlobalId, Guid.NewGuid()) { Name = name, Orientation = Orientierung.Vertikal };
+        Kernel.Get<IMLevelDataService>().Save(mLevel);
+        return mLevel;
+    }
+
+    /// <summary>A saved series of two depths (0.5, 1; mf10u10) with values for A and B in both passes.</summary>
+    public static MSeries SavedSeries(MLevel mLevel, string name)
+    {
+        var series = new MSeries(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, Guid.NewGuid())
+        {
+            Name = name, Date = new DateTime(2024, 5, 6, 7, 8, 9), Orientation = Orientierung.Vertikal,
+            MeasuringSequence = MPMessfolge.mf10u10, Depth = 1, StepLengthMode = StepLengthMode.Fixed, StepLength = 0.5
+        };
+        series.Sensors.Add(new Sensor(Sensortyp.A));
+        series.Sensors.Add(new Sensor(Sensortyp.B) { Offset = 0.001 });
+        series.CreateEmptyMValueRows();
+        foreach (var row in series.MValues)
+            foreach (var sensor in series.Sensors)
+                for (var round = 1; round <= 2; round++)
+                    row.SetValue(round, sensor.Sensortyp, row.Depth / 100 + (int)sensor.Sensortyp / 1000.0 + round / 10000.0);
+        Kernel.Get<IMSeriesDataService>().Save(series);
+        return series;
     }
 }
 
