@@ -581,6 +581,7 @@ namespace BRADENO.App.ViewModels
                 var result = await NinjectKernel.GetStandardKernel().Get<IMeasurementService>().CancelMeasurementAsync();
                 if (result)
                 {
+                    MeasurementActive = false;
                     if(_settingsVm.SyncEnabled)
                     {
                         var projectVm = NinjectKernel.GetStandardKernel().Get<ObservableProjectCollection>().SelectedItem;

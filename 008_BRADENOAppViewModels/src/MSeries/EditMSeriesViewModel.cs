@@ -812,6 +812,8 @@ namespace BRADENO.App.ViewModels.MSeries
             // the edits in place, then clears the edited flag.
             MSeriesViewModel.GlobalMSeriesCollection.Load(MSeriesViewModel.BusinessObject.GlobalId, MSeriesViewModel, true);
             MSeriesViewModel.Edited = false;
+            // The page binds the forwarding properties of this view model, so all of them change.
+            OnPropertyChanged(string.Empty);
         }
 
         private bool CanExecuteCommandUndo()
@@ -836,9 +838,9 @@ namespace BRADENO.App.ViewModels.MSeries
 
         private async void ExecuteCommandMeasure()
         {
-            // The series is saved before measuring so the measurement runs on the stored state; a
-            // failed save stops here silently.
-            if (MSeriesViewModel.Save().ResultType == ResultTypes.Success)
+            // An edited series is saved before measuring so the measurement runs on the stored
+            // state; a failed save stops here silently.
+            if (!MSeriesViewModel.Edited || MSeriesViewModel.Save().ResultType == ResultTypes.Success)
             {
                 var x = BRADENO.BusinessObjects.NinjectKernel.GetStandardKernel().Get<ObservableMLevelCollection>();
                 // mLevelVM is dereferenced right after without a check, so the series' level must
@@ -855,19 +857,16 @@ namespace BRADENO.App.ViewModels.MSeries
                 switch (MSeriesViewModel.BusinessObject.StepLengthMode)
                 {
                     case StepLengthModes.Fixed:
+                    case StepLengthModes.Continuous:
                     default:
                         MSeriesViewModel.MainViewModel.NavigateTo(measurementViewModel);
                         break;
 
                     case StepLengthModes.Variable:
                         // In variable step mode the measurement page is opened only for the probe
-                        // types listed; for other probes and for continuous mode the setup runs
-                        // but no page is shown.
+                        // types listed; for other probes the setup runs but no page is shown.
                         if (_driverService.IsKAL4Probe || _driverService.IsKAL8Probe || _driverService.IsT4Probe)
                             MSeriesViewModel.MainViewModel.NavigateTo(measurementViewModel);
-                        break;
-
-                    case StepLengthModes.Continuous:
                         break;
                 }
             }

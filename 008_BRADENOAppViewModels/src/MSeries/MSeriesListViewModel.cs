@@ -57,10 +57,12 @@ namespace BRADENO.App.ViewModels.MSeries
             });
 
             // A null result means there is no readout data, so the readout screen is not
-            // initialized.
+            // opened.
             if (readoutData != null)
             {
-                NinjectKernel.GetStandardKernel().Get<ReadoutViewModel>().Init(readoutData);
+                var readoutViewModel = NinjectKernel.GetStandardKernel().Get<ReadoutViewModel>();
+                readoutViewModel.Init(readoutData);
+                NinjectKernel.GetStandardKernel().Get<MainViewModel>().NavigateTo(readoutViewModel);
             }
         }
 

@@ -503,7 +503,22 @@ namespace BRADENO.App.ViewModels.Measurement
         internal async Task<Result> SetupMeasurementAsync(MSeriesViewModel ms, Orientierung orientation,
             double nominalBoreDiameter, double kal4CalibrationDiameter)
         {
-            return await _measurementService.SetupMeasurementAsync(ms?.BusinessObject, orientation, kal4CalibrationDiameter);
+            // The callbacks read the series as soon as the service opens the measurement.
+            CurrentMSeries = ms;
+            NominalBoreDiameter = nominalBoreDiameter;
+            var result = await _measurementService.SetupMeasurementAsync(ms?.BusinessObject, orientation, kal4CalibrationDiameter);
+            if (result.ResultType == ResultTypes.Success)
+            {
+                // The service has given the series the probe's sensors and channels.
+                _sensors.Clear();
+                foreach (var sensor in ms.BusinessObject.Sensors)
+                {
+                    _sensors[sensor.Messkanal] = new SensorViewModel { BusinessObject = sensor, Orientation = orientation };
+                }
+                OnPropertyChanged(nameof(Sensors));
+                _mainVm.MeasurementActive = true;
+            }
+            return result;
         }
 
         /// <summary>

@@ -269,6 +269,8 @@ public class EditVertTunnelViewModel : PageViewModelBase
         // edits.
         VertTunnelViewModel.GlobalVertTunnelCollection.Load(VertTunnelViewModel.BusinessObject.GlobalId, VertTunnelViewModel);
         VertTunnelViewModel.Edited = false;
+        // The page binds the forwarding properties of this view model, so all of them change.
+        OnPropertyChanged(string.Empty);
     }
  
     private bool CanExecuteCommandUndo()

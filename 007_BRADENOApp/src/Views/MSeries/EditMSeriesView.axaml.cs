@@ -1,5 +1,6 @@
 using Avalonia.Controls;
 using Avalonia.Markup.Xaml;
+using Avalonia.VisualTree;
 using BRADENO.ServiceLayer.Concrete;
 using System;
 using System.Threading.Tasks;
@@ -26,6 +27,8 @@ namespace BRADENO.App.Views.MSeries
             // content is the screen's root grid, so the PDF holds the tab control and the button
             // bar together.
             await pdfExportService.ExportControlToPdfAsync(content, "content.pdf");
+            // The export laid the grid out at its own size; its presenter lays it out again.
+            (content.GetVisualParent() as Avalonia.Layout.Layoutable)?.InvalidateMeasure();
         }
 
 
