@@ -49,7 +49,7 @@ public class MeasurementPagesTests : IDisposable
         ServiceKernel.MessageBox.Answer = MessageDialogResult.Affirmative;
         _window?.Close();
         WeakReferenceMessenger.Default.UnregisterAll(_recipient);
-        foreach (var recipient in AppStartTests.StartRecipients(_kernel).Append(_window).OfType<object>())
+        foreach (var recipient in AppStartTests.StartRecipients(_kernel).Append(_kernel.Get<ObservableMSeriesCollection>()).Append(_window).OfType<object>())
         {
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
         }
@@ -331,5 +331,108 @@ public class MeasurementPagesTests : IDisposable
         tunnel = Assert.Single(Assert.IsType<VertTunnelListViewModel>(Main.CurrentPage).GlobalVertTunnelCollection);
         tunnel.CommandRemoveVertTunnel.Execute(null);
         await Until(() => tunnels.GlobalVertTunnelCollection.Count == 0);
+    }
+
+    /// <summary>
+    /// The import rows: data loggers and empty series get none; a row is preselected when the
+    /// unit marks it changed or holds values not yet transferred; its measuring point is the one
+    /// with the longest matching prefix, else the selected one. Nothing selected: the import is
+    /// refused with its message.
+    /// </summary>
+    [AvaloniaFact]
+    public void Readout_RowsFilteredPreselectedAndMatchedByPrefix_NothingSelectedIsRefused()
+    {
+        var project = new Project { Name = "P" };
+        MLevel Level(string name, string prefix) => new() { Name = name, Praefix = prefix };
+        var (a, ab, selected) = (Level("LA", "A"), Level("LAB", "AB"), Level("L0", ""));
+        Messprojekt Series(string name, MPDatentyp type, int count, int transferred, MPMessprojektStatus status) =>
+            new() { Name = name, Datentyp = type, Anzahl = count, AnzahlUebertragen = transferred, MessprojektStatus = status };
+        var readout = _kernel.Get<ReadoutViewModel>();
+        readout.Init(new ReadoutData
+        {
+            SelectedProject = project, SelectedMLevel = selected, MLevelsInSelectedProject = [a, selected, ab],
+            Messprojekte =
+            [
+                Series("AB1", MPDatentyp.Linienmessprogramm, 10, 10, MPMessprojektStatus.msUnveraendert),
+                Series("A7", MPDatentyp.Linienmessprogramm, -1, 0, MPMessprojektStatus.msVeraendert),
+                Series("Z1", MPDatentyp.LinienmessprogrammHPG, 4, 2, MPMessprojektStatus.msUnveraendert),
+                Series("A0", MPDatentyp.Linienmessprogramm, 0, 0, MPMessprojektStatus.msVeraendert),
+                Series("AD", MPDatentyp.Datalogger, 5, 0, MPMessprojektStatus.msVeraendert),
+            ]
+        });
+
+        Assert.Equal([("AB1", "LAB", false, "10"), ("A7", "LA", true, ""), ("Z1", "L0", true, "4")],
+            readout.ImportMSeries.Select(row => (row.Name, row.MLevelName, row.SelectedForImport, row.MValueCount)));
+        Assert.True(readout.MLevelIsUnknown);
+        Assert.All(readout.ImportMSeries, row => Assert.Equal("P", row.ProjectName));
+
+        var notifications = KernelSetup.Listen<UserNotificationMessage>(_recipient);
+        readout.CommandDeselectAll.Execute(null);
+        readout.CommandImport.Execute(null);
+        Assert.Equal(NotificationType.Error, Assert.Single(notifications).Type);
+        Assert.False(readout.SyncNeeded);
+    }
+
+    /// <summary>
+    /// Double series pair the series of the same whole-number name on both measuring points when
+    /// depth and step length agree; other names and other depths stay out.
+    /// </summary>
+    [Fact]
+    public void DoubleSeries_PairOnlyNumberNamesOfEqualDepth()
+    {
+        var first = ServiceKernel.SavedMLevel("M1");
+        var second = new MLevel(first.CompanyGlobalId, first.ProjectGlobalId, Guid.NewGuid()) { Name = "M2", Orientation = Orientierung.Vertikal };
+        _kernel.Get<IMLevelDataService>().Save(second);
+        foreach (var name in new[] { "1", "2", "A" })
+        {
+            ServiceKernel.SavedSeries(first, name);
+        }
+        ServiceKernel.SavedSeries(second, "1");
+        ServiceKernel.SavedSeries(second, "A");
+        var deeper = ServiceKernel.SavedSeries(second, "2");
+        deeper.Depth = 2;
+        deeper.CreateEmptyMValueRows();
+        _kernel.Get<IMSeriesDataService>().Save(deeper);
+
+        var pairs = _kernel.Get<ObservableDoubleMSeriesCollection>();
+        Assert.True(pairs.Initialize(first.CompanyGlobalId, first.ProjectGlobalId, first.GlobalId, second.GlobalId));
+        var pair = Assert.Single(pairs);
+        Assert.Equal(("1", "1", "1"), (pair.Name, pair.BusinessObject.MSeries1.Name, pair.BusinessObject.MSeries2.Name));
+        Assert.Equal((first.GlobalId, second.GlobalId), (pair.BusinessObject.MSeries1.MLevelGlobalId, pair.BusinessObject.MSeries2.MLevelGlobalId));
+    }
+
+    /// <summary>
+    /// The tunnel and double series pages refuse an empty name, one measuring point in both slots,
+    /// and a double series name that is no whole number (with its message, saving nothing).
+    /// </summary>
+    [AvaloniaFact]
+    public void VertTunnelAndDoubleSeries_EmptyNameSamePointTwiceOrNameNoNumber_AreRefused()
+    {
+        var mLevel = ServiceKernel.SavedMLevel();
+        StartOnSeriesList(mLevel);
+        Main.NavigateToVertTunnels();
+        ((VertTunnelListViewModel)Main.CurrentPage).CommandAddVertTunnel.Execute(null);
+        var edit = (EditVertTunnelViewModel)Main.CurrentPage;
+        edit.Name = "T";
+        Assert.Throws<Avalonia.Data.DataValidationException>(() => edit.Name = "");
+        Assert.False(edit.CommandSave.CanExecute(null));
+        edit.Name = "T";
+        var point = Assert.Single(edit.GlobalMLevelCollection);
+        edit.SelectedMLevelViewModel1 = point;
+        Assert.True(edit.CommandSave.CanExecute(null));
+        Assert.Throws<Avalonia.Data.DataValidationException>(() => edit.SelectedMLevelViewModel2 = point);
+        Assert.False(edit.CommandSave.CanExecute(null));
+
+        var pair = _kernel.Get<DoubleMSeriesViewModel>();
+        pair.BusinessObject.MSeries1 = new MSeries(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, Guid.NewGuid());
+        pair.BusinessObject.MSeries2 = new MSeries(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, Guid.NewGuid());
+        var create = new CreateDoubleMSeriesViewModel(pair);
+        Assert.Throws<Avalonia.Data.DataValidationException>(() => create.Name = "");
+        Assert.False(create.CommandSave.CanExecute(null));
+        create.Name = "A1";
+        var notifications = KernelSetup.Listen<UserNotificationMessage>(_recipient);
+        create.CommandSave.Execute(null);
+        Assert.Equal(string.Format(UserNotifications.ItemNotSaved, "A1", UserNotifications.NameMustBeANumber), Assert.Single(notifications).Message);
+        Assert.Empty(_kernel.Get<IMSeriesDataService>().Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId));
     }
 }
