@@ -259,14 +259,16 @@ namespace BRADENO.App.ViewModels
                 var projectId = _settingsVm.LastVisitedProjectGlobalId;
                 var mLevelId = _settingsVm.LastVisitedMLevelGlobalId;
                 var vertTunnelId = _settingsVm.LastVisitedVertTunnelGlobalId;
+                try
+                {
                 // Views are matched by their type name as stored in the configuration, so renaming
                 // one of these view model classes makes its saved state stop restoring.
                 if (lastVisitedView == typeof(ProjectListViewModel).Name)
                 {
                     var companyCollection = NinjectKernel.GetStandardKernel().Get<ObservableCompanyCollection>();
                     companyCollection.Initialize();
-                    // First throws if the saved company id no longer matches any company, so a
-                    // deleted or unsynced record stops the restore with an exception.
+                    // First throws if the saved company id no longer matches any company (deleted,
+                    // synced away or in another data folder); the catch below keeps the company list.
                     var foundCompany = companyCollection.First(x => x.GlobalId == companyId);
                     companyCollection.SelectedItem = foundCompany;
                     // The project collection must be initialised with the company before the
@@ -359,6 +361,11 @@ namespace BRADENO.App.ViewModels
                     doubleMSeriesListViewModel.GlobalDoubleMSeriesCollection = NinjectKernel.GetStandardKernel().Get<ObservableDoubleMSeriesCollection>();
                     doubleMSeriesListViewModel.GlobalDoubleMSeriesCollection.Initialize(companyId, projectId, mlevel1, mlevel2);
                     NavigateTo(doubleMSeriesListViewModel);
+                }
+                }
+                catch (InvalidOperationException ex)
+                {
+                    _logger.Warn(ex, $"{lastVisitedView} of the last start can't be restored.");
                 }
             }
 

@@ -10,6 +10,7 @@ using BRADENO.Resources;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using Ninject;
+using Omu.ValueInjecter;
 
 namespace BRADENO.App.ViewModels.Companies;
 
@@ -109,7 +110,9 @@ public class ObservableCompanyCollection : SmartObservableCollection<CompanyView
 
         vm.Error = false;
         vm.ItemState = ItemStates.Ok;
-        vm.BusinessObject = company;
+        // The data service hands out its cached instance, which the services share; the view model
+        // edits its own copy, so unsaved edits stay out of the cache and Undo reloads stored values.
+        vm.BusinessObject = (Company)new Company().InjectFrom(company);
         vm.Edited = false;
     }
 

@@ -156,6 +156,8 @@ namespace BRADENO.App.ViewModels.MLevels
         {
             MLevelViewModel.GlobalMLevelCollection.Load(MLevelViewModel.BusinessObject.GlobalId, MLevelViewModel);
             MLevelViewModel.Edited = false;
+            // The page's own Name and Description wrap the reloaded object: the view reads them again.
+            OnPropertyChanged(string.Empty);
         }
 
         private bool CanExecuteCommandUndo()

@@ -99,6 +99,8 @@ public class EditProjectViewModel: PageViewModelBase {
     private void ExecuteCommandUndo() {
         ProjectViewModel.GlobalProjectCollection.Load(ProjectViewModel.BusinessObject.GlobalId, ProjectViewModel);
         ProjectViewModel.Edited = false;
+        // The page's own Name and Description wrap the reloaded object: the view reads them again.
+        OnPropertyChanged(string.Empty);
     }
 
     private bool CanExecuteCommandUndo() {

@@ -4,7 +4,7 @@ using CommunityToolkit.Mvvm.Messaging;
 using BRADENO.App.ViewModels.Companies;
 using BRADENO.BusinessObjects;
 using BRADENO.BusinessObjects.Messages;
-using BRADENO.ServiceLayer.DataService.Concrete;
+using BRADENO.ServiceLayer.DataService.Abstract;
 using Ninject;
 
 namespace BRADENO.App.ViewModels.Projects;
@@ -16,18 +16,17 @@ public class ProjectListViewModel : PageViewModelBase {
     public ObservableProjectCollection GlobalProjectCollection { get; }
     private readonly SettingsViewModel _settingsViewModel;
     private readonly MainViewModel _mainViewModel;
-    private readonly bool _companyIsConfiguredForSync;
-    public ProjectListViewModel(IMessenger messenger, CompanyDataService companyDataService, ObservableProjectCollection projects, SettingsViewModel settingsViewModel, MainViewModel mainViewModel) {
+    private readonly ICompanyDataService _companyDataService;
+    public ProjectListViewModel(IMessenger messenger, ICompanyDataService companyDataService, ObservableProjectCollection projects, SettingsViewModel settingsViewModel, MainViewModel mainViewModel) {
         _settingsViewModel = settingsViewModel;
         _mainViewModel = mainViewModel;
         GlobalProjectCollection = projects;
-
-        // Sync configuration is only read when sync is enabled; a missing company counts as not
-        // configured. This is read only once, at construction.
-        if (_settingsViewModel.SyncEnabled) {
-            _companyIsConfiguredForSync = companyDataService.Get(projects.CompanyGlobalId)?.IsConfiguredForSync() ?? false;
-        }
+        _companyDataService = companyDataService;
     }
+
+    // The one list page shows the projects of whichever company was opened last, so the company's
+    // sync configuration is read each time; a missing company counts as not configured.
+    private bool _companyIsConfiguredForSync => _companyDataService.Get(GlobalProjectCollection.CompanyGlobalId)?.IsConfiguredForSync() ?? false;
 
     private RelayCommand? _sync;
     public RelayCommand CommandSync => _sync ?? (_sync = new RelayCommand(ExecuteCommandSync, CanExecuteCommandSync));
