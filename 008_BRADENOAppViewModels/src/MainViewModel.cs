@@ -221,6 +221,10 @@ namespace BRADENO.App.ViewModels
         public void NavigateToSettings()
         {
             _logger.Info($"Navigating to settings");
+            // Opened again from itself, the settings page would become its own previous page and
+            // going back (or saving) would never leave it.
+            if (CurrentPage is SettingsViewModel)
+                return;
             NavigateTo(_settingsVm);
         }
 
