@@ -71,6 +71,8 @@ public static class AppKernel
             kernel.Load(new IocModule());
             kernel.Bind<IDispatcher>().To<TestDispatcher>();
             kernel.Bind<IMessageBox>().ToConstant(ServiceKernel.MessageBox);
+            // A main window hooks its overlay into the message box; the window of an earlier test is gone.
+            (ServiceKernel.MessageBox.SetOverlayVisible, ServiceKernel.MessageBox.SetOverlayMessage, ServiceKernel.MessageBox.SetOverlayTitle, ServiceKernel.MessageBox.SetOverlayProgressBarValue) = (_ => { }, _ => { }, _ => { }, _ => { });
             _loaded = true;
         }
     }

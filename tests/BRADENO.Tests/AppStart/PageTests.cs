@@ -387,6 +387,8 @@ public sealed class PageTests : IDisposable
     /// </summary>
     private void Start(bool throughApp = false)
     {
+        // The session's own start, queued before the first test, runs first.
+        Dispatcher.UIThread.RunJobs();
         Stop();
         if (throughApp)
         {
