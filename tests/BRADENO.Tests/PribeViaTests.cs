@@ -19,13 +19,14 @@ public class PribeViaTests
         client.Connect((IPEndPoint)listener.LocalEndpoint);
         using var device = listener.AcceptTcpClient().GetStream();
         listener.Stop();
-        var deviceSide = Task.Run(() =>
+        // Its own thread: a busy thread pool must not hold the reply past the 2 s wait.
+        var deviceSide = Task.Factory.StartNew(() =>
         {
             var request = new byte[6];
             device.ReadExactly(request);
             device.Write(VersionReply);
             return request;
-        });
+        }, TaskCreationOptions.LongRunning);
 
         var protocole = new GlBusProtocole(client.GetStream(), 1200, CommMode.MasterToSlave, 1, 0);
         var request = new GlBusFrame(GlBusProtocole.DefMaxTelegramDataSize)

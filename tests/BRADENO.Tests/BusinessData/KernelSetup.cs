@@ -60,15 +60,21 @@ public static class KernelSetup
     /// <summary>
     /// Points HOME and XDG_CONFIG_HOME, and with them ApplicationData and MyDocuments, at a new
     /// empty folder. The services read these paths on each call; the configuration service keeps
-    /// its cached folders until the next Get(true).
+    /// its cached folders until the next Get(true). The log, whose folder the App's start sets,
+    /// goes there too, not to /BRADENO.log.
     /// </summary>
     public static string NewHome()
     {
         var home = Directory.CreateTempSubdirectory("bradeno-home-").FullName;
         Environment.SetEnvironmentVariable("HOME", home);
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
+        NLog.GlobalDiagnosticsContext.Set("logDirectory", home);
         return home;
     }
+
+    /// <summary>A first home before any test, so no test's log or files reach the real home or /.</summary>
+    [System.Runtime.CompilerServices.ModuleInitializer]
+    internal static void HomeBeforeAnyTest() => NewHome();
 
     /// <summary>
     /// Collects the messages of type T sent on the kernel's messenger for the given recipient.

@@ -121,6 +121,10 @@ public class MeasurementPagesTests : IDisposable
         for (var i = 0; i < 10 && Main.CurrentPage is MeasurementViewModel; i++)
         {
             var depth = (measurement.CurrentDepth, measurement.CurrentMeasuringRound);
+            // Saved right after a new reading: the simulation's random reading can itself show
+            // as 0.00, which the list's check takes for a value never saved.
+            var values = measurement.Sensors.Select(s => s.Value).ToList();
+            await Until(() => !values.SequenceEqual(measurement.Sensors.Select(s => s.Value)) && measurement.Sensors.All(s => s.FormattedValue != "0.00"));
             measurement.CommandSave.Execute(null);
             await Until(() => (measurement.CurrentDepth, measurement.CurrentMeasuringRound) != depth || Main.CurrentPage is not MeasurementViewModel);
         }

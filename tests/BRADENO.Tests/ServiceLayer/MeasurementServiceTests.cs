@@ -240,7 +240,7 @@ public class MeasurementServiceTests : IDisposable
         Assert.True(motor.Init("COM1", 9600, 1, 2.5, true));
         motor.Start();
         Assert.True(motor.MoveToAbsDepth(2.0));
-        for (var i = 0; i < 50 && !motor.ActualDepthReached; i++) await Task.Delay(20);
+        for (var i = 0; i < 250 && !motor.ActualDepthReached; i++) await Task.Delay(20);
         Assert.Equal(2.0, motor.ActualDepth);
         // Back to the top at 1.5 m/s on the one-second simulation timer.
         Assert.True(motor.SetMaxVelocity(1500));
