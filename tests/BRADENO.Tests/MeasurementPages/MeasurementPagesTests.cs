@@ -53,6 +53,8 @@ public class MeasurementPagesTests : IDisposable
         {
             WeakReferenceMessenger.Default.UnregisterAll(recipient);
         }
+        // New singletons, and the closed window's overlay off the message box, for the tests after it.
+        AppKernel.Load(_kernel);
     }
 
     private MainViewModel Main => _kernel.Get<MainViewModel>();
