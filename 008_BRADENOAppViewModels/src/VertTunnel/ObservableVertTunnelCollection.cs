@@ -9,6 +9,7 @@ using BRADENO.Resources;
 using BRADENO.ServiceLayer.Abstract;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using NLog;
+using Omu.ValueInjecter;
 
 namespace BRADENO.App.ViewModels.VertTunnel;
 
@@ -127,7 +128,8 @@ public class ObservableVertTunnelCollection : SmartObservableCollection<VertTunn
         vm.ItemState = MLevels.ItemStates.Ok;
         vm.Edited = false;
 
-        vm.BusinessObject = vertTunnel;
+        // The view model edits its own copy of the cached tunnel, so Undo reloads stored values.
+        vm.BusinessObject = (BusinessObjects.VertTunnel)new BusinessObjects.VertTunnel().InjectFrom(vertTunnel);
     }
 
     public async Task SaveAsync(VertTunnelViewModel vm) {

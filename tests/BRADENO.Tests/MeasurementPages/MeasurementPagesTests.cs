@@ -295,6 +295,9 @@ public class MeasurementPagesTests : IDisposable
 
         tunnel.CommandEditVertTunnel.Execute(null);
         editTunnel = Assert.IsType<EditVertTunnelViewModel>(Main.CurrentPage);
+        editTunnel.Description = "pit";
+        editTunnel.CommandUndo.Execute(null);
+        Assert.Equal("", editTunnel.Description);
         editTunnel.Description = "shaft";
         editTunnel.CommandSave.Execute(null);
         await Until(() => Main.CurrentPage is VertTunnelListViewModel && tunnels.GlobalVertTunnelCollection[0].Description == "shaft");
