@@ -73,7 +73,7 @@ public class GalralioBusProbe : Probe
         if (received.Count < laenge) return false;
 
         var frame = received.GetRange(0, laenge);
-        if (Crc(frame.Take(laenge - 2)) != (frame[laenge - 2] << 8 | frame[laenge - 1]))
+        if (GlBusDevice.GlBusDevice.Crc(frame.Take(laenge - 2)) != (frame[laenge - 2] << 8 | frame[laenge - 1]))
         {
             received.RemoveAt(0);
             return true;
@@ -105,21 +105,9 @@ public class GalralioBusProbe : Probe
     {
         var frame = new List<byte> { 0x69, 0, Adresse, steuerung, (byte)(daten.Length >> 8), (byte)daten.Length };
         frame.AddRange(daten);
-        ushort crc = Crc(frame);
+        ushort crc = GlBusDevice.GlBusDevice.Crc(frame);
         frame.Add((byte)(crc >> 8));
         frame.Add((byte)crc);
         Send(frame.ToArray());
-    }
-
-    private static ushort Crc(IEnumerable<byte> daten)
-    {
-        uint crc = 0xFFFF;
-        foreach (var b in daten)
-        {
-            crc ^= b;
-            for (int i = 0; i < 8; i++)
-                crc = (crc & 1) != 0 ? (crc >> 1) ^ 0xA001 : crc >> 1;
-        }
-        return (ushort)crc;
     }
 }
