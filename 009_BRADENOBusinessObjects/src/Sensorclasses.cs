@@ -40,6 +40,17 @@ namespace BRADENO.BusinessObjects
             Add(new Sensorclass(Sensortyp.KII, "KII", "KII", "Current II", Konstanten.KTKII, 0, 1, 2, "mA", "mA", 1, 1, 1, 1, 1));
             Add(new Sensorclass(Sensortyp.EI, "EI", "EI", "Energy I", Konstanten.KTEI, 0, 1, 2, "mV", "mV", 1, 1, 1, 1, 1));
             Add(new Sensorclass(Sensortyp.EII, "EII", "EII", "Energy II", Konstanten.KTEII, 0, 1, 2, "mV", "mV", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.Q, "Q", "Q", "Quality Q", Konstanten.KTQ, 0, 1, 1, "%", "%", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.U, "U", "U", "Voltage U", Konstanten.KTU, 0, 1, 1, "V", "V", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.Az, "Az", "Az", "Azimuth", Konstanten.KTAz, 0, 1, 1, "°", "°", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.El, "El", "El", "Elevation", Konstanten.KTEl, 0, 1, 1, "°", "°", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.Ro, "Ro", "Ro", "Roll", Konstanten.KTRo, 0, 1, 1, "°", "°", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.aX, "aX", "aX", "Acceleration X", Konstanten.KTaX, 0, 1, 1, "mm/m", "mm/m", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.aY, "aY", "aY", "Acceleration Y", Konstanten.KTaY, 0, 1, 1, "mm/m", "mm/m", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.aZ, "aZ", "aZ", "Acceleration Z", Konstanten.KTaZ, 0, 1, 1, "mm/m", "mm/m", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.mX, "mX", "mX", "Magnetic field X", Konstanten.KTmX, 0, 1, 1, "µT", "µT", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.mY, "mY", "mY", "Magnetic field Y", Konstanten.KTmY, 0, 1, 1, "µT", "µT", 1, 1, 1, 1, 1));
+            Add(new Sensorclass(Sensortyp.mZ, "mZ", "mZ", "Magnetic field Z", Konstanten.KTmZ, 0, 1, 1, "µT", "µT", 1, 1, 1, 1, 1));
         }
 
         public Sensorclass GetSensorclass(Sensortyp sensortyp)

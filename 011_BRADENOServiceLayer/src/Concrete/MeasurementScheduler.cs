@@ -160,6 +160,42 @@ namespace BRADENO.ServiceLayer.Concrete
             {
                 switch (s.Sensortyp)
                 {
+                    case Sensortyp.aX:
+                        if (_cycleCounter % _prioSincaX == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.aY:
+                        if (_cycleCounter % _prioSincaY == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.aZ:
+                        if (_cycleCounter % _prioSincaZ == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.mX:
+                        if (_cycleCounter % _prioSincmX == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.mY:
+                        if (_cycleCounter % _prioSincmY == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.mZ:
+                        if (_cycleCounter % _prioSincmZ == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.Az:
+                        if (_cycleCounter % _prioSincAz == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.El:
+                        if (_cycleCounter % _prioSincEl == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.Ro:
+                        if (_cycleCounter % _prioSincRo == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
                     case Sensortyp.A:
                         if (_cycleCounter % _prioA == 0)
                             channelList.Add(s.Messkanal);
@@ -227,8 +263,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     case Sensortyp.K6:
                     case Sensortyp.K7:
                     case Sensortyp.K8:
-                        // The RY types share the 4-point calibration priority with the
-                        // Kalibrierung4Pkt types.
+                        // K5 to K8 share the 4-point calibration priority with K1 to K4.
                         if (_cycleCounter % _prioKal4Pkt == 0)
                             channelList.Add(s.Messkanal);
                         break;
@@ -257,6 +292,14 @@ namespace BRADENO.ServiceLayer.Concrete
                     case Sensortyp.T3:
                     case Sensortyp.T4:
                         if (_cycleCounter % _prioT4Pkt == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.Q:
+                        if (_cycleCounter % _prioQ == 0)
+                            channelList.Add(s.Messkanal);
+                        break;
+                    case Sensortyp.U:
+                        if (_cycleCounter % _prioU == 0)
                             channelList.Add(s.Messkanal);
                         break;
                     default:

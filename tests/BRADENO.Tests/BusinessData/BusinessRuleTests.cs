@@ -41,7 +41,7 @@ public class BusinessRuleTests
         }
         Assert.Equal(Sensortyp.K3, sensorclasses.GetSensorclass(Konstanten.KTKaliber_3).Sensortyp);
         Assert.Equal(Sensortyp.A, new Sensor(new Kanalinfo { Kategorie = Konstanten.KTA, Messkanal = 4 }).Sensortyp);
-        Assert.Null(sensorclasses.GetSensorclass(Konstanten.KTAz));
+        Assert.Null(sensorclasses.GetSensorclass(Konstanten.KTUnbekannterLiniensensor));
         Assert.Null(sensorclasses.GetSensorclass("unknown"));
     }
 

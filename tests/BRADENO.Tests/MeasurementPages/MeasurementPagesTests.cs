@@ -124,9 +124,10 @@ public class MeasurementPagesTests : IDisposable
         {
             var depth = (measurement.CurrentDepth, measurement.CurrentMeasuringRound);
             // Saved right after a new reading: the simulation's random reading can itself show
-            // as 0.00, which the list's check takes for a value never saved.
+            // as 0.00, which the list's check takes for a value never saved (the K2 simulation's
+            // D and I stay 0 without a magnetic declination).
             var values = measurement.Sensors.Select(s => s.Value).ToList();
-            await Until(() => !values.SequenceEqual(measurement.Sensors.Select(s => s.Value)) && measurement.Sensors.All(s => s.FormattedValue != "0.00"));
+            await Until(() => !values.SequenceEqual(measurement.Sensors.Select(s => s.Value)) && measurement.Sensors.All(s => s.Value == 0 || s.FormattedValue != "0.00"));
             measurement.CommandSave.Execute(null);
             await Until(() => (measurement.CurrentDepth, measurement.CurrentMeasuringRound) != depth || Main.CurrentPage is not MeasurementViewModel);
         }
@@ -176,6 +177,38 @@ public class MeasurementPagesTests : IDisposable
         Assert.Equal(3, series.MValuesTable.Count);
         Assert.All(series.MValuesTable.Skip(1), row => Assert.DoesNotContain(row.Skip(1), cell => cell.DisplayString == "0.00"));
         Shows<MSeriesListView>();
+    }
+
+    /// <summary>
+    /// The NMG-D-K2 simulation reports channels (quality Q, voltage U) that the GALRALIO-HPG
+    /// simulation has not: "+" measures them live and the series file and its TXT export hold them.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task NewMeasurement_K2Simulation_ItsChannelsLiveSavedAndExported()
+    {
+        var mLevel = ServiceKernel.SavedMLevel();
+        var list = StartOnSeriesList(mLevel);
+        await ChooseDeviceAsync("NMG-D-K2Simulation");
+
+        list.CommandNewMeasurement.Execute(null);
+        await Until(() => Main.CurrentPage is EditMSeriesViewModel);
+        var edit = (EditMSeriesViewModel)Main.CurrentPage;
+        (edit.Name, edit.Depth) = ("K1", 1);
+        edit.CommandMeasure.Execute(null);
+        await Until(() => Main.CurrentPage is MeasurementViewModel);
+        var measurement = (MeasurementViewModel)Main.CurrentPage;
+        Assert.Equal(["Q", "A", "B", "H", "T", "D", "I", "U"], measurement.Sensors.Select(s => s.Name));
+        await MeasureToTheEndAsync(measurement);
+
+        var saved = Assert.Single(_kernel.Get<IMSeriesDataService>().Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, true));
+        var u = saved.Sensors.GetSensor(Sensortyp.U);
+        var uValues = saved.MValues.Select(row => { row.GetValue(1, Sensortyp.U, out var value); return value; }).ToList();
+        Assert.DoesNotContain(0, uValues);
+        var series = Assert.Single(list.GlobalMSeriesCollection);
+        series.CommandExportMSeriesAsTxt.Execute(null);
+        var txt = File.ReadAllLines(Path.Combine(_kernel.Get<IExportService>().GetExportDir(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId), series.GlobalId + ".txt"));
+        Assert.Contains(txt, line => line.Split('\t').Contains("U1"));
+        Assert.All(uValues, value => Assert.Contains(txt, line => line.Contains(u.Sensorclass.FormatAndScaleMValue(value))));
     }
 
     [AvaloniaFact]
