@@ -376,7 +376,10 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                     Directory.CreateDirectory(DirName(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, dataPath));
 
                     // Init sync data
-                    mLevel.Init(comp.SyncReplica, proj.SyncKnowledgeInclinoData);
+                    if (!mLevel.SyncDataInitialized())
+                    {
+                        mLevel.Init(comp.SyncReplica, proj.SyncKnowledgeInclinoData);
+                    }
                 }
                 else
                 {

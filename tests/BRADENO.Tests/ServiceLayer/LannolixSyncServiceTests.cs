@@ -23,12 +23,13 @@ public class LannolixSyncServiceTests
         Environment.SetEnvironmentVariable("XDG_CONFIG_HOME", Path.Combine(home, ".config"));
     }
 
-    private async Task SyncAsync(string host, Guid companyGlobalId, Guid projectGlobalId, string password = Password)
+    /// <summary>One service per data folder, kept across its syncs as CompanyViewModel keeps it.</summary>
+    private static async Task SyncAsync(ILannolixSyncService service, string host, Guid companyGlobalId, params Guid[] projectGlobalIds)
     {
-        var service = _kernel.Get<ILannolixSyncService>();
-        service.Init(host, password, "user", companyGlobalId);
+        service.Init(host, Password, "user", companyGlobalId);
         Assert.Equal(ResultTypes.Success, (await service.SyncProjectsAsync(CancellationToken.None)).ResultType);
-        Assert.Equal(ResultTypes.Success, (await service.SyncInclinometerDataAsync(CancellationToken.None, projectGlobalId)).ResultType);
+        foreach (var projectGlobalId in projectGlobalIds)
+            Assert.Equal(ResultTypes.Success, (await service.SyncInclinometerDataAsync(CancellationToken.None, projectGlobalId)).ResultType);
     }
 
     [Fact]
@@ -39,34 +40,50 @@ public class LannolixSyncServiceTests
         var configuration = _kernel.Get<IConfigurationDataService>();
         var companies = _kernel.Get<ICompanyDataService>();
         var mSeriesService = _kernel.Get<IMSeriesDataService>();
+        var mLevels = _kernel.Get<IMLevelDataService>();
+        var projects = _kernel.Get<IProjectDataService>();
+        var (serviceA, serviceB) = (_kernel.Get<ILannolixSyncService>(), _kernel.Get<ILannolixSyncService>());
         var homeA = Environment.GetEnvironmentVariable("HOME")!;
         var mLevel = ServiceKernel.SavedMLevel("S1");
         var series = ServiceKernel.SavedSeries(mLevel, "S1-001");
         var companyA = companies.Get(mLevel.CompanyGlobalId);
-        await SyncAsync(host, mLevel.CompanyGlobalId, mLevel.ProjectGlobalId);
+        // A second project, synced after the first by the same service, stays empty everywhere.
+        var empty = new Project(mLevel.CompanyGlobalId, "Company", Guid.NewGuid()) { Name = "Empty" };
+        projects.Save(empty);
+        Guid[] projectIds = [mLevel.ProjectGlobalId, empty.GlobalId];
+        await SyncAsync(serviceA, host, mLevel.CompanyGlobalId, projectIds);
 
         KernelSetup.NewHome();
         configuration.Get(true);
         companies.Save(new Company(mLevel.CompanyGlobalId) { Name = "Company" });
-        await SyncAsync(host, mLevel.CompanyGlobalId, mLevel.ProjectGlobalId);
+        await SyncAsync(serviceB, host, mLevel.CompanyGlobalId, projectIds);
+        await SyncAsync(serviceB, host, mLevel.CompanyGlobalId, projectIds);
 
-        Assert.Equal("Project", _kernel.Get<IProjectDataService>().Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId).Name);
-        Assert.Equal("S1", _kernel.Get<IMLevelDataService>().Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId).Name);
+        Assert.Equal("Project", projects.Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId).Name);
+        Assert.Empty(mLevels.Get(mLevel.CompanyGlobalId, empty.GlobalId, true));
+        // The received measuring point keeps folder A's sync stamp, so it is not sent back as a change.
+        var arrivedLevel = mLevels.Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId);
+        Assert.Equal(("S1", mLevel.UpdateReplica, mLevel.UpdateTicks), (arrivedLevel.Name, arrivedLevel.UpdateReplica, arrivedLevel.UpdateTicks));
         var arrived = mSeriesService.Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, series.GlobalId);
         Assert.Equal(("S1-001", false), (arrived.Name, arrived.Deleted));
         Assert.Equal(series.Sensors.Select(s => (s.Sensortyp, s.Offset)), arrived.Sensors.Select(s => (s.Sensortyp, s.Offset)));
         Assert.Equal(series.MValues.Select(r => (r.Depth, r.MValues)), arrived.MValues.Select(r => (r.Depth, r.MValues)));
 
         mSeriesService.RemoveAsync(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, series.GlobalId);
-        await SyncAsync(host, mLevel.CompanyGlobalId, mLevel.ProjectGlobalId);
+        projects.RemoveAsync(mLevel.CompanyGlobalId, empty.GlobalId);
+        await SyncAsync(serviceB, host, mLevel.CompanyGlobalId, projectIds);
         UseHome(homeA);
         configuration.Get(true);
         // Saving folder A's company again drops folder B's from the company cache.
         companies.Save(companyA);
         Assert.False(mSeriesService.Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, series.GlobalId).Deleted);
-        await SyncAsync(host, mLevel.CompanyGlobalId, mLevel.ProjectGlobalId);
+        await SyncAsync(serviceA, host, mLevel.CompanyGlobalId, projectIds);
 
         Assert.True(mSeriesService.Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, series.GlobalId).Deleted);
+        Assert.True(projects.Get(mLevel.CompanyGlobalId, empty.GlobalId).Deleted);
+        Assert.Empty(mLevels.Get(mLevel.CompanyGlobalId, empty.GlobalId, true));
+        var levelA = mLevels.Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId);
+        Assert.Equal((mLevel.UpdateReplica, mLevel.UpdateTicks), (levelA.UpdateReplica, levelA.UpdateTicks));
     }
 
     [Fact]

@@ -26,8 +26,8 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
     private readonly Logger _logger = LogManager.GetLogger("SyncInDeviceMeasuringPointCollection");
 
     /// <summary>
-    /// These three lists are never cleared, neither in Init nor in Save, so on a reused instance a
-    /// later Save replays the changes of every earlier merge.
+    /// These three lists are emptied in Init, so on a reused instance Save applies only the changes
+    /// of the merge since the last Init.
     /// </summary>
     private readonly List<InDeviceMeasuringPointDto> _itemsToAdd =
       new();
@@ -54,6 +54,9 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
       _projectGlobalId = projectGlobalId;
 
       InnerArray.Clear();
+      _itemsToAdd.Clear();
+      _itemsToUpdate.Clear();
+      _itemsToDelete.Clear();
 
       // The true argument presumably includes deleted records, so each item's deletion state can
       // be synced along with it.

@@ -46,7 +46,10 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
             // Init rebuilds the exchange set from scratch, so calling it again replaces earlier
             // contents instead of adding to them.
             InnerArray.Clear();
-            // This is shared scratch storage for the by-ref reads in the value loop below.
+            _itemsToAdd.Clear();
+            _itemsToUpdate.Clear();
+            _itemsToDelete.Clear();
+            // This is shared scratch storage for the out reads in the value loop below.
             double value = 0;
             foreach (var mLevel in _mLevelDataManager.Get(_companyGlobalId, _projectGlobalId, false))
             {
@@ -140,8 +143,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                             foreach (var sensor in mSereis.Sensors)
                             {
                                 // The same value variable is reused across every row, round and
-                                // sensor and is passed by ref. What it holds after a GetValue call
-                                // that finds nothing is up to GetValue.
+                                // sensor and is passed as out, so GetValue sets it on every call.
                                 mValueRow.GetValue(i, sensor.Sensortyp, out value);
                                 // On the wire, values are keyed by the sensor's XML name string
                                 // rather than its sensor type. The update and add paths in Save

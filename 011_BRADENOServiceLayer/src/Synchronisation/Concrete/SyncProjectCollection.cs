@@ -36,6 +36,9 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
             _companyGlobalId = companyGlobalId;
 
             InnerArray.Clear();
+            _itemsToAdd.Clear();
+            _itemsToUpdate.Clear();
+            _itemsToDelete.Clear();
             // Passing true here asks the data service for every project of the company that takes
             // part in the exchange.
             foreach (var prj in _projectDataService.Get(_companyGlobalId, true))
