@@ -20,10 +20,10 @@ namespace BRADENO.App.ViewModels.Measurement
             var mseries = new BRADENO.BusinessObjects.MSeries();
             mseries.Name = "Messreihe Demo";
             mseries.Description = "Description";
-            mseries.StepLengthMode = StepLengthMode.SMALL;
+            mseries.StepLengthMode = StepLengthMode.Fixed;
             mseries.Date = DateTime.UtcNow;
             mseries.Depth = 10;
-            mseries.MeasuringSequence = MPMessfolge.USerieAB;
+            mseries.MeasuringSequence = MPMessfolge.mf01u01;
             mseries.SetState(0.5, 1);
 
             CurrentMSeries = new MSeriesViewModel() {
@@ -34,12 +34,12 @@ namespace BRADENO.App.ViewModels.Measurement
             CurrentDepth = "0,5";
 
             var sensor = new SensorViewModel();
-            var mockSensor = new Sensor(Sensortyp.CORRECTION);
+            var mockSensor = new Sensor(Sensortyp.B);
             sensor.BusinessObject = mockSensor;
-            // A single sensor reading of 5.5 with state NONE is enough to show one filled row.
+            // A single sensor reading of 5.5 with state NotMonitored is enough to show one filled row.
             sensor.Value = 5.5;
-            sensor.Orientation = SELDANOR.Drivers.Orientierung.VORNE;
-            sensor.ValueState = SensorValueStates.NONE;
+            sensor.Orientation = SELDANOR.Drivers.Orientierung.Horizontal;
+            sensor.ValueState = SensorValueStates.NotMonitored;
             Sensors.Add(sensor);
         }
     }

@@ -9,7 +9,7 @@ namespace BRADENO.App.ViewModels.Measurement
     {
         public DesignSensorViewModel()
         {
-            BusinessObject = new Sensor(Sensortyp.Stabist_Delta_R);
+            BusinessObject = new Sensor(Sensortyp.K1);
             Value = 5.5;    
         }
     }
