@@ -1265,8 +1265,7 @@ namespace NMA09
 		/// </summary>
 		private bool LeseMesswerteVonDateiheader(Dateiheader dateiheader)
 		{
-			GlBusError glError = (GlBusError)_NMA09Communication.LeseMesswerte(
-NetworkNo, dateiheader, CallbackNMA09Messwerte);
+			GlBusError glError = (GlBusError)_NMA09Communication.LeseMesswerte(NetworkNo, dateiheader, CallbackNMA09Messwerte);
 			switch (glError)
 			{
 				case GlBusError.BcbUError:

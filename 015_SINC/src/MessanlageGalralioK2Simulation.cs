@@ -1170,7 +1170,6 @@ namespace SINC
             break;
           // A channel number outside the enum still gets a record, with value 0 and an empty unit,
           // so every requested channel before the -1 terminator gets one.
-
           default:
             _messwertRec.Messwert = 0;
             _messwertRec.Einheit = "";
@@ -1300,7 +1299,6 @@ namespace SINC
       parameterarrays[i].Indexname = "MeasuringPointsNo";
       parameterarrays[i].Indexanzeigename = "Messstellennr.";
       parameterarrays[i].Indextyp = ParameterIndextyp.IntegerStatisch;
-
       parameterarrays[i].Minimum = 1;
       parameterarrays[i].Maximum = 64;
       parameterarrays[i].Minimumdefault = 1;

@@ -1260,7 +1260,6 @@ namespace SINC
             parameterarrays[index].Indexname = "MeasuringPointsNo";
             parameterarrays[index].Indexanzeigename = @"Messstellennr.";
             parameterarrays[index].Indextyp = ParameterIndextyp.IntegerStatisch;
-
             parameterarrays[index].Minimum = 1;
             parameterarrays[index].Maximum = 64;
             parameterarrays[index].Minimumdefault = 1;

@@ -929,7 +929,6 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                     Messprojekte[i].Messlaenge  = Projektlistensatz.PLTF / 10.0; // '[dm]
 
                     // Every wrap-around type except usKeiner counts as a wrap-around
-
                     // measurement.
                     Messprojekte[i].Umschlagmessung = Messprojekte[i].Umschlagtyp != MPUmschlagtyp.usKeiner;
                 } 

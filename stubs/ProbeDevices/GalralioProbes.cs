@@ -1,3 +1,6 @@
+// Stand-in for a GALRALIO-HPG probe at the far end of a serial line, since no real probe is
+// attached to this machine: the first-generation probe that answers the ASCII "Q" reading, and the
+// probe on the bus.
 using System.Text;
 
 namespace ProbeDevices;

@@ -1,3 +1,6 @@
+// Stand-in for the probes at the far end of a serial cable, since no real probe is attached to
+// this machine: the base class of the stand-in probes, which answer the drivers' requests from what
+// they receive.
 namespace ProbeDevices;
 
 /// <summary>

@@ -1,3 +1,5 @@
+// Stand-in for the serial cable between a driver and its probe, since no serial port with a probe
+// is attached to this machine: a socat pseudo-terminal pair.
 using System.Diagnostics;
 
 namespace ProbeDevices;

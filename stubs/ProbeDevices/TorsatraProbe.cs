@@ -1,3 +1,5 @@
+// Stand-in for a TORSATRA probe string at the far end of a serial line, since no real probe string
+// is attached to this machine.
 using System.Globalization;
 using System.Text;
 

@@ -126,8 +126,8 @@ namespace BRADENO.ServiceLayer.Concrete
                 }
             }
             w.WriteLine(s);
-            // A single buffer is reused for every cell, so if GetValue leaves it unchanged, the
-            // value from the previous cell is written.
+            // A single buffer is reused for every cell; GetValue overwrites it with each cell's
+            // value, so no value from the previous cell is written.
             double mValue = default;
             foreach (var mvr in ms.MValues)
             {
