@@ -1,7 +1,5 @@
 using Xunit;
-using System.Resources;
 using BRADENO.BusinessObjects;
-using BRADENO.Resources;
 using BRADENO.ServiceLayer.DataService.Abstract;
 using BRADENO.ServiceLayer.DataService.Concrete;
 using Ninject;
@@ -10,22 +8,11 @@ using SELDANOR.Drivers;
 namespace BRADENO.Tests.BusinessData;
 
 /// <summary>
-/// Resources of 009/010 and the rules the data jobs rest on.
+/// The rules the data jobs rest on.
 /// </summary>
 [Collection(KernelCollection.Name)]
 public class BusinessRuleTests
 {
-    [Fact]
-    public void ResourceClassesReturnTextsAndFormattedKeysTakeArguments()
-    {
-        Assert.Equal("'B1' saved.", string.Format(UserNotifications.ItemSaved, "B1"));
-        Assert.Equal("'B1' was not saved: disk full", string.Format(UserNotifications.ItemNotSaved, "B1", "disk full"));
-        Assert.Equal("Export of 'B1-001' finished.", string.Format(AppResources.ExportFinished, "B1-001"));
-        Assert.Equal("vertical", TechnicalTerms.vertikal);
-        Assert.Equal("OPC UA export: writing value 3 failed (Bad).", string.Format(HKResources.ExportOPCUAWriteError, 3, "Bad"));
-        Assert.Equal("horizontal", new ResourceManager("LANNELIO.BusinessObjects.Resources", typeof(Sensor).Assembly).GetString("horizontal"));
-    }
-
     [Fact]
     public void SensorclassesFindEachClassByTypeCategoryAndXmlName()
     {

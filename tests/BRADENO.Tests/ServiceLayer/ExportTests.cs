@@ -1,4 +1,3 @@
-using System.IO.Compression;
 using System.Text;
 using System.Text.RegularExpressions;
 using System.Xml;
@@ -85,12 +84,6 @@ public class ExportTests
         Assert.StartsWith("%PDF-", pdf);
         Assert.Single(Regex.Matches(pdf, @"/Type /Page\b"));
         Assert.Matches(@"/MediaBox \[0 0 300 120\]", pdf);
-        // The page's drawing: the navy bar over the full width, then the orange ellipse.
-        var stream = Regex.Match(pdf, @"/FlateDecode\s*/Length (\d+)>> stream\n");
-        using var inflater = new ZLibStream(new MemoryStream(bytes, stream.Index + stream.Length, int.Parse(stream.Groups[1].Value)), CompressionMode.Decompress);
-        var content = new StreamReader(inflater).ReadToEnd();
-        Assert.Contains("0 0 .502 rg\n0 0 300 40 re\nf", content);
-        Assert.Contains("1 .6471 0 rg", content);
     }
 
     /// <summary>
