@@ -738,7 +738,7 @@ namespace BRADENO.BusinessObjects
         /// </summary>
         public void InitializeFrom(MSeries ms)
         {
-            this.InjectFrom(new LoopInjection(new[] { "GlobalId", "CreateReplica", "CreateTicks", "UpdateReplica", "UpdateTicks", "DeleteReplica", "DeletionDate", "Deleted", "IsZeroMeasurement", "Date" }), ms);
+            this.InjectFrom(new LoopInjection(new[] { "GlobalId", "CreateReplica", "CreateTicks", "UpdateReplica", "UpdateTicks", "DeleteReplica", "DeletionDate", "Deleted", "IsZeroMeasurement", "Date", "Sensors", "MValues" }), ms);
 
             IsZeroMeasurement = false;
 

@@ -276,6 +276,13 @@ public partial class MainWindow : Window
     /// <param name="message">Message object.</param>
     protected void HandleUserNotification(object recipient, UserNotificationMessage message)
     {
+        // Services send notices from worker threads too; the notification manager needs the UI thread.
+        if (!Avalonia.Threading.Dispatcher.UIThread.CheckAccess())
+        {
+            Avalonia.Threading.Dispatcher.UIThread.Post(() => HandleUserNotification(recipient, message));
+            return;
+        }
+
         // Any notice arriving while no manager exists is dropped.
         if (this._notificationManager == null)
         {

@@ -15,7 +15,7 @@ using RelayCommand = CommunityToolkit.Mvvm.Input.RelayCommand;
 namespace BRADENO.App.ViewModels.MLevels
 {
     /// <summary>
-    /// View model for one measuring point; Orientation, Prefix and the diameters write through to
+    /// View model for one measuring point; Orientation, Praefix and the diameters write through to
     /// BusinessObject and set Edited only when the value really changes.
     /// </summary>
     public class MLevelViewModel : ViewModelBase<MLevel>, ILannelioObject, IComparable, ISelectable, IDisposable
@@ -61,7 +61,7 @@ namespace BRADENO.App.ViewModels.MLevels
             }
         }
 
-        public string Prefix
+        public string Praefix
         {
             get => BusinessObject.Praefix;
             set

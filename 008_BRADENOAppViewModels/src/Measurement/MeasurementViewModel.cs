@@ -516,6 +516,9 @@ namespace BRADENO.App.ViewModels.Measurement
                     _sensors[sensor.Messkanal] = new SensorViewModel { BusinessObject = sensor, Orientation = orientation };
                 }
                 OnPropertyChanged(nameof(Sensors));
+                // A series of the list is replaced (and unregistered) there once the setup saved
+                // it; the page's table follows the saves through its own registration.
+                ms.RegisterForMSeriesMessages();
                 _mainVm.MeasurementActive = true;
             }
             return result;

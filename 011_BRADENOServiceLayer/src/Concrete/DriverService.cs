@@ -1854,11 +1854,12 @@ public class DriverService : IDriverService
         {
             _logger.Error(ex, "Readout FAILED. ");
             _messenger.Send(new UserNotificationMessage() { Type = NotificationType.Error, Message = ex.Message });
+            return null;
         }
         finally
         {
-            // The device is closed on every path. Note that an exception still returns the
-            // partially filled data object, not null.
+            // The device is closed on every path; a failed read returns null, not the partially
+            // filled data object.
             CloseDevice();
         }
         return readoutData;

@@ -136,7 +136,7 @@ public sealed class PageTests : IDisposable
         Opened<MLevelListViewModel>().CommandAddMLevel.Execute(null);
         var edit = Opened<EditMLevelViewModel>();
         edit.Name = "MP1";
-        edit.MLevelViewModel.Prefix = "I1";
+        edit.MLevelViewModel.Praefix = "I1";
         edit.MLevelViewModel.NominalBoreDiameter = 70;
         edit.CommandSave.Execute(null);
         Assert.Equal("MP1", Assert.Single(Opened<MLevelListViewModel>().GlobalMLevelCollection).Name);
@@ -144,13 +144,16 @@ public sealed class PageTests : IDisposable
         Start();
         var list = Opened<MLevelListViewModel>();
         var point = Assert.Single(list.GlobalMLevelCollection);
-        Assert.Equal(("MP1", "I1", 70.0), (point.Name, point.Prefix, point.NominalBoreDiameter));
+        Assert.Equal(("MP1", "I1", 70.0), (point.Name, point.Praefix, point.NominalBoreDiameter));
         point.CommandEditMLevel.Execute(null);
         edit = Opened<EditMLevelViewModel>();
         edit.Name = "Other";
         edit.MLevelViewModel.NominalBoreDiameter = 55;
+        Visuals<TextBox>().Single(box => box.Text == "I1").Text = "X9";
         edit.CommandUndo.Execute(null);
         Assert.Equal(("MP1", 70.0), (edit.Name, edit.MLevelViewModel.NominalBoreDiameter));
+        Assert.Contains(Visuals<TextBox>(), box => box.Text == "I1");
+        Assert.DoesNotContain(Visuals<TextBox>(), box => box.Text == "X9");
         _main.CommandGoBack.Execute(null);
         point = Assert.Single(Opened<MLevelListViewModel>().GlobalMLevelCollection);
 

@@ -135,10 +135,15 @@ public class MeasurementPagesTests : IDisposable
         Assert.False(Main.MeasurementActive);
     }
 
+    /// <summary>
+    /// "+" on a series of the list creates a new one (the base series keeps its values), saved
+    /// into the list; from there it is measured with live values in the page's table.
+    /// </summary>
     [AvaloniaFact]
-    public async Task NewMeasurement_HpgSimulation_LiveValuesStepsAndSave_TheListShowsTheValues()
+    public async Task NewMeasurement_HpgSimulation_SavedThenMeasuredFromTheList_LiveValuesAndTable_TheListShowsTheValues()
     {
         var mLevel = ServiceKernel.SavedMLevel();
+        ServiceKernel.SavedSeries(mLevel, "S0");
         var list = StartOnSeriesList(mLevel);
         await ChooseDeviceAsync("GALRALIO-HPGSimulation");
         Assert.Same(list, Main.CurrentPage);
@@ -153,7 +158,17 @@ public class MeasurementPagesTests : IDisposable
         Assert.False(edit.CommandMeasure.CanExecute(null));
         name.Text = "N1";
         edit.Depth = 1;
+        edit.CommandSave.Execute(null);
+        await Until(() => Main.CurrentPage is MSeriesListViewModel && list.GlobalMSeriesCollection.Any(s => s.Name == "N1"));
 
+        var baseSeries = list.GlobalMSeriesCollection.Single(s => s.Name == "S0");
+        baseSeries.CommandExportMSeriesAsTxt.Execute(null);
+        var txt = File.ReadAllLines(Path.Combine(_kernel.Get<IExportService>().GetExportDir(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId), baseSeries.GlobalId + ".txt"));
+        Assert.All(txt[^2..], row => Assert.Equal(5, row.Split('\t').Length));
+
+        list.GlobalMSeriesCollection.Single(s => s.Name == "N1").CommandEditMSeries.Execute(null);
+        edit = Assert.IsType<EditMSeriesViewModel>(Main.CurrentPage);
+        await Until(() => edit.CommandMeasure.CanExecute(null));
         edit.CommandMeasure.Execute(null);
         await Until(() => Main.CurrentPage is MeasurementViewModel);
         var measurement = (MeasurementViewModel)Main.CurrentPage;
@@ -170,6 +185,8 @@ public class MeasurementPagesTests : IDisposable
         await Until(() => measurement.CurrentDepth == "0.5/1.0");
         measurement.CommandPrevious.Execute(null);
         await Until(() => measurement.CurrentDepth == "1.0/1.0");
+        measurement.CommandSave.Execute(null);
+        await Until(() => measurement.CurrentMSeries.MValuesTable.Skip(1).Any(row => row[1].DisplayString != "0.00"));
         await MeasureToTheEndAsync(measurement);
 
         var series = Assert.Single(list.GlobalMSeriesCollection, s => s.Name == "N1");
@@ -297,6 +314,22 @@ public class MeasurementPagesTests : IDisposable
         var imported = _kernel.Get<IMSeriesDataService>().Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, true);
         Assert.Equal(readout.ImportMSeries.Select(row => row.Name).Order(), imported.Select(s => s.Name).Order());
         Assert.All(imported, s => Assert.Equal(MeasurementStates.Complete, s.MeasurementState));
+    }
+
+    /// <summary>
+    /// The readout with a probe configured fails on its worker thread: its notice is shown in the
+    /// main window and the series list stays.
+    /// </summary>
+    [AvaloniaFact]
+    public async Task Readout_WithAProbe_FailsWithItsNotice_TheListStays()
+    {
+        var list = StartOnSeriesList(ServiceKernel.SavedMLevel());
+        await ChooseDeviceAsync("GALRALIO-HPGSimulation");
+
+        list.CommandReadout.Execute(null);
+        await Until(() => _window!.GetVisualDescendants().OfType<Avalonia.Controls.Notifications.NotificationCard>()
+            .Any(card => card.Content is Avalonia.Controls.Notifications.Notification { Title: var title } && title == AppResources.Error));
+        Assert.Same(list, Main.CurrentPage);
     }
 
     /// <summary>
