@@ -219,9 +219,11 @@ namespace GALRALIX.Logic {
                 ControllerInfo.RequestInfo(_dsCommunication.GetControllerTyp(sondenVariant), out _dsCommunication.ControllerInfo);
 
             } catch (Exception ex) {
-                // Any exception ends here with its message shown only as wait-window text; it is
-                // not recorded through SetzeFehler, and the method still returns true.
+                // Any exception ends here; its message is shown and recorded under function ID 40,
+                // and the method returns false.
                 SimpleWartenfensterCallback(8, ex.Message, 100);
+                SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, ex.Message, 2, 0, 0);
+                return false;
             } finally {
                 SimpleWartenfensterCallback(8, "", 100);
                 SimpleWartenfensterCallback(2, "", 0);
