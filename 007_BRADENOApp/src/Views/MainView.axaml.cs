@@ -130,6 +130,12 @@ public partial class MainView : UserControl
         else
         {
             //  Known progress state.
+            if (!OverlayProgressBar.IsVisible)
+            {
+                OverlayProgressBar.IsVisible = true;
+                invalidate = true;
+            }
+
             if (OverlayProgressBar.IsIndeterminate)
             {
                 OverlayProgressBar.IsIndeterminate = false;
