@@ -129,6 +129,12 @@ public partial class MainWindow : Window
         else
         {
             //  Known progress state.
+            if (!OverlayProgressBar.IsVisible)
+            {
+                OverlayProgressBar.IsVisible = true;
+                invalidate = true;
+            }
+
             if (OverlayProgressBar.IsIndeterminate)
             {
                 OverlayProgressBar.IsIndeterminate = false;
