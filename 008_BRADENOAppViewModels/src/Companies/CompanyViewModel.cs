@@ -1,6 +1,7 @@
 using System;
 using System.Linq;
 using System.Threading;
+using System.Threading.Tasks;
 using CommunityToolkit.Mvvm.Input;
 using CommunityToolkit.Mvvm.Messaging;
 using BRADENO.App.ViewModels.MLevels;
@@ -59,11 +60,11 @@ public class CompanyViewModel : ViewModelBase<Company>, ILannelioObject, ICompar
     /// <summary>
     /// Projects are synced before data. Each step checks its own credentials again.
     /// </summary>
-    private void ExecuteCommandSync()
+    private async void ExecuteCommandSync()
     {
         if (CommandSyncProjects.CanExecute(null))
         {
-            CommandSyncProjects.Execute(null);
+            await SyncProjectsAsync();
         }
         if (CommandSyncData.CanExecute(null))
         {
@@ -101,6 +102,11 @@ public class CompanyViewModel : ViewModelBase<Company>, ILannelioObject, ICompar
     private RelayCommand _syncProjects;
     public RelayCommand CommandSyncProjects => _syncProjects ??= new RelayCommand(ExecuteCommandSyncProjects, CanExecuteCommandSyncProjects);
     private async void ExecuteCommandSyncProjects()
+    {
+        await SyncProjectsAsync();
+    }
+
+    private async Task SyncProjectsAsync()
     {
         _messenger.Send(new ProgressInformationMessage 
         { 
