@@ -85,21 +85,28 @@ namespace BRADENO.App.ViewModels.DoubleMSeries
 
         private async void ExecuteCommandExportMesswerttabelle()
         {
-            var exportService = NinjectKernel.GetStandardKernel().Get<IHkExportService>();
-            var vertTunnelViewModel = NinjectKernel.GetStandardKernel().Get<ObservableVertTunnelCollection>().SelectedItem;
-            var vertTunnel = vertTunnelViewModel.BusinessObject;
+            try
+            {
+                var exportService = NinjectKernel.GetStandardKernel().Get<IHkExportService>();
+                var vertTunnelViewModel = NinjectKernel.GetStandardKernel().Get<ObservableVertTunnelCollection>().SelectedItem;
+                var vertTunnel = vertTunnelViewModel.BusinessObject;
 
-            string measurementName = DoubleMSeriesViewModel.BusinessObject.MSeries1.Name;
-            var exportData = CreateHKExportData(measurementName, MValuesTable);
-            exportService.ExportToOPCUA(vertTunnel, exportData);
+                string measurementName = DoubleMSeriesViewModel.BusinessObject.MSeries1.Name;
+                var exportData = CreateHKExportData(measurementName, MValuesTable);
+                exportService.ExportToOPCUA(vertTunnel, exportData);
 
-            // The later of the two series dates is stored as the last export date, so neither
-            // level appears newer than the export.
-            long lastDateTicks = Math.Max(DoubleMSeriesViewModel.BusinessObject.MSeries1.Date.Ticks, DoubleMSeriesViewModel.BusinessObject.MSeries2.Date.Ticks);
-            vertTunnelViewModel.LastExportedMSeriesDate = new DateTime(lastDateTicks);
-            // The export date is saved only after the export call returns. If the export throws,
-            // the date stays unchanged.
-            await vertTunnelViewModel.GlobalVertTunnelCollection.SaveAsync(vertTunnelViewModel);
+                // The later of the two series dates is stored as the last export date, so neither
+                // level appears newer than the export.
+                long lastDateTicks = Math.Max(DoubleMSeriesViewModel.BusinessObject.MSeries1.Date.Ticks, DoubleMSeriesViewModel.BusinessObject.MSeries2.Date.Ticks);
+                vertTunnelViewModel.LastExportedMSeriesDate = new DateTime(lastDateTicks);
+                // The export date is saved only after the export call returns. If the export throws,
+                // the date stays unchanged.
+                await vertTunnelViewModel.GlobalVertTunnelCollection.SaveAsync(vertTunnelViewModel);
+            }
+            catch (Exception ex)
+            {
+                _logger.Error(ex, "Export of the value table failed.");
+            }
         }
 
         private bool CanExecuteCommandExportMesswerttabelle() => true;
