@@ -508,6 +508,7 @@ namespace BRADENO.App.ViewModels.MSeries
                     throw new DataValidationException(UserNotifications.ValMinDepthSmallerThanMaxDepth);
 
                 MSeriesViewModel.BusinessObject.MinDepth = value;
+                MSeriesViewModel.Edited = true;
                 OnPropertyChanged(nameof(MinDepth));
             }
         }
