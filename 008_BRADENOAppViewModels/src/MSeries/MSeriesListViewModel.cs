@@ -48,10 +48,10 @@ namespace BRADENO.App.ViewModels.MSeries
                 var projectCollectionViewModel = NinjectKernel.GetStandardKernel().Get<BRADENO.App.ViewModels.Projects.ObservableProjectCollection>();
                 var mLevelCollectionViewModel = NinjectKernel.GetStandardKernel().Get<BRADENO.App.ViewModels.MLevels.ObservableMLevelCollection>();
                 var globalMLevelCollection = mLevelCollectionViewModel.Select(x => x.BusinessObject).ToArray();
-                // Requires a project and an MLevel to be selected; if either SelectedItem is null,
-                // this throws on the worker thread.
-                var project = projectCollectionViewModel.SelectedItem.BusinessObject;
-                var selectedMLevel = mLevelCollectionViewModel.SelectedItem.BusinessObject;
+                // A project or MLevel that is not selected is passed on as null; the driver service
+                // refuses it with a notice when the device needs one.
+                var project = projectCollectionViewModel.SelectedItem?.BusinessObject;
+                var selectedMLevel = mLevelCollectionViewModel.SelectedItem?.BusinessObject;
                 var dataAccessService = NinjectKernel.GetStandardKernel().Get<IDriverService>();
                 return dataAccessService.ReadMeasurementUnit(project, globalMLevelCollection, selectedMLevel);
             });
