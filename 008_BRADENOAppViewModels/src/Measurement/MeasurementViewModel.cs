@@ -296,7 +296,7 @@ namespace BRADENO.App.ViewModels.Measurement
                     row = _currentMSeries.BusinessObject.MValues.Row(_currentMSeries.Depth);
                 }
 
-                if (IsCal8Probe && _currentMSeries.BusinessObject.Orientation == Orientierung.Vertikal && row != null)
+                if (IsCal8Probe && _currentMSeries.BusinessObject.Orientation == Orientierung.Horizontal && row != null)
                 {
                     // only starting angle from 1st measuring round relevant
                     row.GetValue(1, Sensortyp.V, out _startAngle);
