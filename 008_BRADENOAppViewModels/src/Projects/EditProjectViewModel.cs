@@ -99,6 +99,7 @@ public class EditProjectViewModel: PageViewModelBase {
     private void ExecuteCommandUndo() {
         ProjectViewModel.GlobalProjectCollection.Load(ProjectViewModel.BusinessObject.GlobalId, ProjectViewModel);
         ProjectViewModel.Edited = false;
+        CommandSave.NotifyCanExecuteChanged();
         // The page's own Name and Description wrap the reloaded object: the view reads them again.
         OnPropertyChanged(string.Empty);
     }
