@@ -683,11 +683,10 @@ namespace BRADENO.App.ViewModels
         {
             get 
             {
-                // On first read with nothing selected, this quietly picks the first driver. It
-                // writes only the field and skips the setter, so none of the dependent fields are
-                // filled and Edited stays unchanged.
+                // On first read with nothing selected, this picks the first driver. It goes
+                // through the setter, so the dependent fields are filled and Edited is set.
                 if (_selectedDriverProxyViewModel == null && DriverProxies != null && DriverProxies.Any())
-                    _selectedDriverProxyViewModel = DriverProxies.First();
+                    SelectedDriverProxyViewModel = DriverProxies.First();
 
                 return _selectedDriverProxyViewModel; 
             }
