@@ -203,8 +203,9 @@ public abstract partial class SmartObservableCollection<T, TDataMessage> : Obser
             //Delete item from collection
             case DataManagerMessages.Deleted:
                 // IndexOf is taken before removal so the item that moves into that slot can be
-                // selected. If the last item was removed, the first item is selected instead. If
-                // the item is not found, IndexOf gives -1 and nothing happens.
+                // selected. If the last item was removed, the first item is selected instead, or
+                // none when the collection is empty. If the item is not found, IndexOf gives -1
+                // and nothing happens.
                 var delItem = GetItemFromCollection(message.ItemId);
                 var index = IndexOf(delItem);
                 if (delItem is not null)
@@ -213,7 +214,7 @@ public abstract partial class SmartObservableCollection<T, TDataMessage> : Obser
                     if (Count > index)
                         SelectItem(this[index]);
                     else
-                        SelectItem(this.FirstOrDefault());
+                        SelectFirstItem();
                     SaveRequested = true;
                 }
 
@@ -331,8 +332,9 @@ public abstract partial class SmartObservableCollection<T, TDataMessage> : Obser
             RemoveItemInternal(item);
         else
         {
-            Dispatcher.Post(() => RemoveItemInternal(item));
-            Task.Delay(10).Wait(); //Wait until dispatcher has finished
+            using var done = new ManualResetEventSlim();
+            Dispatcher.Post(() => { try { RemoveItemInternal(item); } finally { done.Set(); } });
+            done.Wait(); //Wait until dispatcher has finished
         }
     }
 
