@@ -269,6 +269,7 @@ public class EditVertTunnelViewModel : PageViewModelBase
         // edits.
         VertTunnelViewModel.GlobalVertTunnelCollection.Load(VertTunnelViewModel.BusinessObject.GlobalId, VertTunnelViewModel);
         VertTunnelViewModel.Edited = false;
+        CommandSave.NotifyCanExecuteChanged();
         // The page binds the forwarding properties of this view model, so all of them change.
         OnPropertyChanged(string.Empty);
     }
