@@ -343,6 +343,7 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
         else
             this.MValues.Clear();
         this.StateCurrentMeasurementRound = 0;
+        this.ContinuousMeasurementState = ContinuousMeasurementState.Empty;
     }
 
     /// <summary>
@@ -474,14 +475,14 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
             classification = ValueClassifications.Alert;
         var displayDigits = sensor.Sensorclass.DisplayDigits;
         var formatstring = new StringBuilder("0.", 20);
-        // Each display digit also divides the limit by ten, e.g. 2 digits turn 99 into 0 via
-        // integer division.
+        // Each display digit also divides the limit by ten, e.g. 2 digits turn 99 into 0.99.
+        var limit = (double)errorLimit;
         for (var i = 0; i < displayDigits; i++)
         {
             formatstring.Append("0");
-            errorLimit /= 10;
+            limit /= 10;
         }
-        if (tmp < errorLimit)
+        if (tmp < limit)
             return new DataCell(tmp.ToString(formatstring.ToString()), classification);
         // Values at or above the limit show "**" but keep their classification.
         return new DataCell("**", classification);
