@@ -95,9 +95,22 @@ namespace BRADENO.BusinessObjects
             {
                 return 0;
             }
-            // Ids that differ always give 1 and never -1, so this gives no ordering and serves
-            // only as an equality check.
-            return 1;
+            // Ids that differ are ordered field by field, from company down to series, by ordinal
+            // string comparison.
+            var result = string.CompareOrdinal(this.CompanyName, id.CompanyName);
+            if (result == 0)
+            {
+                result = string.CompareOrdinal(this.ProjectName, id.ProjectName);
+            }
+            if (result == 0)
+            {
+                result = string.CompareOrdinal(this.MLevelName, id.MLevelName);
+            }
+            if (result == 0)
+            {
+                result = string.CompareOrdinal(this.MSeriesName, id.MSeriesName);
+            }
+            return result;
         }
 
         public override string ToString()
