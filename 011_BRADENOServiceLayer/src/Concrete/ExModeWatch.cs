@@ -130,6 +130,8 @@ namespace BRADENO.ServiceLayer.Concrete
                 switch (State)
                 {
                     case ExModeWatchState.StartMeasurement:
+                        KIIok = false;
+                        CheckSwitchOn(message);
                         break;
                     case ExModeWatchState.Measurement:
                         message += "\r\n\r\n" + Resources.UserNotifications.AbweichungIgnorieren;
@@ -205,6 +207,8 @@ namespace BRADENO.ServiceLayer.Concrete
                 switch (State)
                 {
                     case ExModeWatchState.StartMeasurement:
+                        EIIok = false;
+                        CheckSwitchOn(message);
                         break;
                     case ExModeWatchState.Measurement:
                         message += "\r\n\r\n" + Resources.UserNotifications.AbweichungIgnorieren;
