@@ -256,13 +256,20 @@ namespace BRADENO.ServiceLayer.Concrete
                     if (status != StatusCode.Good)
                     {
                         _messenger.Send(new UserNotificationMessage { Type = NotificationType.Error, Message = string.Format(HKResources.ExportOPCUAWriteFailed, (uint)status) });
+                        return false;
                     }
+                    bool writeOk = true;
                     for (int i = 0; i < 6; i++)
                     {
                         if (writeResults[i] != (uint)StatusCode.Good)
                         {
                             _messenger.Send(new UserNotificationMessage { Type = NotificationType.Error, Message = string.Format(HKResources.ExportOPCUAWriteError, i + 1, writeResults[i]) });
+                            writeOk = false;
                         }
+                    }
+                    if (!writeOk)
+                    {
+                        return false;
                     }
 
                     _messenger.Send(new UserNotificationMessage { Type = NotificationType.Information, Message = string.Format(HKResources.ExportOPCUAFinished) });
