@@ -137,7 +137,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     }
 
 
-                    result.ResultType = ResultTypes.Success;
+                    result.ResultType = syncReturnCode == SyncReturnCodes.Success ? ResultTypes.Success : ResultTypes.AppSideGeneralException;
                 }
                 else
                 {
@@ -169,7 +169,8 @@ namespace BRADENO.ServiceLayer.Concrete
                 case HttpStatusCode.OK:
                     break;
                 case HttpStatusCode.BadRequest:
-                    break;
+                default:
+                    throw new InvalidOperationException($"Upload of projects failed. Status code: '{putResponse.StatusCode}' Status description: '{putResponse.StatusDescription}'");
             }
         }
 
@@ -269,7 +270,8 @@ namespace BRADENO.ServiceLayer.Concrete
                 case HttpStatusCode.OK:
                     break;
                 case HttpStatusCode.BadRequest:
-                    break;
+                default:
+                    throw new InvalidOperationException($"Upload of inclinometer data failed. Status code: '{putResponse.StatusCode}' Status description: '{putResponse.StatusDescription}'");
             }
         }
 
