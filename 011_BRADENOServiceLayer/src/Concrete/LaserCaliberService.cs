@@ -257,7 +257,11 @@ namespace BRADENO.ServiceLayer.Concrete
 
                                     startIdx = dataItem.AngleCounter;
                                 }
-                            }                            
+                            }
+                            else
+                            {
+                                startIdx = dataItem.AngleCounter;
+                            }
                             lastAngleCounter = dataItem.AngleCounter;
                             dataTurn[dataItem.AngleCounter] = dataItem;
                             enableWaitForZeroAngleCounter = false;
