@@ -102,8 +102,9 @@ public class MSequence
 
     /// <summary>
     /// Sets the start position, calibrates caliper sensors and zeroes the laser where present, then
-    /// asks to start. Returns false on a missing reference diameter, a failed reading on K1-K4 or
-    /// the laser, laser cancel, or a start dialog not confirmed.
+    /// asks to start. Returns false on a resumed step that ends the run, a missing reference
+    /// diameter, a failed reading on K1-K4 or the laser, laser cancel, or a start dialog not
+    /// confirmed.
     /// </summary>
     public async Task<bool> ShowStartDialogAsync()
     {
@@ -123,7 +124,10 @@ public class MSequence
         }
         else
         {
-            await GotoNextStepAsync(false);
+            if (!await GotoNextStepAsync(false))
+            {
+                return false;
+            }
         }
         UpdateStateView();
         TableGotoCurrent(_currentDepth);
