@@ -51,11 +51,11 @@ namespace BRADENO.ServiceLayer.Concrete
                 return false;
             }
 
-            // The version read also checks that the link works, but the port stays open when it
-            // fails, so a later OpenCommunication replaces _serialPort without closing the old
-            // one.
+            // The version read also checks that the link works; the port is closed again when it
+            // fails.
             if (!GetVersion(out _version))
             {
+                _serialPort.Close();
                 _logger.Debug("OpenCommunication: GetVersion with error");
                 return false;
             }
