@@ -539,7 +539,10 @@ namespace BRADENO.ServiceLayer.Concrete
         private bool SetMaxCurrentEmergencyMotorStop(int value)
         {
             byte userVariableNr = 21;
-            return _motorCommunication.SetUserVariable(userVariableNr, value);
+            lock (_motorFunctionObject)
+            {
+                return _motorCommunication.SetUserVariable(userVariableNr, value);
+            }
         }
 
         /// <summary>
@@ -586,7 +589,10 @@ namespace BRADENO.ServiceLayer.Concrete
         private bool GetMinSpeedForNoBrake(out int value)
         {
             byte userVariableNr = 25;
-            return _motorCommunication.GetUserVariable(userVariableNr, out value);
+            lock (_motorFunctionObject)
+            {
+                return _motorCommunication.GetUserVariable(userVariableNr, out value);
+            }
         }
 
         /// <summary>
@@ -776,7 +782,7 @@ namespace BRADENO.ServiceLayer.Concrete
         /// <summary>
         /// gets the temperature of the motor driver electronics inside
         /// </summary>
-        /// <param name="temperature">temperatur in [10*°C]</param>
+        /// <param name="temperature">temperatur in [°C]</param>
         private bool GetMotorDriverTemperature(out double temperature)
         {
             if (_simulation)
@@ -787,13 +793,13 @@ namespace BRADENO.ServiceLayer.Concrete
 
 
             temperature = 0;
-            // Axis parameter 221 is passed on unscaled; the documented unit is 10 × °C.
+            // Axis parameter 221 is read in 10 × °C and scaled to °C.
             if (!_motorCommunication.GetAxisParameter(221, out var temp))
             {
                 return false;
             }
 
-            temperature = temp;
+            temperature = temp / 10.0;
             return true;
         }
 
@@ -846,10 +852,10 @@ namespace BRADENO.ServiceLayer.Concrete
         /// <param name="motorStatus">current motor status</param>
         public static bool IsMotorStatusWithoutError(StatusFlag motorStatus)
         {
-            // Brake states count as no error, but MotorUnwind does not, even though it is a normal
-            // moving state.
+            // Brake states and both moving states count as no error.
             return motorStatus == StatusFlag.NoMovement ||
                    motorStatus == StatusFlag.MotorWind ||
+                   motorStatus == StatusFlag.MotorUnwind ||
                    motorStatus == StatusFlag.MotorStopBrakeAppliedSoon ||
                    motorStatus == StatusFlag.MotorStopBrakeApplied;
         }
