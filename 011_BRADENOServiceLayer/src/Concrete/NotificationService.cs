@@ -82,14 +82,13 @@ public class NotificationService : INotificationService
     }
 
     /// <summary>
-    /// string.Format with no arguments still parses braces, so a message holding a lone { or }
-    /// throws FormatException.
+    /// The message is passed through as is, so braces in it are shown literally.
     /// </summary>
     public void Error(string message)
     {
         _messenger.Send(new UserNotificationMessage
         {
-            Type = NotificationType.Error, Message = string.Format(message)
+            Type = NotificationType.Error, Message = message
         });
     }
 
@@ -97,7 +96,7 @@ public class NotificationService : INotificationService
     {
         _messenger.Send(new UserNotificationMessage
         {
-            Type = NotificationType.Information, Message = string.Format(message)
+            Type = NotificationType.Information, Message = message
         });
     }
 
@@ -105,7 +104,7 @@ public class NotificationService : INotificationService
     {
         _messenger.Send(new UserNotificationMessage
         {
-            Type = NotificationType.Warning, Message = string.Format(message)
+            Type = NotificationType.Warning, Message = message
         });
     }
 }
