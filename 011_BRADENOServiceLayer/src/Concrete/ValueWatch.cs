@@ -177,8 +177,9 @@ public class ValueWatch
         {
             state = SensorValueStates.Ok;
             // We only evaluate state if enough last values are available
-            if (lastValues.Count == c.NoLastValues)
+            if (lastValues.Count >= c.NoLastValues)
             {
+                lastValues.RemoveRange(0, lastValues.Count - c.NoLastValues);
                 foreach (double lastValue in lastValues)
                 {
                     // A stored reading of near zero is treated as unsettled, so a sensor reporting
@@ -314,10 +315,11 @@ public class ValueWatch
     public void Stop()
     {
         _soundHandler.Stop();
-        // Cancel is reported only while surveillance is running; the watch flag itself is not
-        // cleared here.
+        _searchSignalPlaying = false;
+        // Cancel is reported only while surveillance is running.
         if (_watchingValues)
             _messenger.Send(new ProgressInformationMessage { ProgressBarState = ProgressBarStates.Canceled });
+        _watchingValues = false;
     }
 
     private class SensorConfiguration
