@@ -348,11 +348,11 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
 
                 var dms = DataManagerMessages.Changed;
                 // Check Directory
-                var dirName = DirName(company.GlobalId);
+                var dirName = String.IsNullOrEmpty(dataPath) ? DirName(company.GlobalId) : dataPath;
                 var fileName = GetXmlFilename(company.GlobalId, dataPath);
 
-                // The directory check always uses the standard folder, even when dataPath points
-                // elsewhere.
+                // The directory check uses the folder the file is written to, so dataPath when
+                // given, else the standard folder.
                 if (!Directory.Exists(dirName))
                 {
                     dms = DataManagerMessages.New;
@@ -366,7 +366,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 var fileInfo = new FileInfo(fileName);
                 // Create truncates any existing file, so a failure part way through leaves a
                 // partial file that Load will reject.
-                var xw = fileInfo.Create();
+                using var xw = fileInfo.Create();
                 var xr = new RiXmlTextWriter(new XmlTextWriter(xw, Encoding.UTF8));
                 xr.WriteStart();
                 xr.WriteGeneralInfo(VersionInfo.ProgramName, VersionInfo.ProgramVersion, VersionInfo.ProgramDate);
