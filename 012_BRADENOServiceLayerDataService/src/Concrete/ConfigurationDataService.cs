@@ -95,8 +95,8 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 // read the file and the later one replaces the cached object.
                 lock (_ioLock)
                 {
-                    if (_configuration != null)
-                        return _configuration;
+                    if (this._configuration != null)
+                        return this._configuration;
                 }
 			}
 
@@ -105,10 +105,10 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
 
 		    var configPath = PathInfo.FilenameConfig();
 			_logger.Info("Loading configuration from file '" + configPath + "'...");
-            // A fresh object is assigned before parsing, so a failed load leaves only the fields
-            // read before the exception on the cached instance, and that partly filled object is
+            // A fresh local object is filled before it is cached, so a failed load leaves only the
+            // fields read before the exception on it, and that partly filled object is
             // what gets prepared, saved and returned below.
-            _configuration = new Configuration();
+            var _configuration = new Configuration();
 
 			try
 			{
@@ -394,6 +394,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
 
 		        _logger.Info("Configuration from file '" + configPath + "' loaded.");
                 Prepare(_configuration);
+                this._configuration = _configuration;
                 return _configuration;
 			}
 			catch (Exception ex)
