@@ -337,7 +337,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 {
                     // Rewrites the file during a load, without a sync update or notification, so
                     // the upgraded format and sync data persist.
-                    Save(ret, true, true);
+                    Save(ret, true, true, dataPath);
                 }
 
                 return ret;
@@ -369,11 +369,11 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 var proj = _projectDataService.Get(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, "");
 
                 // check path
-                if (!Directory.Exists(DirName(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, dataPath)))
+                if (!Directory.Exists(Path.GetDirectoryName(filename)))
                 {
                     // mLevel is new, add item and sync id
                     message = DataManagerMessages.New;
-                    Directory.CreateDirectory(DirName(mLevel.CompanyGlobalId, mLevel.ProjectGlobalId, mLevel.GlobalId, dataPath));
+                    Directory.CreateDirectory(Path.GetDirectoryName(filename));
 
                     // Init sync data
                     if (!mLevel.SyncDataInitialized())
@@ -401,7 +401,8 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 var fi = new FileInfo(filename);
                 // fi.Create truncates the file first, so an exception while writing leaves a
                 // partial file.
-                var xtw = new RiXmlTextWriter(new XmlTextWriter(fi.Create(), Encoding.UTF8));
+                using var fileStream = fi.Create();
+                var xtw = new RiXmlTextWriter(new XmlTextWriter(fileStream, Encoding.UTF8));
                 xtw.WriteStart();
                 xtw.WriteGeneralInfo(VersionInfo.ProgramName, VersionInfo.ProgramVersion, VersionInfo.ProgramDate);
                 XmlSave(xtw, mLevel);
