@@ -405,7 +405,7 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
         if (saveXml)
         {
             // When XmlLoad returned null but still set saveXml, s is null at this point.
-            Save(s, true, true);
+            Save(s, true, true, dataPath);
         }
         return s;
     }
@@ -446,8 +446,9 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
 
             var fileinfo = new FileInfo(GetXmlFilename(ms.CompanyGlobalId, ms.ProjectGlobalId, ms.MLevelGlobalId, ms.GlobalId, dataPath));
             // FileInfo.Create truncates any existing file. An exception between here and Close
-            // leaves a partly written file and an open stream.
-            var tw = new RiXmlTextWriter(new XmlTextWriter(fileinfo.Create(), Encoding.UTF8));
+            // leaves a partly written file.
+            using var fileStream = fileinfo.Create();
+            var tw = new RiXmlTextWriter(new XmlTextWriter(fileStream, Encoding.UTF8));
 
             tw.WriteStart();
             tw.WriteGeneralInfo(VersionInfo.ProgramName, VersionInfo.ProgramVersion, VersionInfo.ProgramDate);
@@ -1202,14 +1203,14 @@ public class MSeriesDataService:BaseDataService, IMSeriesDataService
     /// <summary>
     /// Marks the series as deleted through sync and saves it with skipSyncUpdate set, so that Save
     /// does not run Update over Delete. The files are kept. Get returns null for a missing file,
-    /// and Deleted is then read on null.
+    /// and nothing is done then.
     /// </summary>
     public void RemoveAsync(Guid companyGlobalId, Guid projectGlobalId, Guid mLevelGlobalId, Guid mSeriesGlobalId)
     {
         var series = Get(companyGlobalId, projectGlobalId, mLevelGlobalId,
             mSeriesGlobalId);
 
-        if (!series.Deleted)
+        if (series is not null && !series.Deleted)
         {
             var company = _companyDataService.Get(companyGlobalId);
             var project = _projectDataService.Get(companyGlobalId, projectGlobalId);
