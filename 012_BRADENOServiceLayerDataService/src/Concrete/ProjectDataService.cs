@@ -104,7 +104,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
             var project = this.Get(companyGlobalId, projectGlobalId);
             // A project that is already marked deleted is left alone, so a repeated call sends no
             // second Deleted message.
-            if (!project.Deleted)
+            if (project != null && !project.Deleted)
             {
                 var company = _companyDataService.Get(companyGlobalId);
                 // Uses the company's replica and project knowledge, so the deletion gets a sync
@@ -362,11 +362,11 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 var company = _companyDataService.Get(project.CompanyGlobalId);
 
                 // check if directory for project exists, else create
-                if (!Directory.Exists(DirName(project.CompanyGlobalId, project.GlobalId)))
+                if (!Directory.Exists(Path.GetDirectoryName(filename)))
                 {
                     // new 
                     saveMessage = DataManagerMessages.New;
-                    Directory.CreateDirectory(DirName(project.CompanyGlobalId, project.GlobalId));
+                    Directory.CreateDirectory(Path.GetDirectoryName(filename));
 
                     if (!project.SyncDataInitialized())
                     {
@@ -395,7 +395,8 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 FileInfo myFile = new FileInfo(filename);
                 // Create truncates the existing file before writing, so an exception while writing
                 // can leave it incomplete.
-                var xtw = new RiXmlTextWriter(new XmlTextWriter(myFile.Create(), Encoding.UTF8));
+                using var fileStream = myFile.Create();
+                var xtw = new RiXmlTextWriter(new XmlTextWriter(fileStream, Encoding.UTF8));
 
                 xtw.WriteStart();
                 xtw.WriteGeneralInfo(VersionInfo.ProgramName, VersionInfo.ProgramVersion, VersionInfo.ProgramDate);
