@@ -254,11 +254,10 @@ namespace PribeVia
                         return FrameResult.Error;
                     }
 
-                    state.Status = Status.Data;
+                    state.Status = preadframe.Len == 0 ? Status.Checksum1 : Status.Data;
                     state.Idx = 0;
                     break;
-                // A long telegram with Len 0 still enters this step, so its first checksum byte is
-                // stored as data and the frame fails.
+                // A long telegram with Len 0 skips this step and goes straight to the checksum.
                 case Status.Data:
                     state.process_crc(c);
                     preadframe.Daten[state.Idx++] = c;
