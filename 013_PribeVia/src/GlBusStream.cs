@@ -87,6 +87,7 @@ namespace PribeVia
                         }
                         else
                         {
+                            _recFrame = null;
                             return (idx);
                         }
                     }
