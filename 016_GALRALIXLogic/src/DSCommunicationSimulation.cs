@@ -212,7 +212,12 @@ namespace GALRALIX.Logic
       var r = new Random();
       for (var i = 0; i < 4; i++)
       {
-        if (!Info.Messen[i]) continue;
+        if (!Info.Messen[i])
+        {
+          // An empty segment keeps one segment per channel, so the parser's channel index still matches.
+          s += "A ";
+          continue;
+        }
         var randomRange = 0.3;
         var minimum = Info.Kanalinfos[i].Minimum;
         var range = Info.Kanalinfos[i].Maximum - minimum;
