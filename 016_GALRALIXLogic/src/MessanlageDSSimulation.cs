@@ -184,6 +184,8 @@ namespace GALRALIX.Logic
             catch (Exception ex)
             {
                 SimpleWartenfensterCallback(8, ex.Message, 100);
+                SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, ex.Message, 1, 0, 0);
+                return false;
             }
             finally
             {
