@@ -167,7 +167,12 @@ public class BluetoothStream : BaseCommunication, IDisposable
         {
             if (IoStream.CanRead)
             {
-                b = (byte)IoStream.ReadByte();
+                var value = IoStream.ReadByte();
+                if (value < 0)
+                {
+                    return false;
+                }
+                b = (byte)value;
                 return true;
             }
         }
