@@ -241,7 +241,7 @@ public class CustomSerialBlutoothLEStream : Stream
         }
         _logger.Warn($"{_logPrefix} GATT server disconnected. Trying to reconnect.");
         // Runs in the event callback and blocks that thread until the reconnect attempt finishes;
-        // services and characteristics are not fetched again here.
+        // services and characteristics are fetched again and notifications restarted afterwards.
         _device.Gatt.ConnectAsync().Wait();
         if (!_device.Gatt.IsConnected)
         {
@@ -249,6 +249,16 @@ public class CustomSerialBlutoothLEStream : Stream
             return;
         }
         _logger.Info($"{_logPrefix} GATT reconnected.");
+        if (_notifyService != null)
+            _notifyService.CharacteristicValueChanged -= ValueReceived;
+        _serialService = _device.Gatt.GetPrimaryServiceAsync(BluetoothUuid.FromGuid(GattServiceGuid)).Result;
+        _notifyService = _serialService?.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicNotifyGuid)).Result;
+        _writeService = _serialService?.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicWriteGuid)).Result;
+        if (_notifyService != null)
+        {
+            _notifyService.CharacteristicValueChanged += ValueReceived;
+            _notifyService.StartNotificationsAsync().Wait();
+        }
     }
 
     public async Task DisconnectAsync()
