@@ -684,8 +684,8 @@ namespace SELDANOR.Drivers
 			if (GetEnumIdxIfExists(name, parameterstruktur, linearisation, out int value)) return value;
 			if (!parameterstruktur.SearchElement(name, out Strukturelement element)) return -1;
 
-			// This fallback returns the list position of the default choice directly.
-			return EnumValueStrToValue(element, element.Default, out value) ? value : -1;
+			// This fallback maps the list position of the default choice to its external code.
+			return EnumValueStrToValue(element, element.Default, out value) ? linearisation[value] : -1;
 		}
 	
 		/// <summary>
