@@ -204,6 +204,8 @@ namespace SELDANOR.SerialCommunication
                 case DTRControl.Handshake:
                     break;
             }
+            if (FXONXOFF)
+                _serialPort.Handshake = _serialPort.Handshake == Handshake.RequestToSend ? Handshake.RequestToSendXOnXOff : Handshake.XOnXOff;
 
             try
             {
@@ -1051,7 +1053,7 @@ namespace SELDANOR.SerialCommunication
                     // Genug warten. Damit der Befehl auch angenommen wird.
                     Thread.Sleep(1100);
                     // Verbindung abbauen
-                    StringOut("ATH");
+                    StringOut("ATH\r");
 
                     // Me DTR aufheben.
                     DTR = false;
