@@ -353,7 +353,7 @@ namespace SELDANOR.SerialCommunication
                     for (int i = 0; !Done && i < suffixes.Length; i++)
                     {
                         suffixLength = suffixes[i].Length;
-                        Done = s.Length >= suffixLength && s.EndsWith(suffixes[i]);
+                        Done = s.Length >= suffixLength && s.EndsWith(suffixes[i], StringComparison.Ordinal);
                     }
                 }
                 else
@@ -386,7 +386,7 @@ namespace SELDANOR.SerialCommunication
                     // An empty suffix would match every string with EndsWith, so it is treated as
                     // "never done".
                     if (suffix != "")
-                        Done = s.Length >= SuffixLength && s.EndsWith(suffix);
+                        Done = s.Length >= SuffixLength && s.EndsWith(suffix, StringComparison.Ordinal);
                     else
                         Done = false;
                 }
@@ -811,8 +811,9 @@ namespace SELDANOR.SerialCommunication
 
         public override void Write(byte[] buffer, int offset, int count)
         {
-            // The result of BytesOut is ignored, and the position advances by count in every case.
-            ComPort.BytesOut(buffer,offset,count);
+            // A failed BytesOut throws, and the position advances by count only on success.
+            if (!ComPort.BytesOut(buffer,offset,count))
+                throw new IOException("Writing to the serial port failed.");
             WritePosition += count;
         }
 
@@ -820,7 +821,7 @@ namespace SELDANOR.SerialCommunication
 
         public override bool CanWrite => true;
 
-        public override bool CanSeek => true;
+        public override bool CanSeek => false;
 
         public override long Length
         {
