@@ -285,8 +285,16 @@ public class TcpComPort : BaseCommunication
                 return false;
             }
 
-            if (!ReconnectTcpClient())
+            try
             {
+                if (!ReconnectTcpClient())
+                {
+                    return false;
+                }
+            }
+            catch (Exception e)
+            {
+                Logger.Error(e, "ByteOut Exception 7");
                 return false;
             }
             
