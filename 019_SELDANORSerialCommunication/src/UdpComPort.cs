@@ -171,7 +171,7 @@ public class UdpComPort : BaseCommunication
     public override bool CloseCommunication()
     {
         if (!FOpen) return true;
-        udpClient.Close();
+        udpClient?.Close();
         FOpen = false;
         return true;
     }
