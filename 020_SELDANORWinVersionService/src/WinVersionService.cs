@@ -55,7 +55,7 @@ namespace SELDANOR.WinVersionService
 
             int major = os.Version.Major;
             int minor = os.Version.Minor;
-            bool hasServerVersion = false;
+            bool hasServerVersion = new ManagementObjectSearcher( "SELECT ProductType FROM Win32_OperatingSystem" ).Get().OfType<ManagementObject>().Select( x => x.GetPropertyValue( "ProductType" ) ).Any( x => x != null && Convert.ToUInt32( x ) != 1 );
             if ( major <= 4 )
             {
                 return WinVersions.AnyOlderVersion;
@@ -105,8 +105,8 @@ namespace SELDANOR.WinVersionService
                 return WinVersions.Windows8OrAbove;
             }
             // Any NT version not matched above, such as 6.3 or a higher major number, falls
-            // through to WinVista.
-            return WinVersions.WinVista;
+            // through to Windows8OrAbove.
+            return WinVersions.Windows8OrAbove;
         }
 
         /// <summary>
