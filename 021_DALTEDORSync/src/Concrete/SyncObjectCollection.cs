@@ -177,9 +177,9 @@ namespace DALTEDOR.Sync.Concrete
 
             foreach (T partnerItem in partnerData)
             {
-                // if partnerItem will finally be deleted on partners side, then we can break
+                // if partnerItem will finally be deleted on partners side, then we can skip it
                 // It's not necessary to save this item cause next time the replication is saved on partnerside it wont be replicated again.
-                if (partnerItem.ShouldFinallyBeDeleted()) break;
+                if (partnerItem.ShouldFinallyBeDeleted()) continue;
 
                 // Items are matched by GlobalId, which takes a linear scan per partner item.
                 T ownitem = this.FirstOrDefault(recipe => partnerItem.GlobalId == recipe.GlobalId);
@@ -210,9 +210,9 @@ namespace DALTEDOR.Sync.Concrete
 
             foreach (T partnerItem in backupData)
             {
-                // if partnerItem will finally be deleted on partners side, then we can break
+                // if partnerItem will finally be deleted on partners side, then we can skip it
                 // It's not necessary to save this item cause next time the replication is saved on partnerside it wont be replicated again.
-                if (partnerItem.ShouldFinallyBeDeleted()) break;
+                if (partnerItem.ShouldFinallyBeDeleted()) continue;
 
                 T ownitem = this.FirstOrDefault(recipe => partnerItem.GlobalId == recipe.GlobalId);
 
@@ -236,9 +236,9 @@ namespace DALTEDOR.Sync.Concrete
 
             foreach (T partnerItem in backupData)
             {
-                // if partnerItem will finally be deleted on partners side, then we can break
+                // if partnerItem will finally be deleted on partners side, then we can skip it
                 // It's not necessary to save this item cause next time the replication is saved on partnerside it wont be replicated again.
-                if (partnerItem.ShouldFinallyBeDeleted()) break;
+                if (partnerItem.ShouldFinallyBeDeleted()) continue;
 
                 T ownitem = this.FirstOrDefault(item => partnerItem.GlobalId == item.GlobalId);
 
@@ -260,9 +260,9 @@ namespace DALTEDOR.Sync.Concrete
             AutoRemoveFinally();
             foreach (T partnerItem in partnerData)
             {
-                // if partnerItem will finally be deleted on partners side, then we can break
+                // if partnerItem will finally be deleted on partners side, then we can skip it
                 // It's not necessary to save this item cause next time the replication is saved on partnerside it wont be replicated again.
-                if (partnerItem.ShouldFinallyBeDeleted()) break;
+                if (partnerItem.ShouldFinallyBeDeleted()) continue;
 
                 T ownitem = this.FirstOrDefault(recipe => partnerItem.GlobalId == recipe.GlobalId);
 
