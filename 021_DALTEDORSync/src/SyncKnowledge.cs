@@ -83,9 +83,9 @@ namespace DALTEDOR.Sync
     {
         public override string ToString()
         {
-            // Ticks 0 is printed as uninitialized. Ticks -1 from the lookup path falls through to
-            // new DateTime(-1), which throws ArgumentOutOfRangeException.
-            if (Ticks != 0)
+            // Ticks 0 is printed as uninitialized. Ticks -1 from the lookup path is printed as
+            // uninitialized too.
+            if (Ticks > 0)
             {
                 return $"SyncVersion {Replica:D} @{new DateTime(Ticks):s}";
             }
