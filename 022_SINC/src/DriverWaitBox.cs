@@ -31,8 +31,8 @@ namespace SINC
         }
         public void Show(string caption, string text, double percent, bool cancelButtonVisible)
         {
-            // Sums flags 16, 8, 4 and 1. caption and cancelButtonVisible are not passed on.
-            _wartenfensterCallback.Invoke(16 + 8 + 4 + 1, text, percent);
+            // Sums flag 16 (or 32 when cancelButtonVisible is false), 8, 4 and 1. caption is not passed on.
+            _wartenfensterCallback.Invoke((cancelButtonVisible ? 16 : 32) + 8 + 4 + 1, text, percent);
         }
         void SELDANOR.SerialCommunication.IWaitBox.Show(string caption, string text, double percent)
         {
