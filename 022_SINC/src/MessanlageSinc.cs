@@ -645,7 +645,7 @@ namespace SINC
         {
             // An empty text means no error. LoescheFehler restores that state without clearing the
             // function ID.
-            var ret = _letzterFehlertext != "";
+            var ret = !string.IsNullOrEmpty(_letzterFehlertext);
             if (ret)
             {
                 funktionID = _letzteFunktionId;
