@@ -1037,13 +1037,15 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                     Win32Interface.Get_M2(Projektlistensatz.PLPID, ref Blockgroesse, SendIndex + 1, ref MyMesswert, ref iCode);
 
                     // Get_M2 may return fewer records than requested; a block size of zero is then
-                    // checked with Check, and if that reports no error the loop leaves SendIndex
-                    // unchanged and asks for the same position again.
+                    // checked with Check, and if that reports no error the transfer ends at this
+                    // position.
                     OK = iCode == 0;
                     if (OK && Blockgroesse == 0)
                     {
                         Win32Interface.Check(ref iCode);
                         OK = iCode == 0;
+                        if (OK)
+                            break;
                     }
 
                     if (OK)
@@ -1129,7 +1131,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                     }
                 }
             }
-            return true;
+            return OK;
         }		
         finally
         {
