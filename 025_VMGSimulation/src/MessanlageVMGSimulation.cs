@@ -462,7 +462,7 @@ namespace VMGSimulation
 
                 // Start is cast to int. With the counts above, which are at most 600, this is
                 // exact.
-                for (int i = (int)Start; i < Anzahl && Ok; ++i)
+                for (int i = (int)Start; i < Start + Anzahl && Ok; ++i)
                 {
                     switch (AktMessprojektname)
                     {
