@@ -314,16 +314,16 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 var filename = GetXmlFilename(vertTunnel.GlobalId, dataPath);
                 // A new folder means a new item, which is reported as New instead of Changed
                 // so list views refresh.
-                if (!Directory.Exists(DirName(vertTunnel.GlobalId)))
+                if (!Directory.Exists(Path.GetDirectoryName(filename)))
                 {
                     dataManagerMessages = DataManagerMessages.New;
-                    Directory.CreateDirectory(DirName(vertTunnel.GlobalId));
+                    Directory.CreateDirectory(Path.GetDirectoryName(filename));
                 }
 
                 FileInfo fileInfo = new FileInfo(filename);
                 // Create truncates an existing file, so a failure during writing leaves a partial
                 // or empty file behind.
-                var tmp = fileInfo.Create();
+                using var tmp = fileInfo.Create();
 
                 RiXmlTextWriter rixtw = new RiXmlTextWriter(new XmlTextWriter(tmp, Encoding.UTF8));
                 rixtw.WriteStart();
