@@ -531,7 +531,7 @@ namespace TORSATRA
         public bool LetzterFehler(out int FunktionID, out string Fehlertext)
         {
             // An empty text means no error. LoescheFehler sets it back to empty.
-            bool fehlervorhanden = (LetzterFehlertext != "");
+            bool fehlervorhanden = !string.IsNullOrEmpty(LetzterFehlertext);
 
             if (fehlervorhanden)
             {

@@ -621,7 +621,7 @@ namespace SINC
     public bool LetzterFehler(out int funktionID, out string fehlertext)
     {
       // An empty text means no error is pending, and LoescheFehler restores that state.
-      bool retVal = _letzterFehlertext != "";
+      bool retVal = !string.IsNullOrEmpty(_letzterFehlertext);
       if (retVal)
       {
         funktionID = _letzteFunktionId;

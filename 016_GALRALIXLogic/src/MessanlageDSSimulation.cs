@@ -362,7 +362,7 @@ namespace GALRALIX.Logic
         {
             // An empty error text means "no error". LoescheFehler resets the text to empty, and in
             // that case zeros are returned with false.
-            bool ret = LetzterFehlertext != "";
+            bool ret = !string.IsNullOrEmpty(LetzterFehlertext);
             if (ret)
             {
                 FunktionID = LetzteFunktionID;

@@ -671,7 +671,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
     {
 	    // An empty text means no error; LoescheFehler clears only the text, so an old function ID
 	    // may remain.
-	    if (_letzterFehlertext != "") 
+	    if (!string.IsNullOrEmpty(_letzterFehlertext)) 
 	    {						
 		    funktionID  = _letzteFunktionId;
 		    fehlertext = _letzterFehlertext;
