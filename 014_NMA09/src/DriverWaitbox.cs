@@ -44,8 +44,8 @@ public class DriverWaitBox : IWaitBox
 
     public void Show(string caption, string text, double percent, bool cancelButtonVisible)
     {
-        // Caption and cancelButtonVisible are not passed; the cancel flag 16 is always set.
-        _wartenfensterCallback(8 | 16 | 4 | 1, text, percent);
+        // Caption is not passed; the cancel flag is 16 when cancelButtonVisible is set, else 32.
+        _wartenfensterCallback(8 | (cancelButtonVisible ? 16 : 32) | 4 | 1, text, percent);
     }
    
     void IWaitBox.Show(string caption, string text, double percent)
