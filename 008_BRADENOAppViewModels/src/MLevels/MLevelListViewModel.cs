@@ -113,13 +113,13 @@ namespace BRADENO.App.ViewModels.MLevels
                 var observableMLevelCollection = NinjectKernel.GetStandardKernel().Get<ObservableMLevelCollection>();
 
                 var mLevels = observableMLevelCollection.Select(x => x.BusinessObject).ToArray();
-                var project = observableProjectCollection.SelectedItem.BusinessObject;
+                var project = observableProjectCollection.SelectedItem?.BusinessObject;
 
                 // The selected level stays null when the level collection is empty.
                 MLevel mLevel = null;
                 if (observableMLevelCollection.Any())
                 {
-                    mLevel = observableMLevelCollection.SelectedItem.BusinessObject;
+                    mLevel = observableMLevelCollection.SelectedItem?.BusinessObject;
                 }
 
                 return _driverService.ReadMeasurementUnit(project, mLevels, mLevel);
