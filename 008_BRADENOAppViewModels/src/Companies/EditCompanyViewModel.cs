@@ -98,6 +98,7 @@ public class EditCompanyViewModel : PageViewModelBase
     {
         GlobalCompanyCollection.Load(CompanyViewModel.GlobalId, CompanyViewModel);
         CompanyViewModel.Edited = false;
+        CommandSave.NotifyCanExecuteChanged();
         // The page's own Name and Description wrap the reloaded object: the view reads them again.
         OnPropertyChanged(string.Empty);
     }

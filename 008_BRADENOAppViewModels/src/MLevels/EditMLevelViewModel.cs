@@ -156,6 +156,7 @@ namespace BRADENO.App.ViewModels.MLevels
         {
             MLevelViewModel.GlobalMLevelCollection.Load(MLevelViewModel.BusinessObject.GlobalId, MLevelViewModel);
             MLevelViewModel.Edited = false;
+            CommandSave.NotifyCanExecuteChanged();
             // The page's own Name, Description and Orientation wrap the reloaded object: the view reads them again.
             OnPropertyChanged(string.Empty);
         }

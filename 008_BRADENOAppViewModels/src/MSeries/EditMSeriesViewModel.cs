@@ -813,6 +813,10 @@ namespace BRADENO.App.ViewModels.MSeries
             // the edits in place, then clears the edited flag.
             MSeriesViewModel.GlobalMSeriesCollection.Load(MSeriesViewModel.BusinessObject.GlobalId, MSeriesViewModel, true);
             MSeriesViewModel.Edited = false;
+            // The reloaded name is a valid one, so Save and Measure are allowed again.
+            _nameIsValid = true;
+            CommandSave.NotifyCanExecuteChanged();
+            CommandMeasure.NotifyCanExecuteChanged();
             // The page binds the forwarding properties of this view model, so all of them change.
             OnPropertyChanged(string.Empty);
         }
