@@ -679,7 +679,7 @@ namespace BRADENO.BusinessObjects
 
         /// <summary>
         /// Fixed mode keeps the depth grid with zeroed values. The other modes drop all rows. All
-        /// modes reset the round counter.
+        /// modes reset the round counter and the continuous state.
         /// </summary>
         public void DeleteMValues()
         {
@@ -703,6 +703,7 @@ namespace BRADENO.BusinessObjects
             }
 
             StateCurrentMeasurementRound = 0;
+            ContinuousMeasurementState = ContinuousMeasurementState.Empty;
         }
 
         /// <summary>
@@ -884,16 +885,17 @@ namespace BRADENO.BusinessObjects
 
             var sb = new System.Text.StringBuilder("0.", 20);
 
-            // Each display digit divides errorLimit by 10 using integer division. Example: the
-            // default 99 with 2 digits gives 0. Values at or above the limit are shown as "**".
+            // Each display digit divides the limit by 10. Example: the default 99 with 2 digits
+            // gives 0.99. Values at or above the limit are shown as "**".
+            var limit = (double)errorLimit;
             for (var i = 0; i < digits; i++)
             {
                 sb.Append("0");
 
-                errorLimit /= 10;
+                limit /= 10;
             }
 
-            if (fehler < errorLimit)
+            if (fehler < limit)
             {
                 return new DataCell(fehler.ToString(sb.ToString()), classification);
             }

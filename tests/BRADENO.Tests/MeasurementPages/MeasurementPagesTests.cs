@@ -192,7 +192,9 @@ public class MeasurementPagesTests : IDisposable
         var series = Assert.Single(list.GlobalMSeriesCollection, s => s.Name == "N1");
         Assert.Equal(MeasurementStates.Complete, series.MeasurementState);
         Assert.Equal(3, series.MValuesTable.Count);
-        Assert.All(series.MValuesTable.Skip(1), row => Assert.DoesNotContain(row.Skip(1), cell => cell.DisplayString == "0.00"));
+        // Each sensor shows pass 1, pass 2 and their turnover error, which may round to 0.00.
+        Assert.All(series.MValuesTable.Skip(1), row => Assert.DoesNotContain(row.Skip(1).Where((_, i) => i % 3 != 2), cell => cell.DisplayString == "0.00"));
+        Assert.All(series.MValuesTable.Skip(1), row => Assert.DoesNotContain(row, cell => cell.DisplayString == "**"));
         Shows<MSeriesListView>();
     }
 
