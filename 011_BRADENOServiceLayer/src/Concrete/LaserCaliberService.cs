@@ -48,14 +48,17 @@ namespace BRADENO.ServiceLayer.Concrete
             _laserCaliberCommunication.StopMeasurements(); // No brk / unauth. measurement to reset
             if (!_laserCaliberCommunication.DeviceIdentification(out _deviceIdentification))
             {
+                _laserCaliberCommunication.CloseCommunication();
                 return false;
             }
             if (_deviceIdentification.DeviceType != 0x60)
             {
+                _laserCaliberCommunication.CloseCommunication();
                 return false;
             }
             if (!_laserCaliberCommunication.WriteParameterSensorOnOff(false))
             {
+                _laserCaliberCommunication.CloseCommunication();
                 return false;
             }
             _laserSensorOffset = laserCaliberOffset;

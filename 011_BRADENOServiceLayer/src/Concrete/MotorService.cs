@@ -105,6 +105,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 if (!_motorCommunication.Initialization(DepthToPositionVelocity(maxDepthVelocity), maxCurrenMotor))
                 {
                     _logger.Error("Init error: cannot start initialize motor communication!");
+                    _motorCommunication.CloseCommunication();
                     return false;
                 }
 
@@ -113,6 +114,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 var maxCurrentEmergencyMotorStop_mA = Convert.ToInt32(maxCurrentEmergencyMotorStop * 1000);
                 if (!SetMaxCurrentEmergencyMotorStop(maxCurrentEmergencyMotorStop_mA))
                 {
+                    _motorCommunication.CloseCommunication();
                     return false;
                 }
 
