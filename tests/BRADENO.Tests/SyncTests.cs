@@ -62,5 +62,8 @@ public class SyncTests
         expired.DeletionDate = DateTime.UtcNow.AddDays(-BaseSyncableObject.DaysUntilFinalDeletion - 1);
         a.Add(expired);
         Assert.Equal("Dam", Assert.Single(a.ExtractNewerItems(new SyncKnowledge())).Name);
+
+        b.Merge(replicaA, Transfer(new SyncObjectCollection<ProjectDto> { expired, NewProject("Tunnel", replicaA, knowledgeA) }), knowledgeB);
+        Assert.Equal(new[] { "Dam north", "Tunnel" }, b.Select(p => p.Name));
     }
 }

@@ -253,6 +253,12 @@ public class MeasurementPagesTests : IDisposable
         edit.CommandUndo.Execute(null);
         Dispatcher.UIThread.RunJobs();
         Assert.Equal(("S1", "S1", false), (nameBox.Text, series.Name, series.Edited));
+        nameBox.Text = "";
+        edit.CommandUndo.Execute(null);
+        Assert.True(edit.CommandSave.CanExecute(null));
+        edit.MinDepth = 0.5;
+        Assert.True(series.Edited);
+        edit.CommandUndo.Execute(null);
 
         var home = Path.GetDirectoryName(_kernel.Get<IConfigurationDataService>().GetDataDirectory())!;
         var directory = Environment.CurrentDirectory;

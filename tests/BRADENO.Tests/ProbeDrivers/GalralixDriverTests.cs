@@ -106,6 +106,17 @@ public class GalralixDriverTests
     }
 
     [Fact]
+    public void UnknownConnectionType_EndsInTheDriversErrorReport()
+    {
+        var host = OverComport();
+        host.Zugang.AccessParameter["Verbindungstyp"] = "Modem";
+
+        Assert.False(host.Initialisierung());
+        Assert.True(host.Proxy.Fehler.LetzterFehler(out int funktion, out _));
+        Assert.Equal(Konstanten.fktInitialisierung, funktion);
+    }
+
+    [Fact]
     public void Bluetooth_WithoutRadio_EndsInTheDriversErrorReport()
     {
         NinjectKernel.GetStandardKernel().Bind<IBluetoothManager>().To<BluetoothManager>().InSingletonScope();

@@ -171,7 +171,8 @@ public class MeasurementServiceTests : IDisposable
 
     /// <summary>
     /// ExModeWatch reaches Measurement only once all four channels passed; then a pressure deviation
-    /// between the two channels, or three timeouts in a row, switch the probe off and ask.
+    /// between the two channels, or three timeouts in a row, switch the probe off and ask. A
+    /// deviation while starting again switches off, asks and keeps the start-up state.
     /// </summary>
     [Fact]
     public void ExModeWatch_StartNeedsAllFourChannels_ThenDeviationOrTimeoutsTrip()
@@ -203,11 +204,21 @@ public class MeasurementServiceTests : IDisposable
             Assert.Empty(shown);
             watch.TimeoutCounter = 3;
             Assert.StartsWith(UserNotifications.ProbeCommunicationFailed, Assert.Single(shown));
+
+            shown.Clear();
+            watch.Initialize();
+            watch.CheckKI(2.0);
+            watch.CheckKII(2.5);
+            watch.CheckEI(1.0);
+            watch.CheckEII(1.0);
+            Assert.Equal(ExModeWatchState.StartMeasurement, watch.State);
+            Assert.Contains(UserNotifications.ExBetriebAbschalten, Assert.Single(shown));
         }
         finally
         {
             ServiceKernel.MessageBox.Answer = MessageDialogResult.Affirmative;
             shown.Clear();
+            _kernel.Get<IDriverService>().ExMode = false;
         }
     }
 
@@ -251,6 +262,7 @@ public class MeasurementServiceTests : IDisposable
         for (var i = 0; i < 150 && !motor.ActualDepthReached; i++) await Task.Delay(20);
         Assert.Equal(0, motor.ActualDepth);
         Assert.True(MotorService.IsMotorStatusWithoutError(motor.ActualStatus));
+        Assert.True(MotorService.IsMotorStatusWithoutError(StatusFlag.MotorUnwind));
         Assert.True(motor.Stop());
         Assert.True(motor.Done());
 
