@@ -184,6 +184,8 @@ namespace GALRALIX.Logic
             catch (Exception ex)
             {
                 SimpleWartenfensterCallback(8, ex.Message, 100);
+                SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, ex.Message, 1, 0, 0);
+                return false;
             }
             finally
             {
@@ -360,7 +362,7 @@ namespace GALRALIX.Logic
         {
             // An empty error text means "no error". LoescheFehler resets the text to empty, and in
             // that case zeros are returned with false.
-            bool ret = LetzterFehlertext != "";
+            bool ret = !string.IsNullOrEmpty(LetzterFehlertext);
             if (ret)
             {
                 FunktionID = LetzteFunktionID;
