@@ -461,10 +461,10 @@ namespace GALRALIX.Logic {
 
             for (int i = 0; i < ci.Kanalinfos.Length; i++) {
                 // This filter and the one in the copy loop below must stay identical, since the
-                // first pass sizes the array the second pass fills. Entries whose Kategorie equals
-                // 1000, the value of TimeOut, are left out; with 6 entries of which 2 match,
+                // first pass sizes the array the second pass fills. Entries whose Kategorie is
+                // KAT_AUS (1000, a switched-off slot) are left out; with 6 entries of which 2 match,
                 // Kanalinfos gets 4.
-                if (ci.Kanalinfos[i].Kategorie != TimeOut) {
+                if (ci.Kanalinfos[i].Kategorie != MRecConst.KAT_AUS) {
                     count++;
                 }
             }
@@ -472,7 +472,7 @@ namespace GALRALIX.Logic {
             Kanalinfos = new Kanalinfo[count];
             int z = 0;
             for (int i = 0; i < ci.Kanalinfos.Length; i++) {
-                if (ci.Kanalinfos[i].Kategorie != TimeOut) {
+                if (ci.Kanalinfos[i].Kategorie != MRecConst.KAT_AUS) {
                     Kanalinfos[z] = ci.Kanalinfos[i];
                     z++;
                 }

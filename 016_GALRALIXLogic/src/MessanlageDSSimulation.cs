@@ -390,12 +390,13 @@ namespace GALRALIX.Logic
 
             controllerInfo = _dsCommunication.ControllerInfo;
             int z = 0;
-            // The first pass counts the channels whose Kategorie is not 1000, so the result array
-            // can be sized exactly. The second pass copies them in their original order. For
-            // example, five controller channels with one of Kategorie 1000 give four Kanalinfos.
+            // The first pass counts the channels whose Kategorie is not KAT_AUS (1000, a switched-off
+            // slot), so the result array can be sized exactly. The second pass copies them in their
+            // original order. For example, five controller channels with one switched off give four
+            // Kanalinfos.
             for (int i = 0; i < controllerInfo.Kanalinfos.Length; i++)
             {
-                if (controllerInfo.Kanalinfos[i].Kategorie != 1000)
+                if (controllerInfo.Kanalinfos[i].Kategorie != MRecConst.KAT_AUS)
                 {
                     z++;
                 }
@@ -405,7 +406,7 @@ namespace GALRALIX.Logic
             int x = 0;
             for (int i = 0; i < controllerInfo.Kanalinfos.Length; i++)
             {
-                if (controllerInfo.Kanalinfos[i].Kategorie != 1000)
+                if (controllerInfo.Kanalinfos[i].Kategorie != MRecConst.KAT_AUS)
                 {
                     Kanalinfos[x] = controllerInfo.Kanalinfos[i];
                     x++;
