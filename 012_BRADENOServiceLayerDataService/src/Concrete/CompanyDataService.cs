@@ -366,15 +366,15 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 var fileInfo = new FileInfo(fileName);
                 // Create truncates any existing file, so a failure part way through leaves a
                 // partial file that Load will reject.
-                using var xw = fileInfo.Create();
-                var xr = new RiXmlTextWriter(new XmlTextWriter(xw, Encoding.UTF8));
-                xr.WriteStart();
-                xr.WriteGeneralInfo(VersionInfo.ProgramName, VersionInfo.ProgramVersion, VersionInfo.ProgramDate);
+                using var fileStream = fileInfo.Create();
+                var xtw = new RiXmlTextWriter(new XmlTextWriter(fileStream, Encoding.UTF8));
+                xtw.WriteStart();
+                xtw.WriteGeneralInfo(VersionInfo.ProgramName, VersionInfo.ProgramVersion, VersionInfo.ProgramDate);
 
-                XmlSave(xr, company);
+                XmlSave(xtw, company);
 
-                xr.WriteEnd();
-                xr.Close();
+                xtw.WriteEnd();
+                xtw.Close();
                 if (!skipNotificationOnSave)
                 {
                     _messenger.Send(new CompanyMessage

@@ -323,9 +323,9 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 FileInfo fileInfo = new FileInfo(filename);
                 // Create truncates an existing file, so a failure during writing leaves a partial
                 // or empty file behind.
-                using var tmp = fileInfo.Create();
+                using var fileStream = fileInfo.Create();
 
-                RiXmlTextWriter rixtw = new RiXmlTextWriter(new XmlTextWriter(tmp, Encoding.UTF8));
+                RiXmlTextWriter rixtw = new RiXmlTextWriter(new XmlTextWriter(fileStream, Encoding.UTF8));
                 rixtw.WriteStart();
 
                 rixtw.WriteGeneralInfo(VersionInfo.ProgramName,
