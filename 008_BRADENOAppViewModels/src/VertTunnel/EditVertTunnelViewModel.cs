@@ -161,10 +161,10 @@ public class EditVertTunnelViewModel : PageViewModelBase
                 newMLevelVm.BusinessObject = newMLevel;
                 newMLevelVm.Name = VertTunnelViewModel.Name + " - "+ AppResources.Measurement +" 1";
                 
-                var test = newMLevelVm.GlobalMLevelCollection
+                var sameNamedMLevel = newMLevelVm.GlobalMLevelCollection
                     .FirstOrDefault(x => x.BusinessObject.Deleted == false && x.Name == newMLevelVm.Name);
                 
-                if (test != null)
+                if (sameNamedMLevel != null)
                 {
                     _messenger.Send<UserNotificationMessage>(new()
                     {
@@ -201,10 +201,10 @@ public class EditVertTunnelViewModel : PageViewModelBase
                 newMLevelVm.BusinessObject = newMLevel;
                 newMLevelVm.Name = VertTunnelViewModel.Name + " - "+ AppResources.Measurement +" 2";
                 
-                var test = newMLevelVm.GlobalMLevelCollection
+                var sameNamedMLevel = newMLevelVm.GlobalMLevelCollection
                     .FirstOrDefault(x => x.BusinessObject.Deleted == false && x.Name == newMLevelVm.Name);
                 
-                if (test != null)
+                if (sameNamedMLevel != null)
                 {
                     _messenger.Send<UserNotificationMessage>(new()
                     {
