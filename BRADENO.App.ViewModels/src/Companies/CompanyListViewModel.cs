@@ -28,13 +28,13 @@ public class CompanyListViewModel : PageViewModelBase
         // Create new business object 
         var company = new Company(Guid.NewGuid());
 
-        // Create new ViewModel for project
-        var projectViewModel = NinjectKernel.GetStandardKernel().Get<CompanyViewModel>();
-        projectViewModel.BusinessObject = company;
+        // Create new ViewModel for company
+        var companyViewModel = NinjectKernel.GetStandardKernel().Get<CompanyViewModel>();
+        companyViewModel.BusinessObject = company;
 
-        // Create new EditViewModel for project
+        // Create new EditViewModel for company
         var editCompanyViewModel = NinjectKernel.GetStandardKernel().Get<EditCompanyViewModel>();
-        editCompanyViewModel.CompanyViewModel = projectViewModel;
+        editCompanyViewModel.CompanyViewModel = companyViewModel;
 
         // Navigate
         var mainVm = NinjectKernel.GetStandardKernel().Get<MainViewModel>();

@@ -149,9 +149,9 @@ public class ObservableVertTunnelCollection : SmartObservableCollection<VertTunn
     /// <summary>
     /// Builds a fresh view model for an item id, using the same rules as Load.
     /// </summary>
-    protected override VertTunnelViewModel GetItemFromDataManager(Guid companyGuid) {
+    protected override VertTunnelViewModel GetItemFromDataManager(Guid vertTunnelGlobalId) {
         var vm = new VertTunnelViewModel(_messenger);
-        Load(companyGuid, vm);
+        Load(vertTunnelGlobalId, vm);
         return vm;
     }
 }

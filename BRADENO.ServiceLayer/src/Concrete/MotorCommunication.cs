@@ -582,10 +582,10 @@ namespace BRADENO.ServiceLayer.Concrete
         /// <returns>true if SUCCESS else false</returns>
         public bool SetActualPosition(int value)
         {
-            byte getActualPosition_id = 52;
+            byte actualPosition_id = 52;
             // Writing parameter 52 redefines the current position without moving the motor, which
             // is how a zero point is set.
-            return SetAxisParameter(getActualPosition_id, value);
+            return SetAxisParameter(actualPosition_id, value);
         }
 
         /// <summary>
