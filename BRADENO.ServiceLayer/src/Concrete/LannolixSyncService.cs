@@ -256,8 +256,8 @@ namespace BRADENO.ServiceLayer.Concrete
 
         private async Task SyncInclinometerDataToServer(Guid projectGlobalId, SyncDataPackageDto<SyncInclinometerDataDto> partnerSyncDataPackage, CancellationToken cancellationToken)
         {
-            var syncProjectDataDto = _syncInclinometerDataManager.GetOurNewData(_companyGlobalId, projectGlobalId, partnerSyncDataPackage.ReplicaId, partnerSyncDataPackage.Knowledge);
-            var jsonString = JsonConvert.SerializeObject(syncProjectDataDto);
+            var syncInclinometerDataDto = _syncInclinometerDataManager.GetOurNewData(_companyGlobalId, projectGlobalId, partnerSyncDataPackage.ReplicaId, partnerSyncDataPackage.Knowledge);
+            var jsonString = JsonConvert.SerializeObject(syncInclinometerDataDto);
             RestRequest request = new RestRequest("inclinometer/data", Method.Put);
             request.AddQueryParameter("userId", _userId);
             request.AddQueryParameter("projectGlobalId", projectGlobalId.ToString("N"));

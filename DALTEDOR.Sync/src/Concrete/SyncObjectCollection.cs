@@ -182,7 +182,7 @@ namespace DALTEDOR.Sync.Concrete
                 if (partnerItem.ShouldFinallyBeDeleted()) continue;
 
                 // Items are matched by GlobalId, which takes a linear scan per partner item.
-                T ownitem = this.FirstOrDefault(recipe => partnerItem.GlobalId == recipe.GlobalId);
+                T ownitem = this.FirstOrDefault(item => partnerItem.GlobalId == item.GlobalId);
 
                 if (ownitem != null)
                 {
@@ -214,7 +214,7 @@ namespace DALTEDOR.Sync.Concrete
                 // It's not necessary to save this item cause next time the replication is saved on partnerside it wont be replicated again.
                 if (partnerItem.ShouldFinallyBeDeleted()) continue;
 
-                T ownitem = this.FirstOrDefault(recipe => partnerItem.GlobalId == recipe.GlobalId);
+                T ownitem = this.FirstOrDefault(item => partnerItem.GlobalId == item.GlobalId);
 
                 // This mutates the backup's item object itself, which is then stored here.
                 partnerItem.Update(partnerItem.UpdateReplica, ownKnowledge);
@@ -264,7 +264,7 @@ namespace DALTEDOR.Sync.Concrete
                 // It's not necessary to save this item cause next time the replication is saved on partnerside it wont be replicated again.
                 if (partnerItem.ShouldFinallyBeDeleted()) continue;
 
-                T ownitem = this.FirstOrDefault(recipe => partnerItem.GlobalId == recipe.GlobalId);
+                T ownitem = this.FirstOrDefault(item => partnerItem.GlobalId == item.GlobalId);
 
                 if (ownitem != null)
                 {

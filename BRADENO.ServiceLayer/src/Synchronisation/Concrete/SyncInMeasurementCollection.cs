@@ -57,52 +57,52 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                 // below so that its sensors and values are available.
                 foreach (var mSeries in _mSeriesDataManager.Get(_companyGlobalId, _projectGlobalId, mLevel.GlobalId, true))
                 {
-                    // load all data from MSereis
-                    var mSereis = _mSeriesDataManager.Get(_companyGlobalId, _projectGlobalId, mLevel.GlobalId, mSeries.GlobalId, null);
-                    // transform MSereis to data transfer object
-                    var mSereisDto = new InMeasurementDto
+                    // load all data from MSeries
+                    var loadedMSeries = _mSeriesDataManager.Get(_companyGlobalId, _projectGlobalId, mLevel.GlobalId, mSeries.GlobalId, null);
+                    // transform MSeries to data transfer object
+                    var mSeriesDto = new InMeasurementDto
                     {
-                        CreateReplica = mSereis.CreateReplica,
-                        CreateTicks = mSereis.CreateTicks,
-                        Deleted = mSereis.Deleted,
-                        DeleteReplica = mSereis.DeleteReplica,
-                        DeletionDate = mSereis.DeletionDate,
-                        GlobalId = mSereis.GlobalId,
-                        UpdateReplica = mSereis.UpdateReplica,
-                        UpdateTicks = mSereis.UpdateTicks,
-                        Date = TimeZoneInfo.ConvertTimeToUtc(mSereis.Date, _localZone),
-                        Depth = mSereis.Depth,
-                        Description = mSereis.Description,
+                        CreateReplica = loadedMSeries.CreateReplica,
+                        CreateTicks = loadedMSeries.CreateTicks,
+                        Deleted = loadedMSeries.Deleted,
+                        DeleteReplica = loadedMSeries.DeleteReplica,
+                        DeletionDate = loadedMSeries.DeletionDate,
+                        GlobalId = loadedMSeries.GlobalId,
+                        UpdateReplica = loadedMSeries.UpdateReplica,
+                        UpdateTicks = loadedMSeries.UpdateTicks,
+                        Date = TimeZoneInfo.ConvertTimeToUtc(loadedMSeries.Date, _localZone),
+                        Depth = loadedMSeries.Depth,
+                        Description = loadedMSeries.Description,
                         DeviceMeasuringPointGlobalId = mLevel.GlobalId,
-                        EndDate = TimeZoneInfo.ConvertTimeToUtc(mSereis.EndDate, _localZone),
-                        EvaluationMethod = (EvaluationMethodDto)mSereis.EvaluationMethod,
-                        IsZeroMeasurement = mSereis.IsZeroMeasurement,
-                        MagneticDeclinationX = mSereis.MagneticDeclinationX,
-                        MagneticDeclinationY = mSereis.MagneticDeclinationY,
-                        MagneticDeclinationZ = mSereis.MagneticDeclinationZ,
-                        MeasurementState = (InMeasurementStateDto)mSereis.MeasurementState,
-                        MeasuringSequence = (MeasuringSequenceDto)mSereis.MeasuringSequence,
-                        MinDepth = mSereis.MinDepth,
-                        Name = mSereis.Name,
-                        NumberMeasurementFilter = mSereis.NumberMeasurementFilter,
-                        Orientation = (OrientationDto)mSereis.Orientation,
+                        EndDate = TimeZoneInfo.ConvertTimeToUtc(loadedMSeries.EndDate, _localZone),
+                        EvaluationMethod = (EvaluationMethodDto)loadedMSeries.EvaluationMethod,
+                        IsZeroMeasurement = loadedMSeries.IsZeroMeasurement,
+                        MagneticDeclinationX = loadedMSeries.MagneticDeclinationX,
+                        MagneticDeclinationY = loadedMSeries.MagneticDeclinationY,
+                        MagneticDeclinationZ = loadedMSeries.MagneticDeclinationZ,
+                        MeasurementState = (InMeasurementStateDto)loadedMSeries.MeasurementState,
+                        MeasuringSequence = (MeasuringSequenceDto)loadedMSeries.MeasuringSequence,
+                        MinDepth = loadedMSeries.MinDepth,
+                        Name = loadedMSeries.Name,
+                        NumberMeasurementFilter = loadedMSeries.NumberMeasurementFilter,
+                        Orientation = (OrientationDto)loadedMSeries.Orientation,
                         ProjectGlobalId = projectGlobalId,
-                        StateCurrentDepth = mSereis.StateCurrentDepth,
-                        StateCurrentMeasurementRound = mSereis.StateCurrentMeasurementRound,
-                        StateDepth = mSereis.StateDepth,
-                        StateMeasuringSequence = (MeasuringSequenceDto)mSereis.StateMeasuringSequence,
-                        StateStepLength = mSereis.StateStepLength,
-                        StepLength = mSereis.StepLength,
-                        StepLengthMode = mSereis.StepLengthMode == StepLengthMode.Variable ? StepLengthModeDto.Variable : StepLengthModeDto.Fixed,
-                        TurnoverType = (TurnoverTypeDto)mSereis.TurnoverType,
-                        UseB0 = mSereis.UseB0,
-                        User = mSereis.User,
+                        StateCurrentDepth = loadedMSeries.StateCurrentDepth,
+                        StateCurrentMeasurementRound = loadedMSeries.StateCurrentMeasurementRound,
+                        StateDepth = loadedMSeries.StateDepth,
+                        StateMeasuringSequence = (MeasuringSequenceDto)loadedMSeries.StateMeasuringSequence,
+                        StateStepLength = loadedMSeries.StateStepLength,
+                        StepLength = loadedMSeries.StepLength,
+                        StepLengthMode = loadedMSeries.StepLengthMode == StepLengthMode.Variable ? StepLengthModeDto.Variable : StepLengthModeDto.Fixed,
+                        TurnoverType = (TurnoverTypeDto)loadedMSeries.TurnoverType,
+                        UseB0 = loadedMSeries.UseB0,
+                        User = loadedMSeries.User,
                     };
                     // transform sensors
-                    mSereisDto.Sensors = new List<SensorDto>();
-                    foreach (var sensor in mSereis.Sensors)
+                    mSeriesDto.Sensors = new List<SensorDto>();
+                    foreach (var sensor in loadedMSeries.Sensors)
                     {
-                        mSereisDto.Sensors.Add(new SensorDto
+                        mSeriesDto.Sensors.Add(new SensorDto
                         {
                             CompassMode = (SensorDto.SensorCompassModeDto)sensor.CompassMode,
                             ControlMeasurement1 = sensor.ControlMeasurement1,
@@ -129,18 +129,18 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                         });
                     }
                     // transform mvalues
-                    mSereisDto.MValues = new MValuesDto();
-                    mSereisDto.MValues.Clear();
-                    foreach (var mValueRow in mSereis.MValues)
+                    mSeriesDto.MValues = new MValuesDto();
+                    mSeriesDto.MValues.Clear();
+                    foreach (var mValueRow in loadedMSeries.MValues)
                     {
                         var row = new MValueRowDto(mValueRow.Depth);
                         // The number of rounds comes from the series' own measuring sequence, so
                         // each row gets one value per round per sensor, with rounds counted from
                         // 1. For example, two rounds and four sensors give eight values per depth
                         // row.
-                        for (var i = 1; i <= MSeries.DetermineNumberOfMeasuringRounds(mSereis.MeasuringSequence); i++)
+                        for (var i = 1; i <= MSeries.DetermineNumberOfMeasuringRounds(loadedMSeries.MeasuringSequence); i++)
                         {
-                            foreach (var sensor in mSereis.Sensors)
+                            foreach (var sensor in loadedMSeries.Sensors)
                             {
                                 // The same value variable is reused across every row, round and
                                 // sensor and is passed as out, so GetValue sets it on every call.
@@ -152,9 +152,9 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
                             }
                         }
 
-                        mSereisDto.MValues.Add(row);
+                        mSeriesDto.MValues.Add(row);
                     }
-                    InnerArray.Add(mSereisDto);
+                    InnerArray.Add(mSeriesDto);
                 }
             }
         }
