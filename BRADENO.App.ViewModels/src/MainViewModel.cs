@@ -20,7 +20,7 @@ using System.Diagnostics;
 using System.IO;
 using System.Linq;
 using System.Text;
-using BusParam = BRADENO.Resources.AppResources;
+using BRADENO.Resources;
 
 namespace BRADENO.App.ViewModels
 {
@@ -159,10 +159,10 @@ namespace BRADENO.App.ViewModels
             switch (message.ProgressBarState)
             {
                 case ProgressBarStates.Hide: await messageBox.CloseProgressDialogAsync(string.Empty, 1); messageBox.SetOverlayVisible.Invoke(false); break;
-                case ProgressBarStates.Ok: await messageBox.CloseProgressDialogAsync(BusParam.Ok, 2); messageBox.SetOverlayVisible.Invoke(false); break;
-                case ProgressBarStates.Failed: await messageBox.CloseProgressDialogAsync(BusParam.Failed, 4); messageBox.SetOverlayVisible.Invoke(false); break;
-                case ProgressBarStates.Timeout: await messageBox.CloseProgressDialogAsync(BusParam.Timeout2, 4); messageBox.SetOverlayVisible.Invoke(false); break;
-                case ProgressBarStates.Canceled: await messageBox.CloseProgressDialogAsync(BusParam.Canceled, 4); messageBox.SetOverlayVisible.Invoke(false); break;
+                case ProgressBarStates.Ok: await messageBox.CloseProgressDialogAsync(AppResources.Ok, 2); messageBox.SetOverlayVisible.Invoke(false); break;
+                case ProgressBarStates.Failed: await messageBox.CloseProgressDialogAsync(AppResources.Failed, 4); messageBox.SetOverlayVisible.Invoke(false); break;
+                case ProgressBarStates.Timeout: await messageBox.CloseProgressDialogAsync(AppResources.Timeout2, 4); messageBox.SetOverlayVisible.Invoke(false); break;
+                case ProgressBarStates.Canceled: await messageBox.CloseProgressDialogAsync(AppResources.Canceled, 4); messageBox.SetOverlayVisible.Invoke(false); break;
             }
             if (message.Percent > 0)
             {
@@ -381,7 +381,7 @@ namespace BRADENO.App.ViewModels
             #region set current header
 
             if (CurrentPage is SettingsViewModel)
-                CurrentHeader = BusParam.Settings;
+                CurrentHeader = AppResources.Settings;
             else if (CurrentPage is VertTunnelListViewModel vertTunnelListVm)
             {
                 // The tunnel list is reloaded from the selected project on every arrival, so a
@@ -393,54 +393,54 @@ namespace BRADENO.App.ViewModels
                 // The last visited page is saved only for list pages; edit, measurement and
                 // readout pages are never saved, so a restart resumes at the enclosing list.
                 SaveLastVisitedViewAndIds(CurrentPage);
-                CurrentHeader = $"{vertTunnelCollection.ProjectName} | {BusParam.VerticalTunnels}";
+                CurrentHeader = $"{vertTunnelCollection.ProjectName} | {AppResources.VerticalTunnels}";
             }
             else if (CurrentPage is EditVertTunnelViewModel)
             {
-                CurrentHeader = BusParam.EditVerticalTunnel;
+                CurrentHeader = AppResources.EditVerticalTunnel;
             }
             else if (CurrentPage is DoubleMSeriesListViewModel doubleMSeriesListViewModel)
             {
                 SaveLastVisitedViewAndIds(CurrentPage);
-                CurrentHeader = BusParam.MeasuringPoints;
+                CurrentHeader = AppResources.MeasuringPoints;
                 var currentVertTunnel = NinjectKernel.GetStandardKernel().Get<ObservableVertTunnelCollection>().SelectedItem;
                 if (currentVertTunnel != null)
                 {
-                    CurrentHeader = $"{currentVertTunnel.Name} | {BusParam.Measurements}";
+                    CurrentHeader = $"{currentVertTunnel.Name} | {AppResources.Measurements}";
                 }
             }
             else if (CurrentPage is CreateDoubleMSeriesViewModel)
             {
-                CurrentHeader = BusParam.EditDoubleMSeries;
+                CurrentHeader = AppResources.EditDoubleMSeries;
             }
             else if (CurrentPage is EditDoubleMSeriesViewModel)
             {
-                CurrentHeader = BusParam.Messwerttabelle;
+                CurrentHeader = AppResources.Messwerttabelle;
             }
             else if (CurrentPage is CompanyListViewModel)
             {
                 NinjectKernel.GetStandardKernel().Get<ObservableCompanyCollection>().Initialize();
                 SaveLastVisitedViewAndIds(CurrentPage);
-                CurrentHeader = BusParam.Companies;
+                CurrentHeader = AppResources.Companies;
             }
             else if (CurrentPage is EditCompanyViewModel)
             {
-                CurrentHeader = BusParam.EditCompany;
+                CurrentHeader = AppResources.EditCompany;
             }
             else if (CurrentPage is ProjectListViewModel projectListVm)
             {
                 SaveLastVisitedViewAndIds(CurrentPage);
-                CurrentHeader = $"{projectListVm.GlobalProjectCollection.CompanyName} | {BusParam.Projects}";
+                CurrentHeader = $"{projectListVm.GlobalProjectCollection.CompanyName} | {AppResources.Projects}";
             }
             else if (CurrentPage is EditProjectViewModel)
-                CurrentHeader = BusParam.EditProject;
+                CurrentHeader = AppResources.EditProject;
             else if (CurrentPage is MLevelListViewModel mLevelListVm)
             {
                 SaveLastVisitedViewAndIds(CurrentPage);
-                CurrentHeader = $"{mLevelListVm.GlobalMLevelCollection.ProjectName} | {BusParam.MeasuringPoints}";
+                CurrentHeader = $"{mLevelListVm.GlobalMLevelCollection.ProjectName} | {AppResources.MeasuringPoints}";
             }
             else if (CurrentPage is EditMLevelViewModel)
-                CurrentHeader = BusParam.EditMeasuringPoint;
+                CurrentHeader = AppResources.EditMeasuringPoint;
             else if (CurrentPage is MSeriesListViewModel mSeriesListVm)
             {
                 SaveLastVisitedViewAndIds(CurrentPage);
@@ -454,10 +454,10 @@ namespace BRADENO.App.ViewModels
                     var mLevel = NinjectKernel.GetStandardKernel().Get<ObservableMLevelCollection>().SelectedItem;
                     mSeriesListVm.GlobalMSeriesCollection.Initialize(company.GlobalId, project.GlobalId, mLevel.GlobalId, mLevel.Name);
                 }
-                CurrentHeader = $"{mSeriesListVm.GlobalMSeriesCollection.MLevelName} | {BusParam.Measurements}";
+                CurrentHeader = $"{mSeriesListVm.GlobalMSeriesCollection.MLevelName} | {AppResources.Measurements}";
             }
             else if (CurrentPage is EditMSeriesViewModel)
-                CurrentHeader = BusParam.EditMeasurement;
+                CurrentHeader = AppResources.EditMeasurement;
             else if (CurrentPage is MeasurementViewModel)
                 CurrentHeader = (CurrentPage as MeasurementViewModel).CurrentMSeries.Name;
             else if (CurrentPage is ReadoutViewModel)
@@ -533,19 +533,19 @@ namespace BRADENO.App.ViewModels
             {
                 NavigateTo(NinjectKernel.GetStandardKernel().Get<ProjectListViewModel>());
             }
-            else if (CurrentPage is EditProjectViewModel editProjctctVm)
+            else if (CurrentPage is EditProjectViewModel editProjectVm)
             {
-                if (editProjctctVm.ProjectViewModel.Edited)
-                    editProjctctVm.CommandUndo.Execute(null);
+                if (editProjectVm.ProjectViewModel.Edited)
+                    editProjectVm.CommandUndo.Execute(null);
 
                 // Sync runs only when the edit flagged it and sync is enabled in settings; the
                 // flag is cleared even when the sync command cannot run.
-                if (editProjctctVm.ProjectViewModel.SyncNeeded && _settingsVm.SyncEnabled)
+                if (editProjectVm.ProjectViewModel.SyncNeeded && _settingsVm.SyncEnabled)
                 {
                     var companyVm = NinjectKernel.GetStandardKernel().Get<ObservableCompanyCollection>().SelectedItem;
                     if (companyVm != null && companyVm.CommandSync.CanExecute(null))
                         companyVm.CommandSync.Execute(null);
-                    editProjctctVm.ProjectViewModel.SyncNeeded = false;
+                    editProjectVm.ProjectViewModel.SyncNeeded = false;
                 }
 
                 NavigateTo(NinjectKernel.GetStandardKernel().Get<ProjectListViewModel>());

@@ -193,11 +193,11 @@ namespace BRADENO.App.ViewModels
             {
                 if (_allOptions.Count == 0)
                 {
-                    _allOptions.Add(new TurnoverOption { Index = 0, Value = MPUmschlagtyp.usKeiner, Text = TechnicalTermsWorkadound.UmschlagKeiner });
-                    _allOptions.Add(new TurnoverOption { Index = 1, Value = MPUmschlagtyp.us180Grad, Text = TechnicalTermsWorkadound.UmschlagDrehung180 });
-                    _allOptions.Add(new TurnoverOption { Index = 2, Value = MPUmschlagtyp.usAnschlussvert, Text = TechnicalTermsWorkadound.UmschlagAnschlussvert });
-                    _allOptions.Add(new TurnoverOption { Index = 3, Value = MPUmschlagtyp.us90Gradlinks, Text = TechnicalTermsWorkadound.UmschlagDrehung90 });
-                    _allOptions.Add(new TurnoverOption { Index = 4, Value = MPUmschlagtyp.us180GradSchrittw, Text = TechnicalTermsWorkadound.UmschlagDrehung180GradSchrittw });
+                    _allOptions.Add(new TurnoverOption { Index = 0, Value = MPUmschlagtyp.usKeiner, Text = TechnicalTermsWorkaround.UmschlagKeiner });
+                    _allOptions.Add(new TurnoverOption { Index = 1, Value = MPUmschlagtyp.us180Grad, Text = TechnicalTermsWorkaround.UmschlagDrehung180 });
+                    _allOptions.Add(new TurnoverOption { Index = 2, Value = MPUmschlagtyp.usAnschlussvert, Text = TechnicalTermsWorkaround.UmschlagAnschlussvert });
+                    _allOptions.Add(new TurnoverOption { Index = 3, Value = MPUmschlagtyp.us90Gradlinks, Text = TechnicalTermsWorkaround.UmschlagDrehung90 });
+                    _allOptions.Add(new TurnoverOption { Index = 4, Value = MPUmschlagtyp.us180GradSchrittw, Text = TechnicalTermsWorkaround.UmschlagDrehung180GradSchrittw });
                 }
 
                 return _allOptions;
@@ -208,7 +208,7 @@ namespace BRADENO.App.ViewModels
         /// The fields are read from the resources once, when the class is first used. After that
         /// they keep the texts of the culture that was active at that point.
         /// </summary>
-        public static class TechnicalTermsWorkadound
+        public static class TechnicalTermsWorkaround
         {
             public static string UmschlagKeiner = Resources.TechnicalTerms.UmschlagKeiner;
             public static string UmschlagDrehung180 = Resources.TechnicalTerms.UmschlagDrehung180;
