@@ -361,10 +361,10 @@ namespace PribeVia
         private readonly int _repeats = DefRepeats;
 
         /// <summary>
-        /// cnt is the total wait in ms from the call, not per byte; frames with the wrong direction
+        /// timeoutMs is the total wait in ms from the call, not per byte; frames with the wrong direction
         /// or control field are dropped and the search continues.
         /// </summary>
-        public bool Wait(int expectedCFeldFilter, out GlBusFrame inFrame, int cnt)
+        public bool Wait(int expectedCFeldFilter, out GlBusFrame inFrame, int timeoutMs)
         {
             byte data;
             var state = new State();
@@ -372,7 +372,7 @@ namespace PribeVia
             var result = FrameResult.Incomplete;
             // The deadline uses the port's clock when a port exists, so it matches the time base
             // of the connection.
-            var endTime = Now().AddMilliseconds(cnt);
+            var endTime = Now().AddMilliseconds(timeoutMs);
             while (Now() < endTime)
             {
                 if (!GetData(out data))
@@ -453,13 +453,13 @@ namespace PribeVia
         /// </summary>
         /// <param name="outFrame">Anfrage-Telegramm.</param>
         /// <param name="inFrame">Antwort-Telegramm.</param>
-        /// <param name="cnt">Wartezeit in ms.</param>
+        /// <param name="timeoutMs">Wartezeit in ms.</param>
         /// <returns>True wenn eine passende Antwort angekommen ist.</returns>
-        public bool send_and_reply(GlBusFrame outFrame, out GlBusFrame inFrame, int cnt)
+        public bool send_and_reply(GlBusFrame outFrame, out GlBusFrame inFrame, int timeoutMs)
         {
             inFrame = null;
             // One first try plus _repeats retries; the default 3 gives up to 4 sends, each with
-            // the full cnt timeout.
+            // the full timeoutMs timeout.
             for (var i = 0; i < _repeats + 1; i++)
             {
                 // Clears stale input first so a late reply to an earlier try cannot be taken as
@@ -467,7 +467,7 @@ namespace PribeVia
                 DeleteBuffer();
                 send_frame(outFrame);
                 // Replies must carry the same control field as the request.
-                if (Wait(outFrame.CFeld, out inFrame, cnt))
+                if (Wait(outFrame.CFeld, out inFrame, timeoutMs))
                 {
                     return true;
                 }

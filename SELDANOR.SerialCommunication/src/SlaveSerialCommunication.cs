@@ -444,7 +444,7 @@ namespace SELDANOR.SerialCommunication
         /// Times are written relative to the first item logged, so the first line shows 0. Each
         /// byte is printed as decimal, hex and its decoded character.
         /// </summary>
-        private void WriteLogging(StreamWriter sr, BufferItem bi, ref bool First, ref long StartTime, bool Send)
+        private void WriteLogging(StreamWriter writer, BufferItem bi, ref bool First, ref long StartTime, bool Send)
         {
             if (First)
             {
@@ -465,7 +465,7 @@ namespace SELDANOR.SerialCommunication
                 s = "";
             }
             string sSendReceive = Send ? "Send      " : "Receive   ";
-            sr.WriteLine($"{bi.Time - StartTime,8}: {sSendReceive}{bi.Data,3}  {bi.Data,2:X} {s}");
+            writer.WriteLine($"{bi.Time - StartTime,8}: {sSendReceive}{bi.Data,3}  {bi.Data,2:X} {s}");
         }
 
 

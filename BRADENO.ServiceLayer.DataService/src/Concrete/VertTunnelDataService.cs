@@ -150,7 +150,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
         /// </summary>
         public VertTunnel Load(Guid globalId, Boolean skipNotificationOnSave = false, string dataPath = null)
         {
-            bool restoreGlobalId;
+            bool needResave;
 
             // Every failure, including a missing or malformed element, ends in null; exceptions
             // are logged and not rethrown.
@@ -169,7 +169,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
 
                 VertTunnel vertTunnel = new VertTunnel(globalId, Guid.Empty);
 
-                restoreGlobalId = false;
+                needResave = false;
                 XmlDocument doc = new XmlDocument();
                 // External entities and DTDs are not resolved while loading.
                 doc.XmlResolver = null;
@@ -229,7 +229,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                 {
                     _logger.Warn($"Error loading {vertTunnel}': Element <Lannolix> not found!");
                     vertTunnel.OpcUaEndpoint = String.Empty;
-                    restoreGlobalId = true;
+                    needResave = true;
                 }
                 else
                 {
@@ -237,7 +237,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
                     vertTunnel.OpcUaEndpoint = rixrd.ReadSchemaString("OpcUaEndpoint", String.Empty,true);
                 }
 
-                if (restoreGlobalId)
+                if (needResave)
                 {
                     // Saved with notifications suppressed, so loading an old file does not
                     // broadcast an update; note this also invalidates the cache entry being

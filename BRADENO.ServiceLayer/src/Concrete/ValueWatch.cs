@@ -220,10 +220,10 @@ public class ValueWatch
             returnValue = false;
         }
 
-        Configuration c_ = _configurationDataService.Get(false);
+        Configuration configuration = _configurationDataService.Get(false);
         // The global switch overrides the per-sensor result, but the reading is still recorded in
         // the history.
-        if (!c_.ValueWatchEnabled)
+        if (!configuration.ValueWatchEnabled)
         {
             state = SensorValueStates.NotMonitored;
         }
