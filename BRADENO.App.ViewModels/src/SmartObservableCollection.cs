@@ -349,7 +349,7 @@ public abstract partial class SmartObservableCollection<T, TDataMessage> : Obser
     /// <summary>
     /// Inserts hardly new item into collection. This mechanism is needed for automatic sorting of the collection.
     /// </summary>
-    private void InserItemInternal(T newItem)
+    private void InsertItemInternal(T newItem)
     {
         // A null item is ignored, but the outside caller still passes it on to SelectItem.
         if (newItem is not null)
@@ -380,10 +380,10 @@ public abstract partial class SmartObservableCollection<T, TDataMessage> : Obser
     protected virtual void InsertItem(T newItem)
     {
         if (Dispatcher.CheckAccess())
-            InserItemInternal(newItem);
+            InsertItemInternal(newItem);
         else
         {
-            Dispatcher.Post(() => InserItemInternal(newItem));
+            Dispatcher.Post(() => InsertItemInternal(newItem));
             Task.Delay(10).Wait();
         }
     }

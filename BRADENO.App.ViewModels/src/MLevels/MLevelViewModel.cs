@@ -154,11 +154,11 @@ namespace BRADENO.App.ViewModels.MLevels
         {
             var exportservice = GetStandardKernel().Get<IExportService>();
             var exportDir = exportservice.GetExportDir(GlobalMLevelCollection.CompanyGlobalId, GlobalMLevelCollection.ProjectGlobalId);
-            var fileName = SelectExportFolder(exportDir);
+            var exportPath = SelectExportFolder(exportDir);
             // A null or empty folder skips the export and gives no message.
-            if (fileName is not null && fileName.Length > 0)
+            if (exportPath is not null && exportPath.Length > 0)
             {                
-               GetStandardKernel().Get<IExportService>().ExportXml(BusinessObject, fileName, true);
+               GetStandardKernel().Get<IExportService>().ExportXml(BusinessObject, exportPath, true);
             }
         }
 

@@ -847,10 +847,10 @@ namespace BRADENO.App.ViewModels.MSeries
             // state; a failed save stops here silently.
             if (!MSeriesViewModel.Edited || MSeriesViewModel.Save().ResultType == ResultTypes.Success)
             {
-                var x = BRADENO.BusinessObjects.NinjectKernel.GetStandardKernel().Get<ObservableMLevelCollection>();
+                var mLevelCollection = BRADENO.BusinessObjects.NinjectKernel.GetStandardKernel().Get<ObservableMLevelCollection>();
                 // mLevelVM is dereferenced right after without a check, so the series' level must
                 // be present in the level collection.
-                var mLevelVM = x.FirstOrDefault(x => x.GlobalId == MSeriesViewModel.BusinessObject.MLevelGlobalId);
+                var mLevelVM = mLevelCollection.FirstOrDefault(x => x.GlobalId == MSeriesViewModel.BusinessObject.MLevelGlobalId);
                 var measurementViewModel = BRADENO.BusinessObjects.NinjectKernel.GetStandardKernel().Get<MeasurementViewModel>();
                 // ConfigureAwait(true) keeps the navigation below on the UI thread.
                 var result = await measurementViewModel.SetupMeasurementAsync(MSeriesViewModel, MSeriesViewModel.BusinessObject.Orientation,

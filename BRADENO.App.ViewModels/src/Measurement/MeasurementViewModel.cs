@@ -132,7 +132,7 @@ namespace BRADENO.App.ViewModels.Measurement
         /// Error records only bump the sensor's error counter and keep the previous value, angle
         /// and calliper label.
         /// </summary>
-        private void DisplayValue(MesswertRec record, SensorValueStates sensorValueSate)
+        private void DisplayValue(MesswertRec record, SensorValueStates sensorValueState)
         {
             SensorViewModel? vm;
             if (_sensors.TryGetValue(record.Messkanal, out vm))
@@ -145,7 +145,7 @@ namespace BRADENO.App.ViewModels.Measurement
                 }
 
                 vm.Value = MeasuredValueConverter.RawValueToDisplayValue(record.Messwert, vm.BusinessObject.ZeroValue, vm.BusinessObject.Offset);
-                vm.ValueState = sensorValueSate;
+                vm.ValueState = sensorValueState;
 
                 // Throws if no current MSeries is set; the exception is not caught here.
                 switch (_currentMSeries.BusinessObject.Orientation)

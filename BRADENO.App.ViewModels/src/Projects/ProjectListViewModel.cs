@@ -65,8 +65,8 @@ public class ProjectListViewModel : PageViewModelBase {
         var project = new Project(GlobalProjectCollection.CompanyGlobalId, GlobalProjectCollection.CompanyName, Guid.NewGuid());
         var vm = NinjectKernel.GetStandardKernel().Get<ProjectViewModel>();
         vm.BusinessObject = project;
-        var epvm = new EditProjectViewModel(vm);
-        _mainViewModel.NavigateTo(epvm);
+        var editProjectViewModel = new EditProjectViewModel(vm);
+        _mainViewModel.NavigateTo(editProjectViewModel);
     }
 
     private bool CanExecuteCommandAddProject() {

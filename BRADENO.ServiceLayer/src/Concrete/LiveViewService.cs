@@ -281,10 +281,10 @@ namespace BRADENO.ServiceLayer.Concrete
                     // A failed command is reported, but the values are still read in this pass.
                     if (!_driverService.ExecuteNextCommand(out resultProbeCommand))
                     {
-                        var errorMessagge = string.Format(UserNotifications.ErrorExecuteProbeCommand, resultProbeCommand);
+                        var errorMessage = string.Format(UserNotifications.ErrorExecuteProbeCommand, resultProbeCommand);
                         _messenger.Send(new UserNotificationMessage()
                         {
-                            Message = errorMessagge,
+                            Message = errorMessage,
                             Type = NotificationType.Error
                         });
                     }

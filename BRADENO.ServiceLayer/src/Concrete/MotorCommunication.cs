@@ -369,7 +369,7 @@ namespace BRADENO.ServiceLayer.Concrete
             // Three attempts in all, with 100 ms between them, so a command that never succeeds
             // blocks for about 3 × (100 ms receive timeout + 100 ms sleep) minus the last sleep,
             // roughly 500 ms.
-            var repititions = 3;
+            var repetitions = 3;
 
             while (!SendAndReceiveTMCLInternal(
                       sendCommandNumber,
@@ -378,10 +378,10 @@ namespace BRADENO.ServiceLayer.Concrete
                       sendValue,
                       out receiveValue))
             {
-                repititions--;
-                if (repititions == 0)
+                repetitions--;
+                if (repetitions == 0)
                 {
-                    _logger.Debug("SendAndReceiveTMCL: Maximum repititions reached!");
+                    _logger.Debug("SendAndReceiveTMCL: Maximum repetitions reached!");
                     return false;
                 }
 

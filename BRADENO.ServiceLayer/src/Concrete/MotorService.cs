@@ -98,11 +98,11 @@ namespace BRADENO.ServiceLayer.Concrete
                 }
 
                 // Changes units here
-                var maxCurrenMotor = 12;// in [A]
+                var maxCurrentMotor = 12;// in [A]
 
                 // The maximum speed is converted to steps/s before it is sent; a maximum of 1 m/s
                 // becomes 23.
-                if (!_motorCommunication.Initialization(DepthToPositionVelocity(maxDepthVelocity), maxCurrenMotor))
+                if (!_motorCommunication.Initialization(DepthToPositionVelocity(maxDepthVelocity), maxCurrentMotor))
                 {
                     _logger.Error("Init error: cannot start initialize motor communication!");
                     _motorCommunication.CloseCommunication();
@@ -125,7 +125,7 @@ namespace BRADENO.ServiceLayer.Concrete
         public bool InitForContinuousMeasurement()
         {
             // Uses the same 12 A limit as the running current, written as 12000 mA.
-            var maxCurrentEmergencyMotorStop_mA = Convert.ToInt32(12 * 1000);
+            var maxCurrentEmergencyMotorStop_mA = 12 * 1000;
             if (!SetMaxCurrentEmergencyMotorStop(maxCurrentEmergencyMotorStop_mA))
             {
                 return false;
