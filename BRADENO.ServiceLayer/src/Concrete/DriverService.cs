@@ -143,10 +143,10 @@ public class DriverService : IDriverService
                         WartenfensterCallback,
                         MeldungsfensterCallback);
 
-                    var vmg09simuDriversClass = new MessanlageVMGSimulation();
-                    string dataDirNmaSimu = Path.Combine(PathInfo.DriverDataDirectory(), "VMGSimulation");
+                    var vmgSimuDriversClass = new MessanlageVMGSimulation();
+                    string dataDirVmgSimu = Path.Combine(PathInfo.DriverDataDirectory(), "VMGSimulation");
 
-                    DriverProxyList.InsertDriver(vmg09simuDriversClass, "", dataDirNmaSimu, "VMGSimulation", 0, "IMessprojekte",
+                    DriverProxyList.InsertDriver(vmgSimuDriversClass, "", dataDirVmgSimu, "VMGSimulation", 0, "IMessprojekte",
                         WartenfensterCallback,
                         MeldungsfensterCallback);
 
@@ -178,58 +178,58 @@ public class DriverService : IDriverService
 
         // Bit 0x02 closes the dialog before bit 0x01 opens one, so setting both flags replaces the
         // dialog.
-        if ((aktion & 0x02) != 0)
+        if ((aktion & Konstanten.wfVerbergen) != 0)
         {
             messageService.CloseProgressDialogAsync(string.Empty, 1);
         }
 
-        if ((aktion & 0x01) != 0)
+        if ((aktion & Konstanten.wfAnzeigen) != 0)
         {
             messageService.ShowProgressDialogAsync(caption, text, false);
         }
 
-        if ((aktion & 4) != 0)
+        if ((aktion & Konstanten.wfTextSetzen) != 0)
         {
             messageService.SetProgressText(text);
         }
 
-        if ((aktion & 5) != 0)
+        if ((aktion & Konstanten.wfAnzeigenText) != 0)
         {
             messageService.SetProgressText(text);
         }
 
-        if ((aktion & 29) != 0)
+        if ((aktion & Konstanten.wfAnzeigenTextProzentAbbruch) != 0)
         {
             messageService.SetProgress(prozent);
         }
 
-        if ((aktion & 4) != 0)
+        if ((aktion & Konstanten.wfTextSetzen) != 0)
         {
             messageService.SetProgressText(text);
         }
 
-        if ((aktion & 8) != 0)
+        if ((aktion & Konstanten.wfProzentSetzen) != 0)
         {
             messageService.SetProgress(prozent);
         }
 
-        if ((aktion & 16) != 0)
+        if ((aktion & Konstanten.wfAbbruchSetzen) != 0)
         {
             messageService.SetCancelButton(true);
         }
 
-        if ((aktion & 32) != 0)
+        if ((aktion & Konstanten.wfAbbruchLoeschen) != 0)
         {
             messageService.SetCancelButton(false);
         }
 
-        if ((aktion & 64) != 0)
+        if ((aktion & Konstanten.wfAbbruchZuruecksetzen) != 0)
         {
             messageService.ResetCancelButton();
         }
 
         // With bit 128 the return value is the cancel state; without it, true is returned.
-        if ((aktion & 128) != 0)
+        if ((aktion & Konstanten.wfAbbruchTesten) != 0)
         {
             result = messageService.ProgressIsCanceled();
         }
@@ -248,19 +248,19 @@ public class DriverService : IDriverService
         // Unknown message types keep the Info notification.
         switch (typ)
         {
-            case 0:
+            case Konstanten.tyWarnung:
                 notificationType = NotificationType.Warning;
                 break;
-            case 1:
+            case Konstanten.tyFehler:
                 notificationType = NotificationType.Error;
                 break;
-            case 2:
+            case Konstanten.tyInformation:
                 notificationType = NotificationType.Information;
                 break;
-            case 3:
+            case Konstanten.tyBestaetigung:
                 notificationType = NotificationType.Information;
                 break;
-            case 4:
+            case Konstanten.tyBenutzerdefiniert:
                 notificationType = NotificationType.Question;
                 break;
             default:
@@ -273,20 +273,20 @@ public class DriverService : IDriverService
         // Information.
         switch (buttons)
         {
-            case 0:
-            case 2:
+            case Konstanten.btsOk:
+            case Konstanten.btsOkHilfe:
                 dialogType = DialogType.Notification;
                 break;
-            case 1:
-            case 3:
+            case Konstanten.btsOKAbbruch:
+            case Konstanten.btsOKAbbruchHilfe:
                 dialogType = DialogType.OkCancel;
                 break;
-            case 4:
-            case 6:
+            case Konstanten.btsJaNein:
+            case Konstanten.btsJaNeinHilfe:
                 dialogType = DialogType.YesNo;
                 break;
-            case 5:
-            case 7:
+            case Konstanten.btsJaNeinAbbruch:
+            case Konstanten.btsJaNeinAbbruchHilfe:
                 dialogType = DialogType.YesNoCancel;
                 break;
             default:
@@ -297,37 +297,37 @@ public class DriverService : IDriverService
 
         // Return codes: 0 for OK, 1 for Cancel in an OK/Cancel dialog, and 2 or 3 for the two
         // answers of a Yes/No dialog. Any other outcome returns 0.
-        var r = 0;
+        var r = Konstanten.btOk;
         switch (dialogType)
         {
             case DialogType.Notification:
                 if (result == MessageDialogResult.Affirmative)
                 {
-                    r = 0;
+                    r = Konstanten.btOk;
                 }
 
                 break;
             case DialogType.OkCancel:
                 if (result == MessageDialogResult.Affirmative)
                 {
-                    r = 0;
+                    r = Konstanten.btOk;
                 }
 
                 if (result == MessageDialogResult.Negative)
                 {
-                    r = 1;
+                    r = Konstanten.btAbbruch;
                 }
 
                 break;
             case DialogType.YesNo:
                 if (result == MessageDialogResult.Affirmative)
                 {
-                    r = 2;
+                    r = Konstanten.btJa;
                 }
 
                 if (result == MessageDialogResult.Negative)
                 {
-                    r = 3;
+                    r = Konstanten.btNein;
                 }
 
                 break;
@@ -546,16 +546,16 @@ public class DriverService : IDriverService
             switch (cmd.Method.Name)
             {
                 case "SetIlluminationCommand":
-                    commandId = 1;
+                    commandId = (int)CommandIDs.SetIlluminationCommand;
                     break;
                 case "SetT4PositionCommand":
-                    commandId = 2;
+                    commandId = (int)CommandIDs.SetT4PositionCommand;
                     break;
                 case "ResetT4PositionCommand":
-                    commandId = 3;
+                    commandId = (int)CommandIDs.ResetT4PositionCommand;
                     break;
                 case "SetSeitblickadapterCommand":
-                    commandId = 4;
+                    commandId = (int)CommandIDs.SetSeitblickadapterCommand;
                     break;
                 default:
                     commandId = 0;
@@ -649,122 +649,122 @@ public class DriverService : IDriverService
         {
             foreach (var o in kanalinfos)
             {
-                if (o.Kategorie == 1062)
+                if (o.Kategorie == Konstanten.KTEI)
                 {
                     hasS15R = true;
                 }
 
-                if (o.Kategorie == 1063)
+                if (o.Kategorie == Konstanten.KTEII)
                 {
                     hasS15L = true;
                 }
 
-                if (o.Kategorie == 1060)
+                if (o.Kategorie == Konstanten.KTKI)
                 {
                     hasS45R = true;
                 }
 
-                if (o.Kategorie == 1061)
+                if (o.Kategorie == Konstanten.KTKII)
                 {
                     hasS45L = true;
                 }
 
-                if (o.Kategorie == 1030)
+                if (o.Kategorie == Konstanten.KTT4Pkt_0)
                 {
                     hasT401 = true;
                 }
 
-                if (o.Kategorie == 1031)
+                if (o.Kategorie == Konstanten.KTT4Pkt_90)
                 {
                     hasT402 = true;
                 }
 
-                if (o.Kategorie == 1032)
+                if (o.Kategorie == Konstanten.KTT4Pkt_180)
                 {
                     hasT403 = true;
                 }
 
-                if (o.Kategorie == 1033)
+                if (o.Kategorie == Konstanten.KTT4Pkt_270)
                 {
                     hasT404 = true;
                 }
 
-                if (o.Kategorie == 1007)
+                if (o.Kategorie == Konstanten.KTX)
                 {
                     hasX = true;
                 }
 
-                if (o.Kategorie == 1008)
+                if (o.Kategorie == Konstanten.KTY)
                 {
                     hasY = true;
                 }
 
-                if (o.Kategorie == 1040)
+                if (o.Kategorie == Konstanten.KTKaliber_1)
                 {
                     hasKal11 = true;
                 }
 
-                if (o.Kategorie == 1041)
+                if (o.Kategorie == Konstanten.KTKaliber_2)
                 {
                     hasKal12 = true;
                 }
 
-                if (o.Kategorie == 1042)
+                if (o.Kategorie == Konstanten.KTKaliber_3)
                 {
                     hasKal13 = true;
                 }
 
-                if (o.Kategorie == 1043)
+                if (o.Kategorie == Konstanten.KTKaliber_4)
                 {
                     hasKal14 = true;
                 }
 
-                if (o.Kategorie == 1044)
+                if (o.Kategorie == Konstanten.KTKaliber_5)
                 {
                     hasKal21 = true;
                 }
 
-                if (o.Kategorie == 1045)
+                if (o.Kategorie == Konstanten.KTKaliber_6)
                 {
                     hasKal22 = true;
                 }
 
-                if (o.Kategorie == 1046)
+                if (o.Kategorie == Konstanten.KTKaliber_7)
                 {
                     hasKal23 = true;
                 }
 
-                if (o.Kategorie == 1047)
+                if (o.Kategorie == Konstanten.KTKaliber_8)
                 {
                     hasKal24 = true;
                 }
 
-                if (o.Kategorie == 1075)
+                if (o.Kategorie == Konstanten.KTaX)
                 {
                     hasS1 = true;
                 }
 
-                if (o.Kategorie == 1076)
+                if (o.Kategorie == Konstanten.KTaY)
                 {
                     hasS2 = true;
                 }
 
-                if (o.Kategorie == 1077)
+                if (o.Kategorie == Konstanten.KTaZ)
                 {
                     hasS3 = true;
                 }
 
-                if (o.Kategorie == 1078)
+                if (o.Kategorie == Konstanten.KTmX)
                 {
                     hasS4 = true;
                 }
 
-                if (o.Kategorie == 1079)
+                if (o.Kategorie == Konstanten.KTmY)
                 {
                     hasS5 = true;
                 }
 
-                if (o.Kategorie == 1080)
+                if (o.Kategorie == Konstanten.KTmZ)
                 {
                     hasS6 = true;
                 }
@@ -1053,37 +1053,37 @@ public class DriverService : IDriverService
         double multiplier = 1;
         switch (messwertRec.Kategorie)
         {
-            case 1001:
+            case Konstanten.KTA:
                 SetSensor(Sensortyp.A);
                 break;
-            case 1002:
+            case Konstanten.KTB:
                 SetSensor(Sensortyp.B);
                 break;
-            case 1003:
+            case Konstanten.KTBII:
                 SetSensor(Sensortyp.BII);
                 break;
-            case 1004:
+            case Konstanten.KTH:
                 SetSensor(Sensortyp.H);
                 break;
-            case 1005:
+            case Konstanten.KTHII:
                 SetSensor(Sensortyp.HII);
                 break;
-            case 1006:
+            case Konstanten.KTT:
                 SetSensor(Sensortyp.T);
                 break;
-            case 1007:
+            case Konstanten.KTX:
                 SetSensor(Sensortyp.X);
                 break;
-            case 1008:
+            case Konstanten.KTY:
                 SetSensor(Sensortyp.Y);
                 break;
-            case 1009:
+            case Konstanten.KTD:
                 SetSensor(Sensortyp.D);
                 break;
-            case 1010:
+            case Konstanten.KTI:
                 SetSensor(Sensortyp.I);
                 break;
-            case 1013:
+            case Konstanten.KTE:
                 SetSensor(Sensortyp.E);
                 if (messwertRec.Einheit == "µm")
                 {
@@ -1105,7 +1105,7 @@ public class DriverService : IDriverService
                     multiplier = 0;
                 }
                 break;
-            case 1015:
+            case Konstanten.KTL:
                 SetSensor(Sensortyp.L);
                 if (messwertRec.Einheit == "µm")
                 {
@@ -1127,34 +1127,34 @@ public class DriverService : IDriverService
                     multiplier = 0;
                 }
                 break;
-            case 1016:
+            case Konstanten.KTS:
                 SetSensor(Sensortyp.S);
                 break;
-            case 1017:
+            case Konstanten.KTV:
                 SetSensor(Sensortyp.V);
                 break;
-            case 1040:
+            case Konstanten.KTKaliber_1:
                 SetSensor(Sensortyp.K1);
                 break;
-            case 1041:
+            case Konstanten.KTKaliber_2:
                 SetSensor(Sensortyp.K2);
                 break;
-            case 1042:
+            case Konstanten.KTKaliber_3:
                 SetSensor(Sensortyp.K3);
                 break;
-            case 1043:
+            case Konstanten.KTKaliber_4:
                 SetSensor(Sensortyp.K4);
                 break;
-            case 1044:
+            case Konstanten.KTKaliber_5:
                 SetSensor(Sensortyp.K5);
                 break;
-            case 1045:
+            case Konstanten.KTKaliber_6:
                 SetSensor(Sensortyp.K6);
                 break;
-            case 1046:
+            case Konstanten.KTKaliber_7:
                 SetSensor(Sensortyp.K7);
                 break;
-            case 1047:
+            case Konstanten.KTKaliber_8:
                 SetSensor(Sensortyp.K8);
                 break;
             default:
@@ -1168,7 +1168,7 @@ public class DriverService : IDriverService
 
         // Categories 1004 and 1005 feed the orientation estimate in ReadoutAsync, whether or not a
         // sensor was resolved.
-        if (messwertRec.Kategorie == 1004 || messwertRec.Kategorie == 1005)
+        if (messwertRec.Kategorie == Konstanten.KTH || messwertRec.Kategorie == Konstanten.KTHII)
         {
             _summeH += Math.Abs(m);
             _anzahlH += 1;
@@ -1178,7 +1178,7 @@ public class DriverService : IDriverService
         // Category 1016 values are stored relative to the zero point taken from a type 60 record.
         // Values that arrive before that record are stored with a zero point of 0, so the order of
         // records from the device matters.
-        if (messwertRec.Kategorie == 1016)
+        if (messwertRec.Kategorie == Konstanten.KTS)
         {
             nullpunkt = _nullpunktS;
         }
@@ -1200,23 +1200,23 @@ public class DriverService : IDriverService
             {
                 // Measurement types n and 10+n write to the same slot n (1 to 4) of the row. Every
                 // stored value widens the recorded depth range.
-                case 1:
-                case 11:
+                case Konstanten.MTMessdurchlauf1:
+                case Konstanten.MTMessdurchlaufUM1:
                     currentMValueRow.SetValue(1, _currentSensor.Sensortyp, m - nullpunkt);
                     SaveMinMaxTiefe(messwertRec.Tiefe);
                     break;
-                case 2:
-                case 12:
+                case Konstanten.MTMessdurchlauf2:
+                case Konstanten.MTMessdurchlaufUM2:
                     currentMValueRow.SetValue(2, _currentSensor.Sensortyp, m - nullpunkt);
                     SaveMinMaxTiefe(messwertRec.Tiefe);
                     break;
-                case 3:
-                case 13:
+                case Konstanten.MTMessdurchlauf3:
+                case Konstanten.MTMessdurchlaufUM3:
                     currentMValueRow.SetValue(3, _currentSensor.Sensortyp, m - nullpunkt);
                     SaveMinMaxTiefe(messwertRec.Tiefe);
                     break;
-                case 4:
-                case 14:
+                case Konstanten.MTMessdurchlauf4:
+                case Konstanten.MTMessdurchlaufUM4:
                     currentMValueRow.SetValue(4, _currentSensor.Sensortyp, m - nullpunkt);
                     SaveMinMaxTiefe(messwertRec.Tiefe);
                     break;
@@ -1244,8 +1244,8 @@ public class DriverService : IDriverService
                     }
                 // A type 60 record only captures the category 1016 zero point and stores no value
                 // itself.
-                case 60:
-                    if (messwertRec.Kategorie == 1016)
+                case Konstanten.MTNullpunkt:
+                    if (messwertRec.Kategorie == Konstanten.KTS)
                     {
                         _nullpunktS = m;
                     }
@@ -1435,7 +1435,7 @@ public class DriverService : IDriverService
     {
         Unknown = 0,
         SetIlluminationCommand = 1,
-        SetT4PositionComannd = 2,
+        SetT4PositionCommand = 2,
         ResetT4PositionCommand = 3,
         SetSeitblickadapterCommand = 4,
         None = 999
@@ -1460,8 +1460,8 @@ public class DriverService : IDriverService
                 _driverProxy!.Verbindung.AktuelleMessanlagename(out aktuelleMessanlagename);
 
                 bool mnHatZeit, mnHatZeitSetzen;
-                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, 200, out mnHatZeit);
-                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, 201, out mnHatZeitSetzen);
+                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, Konstanten.egLeseZeit, out mnHatZeit);
+                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, Konstanten.egSetzeZeit, out mnHatZeitSetzen);
 
                 if (mnHatZeitSetzen && readoutData.SyncDeviceClock)
                 {
@@ -1768,26 +1768,26 @@ public class DriverService : IDriverService
             _driverProxy?.Transaktion?.Transaktion(SELDANOR.Drivers.Konstanten.zsEinlesenStart);
             try
             {
-                DateTime computerzeit = new DateTime();
+                DateTime messanlagezeit = new DateTime();
                 string aktuelleMessanlagename;
                 _driverProxy!.Verbindung.AktuelleMessanlagename(out aktuelleMessanlagename);
 
-                bool mnHatZeit, mnHatZeitSetzen, mnKeinProjekt, mnKeinMesspegel;
-                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, 200, out mnHatZeit);
-                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, 201, out mnHatZeitSetzen);
-                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, 162, out mnKeinProjekt);
+                bool mnHatZeit, mnHatZeitSetzen, mnProjektUnterstuetzung, mnMesspegelUnterstuetzung;
+                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, Konstanten.egLeseZeit, out mnHatZeit);
+                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, Konstanten.egSetzeZeit, out mnHatZeitSetzen);
+                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, Konstanten.egProjektUnterstuetzung, out mnProjektUnterstuetzung);
                 // Without property 162 the device requires a selected project, so the readout
                 // stops without one.
-                if (!mnKeinProjekt && selectedProject == null)
+                if (!mnProjektUnterstuetzung && selectedProject == null)
                 {
                     _messenger.Send(new UserNotificationMessage() { Type = NotificationType.Error, Message = UserNotifications.CreateProject });
                     return null;
                 }
 
-                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, 163, out mnKeinMesspegel);
+                _driverProxy.Eigenschaften.Eigenschaftvorhanden(aktuelleMessanlagename, Konstanten.egMesspegelUnterstuetzung, out mnMesspegelUnterstuetzung);
                 // Without property 163 the device requires a selected measuring point, so the
                 // readout stops without one.
-                if (!mnKeinMesspegel && selectedMLevel == null)
+                if (!mnMesspegelUnterstuetzung && selectedMLevel == null)
                 {
                     _messenger.Send(new UserNotificationMessage() { Type = NotificationType.Error, Message = UserNotifications.CreateMLevel });
                     return null;
@@ -1797,12 +1797,12 @@ public class DriverService : IDriverService
                 {
                     if (mnHatZeit)
                     {
-                        result = _driverProxy.Zeit.LeseZeit(out computerzeit);
+                        result = _driverProxy.Zeit.LeseZeit(out messanlagezeit);
                     }
                     else
                     {
                         // A device without a clock reports DateTime ticks 0 as its time.
-                        computerzeit = new DateTime(0);
+                        messanlagezeit = new DateTime(0);
                     }
                 }
 
@@ -1822,21 +1822,21 @@ public class DriverService : IDriverService
                 if (result)
                 {
                     readoutData.Messanlageversion = aktuelleMessanlagename;
-                    readoutData.Messanlagezeit = computerzeit;
+                    readoutData.Messanlagezeit = messanlagezeit;
 
                     DateTime computerTime = DateTime.Now;
                     readoutData.Computerzeit = computerTime;
                     
                     // Clock sync is only offered when the device can both report and set its time.
                     readoutData.SyncDeviceClockEnabled = mnHatZeit && mnHatZeitSetzen;
-                    readoutData.ProjektUnterstuetzung = mnKeinProjekt;
-                    readoutData.Messpegelunterstuetzung = mnKeinMesspegel;
-                    if (!mnKeinProjekt)
+                    readoutData.ProjektUnterstuetzung = mnProjektUnterstuetzung;
+                    readoutData.Messpegelunterstuetzung = mnMesspegelUnterstuetzung;
+                    if (!mnProjektUnterstuetzung)
                     {
                         readoutData.SelectedProject = selectedProject;
                     }
 
-                    if (!mnKeinMesspegel)
+                    if (!mnMesspegelUnterstuetzung)
                     {
                         readoutData.SelectedMLevel = selectedMLevel;
                         readoutData.MLevelsInSelectedProject = mLevelsInSelectedProject;

@@ -59,7 +59,7 @@ namespace BRADENO.ServiceLayer.Concrete
 
         private double _targetPosition = 0;
 
-        private CancellationTokenSource _continuousMeasurementCacnellationTokenSource;
+        private CancellationTokenSource _continuousMeasurementCancellationTokenSource;
 
         private CancellationToken _continuousMeasurementCancellationToken;
 
@@ -212,7 +212,7 @@ namespace BRADENO.ServiceLayer.Concrete
             }
 
             MotorState = MotorState.StopMovingToUpperPositionRequested;
-            _continuousMeasurementCacnellationTokenSource.Cancel();
+            _continuousMeasurementCancellationTokenSource.Cancel();
         }
         
         /// <summary>
@@ -744,8 +744,8 @@ namespace BRADENO.ServiceLayer.Concrete
             // it must exist before a scan starts.
             if (ms.StepLengthMode == StepLengthMode.Continuous && ok && motorOK)
             {
-                _continuousMeasurementCacnellationTokenSource = new CancellationTokenSource();
-                _continuousMeasurementCancellationToken = _continuousMeasurementCacnellationTokenSource.Token;
+                _continuousMeasurementCancellationTokenSource = new CancellationTokenSource();
+                _continuousMeasurementCancellationToken = _continuousMeasurementCancellationTokenSource.Token;
             }
 
             _logger.Info($"Setting up Measurement...finished");
@@ -1010,7 +1010,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     // goes to its own ExModeWatch check only when it has no error class. An
                     // erroneous reading of any category raises the timeout flag for the next
                     // cycle.
-                    if (messwertRec.Kategorie == 1060)
+                    if (messwertRec.Kategorie == Konstanten.KTKI)
                     {
                         if (messwertRec.Fehlerklasse == 0)
                         {
@@ -1021,7 +1021,7 @@ namespace BRADENO.ServiceLayer.Concrete
                             _timeoutRequest = true;
                         }
                     }
-                    else if (messwertRec.Kategorie == 1061)
+                    else if (messwertRec.Kategorie == Konstanten.KTKII)
                     {
                         if (messwertRec.Fehlerklasse == 0)
                         {
@@ -1032,7 +1032,7 @@ namespace BRADENO.ServiceLayer.Concrete
                             _timeoutRequest = true;
                         }
                     }
-                    else if (messwertRec.Kategorie == 1062)
+                    else if (messwertRec.Kategorie == Konstanten.KTEI)
                     {
                         if (messwertRec.Fehlerklasse == 0)
                         {
@@ -1043,7 +1043,7 @@ namespace BRADENO.ServiceLayer.Concrete
                             _timeoutRequest = true;
                         }
                     }
-                    else if (messwertRec.Kategorie == 1063)
+                    else if (messwertRec.Kategorie == Konstanten.KTEII)
                     {
                         if (messwertRec.Fehlerklasse == 0)
                         {
@@ -1074,16 +1074,16 @@ namespace BRADENO.ServiceLayer.Concrete
                 var configuration = NinjectKernel.GetStandardKernel().Get<IConfigurationDataService>().Get(false);
                 switch (messwertRec.Kategorie)
                 {
-                    case 1030:
+                    case Konstanten.KTT4Pkt_0:
                         messwertRec.Messwert += configuration.T4Offset[0];
                         break;
-                    case 1031:
+                    case Konstanten.KTT4Pkt_90:
                         messwertRec.Messwert += configuration.T4Offset[1];
                         break;
-                    case 1032:
+                    case Konstanten.KTT4Pkt_180:
                         messwertRec.Messwert += configuration.T4Offset[2];
                         break;
-                    case 1033:
+                    case Konstanten.KTT4Pkt_270:
                         messwertRec.Messwert += configuration.T4Offset[3];
                         break;
                 }
@@ -1103,14 +1103,14 @@ namespace BRADENO.ServiceLayer.Concrete
                 var turnoverType = _currentMSeries.TurnoverType;
                 switch (messwertRec.Kategorie)
                 {
-                    case 1001: // mx0
+                    case Konstanten.KTA: // mx0
                         mTempA = messwertRec.Messwert;
                         if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                         {
                             messwertRec.Messwert = -mTempB;
                         }
                         break;
-                    case 1002: // mx90
+                    case Konstanten.KTB: // mx90
                         // With UseB0 the partner value for mx0 comes from the mx90 channel;
                         // without it, it comes from the b0 channel below, and mx90 passes through
                         // unchanged.
@@ -1124,21 +1124,21 @@ namespace BRADENO.ServiceLayer.Concrete
                             messwertRec.Messwert = mTempA;
                         }
                         break;
-                    case 1007: // my0
+                    case Konstanten.KTX: // my0
                         mTempX = messwertRec.Messwert;
                         if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                         {
                             messwertRec.Messwert = -mTempY;
                         }
                         break;
-                    case 1008: // my90
+                    case Konstanten.KTY: // my90
                         mTempY = messwertRec.Messwert;
                         if (turnoverType == MPUmschlagtyp.us90Gradlinks)
                         {
                             messwertRec.Messwert = mTempX;
                         }
                         break;
-                    case 1003: // b0
+                    case Konstanten.KTBII: // b0
                         if (!_currentMSeries.UseB0)
                         {
                             mTempB = messwertRec.Messwert;
@@ -1334,7 +1334,7 @@ namespace BRADENO.ServiceLayer.Concrete
 
                 if(configuration.MotorType != MotorType.None)
                 {
-                    _continuousMeasurementCacnellationTokenSource?.Cancel();
+                    _continuousMeasurementCancellationTokenSource?.Cancel();
                 }
                
                 if(configuration.LaserCaliberType!= LaserCaliberType.None)
@@ -1544,7 +1544,7 @@ namespace BRADENO.ServiceLayer.Concrete
             newMSeries.StateCurrentMeasurementRound = 0;
             // When round 1 of the sequence goes from top to bottom, the series starts at the first
             // step; otherwise it starts at the full depth.
-            if (MSeries.IsCurrentSequence01Sequence(newMSeries.MeasuringSequence, 1))
+            if (MSeries.IsCurrentSequence01Sequence(newMSeries.MeasuringSequence, HalfProfile.FirstHalf))
             {
                 newMSeries.StateCurrentDepth = newMSeries.StepLength;
             }
@@ -1639,8 +1639,8 @@ namespace BRADENO.ServiceLayer.Concrete
                 GetMeasuredValueDelegate(Sensortyp.T2, out var vB);
                 GetMeasuredValueDelegate(Sensortyp.T3, out var vC);
                 GetMeasuredValueDelegate(Sensortyp.T4, out var vD);
-                var _configurationDataService = NinjectKernel.GetStandardKernel().Get<IConfigurationDataService>();
-                var configuration = _configurationDataService.Get(false);
+                var configurationDataService = NinjectKernel.GetStandardKernel().Get<IConfigurationDataService>();
+                var configuration = configurationDataService.Get(false);
                 vA = vA - configuration.T4Offset[0];
                 vB = vB - configuration.T4Offset[1];
                 vC = vC - configuration.T4Offset[2];
@@ -1650,7 +1650,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 configuration.T4Offset[1] = avg - vB;
                 configuration.T4Offset[2] = avg - vC;
                 configuration.T4Offset[3] = avg - vD;
-                _configurationDataService.Save(configuration);
+                configurationDataService.Save(configuration);
                 _logger.Info($"{configuration.T4Offset[0]}|{configuration.T4Offset[1]}|{configuration.T4Offset[2]}|{configuration.T4Offset[3]}");
                 _messenger.Send(new UserNotificationMessage() { Type = NotificationType.Success, Message = UserNotifications.CalibrationFinished });
             }
