@@ -139,8 +139,8 @@ namespace TORSATRA
         {
             SchnittstelleID = DLL_SchnittstelleID.Messanlage;
 
-            SchnittstelleHauptversion = 16;
-            SchnittstelleUnterversion = 0;
+            SchnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+            SchnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
             DLLHauptversion = 2;
             DLLUnterversion = 0;
             DLLVersionsdatum = new DateTime(2024, 5, 15);
@@ -198,7 +198,7 @@ namespace TORSATRA
         {
             // The wait callback is set in DLLInit2, so DLLInit2 must have run before this is
             // called.
-            SimpleWartenfensterCallback(13, TORSATRAResources.AutomatischeSondenerkennung + "...", 0);
+            SimpleWartenfensterCallback(Konstanten.wfAnzeigenTextProzent, TORSATRAResources.AutomatischeSondenerkennung + "...", 0);
 
             try
             {
@@ -279,7 +279,7 @@ namespace TORSATRA
             {
                 // Runs on every exit, including the early returns and exceptions, so the wait
                 // window is always closed.
-                SimpleWartenfensterCallback(2, "", 0);
+                SimpleWartenfensterCallback(Konstanten.wfVerbergen, "", 0);
             }
 
             return true;
@@ -405,19 +405,19 @@ namespace TORSATRA
             // reported absent, and the call itself always succeeds.
             switch (Eigenschaft)
             {
-                case 200: vorhanden = false; break;
-                case 201: vorhanden = false; break;
-                case 150: vorhanden = false; break;
-                case 151: vorhanden = false; break;
-                case 152: vorhanden = false; break;
-                case 153: vorhanden = true; break;
-                case 154: vorhanden = false; break;
-                case 155: vorhanden = false; break;
-                case 156: vorhanden = false; break;
-                case 157: vorhanden = false; break;
-                case 158: vorhanden = false; break;
-                case 159: vorhanden = false; break;
-                case 250: vorhanden = false; break;
+                case Konstanten.egLeseZeit: vorhanden = false; break;
+                case Konstanten.egSetzeZeit: vorhanden = false; break;
+                case Konstanten.egParametersicherung: vorhanden = false; break;
+                case Konstanten.egMessprojekteVorhanden: vorhanden = false; break;
+                case Konstanten.egMeldungenVorhanden: vorhanden = false; break;
+                case Konstanten.egLeseMesswerteDirekt: vorhanden = true; break;
+                case Konstanten.egAutoLesenMoeglich: vorhanden = false; break;
+                case Konstanten.egSchreibeMesswerte: vorhanden = false; break;
+                case Konstanten.egLeseMesswerte: vorhanden = false; break;
+                case Konstanten.egArchivziel: vorhanden = false; break;
+                case Konstanten.egMWFehlerInMeldungen: vorhanden = false; break;
+                case Konstanten.egAlarmeInMeldungen: vorhanden = false; break;
+                case Konstanten.egLoescheMesswerte: vorhanden = false; break;
                 default:
                     vorhanden = false; break;
             }

@@ -221,8 +221,8 @@ namespace TORSATRA
 			SchnittstelleID = DLL_SchnittstelleID.Messanlage;
 			// These values are fixed. The host gets the same version for every call, and the
 			// result is always true.
-			SchnittstelleHauptversion = 16;
-			SchnittstelleUnterversion = 0;
+			SchnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+			SchnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
 			DLLHauptversion = 2;
 			DLLUnterversion = 0;
 			DLLVersionsdatum = new DateTime(2024, 05, 15);
@@ -296,7 +296,7 @@ namespace TORSATRA
 				{
 					// Function ID 40 is recorded together with the 20-character short text, so the
 					// host can query it through LetzterFehler.
-					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, TORSATRAResources.UnbekannterFehler, TORSATRAResources.UnbekannterFehler20Z, Konstanten.tyFehler, 0, 0);
+					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, TORSATRAResources.UnbekannterFehler, TORSATRAResources.UnbekannterFehler20Z, Konstanten.tyFehler, Konstanten.btsOk, 0);
 					return false;
 				}
 
@@ -321,7 +321,7 @@ namespace TORSATRA
 				// during detection carries the display name.
 				if (!ComPort.RequestInfos(new SimpleWartenfensterCallback(SimpleWartenfensterCallback)))
 				{
-					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, TORSATRAResources.KeineSondegefunden, Konstanten.tyWarnung, 0, 0);
+					SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, TORSATRAResources.KeineSondegefunden, Konstanten.tyWarnung, Konstanten.btsOk, 0);
 					return false;
 				}
 

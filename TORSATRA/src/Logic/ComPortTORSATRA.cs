@@ -83,28 +83,28 @@ namespace TORSATRA.Logic
 				SetExVersorgung(true);
 				Thread.Sleep(2000);
 				bool B2 = RequestInfo(ControllerTyp.BasisEx1,	TimeOut, out Info);Schritt++;if  (B2 == true) ControllerInfos.Add(Info);
-				SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+				SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 				bool B3 = RequestInfo(ControllerTyp.BasisEx2,	TimeOut, out Info);Schritt++;if  (B3 == true) ControllerInfos.Add(Info);
 			}
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			bool B4 = RequestInfo(ControllerTyp.XYVorlaeufer,		TimeOut, out Info);Schritt++;if  (B4 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			// The remaining controllers get a shorter timeout than the base ones.
 			TimeOut = 1000;
 			bool B5 = RequestInfo(ControllerTyp.Kompass,			TimeOut, out Info);Schritt++;if  (B5 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			bool B6 = RequestInfo(ControllerTyp.Streckenmesssonde,	TimeOut, out Info);Schritt++;if  (B6 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			bool B7 = RequestInfo(ControllerTyp.Kaliber8PktExt,	TimeOut, out Info);Schritt++;if  (B7 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			bool B8 = RequestInfo(ControllerTyp.Kaliber4Pkt,		TimeOut, out Info);Schritt++;if  (B8 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			bool B9 = RequestInfo(ControllerTyp.Gleitdeformeter,	TimeOut, out Info);Schritt++;if  (B9 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			bool B15 = RequestInfo(ControllerTyp.Video, TimeOut, out Info); Schritt++; if (B15 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			bool B16 = RequestInfo(ControllerTyp.Temperatursonde, TimeOut, out Info); Schritt++; if (B16 == true) ControllerInfos.Add(Info);
-			SimpleWartenfenster(8, "", Schritt * 100 / Schritte);
+			SimpleWartenfenster(Konstanten.wfProzentSetzen, "", Schritt * 100 / Schritte);
 			// Returns true if at least one controller answered. Progress is reported as a
 			// percentage, for example step 5 of 11 gives 45.
 			return (ControllerInfos.Count > 0);
@@ -148,7 +148,7 @@ namespace TORSATRA.Logic
                     MR1.Kategorie   = KI.Kategorie;
                     MR1.Messkanal   = KI.Messkanal;
                     MR1.Urwertformat   = 0;
-                    MR1.UrwertEingangstyp = 24; // 24-bit
+                    MR1.UrwertEingangstyp = Konstanten.etRS485TORSATRA;
                     MR1.Einheit        = KI.Einheit;
 					MR1.Status = string.Format("{0:X}/{1}", KI.Busadresse, KI.Kanalnr);
 					if (Okay == true)
@@ -228,7 +228,7 @@ namespace TORSATRA.Logic
                     MR1.Messkanal = Messkanaele[Start];
                     MR1.Urwertformat = 0;
                     MR1.Urwert = 0;
-                    MR1.UrwertEingangstyp = 24; // 24-bit
+                    MR1.UrwertEingangstyp = Konstanten.etRS485TORSATRA;
                     MR1.Einheit = "";
                     MR1.Fehlerklasse = errMPNotAvailiable;
                     Callback(MR1, true);
@@ -246,7 +246,7 @@ namespace TORSATRA.Logic
 		public bool SetVideoHelligkeit(int Helligkeitindex)
 		{
 			// Address 15 is ControllerTyp.Video. The brightness index follows in hex.
-			if (StringOut("#" + ((int)15).ToString("X") + Helligkeitindex.ToString("X") + "\r") == false) return false;
+			if (StringOut("#" + ((int)ControllerTyp.Video).ToString("X") + Helligkeitindex.ToString("X") + "\r") == false) return false;
 			return true;
 		}
 
@@ -270,7 +270,7 @@ namespace TORSATRA.Logic
 				c = 'C';
 				break;
 			}
-			if (StringOut("#" + ((int)15).ToString("X") + c + "\r") == false) return false;
+			if (StringOut("#" + ((int)ControllerTyp.Video).ToString("X") + c + "\r") == false) return false;
 			return true;
 		}
 

@@ -248,20 +248,20 @@ namespace TORSATRA.Logic
                 if (RequestInfo(ControllerTyp.BasisEx1, TimeOut, out Info))
                     ControllerInfos.Add(Info);
                 prog++;
-                SimpleWartenfenster(8, "", (prog * 100) / progMax);
+                SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
                 
                 if (RequestInfo(ControllerTyp.BasisEx2, TimeOut, out Info))
                     ControllerInfos.Add(Info);
                 prog++;
             }
             
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             // XY-Vorläufer
             if (RequestInfo(ControllerTyp.XYVorlaeufer, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             TimeOut = 1000;
             
@@ -269,43 +269,43 @@ namespace TORSATRA.Logic
             if (RequestInfo(ControllerTyp.Kompass, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             // Streckenmesssonde
             if (RequestInfo(ControllerTyp.Streckenmesssonde, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             // Kaliber 8 Punkt extern
             if (RequestInfo(ControllerTyp.Kaliber8PktExt, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             // Kaliber
             if (RequestInfo(ControllerTyp.Kaliber4Pkt, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             // Gleitdeformeter
             if (RequestInfo(ControllerTyp.Gleitdeformeter, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             // Videokamera
             if (RequestInfo(ControllerTyp.Video, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             // Temperatursonde
             if (RequestInfo(ControllerTyp.Temperatursonde, TimeOut, out Info))
                 ControllerInfos.Add(Info);
             prog++;
-            SimpleWartenfenster(8, "", (prog * 100) / progMax);
+            SimpleWartenfenster(Konstanten.wfProzentSetzen, "", (prog * 100) / progMax);
 
             return ControllerInfos.Count > 0;
         }
@@ -365,7 +365,7 @@ namespace TORSATRA.Logic
                     m.Kategorie = k.Kategorie;
                     m.Messkanal = k.Messkanal;
                     m.Urwertformat = MRecUrwertformat.Longint;
-                    m.UrwertEingangstyp = 24;
+                    m.UrwertEingangstyp = Konstanten.etRS485TORSATRA;
                     m.Einheit = k.Einheit;
                     // The bus address is written in hex and the channel number in decimal, for
                     // example address 26 and channel 2 give "1A/2".
@@ -445,7 +445,7 @@ namespace TORSATRA.Logic
                     m.Messkanal = Messkanaele[i];
                     m.Urwertformat = MRecUrwertformat.Longint;
                     m.Urwert = 0;
-                    m.UrwertEingangstyp = 24;
+                    m.UrwertEingangstyp = Konstanten.etRS485TORSATRA;
                     m.Einheit = "";
                     m.Fehlerklasse = errMPNotAvailiable;
                     Callback(m, true);

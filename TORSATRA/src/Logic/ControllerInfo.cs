@@ -134,7 +134,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -165,7 +165,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -194,7 +194,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -210,7 +210,7 @@ public class ControllerInfo
                             K.Minimum = -50.0;
                             K.Maximum = +100.0;
                             K.Nachkommastellen = 1;
-                            K.Faktor = (double)(0.1);
+                            K.Faktor = 0.1;
                             K.Einheit = "°C";
                             K.AnzeigeNachkommastellen = 1;
                             K.AnzeigeFaktor = 1;
@@ -280,7 +280,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -308,7 +308,7 @@ public class ControllerInfo
                             K.Minimum = 0.0;
                             K.Maximum = +360.0;
                             K.Nachkommastellen = 2;
-                            K.Faktor = (double)(0.01);
+                            K.Faktor = 0.01;
                             K.Einheit = TORSATRAResources.Grad;
                             K.Orientierung = Orientierung.Horizontal;
                             K.AnzeigeNachkommastellen = 1;
@@ -323,7 +323,7 @@ public class ControllerInfo
                             K.Minimum = -90.0;
                             K.Maximum = +90.0;
                             K.Nachkommastellen = 2;
-                            K.Faktor = (double)(0.01);
+                            K.Faktor = 0.01;
                             K.Einheit = TORSATRAResources.Grad;
                             K.AnzeigeNachkommastellen = 1;
                             K.AnzeigeFaktor = 1;
@@ -343,7 +343,7 @@ public class ControllerInfo
                                 K.Minimum = 0.0;
                                 K.Maximum = +360.0;
                                 K.Nachkommastellen = 2;
-                                K.Faktor = (double)(0.01);
+                                K.Faktor = 0.01;
                                 K.Einheit = TORSATRAResources.Grad;
                                 K.Orientierung = Orientierung.Vertikal;
                                 K.AnzeigeNachkommastellen = 1;
@@ -497,7 +497,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -527,7 +527,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -560,7 +560,7 @@ public class ControllerInfo
                             K.Minimum = -100.0;
                             K.Maximum = +100.0;
                             K.Nachkommastellen = 1;
-                            K.Faktor = (double)(0.1);
+                            K.Faktor = 0.1;
                             K.Einheit = "°C";
                             K.AnzeigeNachkommastellen = 1;
                             K.AnzeigeFaktor = 1;
@@ -619,7 +619,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -646,7 +646,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -709,7 +709,7 @@ public class ControllerInfo
                                 K.Minimum = -1.0;
                                 K.Maximum = +1.0;
                                 K.Nachkommastellen = 4;
-                                K.Faktor = (double)(1e-4);
+                                K.Faktor = 1e-4;
                                 K.Einheit = "1/10";
                                 K.AnzeigeNachkommastellen = 0;
                                 K.AnzeigeFaktor = 10000;
@@ -723,7 +723,7 @@ public class ControllerInfo
                             K.Minimum = -50.0;
                             K.Maximum = +100.0;
                             K.Nachkommastellen = 1;
-                            K.Faktor = (double)(0.1);
+                            K.Faktor = 0.1;
                             K.Einheit = "°C";
                             K.AnzeigeNachkommastellen = 1;
                             K.AnzeigeFaktor = 1;
@@ -791,7 +791,7 @@ public class ControllerInfo
                         K.Nachkommastellen = 2;
                         // Resolution here is 0.01 °C per count, finer than the 0.1 °C used by the
                         // other temperature channels.
-                        K.Faktor = (double)(0.01);
+                        K.Faktor = 0.01;
                         K.Einheit = "°C";
                         K.AnzeigeNachkommastellen = 2;
                         K.AnzeigeFaktor = 1;
