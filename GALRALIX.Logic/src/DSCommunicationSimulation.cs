@@ -106,13 +106,13 @@ namespace GALRALIX.Logic
               {
                 messwertRec.Urwert = Convert.ToInt32(str1);
                 messwertRec.Messwert = messwertRec.Urwert * kanalinfo.Faktor + kanalinfo.Offset;
-                messwertRec.Fehlerklasse = (short)0;
+                messwertRec.Fehlerklasse = MRecConst.OK;
               }
               catch
               {
                 messwertRec.Urwert = 0.0;
                 messwertRec.Messwert = 0.0;
-                messwertRec.Fehlerklasse = 3302;
+                messwertRec.Fehlerklasse = errNoAnswer;
                 ok = false;
               }
             }
@@ -120,7 +120,7 @@ namespace GALRALIX.Logic
             {
               messwertRec.Urwert = 0.0;
               messwertRec.Messwert = 0.0;
-              messwertRec.Fehlerklasse = 3302;
+              messwertRec.Fehlerklasse = errNoAnswer;
             }
 
             // The same record instance is filled and passed for every channel.
@@ -165,13 +165,13 @@ namespace GALRALIX.Logic
                 // 3302.
                 messwertRec.Urwert = mvalues[index1];
                 messwertRec.Messwert = messwertRec.Urwert * kanalinfo.Faktor + kanalinfo.Offset;
-                messwertRec.Fehlerklasse = (short)0;
+                messwertRec.Fehlerklasse = MRecConst.OK;
               }
               catch
               {
                 messwertRec.Urwert = 0.0;
                 messwertRec.Messwert = 0.0;
-                messwertRec.Fehlerklasse = 3302;
+                messwertRec.Fehlerklasse = errNoAnswer;
                 ok = false;
               }
             }
@@ -179,7 +179,7 @@ namespace GALRALIX.Logic
             {
               messwertRec.Urwert = 0.0;
               messwertRec.Messwert = 0.0;
-              messwertRec.Fehlerklasse = 3302;
+              messwertRec.Fehlerklasse = errNoAnswer;
             }
 
             Callback(messwertRec, true);
@@ -285,7 +285,7 @@ namespace GALRALIX.Logic
           messwertRec.Urwert = 0.0;
           messwertRec.UrwertEingangstyp = 24;
           messwertRec.Einheit = "";
-          messwertRec.Fehlerklasse = 3301;
+          messwertRec.Fehlerklasse = errMPNotAvailiable;
           Callback(messwertRec, true);
         }
       }

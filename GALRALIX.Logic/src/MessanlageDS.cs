@@ -97,8 +97,8 @@ namespace GALRALIX.Logic {
             out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum) {
 
             schnittstelleId = DLL_SchnittstelleID.Messanlage;
-            schnittstelleHauptversion = 16;
-            schnittstelleUnterversion = 0;
+            schnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+            schnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
 
             dllHauptversion = 3;
             dllUnterversion = 0;
@@ -130,15 +130,15 @@ namespace GALRALIX.Logic {
         public bool Initialisierung( DriverContainer initparameter, DriverContainer programmparameter) {
             // The callbacks stored by DLLInit2 are invoked here, before the try, so DLLInit2 must
             // have run first. Progress then goes 10, 50, 80 and 100 percent.
-            SimpleWartenfensterCallback(13, (DSResources.AutomatischeSondenerkennung + "..."), 0);
-            SimpleWartenfensterCallback(8, "", 10);
+            SimpleWartenfensterCallback(Konstanten.wfAnzeigenTextProzent, (DSResources.AutomatischeSondenerkennung + "..."), 0);
+            SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, "", 10);
 
             try {
                 //Check if authenticator
                 if (!Authentification) {
                     // Authentification is set only by DLLInit2, so without a matching key every
                     // Initialisierung fails here.
-                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, DSResources.UnbekannterFehler, DSResources.UnbekannterFehler20Z, 1, 0, 0);
+                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, DSResources.UnbekannterFehler, DSResources.UnbekannterFehler20Z, Konstanten.tyFehler, Konstanten.btsOk, 0);
                     return false;
                 }
                 // The only entry of UnterstuetzteMessanlagen is at index 0, and
@@ -180,15 +180,15 @@ namespace GALRALIX.Logic {
                     _dsCommunication = new DSCommunication(btStream);
                 }
 
-                SimpleWartenfensterCallback(8, "", 50d);
+                SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, "", 50d);
 
                 //Init probe:
                 bool success = _dsCommunication.OpenCommunication(out String fehlertext);
 
-                SimpleWartenfensterCallback(8, "", 80d);
+                SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, "", 80d);
 
                 if (!success) {
-                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, fehlertext, 2, 0, 0);
+                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, fehlertext, 2, Konstanten.btsOk, 0);
                     return false;
                 }
                 //protocole:
@@ -209,7 +209,7 @@ namespace GALRALIX.Logic {
                 // Init comes after the protocol is attached; a failure here is shown and recorded
                 // under function ID 40.
                 if (!_dsCommunication.Init(out fehlertext)) {
-                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, fehlertext, 2, 0, 0);
+                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, fehlertext, 2, Konstanten.btsOk, 0);
                     return false;
                 }
                 // The index follows the order of Elementnamen in the Sondenvariante element, AB at
@@ -221,12 +221,12 @@ namespace GALRALIX.Logic {
             } catch (Exception ex) {
                 // Any exception ends here; its message is shown and recorded under function ID 40,
                 // and the method returns false.
-                SimpleWartenfensterCallback(8, ex.Message, 100);
-                SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, ex.Message, 2, 0, 0);
+                SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, ex.Message, 100);
+                SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, ex.Message, 2, Konstanten.btsOk, 0);
                 return false;
             } finally {
-                SimpleWartenfensterCallback(8, "", 100);
-                SimpleWartenfensterCallback(2, "", 0);
+                SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, "", 100);
+                SimpleWartenfensterCallback(Konstanten.wfVerbergen, "", 0);
             }
             return true;
         }
@@ -333,44 +333,44 @@ namespace GALRALIX.Logic {
         /// </summary>
         public bool Eigenschaftvorhanden(String Messanlagename, int Eigenschaft, out bool vorhanden) {
             switch (Eigenschaft) {
-                case 200:
+                case Konstanten.egLeseZeit:
                     vorhanden = false;
                     break;
-                case 201:
+                case Konstanten.egSetzeZeit:
                     vorhanden = false;
                     break;
 
-                case 150:
+                case Konstanten.egParametersicherung:
                     vorhanden = false;
                     break;
-                case 151:
+                case Konstanten.egMessprojekteVorhanden:
                     vorhanden = false;
                     break;
-                case 152:
+                case Konstanten.egMeldungenVorhanden:
                     vorhanden = false;
                     break;
-                case 153:
+                case Konstanten.egLeseMesswerteDirekt:
                     vorhanden = true;
                     break;
-                case 154:
+                case Konstanten.egAutoLesenMoeglich:
                     vorhanden = false;
                     break;
-                case 155:
+                case Konstanten.egSchreibeMesswerte:
                     vorhanden = false;
                     break;
-                case 156:
+                case Konstanten.egLeseMesswerte:
                     vorhanden = false;
                     break;
-                case 157:
+                case Konstanten.egArchivziel:
                     vorhanden = false;
                     break;
-                case 158:
+                case Konstanten.egMWFehlerInMeldungen:
                     vorhanden = false;
                     break;
-                case 159:
+                case Konstanten.egAlarmeInMeldungen:
                     vorhanden = false;
                     break;
-                case 250:
+                case Konstanten.egLoescheMesswerte:
                     vorhanden = false;
                     break;
 

@@ -117,8 +117,8 @@ namespace GALRALIX.Logic
         public bool DLL_Version_Belrenex(out DLL_SchnittstelleID schnittstelleId, out int schnittstelleHauptversion, out int schnittstelleUnterversion, out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum)
         {
             schnittstelleId = DLL_SchnittstelleID.Messanlage;
-            schnittstelleHauptversion = 16;
-            schnittstelleUnterversion = 0;
+            schnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+            schnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
             dllHauptversion = 3;
             dllUnterversion = 0;
             dllVersionsdatum = new DateTime(2024, 7, 23);
@@ -157,15 +157,15 @@ namespace GALRALIX.Logic
         {
             // The wait-window delegate is stored only by DLLInit2. Calling this before DLLInit2
             // throws NullReferenceException before the try block is entered.
-            this.SimpleWartenfensterCallback(13, DSResources.AutomatischeSondenerkennung + "...", 0);
-            this.SimpleWartenfensterCallback(8, "", 10);
+            this.SimpleWartenfensterCallback(Konstanten.wfAnzeigenTextProzent, DSResources.AutomatischeSondenerkennung + "...", 0);
+            this.SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, "", 10);
             try
             {
                 // Authentification is set only by DLLInit2. The host must therefore call DLLInit1,
                 // then DLLInit2, before this method, or initialisation is refused with error 40.
                 if (Authentification == false)
                 {
-                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, DSResources.UnbekannterFehler, Resources.DSResources.UnbekannterFehler20Z, 1, 0, 0);
+                    SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, DSResources.UnbekannterFehler, Resources.DSResources.UnbekannterFehler20Z, Konstanten.tyFehler, Konstanten.btsOk, 0);
                     return false;
                 }
                 AktuelleMessanlageIdx = 0;
@@ -183,14 +183,14 @@ namespace GALRALIX.Logic
             }
             catch (Exception ex)
             {
-                SimpleWartenfensterCallback(8, ex.Message, 100);
-                SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, ex.Message, 1, 0, 0);
+                SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, ex.Message, 100);
+                SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, ex.Message, Konstanten.tyFehler, Konstanten.btsOk, 0);
                 return false;
             }
             finally
             {
-                SimpleWartenfensterCallback(8, "", 100);
-                SimpleWartenfensterCallback(2, "", 0);
+                SimpleWartenfensterCallback(Konstanten.wfProzentSetzen, "", 100);
+                SimpleWartenfensterCallback(Konstanten.wfVerbergen, "", 0);
             }
             return true;
         }
@@ -260,19 +260,19 @@ namespace GALRALIX.Logic
             // ones, reports false, yet the call itself still succeeds.
             switch (Eigenschaft)
             {
-                case 200: vorhanden = false; break; //NamelistLesen
-                case 201: vorhanden = false; break; //NamelistSchreiben
-                case 150: vorhanden = false; break; //MewUpdateSupport
-                case 151: vorhanden = false; break; //ModulTemperaturSupport
-                case 152: vorhanden = false; break; //SondentypWechsel
-                case 153: vorhanden = true; break; //Shutdown
-                case 154: vorhanden = false; break;//Geschwindigkeiten
-                case 155: vorhanden = false; break; //ModulStatus
-                case 156: vorhanden = false; break; //ModulStatusloeschen
-                case 157: vorhanden = false; break; //ModulFehlerLesen
-                case 158: vorhanden = false; break; //ModulFehlerloeschen
-                case 159: vorhanden = false; break;//Sondentest
-                case 250: vorhanden = false; break; //GrenzenSetzen
+                case Konstanten.egLeseZeit: vorhanden = false; break;
+                case Konstanten.egSetzeZeit: vorhanden = false; break;
+                case Konstanten.egParametersicherung: vorhanden = false; break;
+                case Konstanten.egMessprojekteVorhanden: vorhanden = false; break;
+                case Konstanten.egMeldungenVorhanden: vorhanden = false; break;
+                case Konstanten.egLeseMesswerteDirekt: vorhanden = true; break;
+                case Konstanten.egAutoLesenMoeglich: vorhanden = false; break;
+                case Konstanten.egSchreibeMesswerte: vorhanden = false; break;
+                case Konstanten.egLeseMesswerte: vorhanden = false; break;
+                case Konstanten.egArchivziel: vorhanden = false; break;
+                case Konstanten.egMWFehlerInMeldungen: vorhanden = false; break;
+                case Konstanten.egAlarmeInMeldungen: vorhanden = false; break;
+                case Konstanten.egLoescheMesswerte: vorhanden = false; break;
                 default: vorhanden = false; break;
             }
             return true;

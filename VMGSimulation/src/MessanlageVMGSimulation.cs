@@ -78,8 +78,8 @@ namespace VMGSimulation
         public bool DLL_Version_Belrenex(out DLL_SchnittstelleID SchnittstelleID, out int SchnittstelleHauptversion, out int SchnittstelleUnterversion, out int DLLHauptversion, out int DLLUnterversion, out DateTime DLLVersionsdatum)
         {
             SchnittstelleID = DLL_SchnittstelleID.Messanlage;
-            SchnittstelleHauptversion = 0x10;
-            SchnittstelleUnterversion = 0x0;
+            SchnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+            SchnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
             DLLHauptversion = 0x3;
             DLLUnterversion = 0x1;
             DLLVersionsdatum = new DateTime(2010, 6, 23);
@@ -106,14 +106,14 @@ namespace VMGSimulation
 
         public bool Initialisierung(DriverContainer initparameter, DriverContainer programmparameter)
         {
-            this.SimpleWartenfensterCallback(5, "Verbindung herstellen...", 0); // wafAbwarten
+            this.SimpleWartenfensterCallback(Konstanten.wfAnzeigenText, "Verbindung herstellen...", 0); // wafAbwarten
             try
             {
                 // Without a successful DLLInit2 handshake this reports error 40 and returns false.
                 // The finally block below still closes the wait window.
                 if (this.Authentification == false)
                 {
-                    this.SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, "Unbekannter Fehler", 1, 0, 0);
+                    this.SimpleMeldungsfensterCallback(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, "Unbekannter Fehler", Konstanten.tyFehler, Konstanten.btsOk, 0);
                     return false;
                 }
 
@@ -128,7 +128,7 @@ namespace VMGSimulation
             }
             finally
             {
-                this.SimpleWartenfensterCallback(2, "", 0); // wafEnde
+                this.SimpleWartenfensterCallback(Konstanten.wfVerbergen, "", 0); // wafEnde
             }
         }
 
@@ -220,46 +220,46 @@ namespace VMGSimulation
             // the call itself never fails.
             switch (Eigenschaft)
             {
-                case 0xc8:
+                case Konstanten.egLeseZeit:
                     vorhanden = true;
                     break;
-                case 0xc9:
+                case Konstanten.egSetzeZeit:
                     vorhanden = true;
                     break;
-                case 0x96:
+                case Konstanten.egParametersicherung:
                     vorhanden = true;
                     break;
-                case 0x97:
+                case Konstanten.egMessprojekteVorhanden:
                     vorhanden = true;
                     break;
-                case 0x98:
+                case Konstanten.egMeldungenVorhanden:
                     vorhanden = false;
                     break;
-                case 0x99:
+                case Konstanten.egLeseMesswerteDirekt:
                     vorhanden = false;
                     break;
-                case 0x9a:
+                case Konstanten.egAutoLesenMoeglich:
                     vorhanden = false;
                     break;
-                case 0x9b:
+                case Konstanten.egSchreibeMesswerte:
                     vorhanden = false;
                     break;
-                case 0x9c:
+                case Konstanten.egLeseMesswerte:
                     vorhanden = true;
                     break;
-                case 0x9d:
+                case Konstanten.egArchivziel:
                     vorhanden = false;
                     break;
-                case 0x9e:
+                case Konstanten.egMWFehlerInMeldungen:
                     vorhanden = false;
                     break;
-                case 0x9f:
+                case Konstanten.egAlarmeInMeldungen:
                     vorhanden = false;
                     break;
-                case 250:
+                case Konstanten.egLoescheMesswerte:
                     vorhanden = false;
                     break;
-                case 0xa0:
+                case Konstanten.egSchreibeMeldungen:
                     vorhanden = false;
                     break;
                 default:
@@ -688,7 +688,7 @@ namespace VMGSimulation
         {
             // 10 is CMA_akStatuslesen, the only menu action offered by LeseMenue. Any other ID is
             // reported as failed.
-            if (10 == AktionID)
+            if (CMA_akStatuslesen == AktionID)
             {
                 return true;
             }
