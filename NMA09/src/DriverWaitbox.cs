@@ -1,3 +1,4 @@
+using SELDANOR.Drivers;
 using SELDANOR.SerialCommunication;
 
 namespace NMA09;
@@ -17,59 +18,60 @@ public class DriverWaitBox : IWaitBox
     {
         if (visible == true)
         {
-           // 16 shows the cancel button, 32 hides it.
-           _wartenfensterCallback(16, "", 0.0);
+           // wfAbbruchSetzen shows the cancel button, wfAbbruchLoeschen hides it.
+           _wartenfensterCallback(Konstanten.wfAbbruchSetzen, "", 0.0);
         }
         else
         {
-            _wartenfensterCallback(32, "", 0.0);
+            _wartenfensterCallback(Konstanten.wfAbbruchLoeschen, "", 0.0);
         }
     }
     public void ResetCancelButton()
     {
-        _wartenfensterCallback(128, "", 0.0);
+        _wartenfensterCallback(Konstanten.wfAbbruchTesten, "", 0.0);
     }
     
     public bool TestCancelButton()
     {
         // Same mask as ResetCancelButton, so testing and resetting are one call; its return value
         // is the cancel result.
-        return _wartenfensterCallback(128, "", 0.0);
+        return _wartenfensterCallback(Konstanten.wfAbbruchTesten, "", 0.0);
     }
 
     public void SetPercent(double percent)
     {
-        _wartenfensterCallback(8, "", percent);
+        _wartenfensterCallback(Konstanten.wfProzentSetzen, "", percent);
     }
 
     public void Show(string caption, string text, double percent, bool cancelButtonVisible)
     {
-        // Caption is not passed; the cancel flag is 16 when cancelButtonVisible is set, else 32.
-        _wartenfensterCallback(8 | (cancelButtonVisible ? 16 : 32) | 4 | 1, text, percent);
+        // Caption is not passed; the cancel flag is wfAbbruchSetzen when cancelButtonVisible is set,
+        // else wfAbbruchLoeschen.
+        _wartenfensterCallback(Konstanten.wfProzentSetzen | (cancelButtonVisible ? Konstanten.wfAbbruchSetzen : Konstanten.wfAbbruchLoeschen) | Konstanten.wfTextSetzen | Konstanten.wfAnzeigen, text, percent);
     }
    
     void IWaitBox.Show(string caption, string text, double percent)
     {
-        _wartenfensterCallback(1 | 4 | 8, text, percent);
+        _wartenfensterCallback(Konstanten.wfAnzeigen | Konstanten.wfTextSetzen | Konstanten.wfProzentSetzen, text, percent);
     }
     
     void IWaitBox.Show(string caption, string text)
     {
-        _wartenfensterCallback(1 | 4, text, 0.0);
+        _wartenfensterCallback(Konstanten.wfAnzeigen | Konstanten.wfTextSetzen, text, 0.0);
     }
     
     void IWaitBox.Show()
     {
-        _wartenfensterCallback(1, "", 0.0);
+        _wartenfensterCallback(Konstanten.wfAnzeigen, "", 0.0);
     }
     
     public void SetText(string text)
     {
-        _wartenfensterCallback(4, text, 0.0);
+        _wartenfensterCallback(Konstanten.wfTextSetzen, text, 0.0);
     }
     
     public void Hide()
     {
-        _wartenfensterCallback(2, "", 0.0);
+        _wartenfensterCallback(Konstanten.wfVerbergen, "", 0.0);
     }
 }

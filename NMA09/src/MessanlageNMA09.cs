@@ -300,8 +300,8 @@ namespace NMA09
             // Fixed interface and DLL version values reported to the host program. They are not
             // read from the assembly.
             SchnittstelleId = DLL_SchnittstelleID.Messanlage;
-            SchnittstelleHauptversion = 16;
-            SchnittstelleUnterversion = 0;
+            SchnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+            SchnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
             DLLHauptversion = 4;
             DLLUnterversion = 3;
             DLLVersionsdatum = new DateTime(2021, 10, 4);
@@ -364,16 +364,16 @@ namespace NMA09
                 switch (GlBusErrorNr)
                 {
                     case GlBusError.BcbUError:
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageNMA09_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageNMA09_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                         return false;
                     case GlBusError.BcbERROR:
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageNMA09_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageNMA09_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                         return false;
                 }
             }
             catch
             {
-                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageNMA09_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageNMA09_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                 return false;
             }
             return true;
@@ -381,7 +381,7 @@ namespace NMA09
 
         private void Fehler(string Fehlertext)
         {
-            Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Fehlertext, 1, 0, 0);
+            Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Fehlertext, Konstanten.tyFehler, Konstanten.btsOk, 0);
         }
 
         private string ComPortNameToComNo(string ComportName)
@@ -558,7 +558,7 @@ namespace NMA09
 
                     if (!com.OpenCommunication(out string errMsg))
                     {
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, errMsg, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, errMsg, Resources.MessanlageNMA09_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                         return false;
                     }
                     _comPort = com;
@@ -571,7 +571,7 @@ namespace NMA09
             }
             catch
             {
-                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Resources.MessanlageNMA09_Init_Es_konnte_keine_Verbindung_aufgebaut_werden_, Resources.MessanlageNMA09_Init_Verbindungsfehler, 1, 0, 0);
+                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Resources.MessanlageNMA09_Init_Es_konnte_keine_Verbindung_aufgebaut_werden_, Resources.MessanlageNMA09_Init_Verbindungsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
                 return false;
             }
             return true;
@@ -628,7 +628,7 @@ namespace NMA09
                     // stops before any port is touched.
                     if (!_authentification)
                     {
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Resources.MessanlageNMA09_Initialisierung_Unbekannter_Fehler_, Resources.MessanlageNMA09_Initialisierung_Unbekannter_Fehler, 1, 0, 0);
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Resources.MessanlageNMA09_Initialisierung_Unbekannter_Fehler_, Resources.MessanlageNMA09_Initialisierung_Unbekannter_Fehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
                         return false;
                     }
 
@@ -674,10 +674,10 @@ namespace NMA09
                     // again.
                     if (family != 3)
                     {
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40,
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung,
                             string.Format(Resources.MessanlageNMA09_Initialisierung_Familiengattung__0__wird_vom_Treiber_nicht_unterstützt_,
                             family),
-                            string.Format(Resources.MessanlageNMA09_Initialisierung_Familie__0__n_unterstützt, family), 1, 0, 0);
+                            string.Format(Resources.MessanlageNMA09_Initialisierung_Familie__0__n_unterstützt, family), Konstanten.tyFehler, Konstanten.btsOk, 0);
                         Done();
                         return false;
                     }
@@ -690,10 +690,10 @@ namespace NMA09
 
                     if (!MessanlageversionToMessanlage(sVersion, out _aktuelleMessanlage))
                     {
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40,
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung,
                             string.Format(Resources.MessanlageNMA09_Initialisierung_Die_Version___0___wird_vom_Treiber_nicht_unterstützt_,
                             sVersion),
-                            string.Format(Resources.MessanlageNMA09_Initialisierung__0__n_unterstützt, sVersion), 1, 0, 0);
+                            string.Format(Resources.MessanlageNMA09_Initialisierung__0__n_unterstützt, sVersion), Konstanten.tyFehler, Konstanten.btsOk, 0);
                         Done();
                         return false;
                     }
@@ -702,12 +702,12 @@ namespace NMA09
                 {
                     // This runs on every early return as well, so the wait box opened above is
                     // always closed.
-                    Wartenfenster(2, "", 0);
+                    Wartenfenster(Konstanten.wfVerbergen, "", 0);
                 }
             }
             catch (Exception)
             {
-                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
                 return false;
             }
             return true;
@@ -802,20 +802,20 @@ namespace NMA09
             // succeeds.
             switch (eigenschaft)
             {
-                case 200: vorhanden = false; break;
-                case 201: vorhanden = false; break;
-                case 150: vorhanden = false; break;
-                case 151: vorhanden = true; break;
-                case 152: vorhanden = false; break;
-                case 153: vorhanden = false; break;
-                case 154: vorhanden = true; break;
-                case 155: vorhanden = false; break;
-                case 156: vorhanden = true; break;
-                case 157: vorhanden = false; break;
-                case 158: vorhanden = false; break;
-                case 159: vorhanden = false; break;
-                case 250: vorhanden = true; break;
-                case 160: vorhanden = false; break;
+                case Konstanten.egLeseZeit: vorhanden = false; break;
+                case Konstanten.egSetzeZeit: vorhanden = false; break;
+                case Konstanten.egParametersicherung: vorhanden = false; break;
+                case Konstanten.egMessprojekteVorhanden: vorhanden = true; break;
+                case Konstanten.egMeldungenVorhanden: vorhanden = false; break;
+                case Konstanten.egLeseMesswerteDirekt: vorhanden = false; break;
+                case Konstanten.egAutoLesenMoeglich: vorhanden = true; break;
+                case Konstanten.egSchreibeMesswerte: vorhanden = false; break;
+                case Konstanten.egLeseMesswerte: vorhanden = true; break;
+                case Konstanten.egArchivziel: vorhanden = false; break;
+                case Konstanten.egMWFehlerInMeldungen: vorhanden = false; break;
+                case Konstanten.egAlarmeInMeldungen: vorhanden = false; break;
+                case Konstanten.egLoescheMesswerte: vorhanden = true; break;
+                case Konstanten.egSchreibeMeldungen: vorhanden = false; break;
 
                 default: vorhanden = false; break;
             }
@@ -910,17 +910,17 @@ namespace NMA09
 			{
 				StateData stateData;
 				stateData = new StateData();
-				Wartenfenster(5, Resources.MessanlageNMA09_LeseMessprojekte_Lese_Messprojekte___, 0);
+				Wartenfenster(Konstanten.wfAnzeigenText, Resources.MessanlageNMA09_LeseMessprojekte_Lese_Messprojekte___, 0);
 				try
 				{
 					var glError = (GlBusError)_NMA09Communication.StatusLesen(NetworkNo, out stateData.MeasurementCountComplete, out stateData.MeasurementCountIncomplete, out stateData.FreeMemory);
 					switch (glError)
 					{
 						case GlBusError.BcbUError:
-							Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 100, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+							Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMessprojekte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 							return false;
 						case GlBusError.BcbERROR:
-							Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 100, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+							Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMessprojekte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 							return false;
 						default:
 							// With no complete measurements this returns true and leaves
@@ -942,10 +942,10 @@ namespace NMA09
 								switch (glError)
 								{
 									case GlBusError.BcbUError:
-										Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 100, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+										Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMessprojekte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 										return false;
 									case GlBusError.BcbERROR:
-										Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 100, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+										Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMessprojekte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 										return false;
 									default:
 										break;
@@ -1122,12 +1122,12 @@ namespace NMA09
 				}
 				finally
 				{
-					Wartenfenster(2, "", 0);
+					Wartenfenster(Konstanten.wfVerbergen, "", 0);
 				}
 			}
 			catch
 			{
-				Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 100, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+				Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMessprojekte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 				return false;
 			}
 		}
@@ -1182,11 +1182,11 @@ namespace NMA09
 			bool ret = Wartenfenster(136, "", prozent);
 			if (ret)
 			{
-				// Only answer 2 from the message box confirms the cancel. Any other answer shows
-				// the wait box again with action 64 and the transfer goes on.
-				ret = 2 == Meldungsfenster(MeldungsfensterAktion.Anzeigen, 103, Resources.MessanlageNMA09_LeseMesswerteWaitBox_Wirklich_abbrechen_, 3, 5, 0);
+				// Only answer btJa from the message box confirms the cancel. Any other answer shows
+				// the wait box again with action wfAbbruchZuruecksetzen and the transfer goes on.
+				ret = Konstanten.btJa == Meldungsfenster(MeldungsfensterAktion.Anzeigen, Konstanten.fktLeseMesswerte, Resources.MessanlageNMA09_LeseMesswerteWaitBox_Wirklich_abbrechen_, Konstanten.tyBestaetigung, Konstanten.btsJaNeinAbbruch, 0);
 				if (!ret)
-					Wartenfenster(64, "", 0);
+					Wartenfenster(Konstanten.wfAbbruchZuruecksetzen, "", 0);
 			}
 			// Inverted so that true means the transfer may continue.
 			return !ret;
@@ -1240,12 +1240,12 @@ namespace NMA09
 			}
 			catch
 			{
-				Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 103, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+				Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMesswerte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 				ret = false;
 			}
 			finally
 			{
-				Wartenfenster(2, "", 0);
+				Wartenfenster(Konstanten.wfVerbergen, "", 0);
 			}
 			return ret;
 		}
@@ -1269,15 +1269,15 @@ namespace NMA09
 			switch (glError)
 			{
 				case GlBusError.BcbUError:
-					Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 103, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+					Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMesswerte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 					return false;
 				case GlBusError.BcbERROR:
-					Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 103, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+					Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseMesswerte, Resources.MessanlageNMA09_LeseMessprojekte_Kommunikationsfehler_, Resources.MessanlageNMA09_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 					return false;
 				// A user abort records the error without a message box, because the user has just
 				// confirmed it.
 				case GlBusError.BreakConnection:
-					SetzeFehler(103, Resources.MessanlageNMA09_LeseMesswerteVonDateiheader_Benutzerabbruch);
+					SetzeFehler(Konstanten.fktLeseMesswerte, Resources.MessanlageNMA09_LeseMesswerteVonDateiheader_Benutzerabbruch);
 					return false;
 				default:
 					break;

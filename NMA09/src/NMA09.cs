@@ -56,14 +56,14 @@ public class NMA09Communication
 
 	private GlBusProtocole Protocole;
 
-	private GlBusFrame out_frame = new GlBusFrame(65000);
+	private GlBusFrame out_frame = new GlBusFrame(MaxTelegramDataSize);
 
-	private GlBusFrame in_frame = new GlBusFrame(65000);
+	private GlBusFrame in_frame = new GlBusFrame(MaxTelegramDataSize);
 
 	public NMA09Communication(GlBusProtocole Protocole)
 	{
 		this.Protocole = Protocole;
-		this.Protocole.MaxTelegramDataSize = 65000;
+		this.Protocole.MaxTelegramDataSize = MaxTelegramDataSize;
 	}
 
 	public int GetVersion(int NetworkNo, out byte Family, out string Version)
@@ -73,7 +73,7 @@ public class NMA09Communication
 		out_frame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
 		out_frame.AFeld = (ushort)NetworkNo;
 		out_frame.CFeld = 255;
-		if (!Protocole.send_and_reply(out_frame, out in_frame, 1000))
+		if (!Protocole.send_and_reply(out_frame, out in_frame, TimeOut))
 		{
 			return 1;
 		}
@@ -94,7 +94,7 @@ public class NMA09Communication
 		out_frame.GlBusFrameTyp = GlBusFrameTyp.KurztelegrammMasterToSlave;
 		out_frame.AFeld = (ushort)NetworkNo;
 		out_frame.CFeld = 16;
-		if (!Protocole.send_and_reply(out_frame, out in_frame, 1000))
+		if (!Protocole.send_and_reply(out_frame, out in_frame, TimeOut))
 		{
 			return 1;
 		}
@@ -153,7 +153,7 @@ public class NMA09Communication
         out_frame.Len = 1;
         out_frame.Daten[0] = Convert.ToByte(Index);
 
-        if (!Protocole.send_and_reply(out_frame, out in_frame, 1000))
+        if (!Protocole.send_and_reply(out_frame, out in_frame, TimeOut))
         {
             return 1;
         }

@@ -1,3 +1,5 @@
+using SELDANOR.Drivers;
+
 namespace SINC
 {
     /// <summary>
@@ -10,12 +12,12 @@ namespace SINC
     public DriverWaitBox(WartenfensterCb wartenfensterCallback) { _wartenfensterCallback = wartenfensterCallback; }
         public void SetCancelButtonVisible(bool visible)
         {
-            if (visible) { _wartenfensterCallback.Invoke(16, "", 0.0); }
-            else { _wartenfensterCallback.Invoke(32, "", 0.0); }
+            if (visible) { _wartenfensterCallback.Invoke(Konstanten.wfAbbruchSetzen, "", 0.0); }
+            else { _wartenfensterCallback.Invoke(Konstanten.wfAbbruchLoeschen, "", 0.0); }
         }
         public void ResetCancelButton()
         {
-            _wartenfensterCallback.Invoke(128, "", 0.0);
+            _wartenfensterCallback.Invoke(Konstanten.wfAbbruchTesten, "", 0.0);
         }
         /// <summary>
         /// Uses the same code as ResetCancelButton. Only here is the callback's bool result
@@ -23,37 +25,38 @@ namespace SINC
         /// </summary>
         public bool TestCancelButton()
         {
-            return _wartenfensterCallback.Invoke(128, "", 0.0);
+            return _wartenfensterCallback.Invoke(Konstanten.wfAbbruchTesten, "", 0.0);
         }
         public void SetPercent(double percent)
         {
-            _wartenfensterCallback.Invoke(8, "", percent);
+            _wartenfensterCallback.Invoke(Konstanten.wfProzentSetzen, "", percent);
         }
         public void Show(string caption, string text, double percent, bool cancelButtonVisible)
         {
-            // Sums flag 16 (or 32 when cancelButtonVisible is false), 8, 4 and 1. caption is not passed on.
-            _wartenfensterCallback.Invoke((cancelButtonVisible ? 16 : 32) + 8 + 4 + 1, text, percent);
+            // Sums wfAbbruchSetzen (or wfAbbruchLoeschen when cancelButtonVisible is false),
+            // wfProzentSetzen, wfTextSetzen and wfAnzeigen. caption is not passed on.
+            _wartenfensterCallback.Invoke((cancelButtonVisible ? Konstanten.wfAbbruchSetzen : Konstanten.wfAbbruchLoeschen) + Konstanten.wfProzentSetzen + Konstanten.wfTextSetzen + Konstanten.wfAnzeigen, text, percent);
         }
         void SELDANOR.SerialCommunication.IWaitBox.Show(string caption, string text, double percent)
         {
-            _wartenfensterCallback.Invoke(8 + 4 + 1, text, percent);
+            _wartenfensterCallback.Invoke(Konstanten.wfProzentSetzen + Konstanten.wfTextSetzen + Konstanten.wfAnzeigen, text, percent);
         }
         void SELDANOR.SerialCommunication.IWaitBox.Show(string caption, string text)
         {
-            // Without a percent argument, 0.0 is sent and flag 8 is left out.
-            _wartenfensterCallback.Invoke(4 + 1, text, 0.0);
+            // Without a percent argument, 0.0 is sent and flag wfProzentSetzen is left out.
+            _wartenfensterCallback.Invoke(Konstanten.wfTextSetzen + Konstanten.wfAnzeigen, text, 0.0);
         }
         void SELDANOR.SerialCommunication.IWaitBox.Show()
         {
-            _wartenfensterCallback.Invoke(1, "", 0.0);
+            _wartenfensterCallback.Invoke(Konstanten.wfAnzeigen, "", 0.0);
         }
         public void SetText(string text)
         {
-            _wartenfensterCallback.Invoke(4, text, 0.0);
+            _wartenfensterCallback.Invoke(Konstanten.wfTextSetzen, text, 0.0);
         }
         public void Hide()
         {
-            _wartenfensterCallback.Invoke(2, "", 0.0);
+            _wartenfensterCallback.Invoke(Konstanten.wfVerbergen, "", 0.0);
         }
     }
 }

@@ -41,8 +41,8 @@ namespace SINC
     public bool DLL_Version_Belrenex(out DLL_SchnittstelleID schnittstelleId, out int schnittstelleHauptversion, out int schnittstelleUnterversion, out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum)
     {
       schnittstelleId = DLL_SchnittstelleID.Messanlage;
-      schnittstelleHauptversion = 16;
-      schnittstelleUnterversion = 0;
+      schnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+      schnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
       dllHauptversion = 2;
       dllUnterversion = 0;
       dllVersionsdatum = new DateTime(2024, 5, 15);
@@ -85,7 +85,7 @@ namespace SINC
 
     private bool Fehler(string text)
     {
-      if (!_stumm) _mymeldungsfensterCallback(GleName, text, 1, 0, 0);
+      if (!_stumm) _mymeldungsfensterCallback(GleName, text, Konstanten.tyFehler, Konstanten.btsOk, 0);
       Done();
       return false;
     }
@@ -129,7 +129,7 @@ namespace SINC
           protocol = new GlBusProtocole(btStream.IoStream, baudrate, CommMode.MasterToSlave, _networkNo);
         }
         _sincCommunication = new SincCommunication(protocol, TimeOut);
-        Wartenfenster(8, "", 40);
+        Wartenfenster(Konstanten.wfProzentSetzen, "", 40);
 
         if (_sincCommunication.GetVersion(_networkNo, out byte family, out byte vMajor, out byte vMiddle, out _) != 0)
           return Fehler(SINCResources.Resources.MessanlageSINC_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau);
@@ -152,7 +152,7 @@ namespace SINC
       }
       finally
       {
-        Wartenfenster(2, "", 100);
+        Wartenfenster(Konstanten.wfVerbergen, "", 100);
       }
     }
 
@@ -263,7 +263,7 @@ namespace SINC
         _messwertRec.Fehlerklasse = 0;
         _messwertRec.Urwertformat = MRecUrwertformat.Single;
         _messwertRec.Urwert = 0;
-        _messwertRec.UrwertEingangstyp = 40;
+        _messwertRec.UrwertEingangstyp = Konstanten.etRS485PribeVia;
         callbackMv(_messwertRec, true);
       }
       return true;

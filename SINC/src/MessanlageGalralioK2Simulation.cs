@@ -154,8 +154,8 @@ namespace SINC
     public bool DLL_Version_Belrenex(out DLL_SchnittstelleID schnittstelleId, out int schnittstelleHauptversion, out int schnittstelleUnterversion, out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum)
     {
       schnittstelleId = DLL_SchnittstelleID.Messanlage;
-      schnittstelleHauptversion = 16;
-      schnittstelleUnterversion = 0;
+      schnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+      schnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
       dllHauptversion = 2;
       dllUnterversion = 0;
       dllVersionsdatum = new DateTime(2024, 5, 15);
@@ -220,7 +220,7 @@ namespace SINC
     {
       // The error is both shown and recorded as the last error, and the shown text is also used as
       // the short text.
-      Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, fehlertext, 1, 0, 0);
+      Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, fehlertext, Konstanten.tyFehler, Konstanten.btsOk, 0);
     }
 
     /// <summary>
@@ -383,12 +383,12 @@ namespace SINC
       {
         // Progress moves through 0, 10, 45 and 50 percent, and the finally block sets 100.
         Wartenfenster(69, SINCResources.Resources.MessanlageSINC_Initialisierung_Verbindung_wird_aufgebaut___, 0);
-        Wartenfenster(8, "", 10);
+        Wartenfenster(Konstanten.wfProzentSetzen, "", 10);
         // DLLInit1 and then DLLInit2 must have run first. Without a matching key every
         // Initialisierung fails here and changes nothing else.
         if (_authentification == false)
         {
-          Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, SINCResources.Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler_, SINCResources.Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler, 1, 0, 0);
+          Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, SINCResources.Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler_, SINCResources.Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
           return false;
         }
         // A copy is kept so that Finalisierung can hand the same values back to the caller.
@@ -416,15 +416,15 @@ namespace SINC
           Done();
           return false;
         }
-        Wartenfenster(8, "", 45);
+        Wartenfenster(Konstanten.wfProzentSetzen, "", 45);
         if (sincFamilienkennung != 38 && sincFamilienkennung != 31)
         {
-          Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung_Familiengattung__0__wird_vom_Treiber_nicht_unterstützt_,
-            (object)sincFamilienkennung), string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung_Familie__0__n_unterstützt, (object)sincFamilienkennung), 1, 0, 0);
+          Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung_Familiengattung__0__wird_vom_Treiber_nicht_unterstützt_,
+            (object)sincFamilienkennung), string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung_Familie__0__n_unterstützt, (object)sincFamilienkennung), Konstanten.tyFehler, Konstanten.btsOk, 0);
           Done();
           return false;
         }
-        Wartenfenster(8, "", 50);
+        Wartenfenster(Konstanten.wfProzentSetzen, "", 50);
 
         // "1.0" splits into "1" and "0", giving "NMG D K2 Simulation V1.0". A version string
         // without a dot throws an index exception here, which the catch below reports as a
@@ -435,22 +435,22 @@ namespace SINC
         // case and spaces.
         if (!MessanlageversionToMessanlage(name, out _aktuelleMessanlage))
         {
-          Meldungsfenster(MessanlageGalralioK2Simulation.MeldungsfensterAktion.AnzeigenFehlersetzen, 40, string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung_Die_Version___0___wird_vom_Treiber_nicht_unterstützt_, (object)name),
-            string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung__0__n_unterstützt, (object)name), 1, 0, 0);
+          Meldungsfenster(MessanlageGalralioK2Simulation.MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung_Die_Version___0___wird_vom_Treiber_nicht_unterstützt_, (object)name),
+            string.Format(SINCResources.Resources.MessanlageSINC_Initialisierung__0__n_unterstützt, (object)name), Konstanten.tyFehler, Konstanten.btsOk, 0);
           Done();
           return false;
         }
       }
       catch (Exception ex)
       {
-        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, SINCResources.Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler + ": " + ex.Message, SINCResources.Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, SINCResources.Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler + ": " + ex.Message, SINCResources.Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
         return false;
       }
       finally
       {
         // This closes the wait window on every path, including the early returns and the exception
         // path.
-        Wartenfenster(2, "", 100);
+        Wartenfenster(Konstanten.wfVerbergen, "", 100);
       }
 
       return true;
@@ -513,45 +513,45 @@ namespace SINC
     {
       switch (eigenschaft)
       {
-        // Only property 153 is reported as present. Every other number, known or not, reports
+        // Only property egLeseMesswerteDirekt is reported as present. Every other number, known or not, reports
         // false, the device name is not consulted, and the call itself always succeeds.
-        case 200:
+        case Konstanten.egLeseZeit:
           vorhanden = false;
           break;
-        case 201:
+        case Konstanten.egSetzeZeit:
           vorhanden = false;
           break;
-        case 150:
+        case Konstanten.egParametersicherung:
           vorhanden = false;
           break;
-        case 151:
+        case Konstanten.egMessprojekteVorhanden:
           vorhanden = false;
           break;
-        case 152:
+        case Konstanten.egMeldungenVorhanden:
           vorhanden = false;
           break;
-        case 153:
+        case Konstanten.egLeseMesswerteDirekt:
           vorhanden = true;
           break;
-        case 154:
+        case Konstanten.egAutoLesenMoeglich:
           vorhanden = false;
           break;
-        case 155:
+        case Konstanten.egSchreibeMesswerte:
           vorhanden = false;
           break;
-        case 156:
+        case Konstanten.egLeseMesswerte:
           vorhanden = false;
           break;
-        case 157:
+        case Konstanten.egArchivziel:
           vorhanden = false;
           break;
-        case 158:
+        case Konstanten.egMWFehlerInMeldungen:
           vorhanden = false;
           break;
-        case 159:
+        case Konstanten.egAlarmeInMeldungen:
           vorhanden = false;
           break;
-        case 250:
+        case Konstanten.egLoescheMesswerte:
           vorhanden = false;
           break;
 
@@ -670,7 +670,7 @@ namespace SINC
 
     /// <summary>
     /// Shared defaults are set first and each known identifier then overrides range, decimals,
-    /// factor and unit. An unknown identifier gets category 1000 and keeps the defaults, with no
+    /// factor and unit. An unknown identifier gets category KTUnbekannterLiniensensor and keeps the defaults, with no
     /// unit set.
     /// </summary>
     private void FillKanalInfo(out Kanalinfo kanalInfo, string kennung)
@@ -687,7 +687,7 @@ namespace SINC
       switch (kennung)
       {
         case "aX":
-          kanalInfo.Kategorie = 1075;
+          kanalInfo.Kategorie = Konstanten.KTaX;
           kanalInfo.Minimum = -100;
           kanalInfo.Maximum = 100;
           kanalInfo.Nachkommastellen = 1;
@@ -699,7 +699,7 @@ namespace SINC
           break;
 
         case "aY":
-          kanalInfo.Kategorie = 1076;
+          kanalInfo.Kategorie = Konstanten.KTaY;
           kanalInfo.Minimum = -100;
           kanalInfo.Maximum = 100;
           kanalInfo.Nachkommastellen = 1;
@@ -711,7 +711,7 @@ namespace SINC
           break;
 
         case "aZ":
-          kanalInfo.Kategorie = 1077;
+          kanalInfo.Kategorie = Konstanten.KTaZ;
           kanalInfo.Minimum = -100;
           kanalInfo.Maximum = 100;
           kanalInfo.Nachkommastellen = 1;
@@ -723,7 +723,7 @@ namespace SINC
           break;
 
         case "mX":
-          kanalInfo.Kategorie = 1078;
+          kanalInfo.Kategorie = Konstanten.KTmX;
           kanalInfo.Minimum = -1000;
           kanalInfo.Maximum = 1000;
           kanalInfo.Nachkommastellen = 1;
@@ -735,7 +735,7 @@ namespace SINC
           break;
 
         case "mY":
-          kanalInfo.Kategorie = 1079;
+          kanalInfo.Kategorie = Konstanten.KTmY;
           kanalInfo.Minimum = -1000;
           kanalInfo.Maximum = 1000;
           kanalInfo.Nachkommastellen = 1;
@@ -747,7 +747,7 @@ namespace SINC
           break;
 
         case "mZ":
-          kanalInfo.Kategorie = 1080;
+          kanalInfo.Kategorie = Konstanten.KTmZ;
           kanalInfo.Minimum = -1000;
           kanalInfo.Maximum = 1000;
           kanalInfo.Nachkommastellen = 1;
@@ -759,7 +759,7 @@ namespace SINC
           break;
 
         case "Az":
-          kanalInfo.Kategorie = 1072;
+          kanalInfo.Kategorie = Konstanten.KTAz;
           kanalInfo.Minimum = -180;
           kanalInfo.Maximum = 180;
           kanalInfo.Nachkommastellen = 1;
@@ -771,7 +771,7 @@ namespace SINC
           break;
 
         case "El":
-          kanalInfo.Kategorie = 1073;
+          kanalInfo.Kategorie = Konstanten.KTEl;
           kanalInfo.Minimum = -180;
           kanalInfo.Maximum = 180;
           kanalInfo.Nachkommastellen = 1;
@@ -783,7 +783,7 @@ namespace SINC
           break;
 
         case "Ro":
-          kanalInfo.Kategorie = 1074;
+          kanalInfo.Kategorie = Konstanten.KTRo;
           kanalInfo.Minimum = -180;
           kanalInfo.Maximum = 180;
           kanalInfo.Nachkommastellen = 1;
@@ -795,7 +795,7 @@ namespace SINC
           break;
 
         case "A":
-          kanalInfo.Kategorie = 1001;
+          kanalInfo.Kategorie = Konstanten.KTA;
           kanalInfo.Minimum = -1;
           kanalInfo.Maximum = 1;
           kanalInfo.Nachkommastellen = 4;
@@ -809,7 +809,7 @@ namespace SINC
           break;
 
         case "B":
-          kanalInfo.Kategorie = 1002;
+          kanalInfo.Kategorie = Konstanten.KTB;
           kanalInfo.Minimum = -1;
           kanalInfo.Maximum = 1;
           kanalInfo.Nachkommastellen = 4;
@@ -821,7 +821,7 @@ namespace SINC
           break;
 
         case "H":
-          kanalInfo.Kategorie = 1004;
+          kanalInfo.Kategorie = Konstanten.KTH;
           kanalInfo.Minimum = -1;
           kanalInfo.Maximum = 1;
           kanalInfo.Nachkommastellen = 4;
@@ -833,7 +833,7 @@ namespace SINC
           break;
 
         case "T":
-          kanalInfo.Kategorie = 1006;
+          kanalInfo.Kategorie = Konstanten.KTT;
           kanalInfo.Minimum = -50;
           kanalInfo.Maximum = 100;
           kanalInfo.Nachkommastellen = 1;
@@ -846,7 +846,7 @@ namespace SINC
           break;
 
         case "D":
-          kanalInfo.Kategorie = 1009;
+          kanalInfo.Kategorie = Konstanten.KTD;
           kanalInfo.Minimum = 0;
           kanalInfo.Maximum = 360;
           kanalInfo.Nachkommastellen = 1;
@@ -858,7 +858,7 @@ namespace SINC
           break;
 
         case "I":
-          kanalInfo.Kategorie = 1010;
+          kanalInfo.Kategorie = Konstanten.KTI;
           kanalInfo.Minimum = -90;
           kanalInfo.Maximum = 90;
           kanalInfo.Nachkommastellen = 1;
@@ -870,7 +870,7 @@ namespace SINC
           break;
 
         case "Q":
-          kanalInfo.Kategorie = 1070;
+          kanalInfo.Kategorie = Konstanten.KTQ;
           kanalInfo.Minimum = 0;
           kanalInfo.Maximum = 100;
           kanalInfo.Nachkommastellen = 0;
@@ -882,7 +882,7 @@ namespace SINC
           break;
 
         case "U":
-          kanalInfo.Kategorie = 1071;
+          kanalInfo.Kategorie = Konstanten.KTU;
           kanalInfo.Minimum = -100;
           kanalInfo.Maximum = 100;
           kanalInfo.Nachkommastellen = 1;
@@ -894,7 +894,7 @@ namespace SINC
           break;
 
         default:
-          kanalInfo.Kategorie = 1000;
+          kanalInfo.Kategorie = Konstanten.KTUnbekannterLiniensensor;
           break;
       }
     }
@@ -1181,7 +1181,7 @@ namespace SINC
         // rather than read from a device.
         _messwertRec.Urwertformat = MRecUrwertformat.Smallint;
         _messwertRec.Urwert = 0;
-        _messwertRec.UrwertEingangstyp = 40;
+        _messwertRec.UrwertEingangstyp = Konstanten.etRS485PribeVia;
 
         // This pauses 5 ms per requested channel, so a request for the 8 channels listed in
         // LeseInfos takes at least about 40 ms. Because Messzeit is set before the pause,

@@ -82,8 +82,8 @@ namespace SINC
         public bool DLL_Version_Belrenex(out DLL_SchnittstelleID schnittstelleId, out int schnittstelleHauptversion, out int schnittstelleUnterversion, out int dllHauptversion, out int dllUnterversion, out DateTime dllVersionsdatum)
         {
             schnittstelleId = DLL_SchnittstelleID.Messanlage;
-            schnittstelleHauptversion = 16;
-            schnittstelleUnterversion = 0;
+            schnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+            schnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
             dllHauptversion = 2;
             dllUnterversion = 0;
             dllVersionsdatum = new DateTime(2024, 5, 15);
@@ -156,10 +156,10 @@ namespace SINC
                 switch (ret)
                 {
                     case 1: //Timeout
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageSINC_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageSINC_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                         return false;
                     case 2:
-                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageSINC_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageSINC_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                         return false;
                     default:
                         version = $"{vMajor}.{vMiddle}.{vMinor}";
@@ -170,7 +170,7 @@ namespace SINC
             }
             catch
             {
-                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageSINC_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 0, Resources.MessanlageSINC_GetVersion_Kommunikationsfehler_beim_Verbindungsaufbau, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                 return false;
             }
         }
@@ -178,7 +178,7 @@ namespace SINC
         {
             // Function ID 40 is used for all of these messages, with the text doubling as the
             // short text.
-            Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, fehlertext, 1, 0, 0);
+            Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, fehlertext, Konstanten.tyFehler, Konstanten.btsOk, 0);
             return;
         }
 
@@ -191,8 +191,8 @@ namespace SINC
         /// </summary>
         public bool Eigenschaftvorhanden(string messanlagename, int eigenschaft, out bool vorhanden)
         {
-            // Only property 153 is reported as present, for every messanlagename.
-            vorhanden = eigenschaft == 153;
+            // Only property egLeseMesswerteDirekt is reported as present, for every messanlagename.
+            vorhanden = eigenschaft == Konstanten.egLeseMesswerteDirekt;
             return true;
         }
 
@@ -440,13 +440,13 @@ namespace SINC
             try
             {
                 Wartenfenster(69, Resources.MessanlageSINC_Initialisierung_Verbindung_wird_aufgebaut___, 0.0);
-                Wartenfenster(8, "", 10.0);
+                Wartenfenster(Konstanten.wfProzentSetzen, "", 10.0);
                 // Nothing is opened unless DLLInit2 accepted the key. DLLInit2 must also have run
                 // before this point, because Wartenfenster above already calls the stored
                 // callback.
                 if (!_authentification)
                 {
-                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler_, Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler, 1, 0, 0);
+                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler_, Resources.MessanlageSINC_Initialisierung_Unbekannter_Fehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
                     return false;
                 }
                 // A copy of the parameters is kept so that Finalisierung can write them back
@@ -491,15 +491,15 @@ namespace SINC
                                 }
                                 _baseCommunication = i1;
                             }
-                            Wartenfenster(8, "", 30.0);
+                            Wartenfenster(Konstanten.wfProzentSetzen, "", 30.0);
                             // If the port cannot be opened, the message from OpenCommunication is
                             // shown as the long text.
                             if (!_baseCommunication.OpenCommunication(out var ka))
                             {
-                                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, ka, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, 1, 0, 0);
+                                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, ka, Resources.MessanlageSINC_GetVersion_Kommunikationsfhl_, Konstanten.tyFehler, Konstanten.btsOk, 0);
                                 return false;
                             }
-                            Wartenfenster(8, "", 40.0);
+                            Wartenfenster(Konstanten.wfProzentSetzen, "", 40.0);
                             _protocol = new GlBusProtocole(_baseCommunication, PribeVia.CommMode.MasterToSlave, _networkNo);
                             break;
                     }
@@ -509,7 +509,7 @@ namespace SINC
                 }
                 catch (Exception ex)
                 {
-                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Resources.MessanlageSINC_Init_Es_konnte_keine_Verbindung_aufgebaut_werden_ + @" " + ex.Message, Resources.MessanlageSINC_Init_Verbindungsfehler, 1, 0, 0);
+                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Resources.MessanlageSINC_Init_Es_konnte_keine_Verbindung_aufgebaut_werden_ + @" " + ex.Message, Resources.MessanlageSINC_Init_Verbindungsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
                     return false;
                 }
                 if (!GetVersion(out var family, out _sincVersion))
@@ -519,15 +519,15 @@ namespace SINC
                     Done();
                     return false;
                 }
-                Wartenfenster(8, "", 45.0);
+                Wartenfenster(Konstanten.wfProzentSetzen, "", 45.0);
                 // Test ob Familiengattung unterstützt wird
                 if (family != 38 && family != 31)
                 {
-                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, string.Format(Resources.MessanlageSINC_Initialisierung_Familiengattung__0__wird_vom_Treiber_nicht_unterstützt_, family), string.Format(Resources.MessanlageSINC_Initialisierung_Familie__0__n_unterstützt, family), 1, 0, 0);
+                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, string.Format(Resources.MessanlageSINC_Initialisierung_Familiengattung__0__wird_vom_Treiber_nicht_unterstützt_, family), string.Format(Resources.MessanlageSINC_Initialisierung_Familie__0__n_unterstützt, family), Konstanten.tyFehler, Konstanten.btsOk, 0);
                     Done();
                     return false;
                 }
-                Wartenfenster(8, "", 50.0);
+                Wartenfenster(Konstanten.wfProzentSetzen, "", 50.0);
                 // The version string always has three dot-separated parts here, because GetVersion
                 // builds it as major.middle.minor.
                 var farray = _sincVersion.Split(new[] { '.' });
@@ -535,7 +535,7 @@ namespace SINC
                 var messanlagename = "SINC V" + farray[0] + "." + farray[1];
                 if (!MessanlageversionToMessanlage(messanlagename, out _aktuelleMessanlage))
                 {
-                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, string.Format(Resources.MessanlageSINC_Initialisierung_Die_Version___0___wird_vom_Treiber_nicht_unterstützt_, messanlagename), string.Format(Resources.MessanlageSINC_Initialisierung__0__n_unterstützt, messanlagename), 1, 0, 0);
+                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, string.Format(Resources.MessanlageSINC_Initialisierung_Die_Version___0___wird_vom_Treiber_nicht_unterstützt_, messanlagename), string.Format(Resources.MessanlageSINC_Initialisierung__0__n_unterstützt, messanlagename), Konstanten.tyFehler, Konstanten.btsOk, 0);
                     Done();
                     return false;
                 }
@@ -543,12 +543,12 @@ namespace SINC
             }
             catch (Exception ex)
             {
-                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler + @": " + ex.Message, Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler, 1, 0, 0);
+                Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler + @": " + ex.Message, Resources.MessanlageSINC_Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
             }
             finally
             {
                 // The wait window is closed whatever the outcome, including the early returns.
-                Wartenfenster(2, "", 100.0);
+                Wartenfenster(Konstanten.wfVerbergen, "", 100.0);
             }
             return false;
         }
@@ -698,7 +698,7 @@ namespace SINC
         private void FillKanalInfo(out Kanalinfo kanalInfo, string kennung)
         {
             // Defaults are set first, and each case only overrides what differs. An unknown
-            // identifier keeps them, gets Kategorie 1000 and has no range set. The caller
+            // identifier keeps them, gets Kategorie KTUnbekannterLiniensensor and has no range set. The caller
             // overwrites Messkanal afterwards.
             kanalInfo = new Kanalinfo();
             kanalInfo.Messkanal = 1;
@@ -712,7 +712,7 @@ namespace SINC
             switch (kennung)
             {
                 case "aX":
-                    kanalInfo.Kategorie = 1075;
+                    kanalInfo.Kategorie = Konstanten.KTaX;
                     kanalInfo.Minimum = -100.0;
                     kanalInfo.Maximum = 100.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -723,7 +723,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"mm/m";
                     break;
                 case "aY":
-                    kanalInfo.Kategorie = 1076;
+                    kanalInfo.Kategorie = Konstanten.KTaY;
                     kanalInfo.Minimum = -100.0;
                     kanalInfo.Maximum = 100.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -734,7 +734,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"mm/m";
                     break;
                 case "aZ":
-                    kanalInfo.Kategorie = 1077;
+                    kanalInfo.Kategorie = Konstanten.KTaZ;
                     kanalInfo.Minimum = -100.0;
                     kanalInfo.Maximum = 100.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -745,7 +745,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"mm/m";
                     break;
                 case "mX":
-                    kanalInfo.Kategorie = 1078;
+                    kanalInfo.Kategorie = Konstanten.KTmX;
                     kanalInfo.Minimum = -1000.0;
                     kanalInfo.Maximum = 1000.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -756,7 +756,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"µT";
                     break;
                 case "mY":
-                    kanalInfo.Kategorie = 1079;
+                    kanalInfo.Kategorie = Konstanten.KTmY;
                     kanalInfo.Minimum = -1000.0;
                     kanalInfo.Maximum = 1000.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -767,7 +767,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"µT";
                     break;
                 case "mZ":
-                    kanalInfo.Kategorie = 1080;
+                    kanalInfo.Kategorie = Konstanten.KTmZ;
                     kanalInfo.Minimum = -1000.0;
                     kanalInfo.Maximum = 1000.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -778,7 +778,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"µT";
                     break;
                 case "Az":
-                    kanalInfo.Kategorie = 1072;
+                    kanalInfo.Kategorie = Konstanten.KTAz;
                     kanalInfo.Minimum = -180;
                     kanalInfo.Maximum = 180;
                     kanalInfo.Nachkommastellen = 1;
@@ -789,7 +789,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"°";
                     break;
                 case "El":
-                    kanalInfo.Kategorie = 1073;
+                    kanalInfo.Kategorie = Konstanten.KTEl;
                     kanalInfo.Minimum = -180;
                     kanalInfo.Maximum = 180;
                     kanalInfo.Nachkommastellen = 1;
@@ -800,7 +800,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"°";
                     break;
                 case "Ro":
-                    kanalInfo.Kategorie = 1074;
+                    kanalInfo.Kategorie = Konstanten.KTRo;
                     kanalInfo.Minimum = -180;
                     kanalInfo.Maximum = 180;
                     kanalInfo.Nachkommastellen = 1;
@@ -811,7 +811,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"°";
                     break;
                 case "A":
-                    kanalInfo.Kategorie = 1001;
+                    kanalInfo.Kategorie = Konstanten.KTA;
                     kanalInfo.Minimum = -1.0;
                     kanalInfo.Maximum = 1.0;
                     kanalInfo.Nachkommastellen = 4;
@@ -822,7 +822,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"1/10";
                     break;
                 case "B":
-                    kanalInfo.Kategorie = 1002;
+                    kanalInfo.Kategorie = Konstanten.KTB;
                     kanalInfo.Minimum = -1.0;
                     kanalInfo.Maximum = 1.0;
                     kanalInfo.Nachkommastellen = 4;
@@ -833,7 +833,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"1/10";
                     break;
                 case "H":
-                    kanalInfo.Kategorie = 1004;
+                    kanalInfo.Kategorie = Konstanten.KTH;
                     kanalInfo.Minimum = -1.0;
                     kanalInfo.Maximum = 1.0;
                     kanalInfo.Nachkommastellen = 4;
@@ -844,7 +844,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"1/10";
                     break;
                 case "T":
-                    kanalInfo.Kategorie = 1006;
+                    kanalInfo.Kategorie = Konstanten.KTT;
                     kanalInfo.Minimum = -50.0;
                     kanalInfo.Maximum = 100.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -856,7 +856,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"°C";
                     break;
                 case "D":
-                    kanalInfo.Kategorie = 1009;
+                    kanalInfo.Kategorie = Konstanten.KTD;
                     kanalInfo.Minimum = 0.0;
                     kanalInfo.Maximum = 360.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -867,7 +867,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"°";
                     break;
                 case "I":
-                    kanalInfo.Kategorie = 1010;
+                    kanalInfo.Kategorie = Konstanten.KTI;
                     kanalInfo.Minimum = -90.0;
                     kanalInfo.Maximum = 90.0;
                     kanalInfo.Nachkommastellen = 1;
@@ -878,7 +878,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"°";
                     break;
                 case "Q":
-                    kanalInfo.Kategorie = 1070;
+                    kanalInfo.Kategorie = Konstanten.KTQ;
                     kanalInfo.Minimum = 0;
                     kanalInfo.Maximum = 100;
                     kanalInfo.Nachkommastellen = 0;
@@ -889,7 +889,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"%";
                     break;
                 case "U":
-                    kanalInfo.Kategorie = 1071;
+                    kanalInfo.Kategorie = Konstanten.KTU;
                     kanalInfo.Minimum = -100;
                     kanalInfo.Maximum = 100;
                     kanalInfo.Nachkommastellen = 1;
@@ -900,7 +900,7 @@ namespace SINC
                     kanalInfo.AnzeigeEinheit = @"V";
                     break;
                 default:
-                    kanalInfo.Kategorie = 1000;
+                    kanalInfo.Kategorie = Konstanten.KTUnbekannterLiniensensor;
                     break;
             }
         }
@@ -1197,7 +1197,7 @@ namespace SINC
                 _messwertRec.Fehlerklasse = 0;
                 _messwertRec.Urwertformat = MRecUrwertformat.Single;
                 _messwertRec.Urwert = 0;
-                _messwertRec.UrwertEingangstyp = 40;
+                _messwertRec.UrwertEingangstyp = Konstanten.etRS485PribeVia;
                 // This pause runs once per requested channel, so a read of all 17 channels adds 85
                 // ms before the last callback.
                 System.Threading.Thread.Sleep(5);

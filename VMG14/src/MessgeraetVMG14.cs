@@ -82,7 +82,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 
     private void SetzeFehlerMitMsgDlg(int FunktionId, string Fehlertext) {
         // The dialog is shown even in silent mode, because this path does not check _stumm.
-        _mymeldungsfensterCallback(DeviceName , Fehlertext, 1, 0, 0);
+        _mymeldungsfensterCallback(DeviceName , Fehlertext, Konstanten.tyFehler, Konstanten.btsOk, 0);
         SetzeFehler(FunktionId, Fehlertext);
     }
 
@@ -147,8 +147,8 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
     // ---------------------------------
     public bool DLL_Version_Belrenex(out DLL_SchnittstelleID SchnittstelleID, out int SchnittstelleHauptversion, out int SchnittstelleUnterversion, out int DLLHauptversion, out int DLLUnterversion, out DateTime DLLVersionsdatum) {
         SchnittstelleID = DLL_SchnittstelleID.Messanlage;
-        SchnittstelleHauptversion = 16;
-        SchnittstelleUnterversion = 0;
+        SchnittstelleHauptversion = Konstanten.Schnittstellehauptversion;
+        SchnittstelleUnterversion = Konstanten.Schnittstelleunterversion;
         DLLHauptversion = CTreiberhauptversion;
         DLLUnterversion = CTreiberunterversion;
         DLLVersionsdatum = DateTime.Parse(CTreiberdatum);
@@ -185,7 +185,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
     
     private void Fehler(string Fehlertext)
     {
-        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, Fehlertext, 1, 0, 0);
+        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, Fehlertext, Konstanten.tyFehler, Konstanten.btsOk, 0);
     }
     /// <summary>
     /// Keeps only the digits of a port name, e.g. "COM14" gives "14" and "USBSER000" gives "000". A
@@ -370,7 +370,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                 if (!_authentification)
                 {
                     // Unbekannter Fehler
-                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, VMG14Resources.Resources.Initialisierung_Unbekannter_Fehler, VMG14Resources.Resources.Initialisierung_Unbekannter_Fehler, 1, 0, 0); 
+                    Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, VMG14Resources.Resources.Initialisierung_Unbekannter_Fehler, VMG14Resources.Resources.Initialisierung_Unbekannter_Fehler, Konstanten.tyFehler, Konstanten.btsOk, 0); 
 		            return false;	
 	            }	
 	            // Keeps a copy of the init parameters; Finalisierung copies it back to the host.
@@ -407,7 +407,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
     			
     		    byte iCode = 0;
 		        Win32Interface.InitCom(ps, ref iCode);
-		        if (iCode != 0)
+		        if (iCode != Constants.FeOk)
 		        {
 		            // Schnittstelle ist reserviert oder nicht verfügbar
 		            Fehler(string.Format(VMG14Resources.Resources.SFSchnittstelleNOeffnen, iCode));
@@ -418,7 +418,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 		        Win32Interface.PUT_PW(System.Text.Encoding.ASCII.GetBytes("DEVICE_PASSWORD_PLACEHOLDER\0"), 0, ref iCode);
 		        // After InitCom succeeds, every failure path calls DoneCom before returning so
 		        // that the port is released.
-		        if (iCode != 0) 
+		        if (iCode != Constants.FeOk) 
 		        {
 			        Win32Interface.DoneCom(ps);
 			        // Keine Antwort...
@@ -428,7 +428,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 
 		        T_FAMinfo FAMt = new T_FAMinfo();
 		        Win32Interface.GET_FAM(ref FAMt, ref iCode);
-		        if (iCode != 0) 
+		        if (iCode != Constants.FeOk) 
 		        {
 			        Win32Interface.DoneCom(ps);
 			        // Fehler beim Abfragen des Gerätetyps
@@ -449,7 +449,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 
 		        T_SWIinfo SWIt = new T_SWIinfo();
 		        Win32Interface.GET_SWI(ref SWIt, ref iCode);
-		        if (iCode != 0) 
+		        if (iCode != Constants.FeOk) 
 		        {
 			        Win32Interface.DoneCom(ps);
 			        // Fehler beim Lesen der Firmware
@@ -475,7 +475,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                 // The index values read here are not used; the call only confirms the device
                 // answers before the driver goes online.
                 Win32Interface.GET_P_IDX(ref PIndex, ref PMaxAnz, ref iCode);
-                if (iCode != 0) 
+                if (iCode != Constants.FeOk) 
 		        {
 			        Win32Interface.DoneCom(ps);
 			        // Fehler beim Abfragen der Projektanzahl
@@ -491,13 +491,13 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
             {
 	            // Closes the wait window on every path, including the early returns inside the
 	            // try.
-	            Wartenfenster(2, "", 0);
+	            Wartenfenster(Konstanten.wfVerbergen, "", 0);
             }
         }
         catch ( Exception )
         {
 	        // Kommunikationsfehler
-	        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 40, VMG14Resources.Resources.Initialisierung_Kommunikationsfehler, VMG14Resources.Resources.Initialisierung_Kommunikationsfehler, 1, 0, 0);
+	        Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktInitialisierung, VMG14Resources.Resources.Initialisierung_Kommunikationsfehler, VMG14Resources.Resources.Initialisierung_Kommunikationsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
 	        return false;
         }
         return true;
@@ -588,34 +588,34 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
 	    case Konstanten.egSetzeZeit:
 		    vorhanden = false;
 		    break;
-        case 150:
+        case Konstanten.egParametersicherung:
 		    vorhanden  = false;
 		    break;
-	    case 151:
+	    case Konstanten.egMessprojekteVorhanden:
 		    vorhanden  = true;
 		    break;
-	    case 152:
+	    case Konstanten.egMeldungenVorhanden:
 		    vorhanden  = false;
 		    break;
-	    case 153:
+	    case Konstanten.egLeseMesswerteDirekt:
 		    vorhanden  = false;
 		    break;
-	    case 154:
+	    case Konstanten.egAutoLesenMoeglich:
 		    vorhanden  = true;
 		    break;
-	    case 155:
+	    case Konstanten.egSchreibeMesswerte:
 		    vorhanden  = false;
 		    break;
-	    case 156:
+	    case Konstanten.egLeseMesswerte:
 		    vorhanden  = true;
 		    break;
-	    case 157:
+	    case Konstanten.egArchivziel:
 		    vorhanden  = false;
 		    break;
-	    case 158:
+	    case Konstanten.egMWFehlerInMeldungen:
 		    vorhanden  = false;
 		    break;
-	    case 159:
+	    case Konstanten.egAlarmeInMeldungen:
 		    vorhanden  = false;
 		    break;
 	    case Konstanten.egLoescheMesswerte:
@@ -858,9 +858,9 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                 // A transfer error returns at once and leaves the partial list in Projektliste;
                 // the caller then keeps ProjektlisteGeladen false, so the next call reads the list
                 // again.
-                if (iCode != 0)
+                if (iCode != Constants.FeOk)
                 {
-                    SetzeFehlerMitMsgDlg(100, string.Format(VMG14Resources.Resources.SEUebertragenListe, iCode));
+                    SetzeFehlerMitMsgDlg(Konstanten.fktLeseMessprojekte, string.Format(VMG14Resources.Resources.SEUebertragenListe, iCode));
                     // Fehler beim Übertragen der Projektliste.
                     return false;
                 }
@@ -874,7 +874,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
         }
          finally 
         {
-            Wartenfenster(2, "", 0);
+            Wartenfenster(Konstanten.wfVerbergen, "", 0);
         }			
         return true;
     }
@@ -896,7 +896,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
             Messprojekte = new Messprojekt[Projektliste.Count];
             for (int i = 0; i < Projektliste.Count; i ++)
             {
-                T_ProjektListeSatz Projektlistensatz = (T_ProjektListeSatz) Projektliste[i];
+                T_ProjektListeSatz Projektlistensatz = Projektliste[i];
                 Messprojekte[i].Name = Projektlistensatz.PLName;
                 Messprojekte[i].Zeit = IBMZeitToDateTime(Projektlistensatz.PLDatum);
                 // PLMPT values other than 0, 1 and 2 leave Datentyp at its default value.
@@ -964,7 +964,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
         if (Zustand != Zustand.zsOnline)
         {			
             // Nicht Online		
-            SetzeFehler(101, VMG14Resources.Resources.SNichtOnline);
+            SetzeFehler(Konstanten.fktLeseAnzahlMesswerte, VMG14Resources.Resources.SNichtOnline);
             return false ;			
         }
 
@@ -977,7 +977,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
         else
         {			
             // Fehler beim Lesen der Messwerte
-            Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, 101, VMG14Resources.Resources.SELesenMW, VMG14Resources.Resources.SEUebertragungsfehler, 1, 0, 0);
+            Meldungsfenster(MeldungsfensterAktion.AnzeigenFehlersetzen, Konstanten.fktLeseAnzahlMesswerte, VMG14Resources.Resources.SELesenMW, VMG14Resources.Resources.SEUebertragungsfehler, Konstanten.tyFehler, Konstanten.btsOk, 0);
             return false;
         }
     }
@@ -1039,11 +1039,11 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
                     // Get_M2 may return fewer records than requested; a block size of zero is then
                     // checked with Check, and if that reports no error the transfer ends at this
                     // position.
-                    OK = iCode == 0;
+                    OK = iCode == Constants.FeOk;
                     if (OK && Blockgroesse == 0)
                     {
                         Win32Interface.Check(ref iCode);
-                        OK = iCode == 0;
+                        OK = iCode == Constants.FeOk;
                         if (OK)
                             break;
                     }
@@ -1135,7 +1135,7 @@ public class MessgeraetVMG14: IInitialisierung, IVersion, IMessanlagen, IVerbind
         }		
         finally
         {
-            Wartenfenster(2, "", 0);  
+            Wartenfenster(Konstanten.wfVerbergen, "", 0);  
         }
     } 
 

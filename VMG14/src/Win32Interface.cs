@@ -44,25 +44,25 @@ public class Win32Interface
 	}
 
 	/// <summary>
-	/// MW10 is replaced only when KStat is 0; on any other status the caller's array is left as
+	/// MW10 is replaced only when KStat is FeOk; on any other status the caller's array is left as
 	/// passed in.
 	/// </summary>
 	public static void Get_M2(byte idx, ref byte Anzahl, int ersteSatzNummer, ref T_MesswertSatz[] MW10, ref byte KStat)
 	{
 		//- Alloc memory as one unmanaged memory block
 		//- Marshal.SizeOf returns the size of an instance of the formatted type.
-		IntPtr MWPTr = Marshal.AllocCoTaskMem(10 * Marshal.SizeOf(typeof(T_MesswertSatz)));
+		IntPtr MWPTr = Marshal.AllocCoTaskMem(Constants.MaxWerteproSatz * Marshal.SizeOf(typeof(T_MesswertSatz)));
 		IntPtr ptr = MWPTr;
 		try
 		{
 			Get_M(idx, ref Anzahl, ersteSatzNummer, ptr, ref KStat);
-			if (KStat == 0)
+			if (KStat == Constants.FeOk)
 			{
 				// All ten slots are copied whatever Anzahl reports, so entries past Anzahl hold
 				// whatever the buffer contained.
-				MW10 = new T_MesswertSatz[10];
+				MW10 = new T_MesswertSatz[Constants.MaxWerteproSatz];
 				//- Copy the records from unmanaged memory.
-				for (int i = 0; i < 10; i++)
+				for (int i = 0; i < Constants.MaxWerteproSatz; i++)
 				{
 					MW10[i] = (T_MesswertSatz)Marshal.PtrToStructure(ptr, typeof(T_MesswertSatz));
 					// Each step advances by one record size, e.g. the third record is read at
