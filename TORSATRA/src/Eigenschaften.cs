@@ -8,18 +8,18 @@ namespace TORSATRA
     /// </summary>
     public enum Eigenschaften
     {
-        Log = Konstanten.egLeseZeit,
-        Gyrohelligkeit = Konstanten.egSetzeZeit,
-        AmplitudeSchleppkurveEinstellen = Konstanten.egParametersicherung,
-        FrequenbereichSchleppkurveEinstellen = Konstanten.egMessprojekteVorhanden,
-        TeufenmeterVorhanden = Konstanten.egMeldungenVorhanden,
-        PhotoVorhanden = Konstanten.egAutoLesenMoeglich,
-        OptischerZollstockVorhanden = Konstanten.egLeseMesswerteDirekt,
-        LasereinstellungVorhanden = Konstanten.egSchreibeMesswerte,
-        GrubenfeuchteVorhanden = Konstanten.egLeseMesswerte,
-        HuebnerfaktorVorhanden = Konstanten.egArchivziel,
-        MesswertKorrekturVorhanden = Konstanten.egMWFehlerInMeldungen,
-        SondensteuerungZeitlichVorhanden = Konstanten.egAlarmeInMeldungen,
-        KanalanalyseVorhanden = Konstanten.egLoescheMesswerte
+        LeseZeit = Konstanten.egLeseZeit,
+        SetzeZeit = Konstanten.egSetzeZeit,
+        Parametersicherung = Konstanten.egParametersicherung,
+        MessprojekteVorhanden = Konstanten.egMessprojekteVorhanden,
+        MeldungenVorhanden = Konstanten.egMeldungenVorhanden,
+        AutoLesenMoeglich = Konstanten.egAutoLesenMoeglich,
+        LeseMesswerteDirekt = Konstanten.egLeseMesswerteDirekt,
+        SchreibeMesswerte = Konstanten.egSchreibeMesswerte,
+        LeseMesswerte = Konstanten.egLeseMesswerte,
+        Archivziel = Konstanten.egArchivziel,
+        MWFehlerInMeldungen = Konstanten.egMWFehlerInMeldungen,
+        AlarmeInMeldungen = Konstanten.egAlarmeInMeldungen,
+        LoescheMesswerte = Konstanten.egLoescheMesswerte
     }
 }

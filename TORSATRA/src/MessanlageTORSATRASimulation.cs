@@ -480,24 +480,24 @@ namespace TORSATRA
 		/// </summary>
 		public bool Eigenschaftvorhanden(string Messanlagename, int Eigenschaft, out bool vorhanden)
 		{
-			// Only the optical folding rule is reported as present. Unknown property values fall
+			// Only reading values directly is reported as present. Unknown property values fall
 			// to false, and the method still returns true because the query itself succeeded.
 			switch ((Eigenschaften)Eigenschaft)
 			{
-				case Eigenschaften.Log: vorhanden = false; break;
-				case Eigenschaften.Gyrohelligkeit: vorhanden = false; break;
+				case Eigenschaften.LeseZeit: vorhanden = false; break;
+				case Eigenschaften.SetzeZeit: vorhanden = false; break;
 
-				case Eigenschaften.AmplitudeSchleppkurveEinstellen: vorhanden = false; break;
-				case Eigenschaften.FrequenbereichSchleppkurveEinstellen: vorhanden = false; break;
-				case Eigenschaften.TeufenmeterVorhanden: vorhanden = false; break;
-				case Eigenschaften.PhotoVorhanden: vorhanden = false; break;
-				case Eigenschaften.OptischerZollstockVorhanden: vorhanden = true; break;
-				case Eigenschaften.LasereinstellungVorhanden: vorhanden = false; break;
-				case Eigenschaften.GrubenfeuchteVorhanden: vorhanden = false; break;
-				case Eigenschaften.HuebnerfaktorVorhanden: vorhanden = false; break;
-				case Eigenschaften.MesswertKorrekturVorhanden: vorhanden = false; break;
-				case Eigenschaften.SondensteuerungZeitlichVorhanden: vorhanden = false; break;
-				case Eigenschaften.KanalanalyseVorhanden: vorhanden = false; break;
+				case Eigenschaften.Parametersicherung: vorhanden = false; break;
+				case Eigenschaften.MessprojekteVorhanden: vorhanden = false; break;
+				case Eigenschaften.MeldungenVorhanden: vorhanden = false; break;
+				case Eigenschaften.AutoLesenMoeglich: vorhanden = false; break;
+				case Eigenschaften.LeseMesswerteDirekt: vorhanden = true; break;
+				case Eigenschaften.SchreibeMesswerte: vorhanden = false; break;
+				case Eigenschaften.LeseMesswerte: vorhanden = false; break;
+				case Eigenschaften.Archivziel: vorhanden = false; break;
+				case Eigenschaften.MWFehlerInMeldungen: vorhanden = false; break;
+				case Eigenschaften.AlarmeInMeldungen: vorhanden = false; break;
+				case Eigenschaften.LoescheMesswerte: vorhanden = false; break;
 
 				default: vorhanden = false; break;
 			}
