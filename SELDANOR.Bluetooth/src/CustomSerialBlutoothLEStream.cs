@@ -43,8 +43,8 @@ public class CustomSerialBlutoothLEStream : Stream
     private long _writePosition;
     private InTheHand.Bluetooth.BluetoothDevice? _device;
     private GattService? _serialService;
-    private GattCharacteristic? _notifyService;
-    private GattCharacteristic? _writeService;
+    private GattCharacteristic? _notifyCharacteristic;
+    private GattCharacteristic? _writeCharacteristic;
 
 
     public string BluetoothAddress { get; private set; }
@@ -148,29 +148,29 @@ public class CustomSerialBlutoothLEStream : Stream
         }
 
         int initGattCharReadingCounter = 0;
-        while (_notifyService == null && initGattCharReadingCounter < 4)
+        while (_notifyCharacteristic == null && initGattCharReadingCounter < 4)
         {
             initGattCharReadingCounter++;
             _logger.Debug($"{_logPrefix} Connect GATT Characteristic for reading. Try #{initGattCharReadingCounter}");
 
             // Blocks on .Result here, unlike the awaited lookups before and after it.
-            _notifyService = _serialService.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicNotifyGuid)).Result;
-            if (_notifyService == null)
+            _notifyCharacteristic = _serialService.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicNotifyGuid)).Result;
+            if (_notifyCharacteristic == null)
                 await Task.Delay(100);
         }
 
-        if (_notifyService == null)
+        if (_notifyCharacteristic == null)
         {
             _logger.Error($"{_logPrefix} Init failed. GATT Characteristic for reading is null.");
             return BluetoothErrorCodes.ConnectGattSerialServiceReadingFailed;
         }
         // Without Notify no data can arrive, so init stops here and the write characteristic is
         // never looked up.
-        if ((_notifyService.Properties & GattCharacteristicProperties.Notify) != 0) // check if we can read data
+        if ((_notifyCharacteristic.Properties & GattCharacteristicProperties.Notify) != 0) // check if we can read data
         {
             // The handler is attached before notifications start so that no early value is missed.
-            _notifyService.CharacteristicValueChanged += ValueReceived;
-            await _notifyService.StartNotificationsAsync();
+            _notifyCharacteristic.CharacteristicValueChanged += ValueReceived;
+            await _notifyCharacteristic.StartNotificationsAsync();
             _logger.Debug($"{_logPrefix} Started notifications.");
         }
         else
@@ -180,21 +180,21 @@ public class CustomSerialBlutoothLEStream : Stream
         }
 
         int initGattCharWritingCounter = 0;
-        while (_writeService == null && initGattCharWritingCounter < 4)
+        while (_writeCharacteristic == null && initGattCharWritingCounter < 4)
         {
             initGattCharWritingCounter++;
             _logger.Debug($"{_logPrefix} Connect GATT Characteristic for writing. Try #{initGattCharWritingCounter}");
-            _writeService = await _serialService.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicWriteGuid));
-            if (_writeService == null)
+            _writeCharacteristic = await _serialService.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicWriteGuid));
+            if (_writeCharacteristic == null)
                 await Task.Delay(100);
         }
 
-        if (_writeService == null)
+        if (_writeCharacteristic == null)
         {
             _logger.Error($"{_logPrefix} Init failed. GATT Characteristic for writing is null.");
             return BluetoothErrorCodes.ConnectGattSerialServiceWritingFailed;
         }
-        if ((_writeService.Properties & GattCharacteristicProperties.Write) == 0) // check if we can send data
+        if ((_writeCharacteristic.Properties & GattCharacteristicProperties.Write) == 0) // check if we can send data
         {
             _logger.Error($"{_logPrefix} Init failed. GATT Characteristic for writing has not type 'Write'.");
             return BluetoothErrorCodes.ConnectGattSerialServiceWritingWritePropertyMissing;
@@ -219,11 +219,11 @@ public class CustomSerialBlutoothLEStream : Stream
             {
                 return false;
             }
-            if(_notifyService == null)
+            if(_notifyCharacteristic == null)
             {
                 return false;
             }
-            if(_writeService == null)
+            if(_writeCharacteristic == null)
             {
                 return false;
             }
@@ -249,40 +249,40 @@ public class CustomSerialBlutoothLEStream : Stream
             return;
         }
         _logger.Info($"{_logPrefix} GATT reconnected.");
-        if (_notifyService != null)
-            _notifyService.CharacteristicValueChanged -= ValueReceived;
+        if (_notifyCharacteristic != null)
+            _notifyCharacteristic.CharacteristicValueChanged -= ValueReceived;
         _serialService = _device.Gatt.GetPrimaryServiceAsync(BluetoothUuid.FromGuid(GattServiceGuid)).Result;
-        _notifyService = _serialService?.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicNotifyGuid)).Result;
-        _writeService = _serialService?.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicWriteGuid)).Result;
-        if (_notifyService != null)
+        _notifyCharacteristic = _serialService?.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicNotifyGuid)).Result;
+        _writeCharacteristic = _serialService?.GetCharacteristicAsync(BluetoothUuid.FromGuid(GattCharacteristicWriteGuid)).Result;
+        if (_notifyCharacteristic != null)
         {
-            _notifyService.CharacteristicValueChanged += ValueReceived;
-            _notifyService.StartNotificationsAsync().Wait();
+            _notifyCharacteristic.CharacteristicValueChanged += ValueReceived;
+            _notifyCharacteristic.StartNotificationsAsync().Wait();
         }
     }
 
     public async Task DisconnectAsync()
     {
-        if (_notifyService != null)
+        if (_notifyCharacteristic != null)
         {
             // The handler is detached before notifications stop so no late value is written into
             // the buffer.
-            _notifyService.CharacteristicValueChanged -= ValueReceived;
+            _notifyCharacteristic.CharacteristicValueChanged -= ValueReceived;
             _logger.Debug("Disconnect " + _logPrefix + " Stopping notifications...");
-            await _notifyService.StopNotificationsAsync();
+            await _notifyCharacteristic.StopNotificationsAsync();
             _logger.Debug("Disconnect " + _logPrefix + " Stopped notifications.");
-            _notifyService = null;
-            _logger.Debug("Disconnect " + _logPrefix + " _notifyService is null");
+            _notifyCharacteristic = null;
+            _logger.Debug("Disconnect " + _logPrefix + " _notifyCharacteristic is null");
         }
         if (_serialService != null)
         {
             _serialService = null;
             _logger.Debug("Disconnect " + _logPrefix + " _serialService is null");
         }
-        if (_writeService != null)
+        if (_writeCharacteristic != null)
         {
-            _writeService = null;
-            _logger.Debug("Disconnect " + _logPrefix + " _writeService is null");
+            _writeCharacteristic = null;
+            _logger.Debug("Disconnect " + _logPrefix + " _writeCharacteristic is null");
         }                         
         if (_device != null)
         {
@@ -442,7 +442,7 @@ public class CustomSerialBlutoothLEStream : Stream
                 // Sends the whole range in one write, with no splitting into packets. The wait
                 // returns after WriteTimeout ms even if the write is not done, and a write failure
                 // is not reported to the caller.
-                _writeService.WriteValueWithResponseAsync(dataToSend).Wait(WriteTimeout);
+                _writeCharacteristic.WriteValueWithResponseAsync(dataToSend).Wait(WriteTimeout);
 
             }
             else
@@ -466,7 +466,7 @@ public class CustomSerialBlutoothLEStream : Stream
             if (CanWrite)
             {
                 _logger.Debug($"{_logPrefix} writing data: {dataToSend.Length} bytes: {value}");
-                _writeService.WriteValueWithResponseAsync(dataToSend).Wait(WriteTimeout);
+                _writeCharacteristic.WriteValueWithResponseAsync(dataToSend).Wait(WriteTimeout);
             }
             else
                 _logger.Error($"{_logPrefix} writing data failed: {dataToSend.Length} bytes: {value}");
@@ -482,7 +482,7 @@ public class CustomSerialBlutoothLEStream : Stream
         {
             _logger.Debug($"{_logPrefix} writing data: 1 byte: {value}");
             // One write per byte, so every single byte costs its own round trip to the device.
-            _writeService.WriteValueWithResponseAsync(new byte[] { value }).Wait(WriteTimeout);
+            _writeCharacteristic.WriteValueWithResponseAsync(new byte[] { value }).Wait(WriteTimeout);
         }
         else
             _logger.Error($"{_logPrefix} writing data failed: 1 byte: {value}");
