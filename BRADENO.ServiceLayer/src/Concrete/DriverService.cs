@@ -616,33 +616,32 @@ public class DriverService : IDriverService
 
     private bool DetermineProbeType(IEnumerable<Kanalinfo> kanalinfos)
     {
-        bool isExProbe = false;
+        bool probeTypeValid = false;
 
-        var finished = false;
-        var hasS15R = finished;
-        var hasS15L = finished;
-        var hasS45R = finished;
-        var hasS45L = finished;
-        var hasY = finished;
-        var hasX = finished;
-        var hasT401 = finished;
-        var hasT402 = finished;
-        var hasT403 = finished;
-        var hasT404 = finished;
-        var hasKal11 = finished;
-        var hasKal12 = finished;
-        var hasKal13 = finished;
-        var hasKal14 = finished;
-        var hasKal21 = finished;
-        var hasKal22 = finished;
-        var hasKal23 = finished;
-        var hasKal24 = finished;
-        var hasS1 = finished;
-        var hasS2 = finished;
-        var hasS3 = finished;
-        var hasS4 = finished;
-        var hasS5 = finished;
-        var hasS6 = finished;
+        var hasS15R = false;
+        var hasS15L = false;
+        var hasS45R = false;
+        var hasS45L = false;
+        var hasY = false;
+        var hasX = false;
+        var hasT401 = false;
+        var hasT402 = false;
+        var hasT403 = false;
+        var hasT404 = false;
+        var hasKal11 = false;
+        var hasKal12 = false;
+        var hasKal13 = false;
+        var hasKal14 = false;
+        var hasKal21 = false;
+        var hasKal22 = false;
+        var hasKal23 = false;
+        var hasKal24 = false;
+        var hasS1 = false;
+        var hasS2 = false;
+        var hasS3 = false;
+        var hasS4 = false;
+        var hasS5 = false;
+        var hasS6 = false;
 
         // With no channel list, every probe-type flag keeps its old value and false is returned.
         if (kanalinfos != null)
@@ -781,12 +780,12 @@ public class DriverService : IDriverService
             else if (hasS15R && hasS15L && hasS45R && hasS45L)
             {
                 IsExProbe = true;
-                isExProbe = true;
+                probeTypeValid = true;
             }
             else
             {
                 IsExProbe = false;
-                isExProbe = true;
+                probeTypeValid = true;
             }
 
             if (hasT401 && hasT402 && hasT403 && hasT404)
@@ -837,7 +836,7 @@ public class DriverService : IDriverService
                 IsSincProbe = false;
             }
         }
-        return isExProbe;
+        return probeTypeValid;
     }
 
     public bool IsSincProbe { get; set; }
