@@ -465,13 +465,13 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
         if (c == 0)
             return new DataCell("--");
         // Half the deviation, e.g. first 4, second 3, factor 1 gives 0.5.
-        var tmp = Math.Abs(firstValue - c * secondValue) / 2;
-        tmp *= sensor.Sensorclass.DisplayFactor;
+        var fehler = Math.Abs(firstValue - c * secondValue) / 2;
+        fehler *= sensor.Sensorclass.DisplayFactor;
         var classification = ValueClassifications.None;
         // After display scaling: above 10 warns, above 20 alerts.
-        if (tmp > 10)
+        if (fehler > 10)
             classification = ValueClassifications.Warning;
-        if (tmp > 20)
+        if (fehler > 20)
             classification = ValueClassifications.Alert;
         var displayDigits = sensor.Sensorclass.DisplayDigits;
         var formatstring = new StringBuilder("0.", 20);
@@ -482,8 +482,8 @@ public class DoubleMSeries : BaseSyncableObject, ILannelioObject, ISyncable
             formatstring.Append("0");
             limit /= 10;
         }
-        if (tmp < limit)
-            return new DataCell(tmp.ToString(formatstring.ToString()), classification);
+        if (fehler < limit)
+            return new DataCell(fehler.ToString(formatstring.ToString()), classification);
         // Values at or above the limit show "**" but keep their classification.
         return new DataCell("**", classification);
     }

@@ -452,10 +452,7 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
         }
         public bool HasXmlTag(string nameXmlNode)
         {
-            var tmp = _xmlNd[nameXmlNode];
-            if (tmp != null)
-                return true;
-            return false;
+            return _xmlNd[nameXmlNode] != null;
         }
 
         public Boolean ReadBoolean(String nameXmlNode, Boolean defaultValue = false, Boolean optional = false)
@@ -583,11 +580,11 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
             {
                 return new TimeSpan(0);
             }
-            int tmp;
+            int fieldStart;
             int start = 0;
             int days = 0, hours = 0, minutes = 0, seconds = 0, milliseconds = 0;
 
-            tmp = start + 1;
+            fieldStart = start + 1;
 
             // Parses the format written by WriteSchemaTimeSpan; each unit is looked up by its
             // first letter, so the "M" of minutes must come after "H" and the string must hold one
@@ -595,33 +592,33 @@ namespace BRADENO.ServiceLayer.DataService.Concrete
             start = s.IndexOf("D");
             if (start >= 0)
             {
-                days = Convert.ToInt32(s.Substring(tmp, start - tmp));
+                days = Convert.ToInt32(s.Substring(fieldStart, start - fieldStart));
                 // Skips both the "D" and the following "T".
-                tmp = start + 1 + 1;
+                fieldStart = start + 1 + 1;
             }
 
             start = s.IndexOf("H");
             if (start >= 0)
             {
-                hours = Convert.ToInt32(s.Substring(tmp, start - tmp));
-                tmp = start + 1;
+                hours = Convert.ToInt32(s.Substring(fieldStart, start - fieldStart));
+                fieldStart = start + 1;
             }
 
             start = s.IndexOf("M");
             if (start >= 0)
             {
-                minutes = Convert.ToInt32(s.Substring(tmp, start - tmp));
-                tmp = start + 1;
+                minutes = Convert.ToInt32(s.Substring(fieldStart, start - fieldStart));
+                fieldStart = start + 1;
             }
 
             start = s.IndexOf("S");
             if (start >= 0)
             {
                 // Seconds may carry a fraction; 4.5 -> 4500 ms -> 4 s and 500 ms.
-                int tmp2 = Convert.ToInt32(System.Math.Round(Convert.ToDouble(s.Substring(tmp, start - tmp), EnglishCulture) * 1000));
-                seconds = tmp2 / 1000;
-                milliseconds = tmp2 - seconds * 1000;
-                tmp = start + 1;
+                int totalMilliseconds = Convert.ToInt32(System.Math.Round(Convert.ToDouble(s.Substring(fieldStart, start - fieldStart), EnglishCulture) * 1000));
+                seconds = totalMilliseconds / 1000;
+                milliseconds = totalMilliseconds - seconds * 1000;
+                fieldStart = start + 1;
             }
 
             return new TimeSpan(days, hours, minutes, seconds, milliseconds);
