@@ -75,8 +75,7 @@ namespace BRADENO.ServiceLayer.Concrete
 
             if (OperatingSystem.IsWindows())
             {
-                var bt = await _bluetoothManager.DiscoverLEDevicesAsync(options, cancellationToken);
-                return bt;
+                return await _bluetoothManager.DiscoverLEDevicesAsync(options, cancellationToken);
 
               
             }

@@ -263,8 +263,7 @@ namespace BRADENO.ServiceLayer.Concrete
         }
         private bool SwitchOn()
         {
-            var switchOkay = MeasurementService.RestartMeasurement();
-            return switchOkay;
+            return MeasurementService.RestartMeasurement();
         }
 
         /// <summary>

@@ -35,14 +35,12 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
         /// </summary>
         public SyncProjectDataDto ExtractNewerItems(SyncKnowledge partnerKnowledge)
         {
-            var newer = new SyncProjectDataDto { Projects = Projects.ExtractNewerItems(partnerKnowledge) };
-            return newer;
+            return new SyncProjectDataDto { Projects = Projects.ExtractNewerItems(partnerKnowledge) };
         }
 
 		public async Task<SyncProjectDataDto> ExtractNewerItemsAsync(SyncKnowledge partnerKnowledge)
 		{
-			var newer = new SyncProjectDataDto { Projects = await Projects.ExtractNewerItemsAsync(partnerKnowledge) };
-			return newer;
+			return new SyncProjectDataDto { Projects = await Projects.ExtractNewerItemsAsync(partnerKnowledge) };
 		}
 
 		/// <summary>
