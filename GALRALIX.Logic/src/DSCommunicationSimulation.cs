@@ -66,12 +66,11 @@ namespace GALRALIX.Logic
       {
         // The reply is cut at the letters A to D, so segment 1 belongs to channel 0, segment 2 to
         // channel 1, and so on.
-        string[] strArray = s.Split(['A', 'B', 'C', 'D'], 5);
-        int index1 = 0;
-        string str1 = "";
-        for (int index2 = 0; index2 < 4; ++index2)
+        string[] values = s.Split(['A', 'B', 'C', 'D'], 5);
+        string sValue = "";
+        for (int i = 0; i < 4; ++i)
         {
-          if ((Info.Messen[index2] ? 1 : 0) != 0)
+          if (Info.Messen[i])
           {
             if (ok)
             {
@@ -79,8 +78,8 @@ namespace GALRALIX.Logic
               {
                 // Drops decimal points, keeps the sign and five digits, then drops padding spaces.
                 // Convert.ToInt32 accepts a leading "+".
-                string s1 = this.Filter(strArray[index2 + 1], '.').Substring(0, 6);
-                str1 = this.Filter(s1, ' ');
+                string s1 = this.Filter(values[i + 1], '.').Substring(0, 6);
+                sValue = this.Filter(s1, ' ');
               }
               catch
               {
@@ -88,7 +87,7 @@ namespace GALRALIX.Logic
               }
             }
 
-            Kanalinfo kanalinfo = Info.Kanalinfos[index2];
+            Kanalinfo kanalinfo = Info.Kanalinfos[i];
             messwertRec.Messzeit = DateTime.Now;
             messwertRec.Kategorie = kanalinfo.Kategorie;
             messwertRec.Messkanal = kanalinfo.Messkanal;
@@ -104,7 +103,7 @@ namespace GALRALIX.Logic
             {
               try
               {
-                messwertRec.Urwert = Convert.ToInt32(str1);
+                messwertRec.Urwert = Convert.ToInt32(sValue);
                 messwertRec.Messwert = messwertRec.Urwert * kanalinfo.Faktor + kanalinfo.Offset;
                 messwertRec.Fehlerklasse = MRecConst.OK;
               }
@@ -125,7 +124,6 @@ namespace GALRALIX.Logic
 
             // The same record instance is filled and passed for every channel.
             Callback(messwertRec, true);
-            ++index1;
           }
         }
 
@@ -143,12 +141,12 @@ namespace GALRALIX.Logic
 
       try
       {
-        int index1 = 0;
-        for (int index2 = 0; index2 < 4; ++index2)
+        int count = 0;
+        for (int i = 0; i < 4; ++i)
         {
-          if ((Info.Messen[index2] ? 1 : 0) != 0)
+          if (Info.Messen[i])
           {
-            Kanalinfo kanalinfo = Info.Kanalinfos[index2];
+            Kanalinfo kanalinfo = Info.Kanalinfos[i];
             messwertRec.Messzeit = DateTime.Now;
             messwertRec.Kategorie = kanalinfo.Kategorie;
             messwertRec.Messkanal = kanalinfo.Messkanal;
@@ -163,7 +161,7 @@ namespace GALRALIX.Logic
                 // mvalues holds one value per enabled channel in channel order, so it is indexed
                 // by the count of enabled channels seen so far. Too few values raise here and give
                 // 3302.
-                messwertRec.Urwert = mvalues[index1];
+                messwertRec.Urwert = mvalues[count];
                 messwertRec.Messwert = messwertRec.Urwert * kanalinfo.Faktor + kanalinfo.Offset;
                 messwertRec.Fehlerklasse = MRecConst.OK;
               }
@@ -183,7 +181,7 @@ namespace GALRALIX.Logic
             }
 
             Callback(messwertRec, true);
-            ++index1;
+            ++count;
           }
         }
 
