@@ -153,9 +153,8 @@ namespace SINC
                 }
 
                 // read informations in front
-                byte b1 = _inFrame.Daten[0];
-                byte b2 = _inFrame.Daten[1];
-                byte b3 = _inFrame.Daten[2];
+                byte enabledMask = _inFrame.Daten[0];
+                byte statusMask = _inFrame.Daten[1];
 
                 //wieviel floats sind vorhanden?
                 // anzahl der bits zählen
@@ -164,7 +163,7 @@ namespace SINC
                 // that follow.
                 for (int i = 0; i < 8; i++)
                 {
-                    if ((((1 << i) & b1) != 0)) valuesCount++;
+                    if ((((1 << i) & enabledMask) != 0)) valuesCount++;
                 }
 
                 // check answer 
@@ -181,13 +180,13 @@ namespace SINC
                 int valueIndex = 0;
                 for (int i = 0; i < 8; i++)
                 {
-                    if ((((1 << i) & b1) != 0))
+                    if ((((1 << i) & enabledMask) != 0))
                     {
                         // Floats are packed in bit order of the mask, starting after the 3 header
                         // bytes, and use the host byte order of BitConverter.
                         mvalues[valueIndex] = BitConverter.ToSingle(_inFrame.Daten, 3 + valueIndex * 4);
                         // A clear status bit means the channel is good, so true here means ok.
-                        status[valueIndex] = ((((1 << i) & b2) == 0));
+                        status[valueIndex] = ((((1 << i) & statusMask) == 0));
                         valueIndex++;
                     }
                 }
