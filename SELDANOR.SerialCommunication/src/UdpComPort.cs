@@ -197,9 +197,8 @@ public class UdpComPort : BaseCommunication
             ReceiveBuffer.PutBytes(receiveBuffer, receiveBuffer.Length);
             return true;
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            var m = e.Message;
             return false;
         }
     }
@@ -246,9 +245,8 @@ public class UdpComPort : BaseCommunication
                 return false;
             }
         }
-        catch (Exception e)
+        catch (Exception)
         {
-            var m = e.Message;
             return false;
         }
 

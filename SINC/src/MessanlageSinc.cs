@@ -481,16 +481,13 @@ namespace SINC
                             c.RTSControl = RTSControl.Disable;
                             c.CTSHandshake = false;
 
+                            // The port name is only set on Windows. On other platforms
+                            // SerialComPort keeps whatever name it has by default.
+                            if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
                             {
-                                SerialComPort i1 = c;
-                                // The port name is only set on Windows. On other platforms
-                                // SerialComPort keeps whatever name it has by default.
-                                if (RuntimeInformation.IsOSPlatform(OSPlatform.Windows))
-                                {
-                                    i1.ComPortName = $"COM{schnittstelle}";
-                                }
-                                _baseCommunication = i1;
+                                c.ComPortName = $"COM{schnittstelle}";
                             }
+                            _baseCommunication = c;
                             Wartenfenster(Konstanten.wfProzentSetzen, "", 30.0);
                             // If the port cannot be opened, the message from OpenCommunication is
                             // shown as the long text.
