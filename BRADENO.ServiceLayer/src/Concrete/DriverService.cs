@@ -1086,44 +1086,44 @@ public class DriverService : IDriverService
                 SetSensor(Sensortyp.E);
                 if (messwertRec.Einheit == "µm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.000001;
                 }
 
                 if (messwertRec.Einheit == "mm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.001;
                 }
 
                 if (messwertRec.Einheit == "cm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.01;
                 }
 
                 if (messwertRec.Einheit == "dm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.1;
                 }
                 break;
             case Konstanten.KTL:
                 SetSensor(Sensortyp.L);
                 if (messwertRec.Einheit == "µm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.000001;
                 }
 
                 if (messwertRec.Einheit == "mm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.001;
                 }
 
                 if (messwertRec.Einheit == "cm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.01;
                 }
 
                 if (messwertRec.Einheit == "dm")
                 {
-                    multiplier = 0;
+                    multiplier = 0.1;
                 }
                 break;
             case Konstanten.KTS:
