@@ -504,6 +504,7 @@ namespace BRADENO.ServiceLayer.Concrete
                     {
                         await _messageBox.ShowDialogAsync(UserNotifications.LaserCaliberNotInitiated, 
                             NotificationType.Error, DialogType.Notification);
+                        ReleaseMotorAndLaserCaliber(motorOK, false);
                         return result;
                     }
                 }
@@ -514,6 +515,8 @@ namespace BRADENO.ServiceLayer.Concrete
                     if (!_laserCaliberService.Start(LaserCaliberNewTurn))
                     {
                         await _messageBox.ShowDialogAsync(UserNotifications.LaserCaliberReadingError, NotificationType.Error, DialogType.Notification);
+                        ReleaseMotorAndLaserCaliber(motorOK, false);
+                        _laserCaliberService.Done();
                         result.ResultType = ResultTypes.DeviceError;
                         result.ErrorMessage = UserNotifications.LaserCaliberReadingError;
                         return result;
@@ -583,6 +586,7 @@ namespace BRADENO.ServiceLayer.Concrete
                 // aborted and nothing more needs to be shown.
                 result.ErrorMessage = "";
                 result.ResultType = ResultTypes.InformationWithMessageOnly;
+                ReleaseMotorAndLaserCaliber(motorOK, laserCaliberOK);
                 return result;
             }
 
@@ -702,6 +706,7 @@ namespace BRADENO.ServiceLayer.Concrete
                         else
                         {
                             result.ErrorMessage = saveResult.ErrorMessage;
+                            ok = false;
                             if (saveResult.Exception != null)
                             {
                                 throw saveResult.Exception;
@@ -721,11 +726,12 @@ namespace BRADENO.ServiceLayer.Concrete
             }
             finally
             {
-                // This closes the probe on a user cancel, a failed save or an exception, so only a
-                // saved series keeps the device open.
+                // This closes the probe, the motor and the laser caliper on a user cancel, a failed
+                // save or an exception, so only a saved series keeps the devices open.
                 if (!startMeasurement)
                 {
                     _driverService.CloseDevice();
+                    ReleaseMotorAndLaserCaliber(motorOK, laserCaliberOK);
                 }
             }
 
@@ -750,6 +756,26 @@ namespace BRADENO.ServiceLayer.Concrete
 
             _logger.Info($"Setting up Measurement...finished");
             return result;
+        }
+
+        /// <summary>
+        /// Stops and closes the motor and the laser caliper that a refused or failed setup has
+        /// started, so the next setup can open their ports again. Stopping the motor also ends
+        /// the polling loops that read its position.
+        /// </summary>
+        private void ReleaseMotorAndLaserCaliber(bool motorStarted, bool laserCaliberStarted)
+        {
+            if (motorStarted)
+            {
+                _motorService.Stop();
+                _motorService.Done();
+            }
+
+            if (laserCaliberStarted)
+            {
+                _laserCaliberService.Stop();
+                _laserCaliberService.Done();
+            }
         }
 
         public Task<bool> PreviousAsync()
