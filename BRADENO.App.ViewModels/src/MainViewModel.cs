@@ -182,9 +182,11 @@ namespace BRADENO.App.ViewModels
             {
                 case "programSettings": break;
                 case "info": break;
-                // Opens the manual from the application folder with the shell's default handler.
+                // Opens the manual from the application folder with the shell's default handler; a
+                // missing file or handler is only reported to the debugger, as for the online help.
                 case "manual":
-                    Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Documentation\\LANNELIO.pdf")) { UseShellExecute = true });
+                    try { Process.Start(new ProcessStartInfo(Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "Documentation\\LANNELIO.pdf")) { UseShellExecute = true }); }
+                    catch (System.Exception other) { System.Diagnostics.Debug.WriteLine(other.Message); }
                     break;
                 case "onlinehelp":
                     string site = "https://onlinehelp.example/lannelio";

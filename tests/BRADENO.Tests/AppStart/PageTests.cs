@@ -335,6 +335,19 @@ public sealed class PageTests : IDisposable
     }
 
     /// <summary>
+    /// Without the manual's file, or a program that opens it, the manual command leaves the
+    /// program on its page.
+    /// </summary>
+    [AvaloniaFact]
+    public void TheManualWithoutItsFileLeavesTheProgramOnItsPage()
+    {
+        KernelSetup.NewHome();
+        Start();
+        _main.CommandNavigateTo.Execute("manual");
+        Opened<CompanyListViewModel>();
+    }
+
+    /// <summary>
     /// The key and format of encrypted access data are not in the program: handed to it, they open
     /// a new company's edit page that says so and leaves the access data empty.
     /// </summary>
