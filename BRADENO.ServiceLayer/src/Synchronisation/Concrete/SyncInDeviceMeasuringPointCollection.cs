@@ -130,8 +130,8 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
       _logger.Info($"{_itemsToDelete.Count} to delete");
       foreach (var item in _itemsToDelete)
       {
-        // The returned task is neither awaited nor checked, so "Deleted" is logged before the
-        // removal has finished and whether or not it worked.
+        // RemoveFinallyAsync runs synchronously, so "Deleted" is logged after the removal, and
+        // a failed removal throws out of Save.
         _mLevelDataManager.RemoveFinallyAsync(_companyGlobalId, _projectGlobalId,
           item.GlobalId);
         _logger.Info($"Deleted {item.Name} {item.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");

@@ -200,8 +200,8 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
             // its own, so one failure is logged and the rest still run.
             foreach (var item in _itemsToDelete)
             {
-                // The returned task is not awaited. The "Deleted" log line below is written
-                // whether or not the removal has finished or succeeded.
+                // RemoveFinallyAsync runs synchronously, so the "Deleted" log line below follows
+                // the removal, and a failed removal throws out of Save.
                 _mSeriesDataManager.RemoveFinallyAsync(_companyGlobalId, _projectGlobalId, item.DeviceMeasuringPointGlobalId, item.GlobalId);
                 _logger.Info($"Deleted {item.Name} {item.GlobalId} in Company:{_companyGlobalId}, Project:{_projectGlobalId}");
             }

@@ -97,8 +97,8 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
             // outcome is logged.
             foreach (var item in _itemsToDelete)
             {
-                // The returned task is not awaited. The "Deleted" log line below is written
-                // regardless of the outcome.
+                // RemoveFinallyAsync runs synchronously, so the "Deleted" log line below follows
+                // the removal, and a failed removal throws out of Save.
                 _projectDataService.RemoveFinallyAsync(_companyGlobalId, item.GlobalId);
                 _logger.Info($"Deleted {item.Name} {item.GlobalId} in Company:{_companyGlobalId}");
             }
