@@ -196,8 +196,7 @@ namespace BRADENO.ServiceLayer.Synchronisation.Concrete
 
             // remove   
             _logger.Info($"{_itemsToDelete.Count} to delete");
-            // The order in Save is deletes first, then updates, then adds. Each item is handled on
-            // its own, so one failure is logged and the rest still run.
+            // The order in Save is deletes first, then updates, then adds.
             foreach (var item in _itemsToDelete)
             {
                 // RemoveFinallyAsync runs synchronously, so the "Deleted" log line below follows
